@@ -1,0 +1,6 @@
+namespace pellavel { 
+
+    public interface IRandomItemGeneratorItem {
+        float probability { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace rpg.bd
+{
+    public enum EnemyState
+    {
+        None,
+        Idle,
+        Melee,
+        RangedAttack,
+        InstantRangedAttack
+    }
+}

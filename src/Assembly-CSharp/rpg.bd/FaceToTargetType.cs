@@ -1,0 +1,8 @@
+namespace rpg.bd
+{
+    public enum FaceToTargetType
+    {
+        Default,
+        WithSlowdown
+    }
+}

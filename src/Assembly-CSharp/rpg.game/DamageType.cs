@@ -1,0 +1,15 @@
+using pellavel;
+
+namespace rpg.game {
+    public enum DamageType {
+        Unknown = 0,
+        Hit,
+        HitNotBlockable,
+        Explosion,
+        Poison,
+        Fall,
+        PoisonOnlyHero,
+        Drown,
+        Fire
+    }
+}

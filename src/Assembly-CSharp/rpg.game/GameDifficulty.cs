@@ -1,0 +1,8 @@
+namespace rpg.game {
+    public enum GameDifficulty {
+        None = 0,
+        Easy,
+        Normal,
+        Hard
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace rpg.game {
+    public enum GameMode {
+        None = 0,
+        Single,
+        Coop,
+        Couch
+    }
+}

@@ -1,0 +1,7 @@
+namespace rpg.game {
+
+    public interface IBinaryDataReader {
+        bool Exist(string id);
+        byte[] Load(string id);
+    }
+}

@@ -1,0 +1,6 @@
+namespace rpg.game {
+    public interface IDataWriter {
+        void Save<T>(string id, T data);
+        void Delete(string id);
+    }
+}

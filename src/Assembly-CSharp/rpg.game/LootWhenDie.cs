@@ -1,0 +1,7 @@
+namespace rpg.game {
+    public enum LootWhenDie {
+        Keep,
+        Drop,
+        Lose
+    }
+}

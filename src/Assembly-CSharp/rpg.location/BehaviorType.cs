@@ -1,0 +1,35 @@
+namespace rpg.location {
+    public enum BehaviorType {
+        None = 0,
+        HP,
+        Enemy,
+        Spawn,
+        Hero,
+        Drop,
+        Dummy,
+        Pet,
+
+        Interactable = 100,
+        iOneTime,
+        iNPC,
+        iTorch,
+        iHeal,
+        iTransportable,
+        iBomb,
+        iMovable,
+        iShop,
+        iStateMachine,
+        iGate,
+        iDoor,
+        iSwitch,
+        iTrigger,
+        iExit,
+        iTreasure,
+        iHealingPoint,
+        iStorage,
+        iLocationDoor,
+        iTomb,
+        iPlatform,
+        iExplosion
+    }
+}

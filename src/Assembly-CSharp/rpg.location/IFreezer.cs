@@ -1,0 +1,7 @@
+using rpg.game;
+
+namespace rpg.location {
+    public interface IFreezer {
+        float GetFreezeDuration();
+    }
+}

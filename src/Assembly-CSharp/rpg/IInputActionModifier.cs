@@ -1,0 +1,6 @@
+namespace rpg {
+    public interface IInputActionModifier {
+        bool inUse { get; }
+        bool isOn { get; }
+    }
+}

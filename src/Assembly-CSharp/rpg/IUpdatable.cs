@@ -1,0 +1,5 @@
+namespace rpg {
+    public interface IUpdatable {
+        void OnUpdate(float dt);
+    }
+}

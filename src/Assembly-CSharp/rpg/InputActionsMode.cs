@@ -1,0 +1,7 @@
+namespace rpg {
+    public enum InputActionsMode {
+        Default,
+        ControllerOnly,
+        NoController
+    }
+}

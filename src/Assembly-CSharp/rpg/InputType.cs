@@ -1,0 +1,8 @@
+namespace rpg {
+    public enum InputType {
+        None,
+        Keyboard,
+        Mouse,
+        Joystick
+    }
+}

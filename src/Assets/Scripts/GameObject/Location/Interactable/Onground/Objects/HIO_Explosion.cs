@@ -1,0 +1,6 @@
+namespace rpg.gameobject
+{
+    public class HIO_Explosion : HIO_Bomb
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace rpg
+{
+    public class Startup : MonoBehaviour
+    {
+        void Awake()
+        {
+            App.Init();
+        }
+    }
+}

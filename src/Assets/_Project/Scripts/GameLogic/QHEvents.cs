@@ -1,0 +1,1587 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using rpg.gameitem;
+using rpg.gameobject;
+using pellavel;
+
+
+
+#pragma warning disable 0219
+#pragma warning disable 0168
+
+
+
+namespace rpg.game
+{
+    public static class QHEvents
+    {
+        public static Action<string, QHEventType, object> sendEvent;
+
+
+      #region Serialization
+
+        private class SerializationData
+        {
+            public Type                           type;
+            public List<Action<object, ByteStreamBuffer>> serializationActions   = new List<Action<object, ByteStreamBuffer>>();
+            public List<Action<object, ByteStreamBuffer>> deserializationActions = new List<Action<object, ByteStreamBuffer>>();
+        }
+
+
+        private static List<SerializationData> m_serializable;
+        private static Dictionary<Type, int> m_typesToIndex;
+
+
+        static QHEvents()
+        {
+            m_serializable = new List<SerializationData>();
+            m_typesToIndex = new Dictionary<Type, int>();
+
+            foreach (var c in typeof(QHEvents).GetNestedTypes(BindingFlags.Public))
+            {
+
+                if (!c.IsClass())
+                    continue;
+
+
+                var sd = new SerializationData();
+                sd.type = c;
+
+
+                foreach (var field in c.GetFields(BindingFlags.Public | BindingFlags.Instance)
+                   .OrderBy(field => field.Name)
+                   .ToArray())
+                {
+                    var fic = field;
+
+                    #region add serialization
+                    if (fic.FieldType == typeof(int))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteInt((int)fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadInt()));
+                    }
+
+                    
+                    else if (fic.FieldType == typeof(float))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteFloat((float) fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadFloat()));
+                    }
+
+                    
+                    else if (fic.FieldType == typeof(byte))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteByte((byte) fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadByte()));
+                    }
+
+                    else if (fic.FieldType == typeof(string))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteString((string) fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadString()));
+                    }
+
+                    
+                    else if (fic.FieldType == typeof(bool))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteBool((bool) fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadBool()));
+                    }
+                    
+                    
+                    else if (fic.FieldType == typeof(GameItem))
+                    {
+                        sd.serializationActions.Add((data, buf) => 
+                        {
+                            var gi = fic.GetValue(data);
+                            buf.WriteString(gi != null ? Serializer.Serialize_WithTypeName(gi) : null);
+                        });
+
+                        sd.deserializationActions.Add((data, buf) => 
+                        {
+                            var gi = Serializer.Deserialize(buf.ReadString());
+                            fic.SetValue(data, gi);
+                        });
+                    }
+                    
+
+                    else if (fic.FieldType.IsEnum())
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteInt((int)fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadInt()));
+                    }
+
+                    
+                    else if (fic.FieldType == typeof(Position))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WritePosition((Position)fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadPosition()));
+                    }
+
+                    
+                    else if (fic.FieldType == typeof(Rotation))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteRotation((Rotation)fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadRotation()));
+                    }
+
+                    
+                    else if (fic.FieldType == typeof(Transformation))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteTransformation((Transformation)fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadTransformation()));
+                    }
+
+                    
+                    else if (fic.FieldType == typeof(object))
+                    {
+                        sd.serializationActions.Add((data, buf) => buf.WriteObject(fic.GetValue(data)));
+                        sd.deserializationActions.Add((data, buf) => fic.SetValue(data, buf.ReadObject()));
+                    }
+
+                    
+                    else
+                    {
+                        LOG.ErrorF("QHEvents: unknown type {0}. parameter type={1}", fic.FieldType.FullName, sd.type.FullName);
+                    }
+                    #endregion
+                }
+
+                m_serializable.Add(sd);
+            }
+
+            m_serializable.Sort((r1, r2) => string.Compare(r1.type.Name, r2.type.Name));
+
+            for (var i = 0; i < m_serializable.Count; i++)
+            {
+                m_typesToIndex[m_serializable[i].type] = i;
+            }
+
+        }
+
+
+        public static int GetSerializationToken(object data)
+        {
+            if (data == null)
+            {
+                return -1;
+            }
+
+            var t = data.GetType();
+
+            if (!t.IsClass())
+                return -1;
+
+            int index;
+            if (!m_typesToIndex.TryGetValue(t, out index))
+            {
+                return -1;
+            }
+
+            return index;
+        }
+
+
+        public static void SerializeParameter(int serializationToken, object data, ByteStreamBuffer buf)
+        {
+            var tmp = m_serializable[serializationToken];
+            buf.WriteByte((byte)serializationToken);
+            foreach (var action in tmp.serializationActions)
+                action(data, buf);
+        }
+
+
+        public static object DeserializeParameter(ByteStreamBuffer buf)
+        {
+            var token = buf.ReadByte();
+            if (token >= m_serializable.Count)
+            {
+                LOG.ErrorF("QHEvents: unknown serialization token {0}", token);
+                return null;
+            }
+
+            var tmp = m_serializable[token];
+
+            var data = Activator.CreateInstance(tmp.type);
+            foreach (var action in tmp.deserializationActions)
+                action(data, buf);
+
+            return data;
+        }
+
+
+        #endregion
+
+
+
+        public static void SetGameItemParameter(GameItem gi, out GameItem pgi, out string pitemID)
+        {
+            pgi = null;
+            pitemID = null;
+
+            if (!gi)
+                return;
+
+            if (gi.needSave)
+            {
+                pgi = gi;
+            }
+            else
+            {
+                pitemID = gi.itemID;
+            }
+        }
+
+
+      #region ITEM
+
+        public static void SendM2P_PutToBackpack(string heroID, PutToBackpackParams p)
+        {
+            sendEvent(heroID, QHEventType.PutToBackpackMaster, p);
+        }
+
+
+        public static void SendS2S_OnPutToBackpack(string heroID, PutToBackpackParams p)
+        {
+            sendEvent(heroID, QHEventType.OnPutToBackpack, p);
+        }
+
+
+        public static void SendM2P_TakeFromBackpack(string heroID, TakeFromBackpackParams p)
+        {
+            sendEvent(heroID, QHEventType.TakeFromBackpackMaster, p);
+        }
+
+
+        public static void SendS2S_TakenFromBackpack(string heroID, TakeFromBackpackParams p)
+        {
+            sendEvent(heroID, QHEventType.TakenFromBackpack, p);
+        }
+
+
+        public static void SendS2S_BackpackFull(string heroID)
+        {
+            sendEvent(heroID, QHEventType.BackpackFull, null);
+        }
+
+
+        public static void SendM2M_SMSetState(string smLoid, string state)
+        {
+            sendEvent(smLoid, QHEventType.SMSetState, state);
+        }
+
+
+        public static void SendM2A_SMStateSet(string smLoid, string state)
+        {
+            sendEvent(smLoid, QHEventType.SMStateSet, state);
+        }
+
+
+        public class PutToBackpackParams
+        {
+            public Hero.BackpackType type;
+            public GameItem  gameItem;
+            public string    itemID;
+            public int       amount;
+
+
+            public static PutToBackpackParams Create(Hero.BackpackType type, GameItem gameItem, int amount)
+            {
+                var instance = new PutToBackpackParams
+                {
+                    type = type,
+                    amount = amount
+                };
+
+
+                SetGameItemParameter(gameItem, out instance.gameItem, out instance.itemID);
+
+
+                return instance;
+            }
+        }
+
+
+        public class TakeFromBackpackParams
+        {
+            public Hero.BackpackType type;
+            public string            entityID;
+            public int               amount;
+        }
+
+
+        public static void SendS2S_SwapBackpackSlots(string heroID, SwapBackpackSlotsParams p)
+        {
+            sendEvent(heroID, QHEventType.SwapBackpackSlots, p);
+        }
+
+
+        public static void SendS2S_BackpackSlotsSwapped(string heroID, SwapBackpackSlotsParams p)
+        {
+            sendEvent(heroID, QHEventType.BackpackSlotsSwapped, p);
+        }
+
+
+        public static void SendS2S_SortBackpackSlots(string heroID, SortBackpackSlotsParams p)
+        {
+            sendEvent(heroID, QHEventType.SortBackpackSlots, p);
+        }
+
+
+        public static void SendS2S_BackpackSlotsSorted(string heroID, Hero.BackpackType p)
+        {
+            sendEvent(heroID, QHEventType.BackpackSlotsSorted, p);
+        }
+
+
+        public class SwapBackpackSlotsParams
+        {
+            public Hero.BackpackType type1;
+            public int               slot1;
+            public Hero.BackpackType type2;
+            public int               slot2;
+        }
+
+
+        public class SortBackpackSlotsParams
+        {
+            public Hero.BackpackType      backpackType;
+            public Hero.BackpackSortingType sortingType;
+        }
+        #endregion
+
+
+
+      #region AREA:MAP
+
+        public static void SendM2A_TaskSetPointer(string objectLoid)
+        {
+            sendEvent(null, QHEventType.TaskSetPointer, objectLoid);
+        }
+
+
+        public static void SendM2A_TaskGot(string nodeID, string description)
+        {
+            sendEvent(nodeID, QHEventType.TaskGot, description);
+        }
+
+
+        public static void SendM2A_TaskComplete(string nodeID, string description)
+        {
+            sendEvent(nodeID, QHEventType.TaskComplete, description);
+        }
+
+
+        public static void SendM2A_CloseTasks(string nodeID, string npcID)
+        {
+            sendEvent(nodeID, QHEventType.TaskClose, npcID);
+        }
+
+
+        public static void SendM2A_DecorationEvent(string eventName)
+        {
+            sendEvent(null, QHEventType.DecorationEvent, eventName);
+        }
+
+
+        #region GameItem
+
+
+        public class GameItemAddedParams
+        {
+            public string   itemID;
+            public bool hero;
+            public GameItem gameItem;
+            public string   loid;
+            public Position position;
+
+
+            public static GameItemAddedParams Create(GameItem gi, string loid, Position position)
+            {
+                var instance = new GameItemAddedParams()
+                {
+                    loid = loid,
+                    position = position
+                };
+
+                if (!gi.needSave)
+                {
+                    instance.itemID = gi.itemID;
+                }
+                else if (gi.type != GameItem.Type.Hero)
+                {
+                    instance.gameItem = gi;
+                }
+                else
+                {
+                    instance.hero = true;
+                }
+
+
+                return instance;
+            }
+        }
+
+
+        public static void SendM2A_GameItemAdded(GameItemAddedParams p)
+        {
+            sendEvent(null, QHEventType.GameItemAdded, p);
+        }
+
+
+        public static void SendS2S_GameItemAdded(GameItemAddedParams p)
+        {
+            sendEvent(null, QHEventType.GameItemAddedServer, p);
+        }
+
+
+        public static void SendM2A_GameItemDeleted(string loid)
+        {
+            sendEvent(loid, QHEventType.GameItemDeleted, null);
+        }
+
+
+        public static void SendM2A_Transform(string loid, Transformation transform)
+        {
+            sendEvent(loid, QHEventType.Transfrom, transform);
+        }
+
+
+        public static void SendM2A_EnemySetImmune(string loid, bool immune)
+        {
+            sendEvent(loid, QHEventType.EnemySetImmune, immune);
+        }
+
+
+        #endregion
+
+
+        #region DAMAGE
+
+
+        public class HitParams
+        {
+            public string      target;
+            public DamageType  damageType;
+            public float       damage;
+            public Position    pushBackImpulse;
+            public string      targetPointID;
+        }
+
+
+        public static void SendA2A_Hit(string attacker, HitParams p)
+        {
+            sendEvent(attacker, QHEventType.Hit, p);
+        }
+
+
+        public class DamageParams
+        {
+            public string      attacker;
+            public float       receivedDamage;
+            public float       blockedDamage;
+            public DamageType  damageType;
+            public Position    pushBackImpulse;
+            public string      targetPointID;
+        }
+
+
+        public static void SendS2S_Damaged(string loid, DamageParams p)
+        {
+            sendEvent(loid, QHEventType.DamagedServer, p);
+        }
+
+
+        public static void SendS2S_SetTarget(string loid, string target)
+        {
+            sendEvent(loid, QHEventType.SetTarget, target);
+        }
+
+
+        public class FreezeParams
+        {
+            public string      target;
+            public float       duration;
+        }
+
+
+        public static void SendA2A_Freeze(string attacker, FreezeParams p)
+        {
+            sendEvent(attacker, QHEventType.Freeze, p);
+        }
+
+
+        public static void S2S_SendFrozen(string loid, float duration)
+        {
+            sendEvent(loid, QHEventType.Frozen, duration);
+        }
+
+
+        #endregion
+
+
+        public static void SendM2M_Explode(string loid, string dropperID)
+        {
+            sendEvent(loid, QHEventType.Explode, dropperID);
+        }
+
+
+        public static void SendM2A_Exploded(string loid)
+        {
+            sendEvent(loid, QHEventType.Exploded, null);
+        }
+
+
+        #region INTERACTABLE
+
+        public static void SendA2M_Interact(string loid, string target)
+        {
+            sendEvent(loid, QHEventType.BeginInteraction, target);
+        }
+
+
+        public static void SendA2M_StopInteraction(string loid, string target)
+        {
+            sendEvent(loid, QHEventType.StopInteraction, target);
+        }
+
+
+        public static void SendM2M_InteractQuest(string loid, string target)
+        {
+            sendEvent(loid, QHEventType.InteractQuest, target);
+        }
+
+
+        public static void SendM2A_OnInteraction(string loid, string actorID)
+        {
+            sendEvent(loid, QHEventType.Interaction, actorID);
+        }
+
+
+        public static void SendM2A_InteractionFailed(string loid, string target)
+        {
+            sendEvent(loid, QHEventType.BeginInteractionFailed, target);
+        }
+
+
+        public class InteractionProgressParams
+        {
+            public string actorID;
+            public byte   progress;
+        }
+
+
+        public static void SendM2A_InteractionProgress(string loid, InteractionProgressParams p)
+        {
+            sendEvent(loid, QHEventType.InteractionProgress, p);
+        }
+
+
+        public static void SendM2A_AvailableForInteraction(string loid, bool available)
+        {
+            sendEvent(loid, QHEventType.AvailableForInteraction, available);
+        }
+
+
+        public static void SendM2A_InteractionStopped(string loid, string actorID)
+        {
+            sendEvent(loid, QHEventType.InteractionStopped, actorID);
+        }
+
+
+        public static void SendM2A_Interacted(string loid, string actorID)
+        {
+            sendEvent(loid, QHEventType.Interacted, actorID);
+        }
+
+
+        public static void SendM2A_Activate(string loid, bool active)
+        {
+            sendEvent(loid, QHEventType.Activate, active);
+        }
+
+
+        #endregion
+
+
+        #region PICK ITEM
+
+        public static void SendA2M_PickItem(string actorLoid, string dropLoid)
+        {
+            sendEvent(actorLoid, QHEventType.PickItem, dropLoid);
+        }
+
+
+        public static void SendM2P_PickItemFailed(string actorLoid, string dropLoid)
+        {
+            sendEvent(actorLoid, QHEventType.PickItemMasterFailed, dropLoid);
+        }
+
+
+        public static void SendM2A_ItemPicked(string actorLoid, string loid)
+        {
+            sendEvent(actorLoid, QHEventType.ItemPickedForActor, loid);
+        }
+
+
+        public class ItemPickedParams
+        {
+            public string   itemID;
+            public GameItem gameItem;
+            public int      amount;
+            public bool     showPickedItem;
+
+
+            public static ItemPickedParams Create(GameItem gi, int amount, bool showPickedItem)
+            {
+                var instance = new ItemPickedParams()
+                {
+                    amount = amount,
+                    showPickedItem = showPickedItem
+                };
+
+
+                SetGameItemParameter(gi, out instance.gameItem, out instance.itemID);
+
+
+                return instance;
+            }
+        }
+
+
+        public static void SendM2P_ItemPicked(string actorLoid, ItemPickedParams p)
+        {
+            sendEvent(actorLoid, QHEventType.PickItemMaster, p);
+        }
+
+
+        public static void SendS2S_ItemPicked(string actorLoid, string loid)
+        {
+            sendEvent(actorLoid, QHEventType.OnPickItem, loid);
+        }
+
+
+        #endregion
+
+
+        #region EQUIP
+
+        public static void SendS2S_EquipItem(string actorLoid, string entityID)
+        {
+            sendEvent(actorLoid, QHEventType.EquipItem, entityID);
+        }
+
+
+        public class EquipFromBackpack
+        {
+            public int    slot;
+            public string equipped;
+        }
+
+
+        public static void SendS2S_EquipFromBackpack(string actorLoid, EquipFromBackpack p)
+        {
+            sendEvent(actorLoid, QHEventType.EquipFromBackpack, p);
+        }
+
+
+        public static void SendS2S_ItemEquipped(string actorLoid, string entityID)
+        {
+            sendEvent(actorLoid, QHEventType.OnEquipItem, entityID);
+        }
+
+
+        public static void SendA2O_ItemEquipped(string actorLoid, string itemID)
+        {
+            sendEvent(actorLoid, QHEventType.ItemEquippedForOwner, itemID);
+        }
+
+
+        public static void SendS2S_UnequipItem(string actorLoid, string entityID)
+        {
+            sendEvent(actorLoid, QHEventType.UnequipItem, entityID);
+        }
+
+
+        #endregion
+
+
+        #region USE ITEM
+
+        public class UseItemParams
+        {
+            public int                   slot;
+            public Hero.BackpackType backpack;
+            public bool quickPanel;
+        }
+
+
+        public static void SendS2S_UseItem(string heroID, UseItemParams p)
+        {
+            sendEvent(heroID, QHEventType.Use, p);
+        }
+
+
+        public static void SendS2S_ItemUsed(string heroID, string entityID)
+        {
+            sendEvent(heroID, QHEventType.OnUse, entityID);
+        }
+
+
+        #endregion
+
+        #region MONEY & SELL/BUY ITEMS
+
+        public class SendBuyItemParams
+        {
+            public string entityID;
+            public int amount;
+        }
+
+
+        public static void SendS2S_BuyItem(string heroID, SendBuyItemParams p)
+        {
+            sendEvent(heroID, QHEventType.Buy, p);
+        }
+
+
+        public class ItemBoughtParams
+        {
+            public string   entityID;
+            public GameItem gameItem;
+            public int      amount;
+
+
+            public static ItemBoughtParams Create(GameItem gi, int amount)
+            {
+                var instance = new ItemBoughtParams()
+                {
+                    amount = amount
+                };
+
+
+                SetGameItemParameter(gi, out instance.gameItem, out instance.entityID);
+
+
+                return instance;
+            }
+        }
+
+
+        public static void SendS2S_ItemBought(string heroID, ItemBoughtParams p)
+        {
+            sendEvent(heroID, QHEventType.Bought, p);
+        }
+
+
+        public class SendSellItemParams
+        {
+            public string entityID;
+            public string shopName;
+            public int amount;
+        }
+
+
+        public static void SendS2S_SellItem(string heroID, SendSellItemParams p)
+        {
+            sendEvent(heroID, QHEventType.Sell, p);
+        }
+
+
+        public class SendItemSoldParams
+        {
+            public string entityID;
+            public int amount;
+        }
+
+
+        public static void SendS2S_ItemSold(string heroID, SendItemSoldParams p)
+        {
+            sendEvent(heroID, QHEventType.Sold, p);
+        }
+        #endregion
+
+
+        #region UPGRADE ITEM
+
+        public class SendUpgradeItemParams
+        {
+            public string entityID;
+            public string parameterID;
+        }
+
+
+        public static void SendS2S_UpgradeItem(string heroID, SendUpgradeItemParams p)
+        {
+            sendEvent(heroID, QHEventType.Upgrade, p);
+        }
+
+
+        public static void SendA2A_ItemUpgraded(string heroID, SendUpgradeItemParams p)
+        {
+            sendEvent(heroID, QHEventType.ItemUpgraded, p);
+        }
+
+
+        #endregion
+
+
+        #region QUICK PANEL
+
+        public class SetQuickPanelItemParams
+        {
+            public int slot;
+            public string enityID;
+        }
+
+
+        public static void SendS2S_SetQuickPanelItem(string heroID, SetQuickPanelItemParams p)
+        {
+            sendEvent(heroID, QHEventType.SetQuickPanelItem, p);
+        }
+
+
+        public static void SendS2S_QuickPanelItemSet(string heroID, SetQuickPanelItemParams p)
+        {
+            sendEvent(heroID, QHEventType.QuickPanelItemSet, p);
+        }
+
+
+        public class SetQuickPanelSkillParams
+        {
+            public int           slot;
+            public Hero.SkillType skillType;
+        }
+
+
+        public static void SendS2S_SetQuickPanelSkill(string heroID, SetQuickPanelSkillParams p)
+       {
+           sendEvent(heroID, QHEventType.SetQuickPanelSkill, p);
+        }
+
+
+        public static void SendS2S_QuickPanelSkillSet(string heroID, SetQuickPanelSkillParams p)
+        {
+            sendEvent(heroID, QHEventType.QuickPanelSkillSet, p);
+        }
+
+        #endregion
+
+
+        #region DEATH
+
+
+        public static void SendA2A_Die(string loid, DamageType deathCause)
+        {
+            sendEvent(loid, QHEventType.Die, deathCause);
+        }
+
+
+        public static void SendS2S_Dead(string loid, DamageType deathCause)
+        {
+            sendEvent(loid, QHEventType.DeadServer, deathCause);
+        }
+
+
+        public static void SendS2S_DeathShown(string loid, DamageType deathCause)
+        {
+            sendEvent(loid, QHEventType.DeathShown, deathCause);
+        }
+
+
+        public static void SendM2A_Resurrected(string loid, float health)
+        {
+            sendEvent(loid, QHEventType.Resurrected, health);
+        }
+
+
+        #endregion
+
+
+        #region DROP
+
+
+        public class DropParams
+        {
+            public string   dropID;
+            public Position position;
+        }
+
+
+        public static void SendM2M_Drop(string loid, DropParams p)
+        {
+            sendEvent(loid, QHEventType.Drop, p);
+        }
+
+
+        public class DromFromBackpackParams
+        {
+            public Hero.BackpackType type;
+            public int               slot;
+            public int               amount;
+        }
+
+
+        public static void SendS2S_DropFromBackpack(string heroID, DromFromBackpackParams p)
+        {
+            sendEvent(heroID, QHEventType.DropFromBackpack, p);
+        }
+
+
+        public static void SendS2S_DropEquipped(string heroID, string entityID)
+        {
+            sendEvent(heroID, QHEventType.DropEquipped, entityID);
+        }
+
+
+        public class DropItemParams
+        {
+            public enum DropType : int
+            {
+                HeroDrop = 0,
+                Chest = 1,
+                Other = 2,
+            }
+
+
+            public Position position;
+            public Position dropDir;
+            public Position downPos;
+            public byte     dropSequenceIndex;
+            public bool     playSound;
+            public DropType dropType;
+            public bool sendOther;
+        }
+
+
+        public static void SendS2S_ItemDropped(string loid, DropItemParams p)
+        {
+            sendEvent(loid, QHEventType.ItemDroppedServer, p);
+        }
+
+
+        public class ItemDroppedParams
+        {
+            [Flags]
+            public enum Flags : byte
+            {
+                PlaySound = 1,
+                Chest = 2
+            }
+
+        
+            public string   itemID;
+            public GameItem gameItem;
+            public int      amount;
+            public Position position;
+            public Position downPos;
+            public byte     dropSequenceIndex;
+            public byte     flags;
+        }
+
+
+        public static void SendA2O_ItemDropped(string loid, ItemDroppedParams p)
+        {
+            sendEvent(loid, QHEventType.ItemDroppedForOwner, p);
+        }
+
+
+        #endregion
+
+
+        #region HAND
+
+
+        public class PlaceFromHandParams
+        {
+            public Position pos;
+            public Rotation rot;
+        }
+
+
+        public static void SendA2M_PlaceFromHand(string senderID, PlaceFromHandParams p)
+        {
+            sendEvent(senderID, QHEventType.PlaceFromHand, p);
+        }
+
+
+        public class ItemLoosedParams
+        {
+            public string itemID;
+            public int    amount;
+            public byte   sequenceIndex;
+            public bool   playSound;
+        }
+
+
+        public static void SendA2A_ItemLoosed(string heroID, ItemLoosedParams p)
+        {
+            sendEvent(heroID, QHEventType.ItemLoosed, p);
+        }
+
+
+        public static void SendA2M_TakeToHand(string senderID, string itemLoid)
+        {
+            sendEvent(senderID, QHEventType.TakeToHand, itemLoid);
+        }
+
+
+        public class TakeToHandFromBackpackParams
+        {
+            public Hero.BackpackType type;
+            public string            entityID;
+        }
+
+
+        public static void SendA2M_TakeToHandFromBackpack(string senderID, TakeToHandFromBackpackParams p)
+        {
+            sendEvent(senderID, QHEventType.TakeToHandFromBackpack, p);
+        }
+
+
+        public static void SendM2A_TakenToHand(string receiver, string itemLoid)
+        {
+            sendEvent(receiver, QHEventType.TookToHand, itemLoid);
+        }
+
+
+        public static void SendM2P_InHand(string receiver, string inHand)
+        {
+            sendEvent(receiver, QHEventType.InHand, inHand);
+        }
+
+
+        public static void SendM2P_Freed(string receiver, string inHand)
+        {
+            sendEvent(receiver, QHEventType.Freed, inHand);
+        }
+
+
+        public static void SendA2M_DropFromHand(string senderID, string itemLOID)
+        {
+            sendEvent(senderID, QHEventType.DropFromHand, itemLOID);
+        }
+
+
+        public static void SendM2A_DroppedFromHand(string senderID, string itemLOID)
+        {
+            sendEvent(senderID, QHEventType.DroppedFromHand, itemLOID);
+        }
+
+
+        #endregion
+        #endregion
+
+
+
+      #region AREA:MASTER
+
+        public class ObjectSpawnerDropEvent: CustomEventParams
+        {
+            public string loid;
+        }
+
+
+        #region SPAWNER
+
+
+        public class SpawnParams
+        {
+            public string   spawnID;
+            public int      heroLevel;
+            public Position position;
+            public Rotation rotation;
+        }
+
+
+        public static void SendM2M_Spawn(string loid, SpawnParams p)
+        {
+            sendEvent(loid, QHEventType.Spawn, p);
+        }
+
+
+        public static void SendM2M_Spawned(string spawner, string spawned)
+        {
+            sendEvent(spawner, QHEventType.Spawned, spawned);
+        }
+
+
+        #endregion
+
+
+        #region HERO SKILL
+
+        public class HeroSkillUsedParams
+        {
+            public Hero.SkillType skillType;
+            public Transformation         transform;
+        }
+
+
+        public static void SendA2A_HeroSkillUsed(string heroID, HeroSkillUsedParams p)
+        {
+            sendEvent(heroID, QHEventType.UseHeroSkill, p);
+        }
+
+
+        public static void SendS2S_HeroSkillUsed(string heroID, Hero.SkillType skillType)
+        {
+            sendEvent(heroID, QHEventType.HeroSkillUsed, skillType);
+        }
+
+
+        public static void SendS2S_UpgradeHeroSkill(string heroID, Hero.SkillType skillType)
+        {
+            sendEvent(heroID, QHEventType.UpgradeHeroSkill, skillType);
+        }
+
+        public static void SendS2S_HeroSkillUpgraded(string heroID, Hero.SkillType skillType)
+        {
+            sendEvent(heroID, QHEventType.HeroSkillUpgraded, skillType);
+        }
+
+        #endregion
+
+        #region HERO POINT
+
+        public static void SendS2S_UseHeroPoint(string heroID, Hero.PointType pointType)
+        {
+            sendEvent(heroID, QHEventType.UseHeroPoint, pointType);
+        }
+
+
+        public static void SendS2S_HeroPointUsed(string heroID, Hero.PointType pointType)
+        {
+            sendEvent(heroID, QHEventType.HeroPointUsed, pointType);
+        }
+
+
+        #endregion
+
+
+        #region HEALTH
+
+        public class HealParam
+        {
+            public float value;
+            public string healer;
+        }
+
+
+        public static void SendA2A_Heal(string receiver, HealParam p)
+        {
+            sendEvent(receiver, QHEventType.Heal, p);
+        }
+
+
+        public static void SendS2S_Healed(string loid, HealParam p)
+        {
+            sendEvent(loid, QHEventType.HealedServer, p);
+        }
+
+        #endregion
+
+        #region Social
+
+
+        public class SocialParam
+        {
+            public string itemID;
+            public string gesture;
+            public string emoji;
+            public int    kicked;
+            public string kicker;
+        }
+
+
+        public static void SendA2A_Social(string receiver, SocialParam p)
+        {
+            sendEvent(receiver, QHEventType.Social, p);
+        }
+
+        #endregion
+
+
+        public class OnTriggerParam
+        {
+            public string loid;
+            public string itemID;
+        }
+
+
+        public static void SendM2A_OnTriggerEnter(string triggerLOID, OnTriggerParam p)
+        {
+            sendEvent(triggerLOID, QHEventType.OnTriggerEnter, p);
+        }
+
+
+        public static void SendM2A_OnTriggerExit(string triggerLOID, OnTriggerParam p)
+        {
+            sendEvent(triggerLOID, QHEventType.OnTriggerExit, p);
+        }
+        #endregion
+
+
+
+      #region AREA:SHARED
+
+        #region HERO COMMAND
+
+
+        public static void SendA2A_Dig(string loid, Position position)
+        {
+            sendEvent(loid, QHEventType.Dig, position);
+        }
+
+
+        public class ExitLocationParam
+        {
+            public string locationID;
+            public string enterID;
+            public bool   locationComplete;
+        }
+
+
+        public static void SendS2S_ExitLocation(string heroID, ExitLocationParam p)
+        {
+            sendEvent(heroID, QHEventType.ExitLocation, p);
+        }
+
+
+        #endregion
+
+
+
+      #region DIALOGS
+
+
+        public class StartDialogParams
+        {
+            public string heroID;
+            public string npcID;
+            public string npcIcon;
+            public string senderID;
+        }
+
+
+        public static void SendM2M_StartDialog(StartDialogParams p)
+        {
+            sendEvent(null, QHEventType.StartDialog, p);
+        }
+
+
+        public static void SendM2A_DialogStart(StartDialogParams p)
+        {
+            sendEvent(null, QHEventType.DialogStart, p);
+        }
+
+
+        public static void SendM2A_DialogEnd(string nodeID, string npc)
+        {
+            sendEvent(npc, QHEventType.DialogEnd, nodeID);
+        }
+
+
+        public class DialogAvailableParams
+        {
+            public string nodeID;
+            public bool   available;
+        }
+
+
+        public static void SendM2A_DialogAvailable(string npc, DialogAvailableParams p)
+        {
+            sendEvent(npc, QHEventType.OnDialogAvailable, p);
+        }
+
+
+        public static void SendM2A_DialogNeedTalk(string npc, bool need)
+        {
+            sendEvent(npc, QHEventType.OnDialogNeedTalk, need);
+        }
+
+
+        public static void SendM2A_DialogSetSpeech(string npcID, DialogSpeechParams p)
+        {
+            sendEvent(npcID, QHEventType.DialogSetActorSpeech, p);
+        }
+
+
+        public class DialogSpeechParams
+        {
+            public string  actorID;
+            public string  text;
+            public bool    branch;
+            public string  senderID;
+            public string experienceID;
+
+
+            public DialogSpeechParams()
+            {
+            }
+
+
+            public DialogSpeechParams(string actorID, string text, string senderID, bool branch = false)
+            {
+                this.actorID  = actorID;
+                this.text     = text;
+                this.branch   = branch;
+                this.senderID = senderID;
+            }
+
+
+            public const string HERO_ID = "hero";
+            public bool actorHero { get { return actorID == HERO_ID; } }
+        }
+
+
+        public static void SendA2M_NextDialog(string nodeID, string heroID)
+        {
+            sendEvent(nodeID, QHEventType.NextDialog, heroID);
+        }
+
+
+        public static void SendM2A_DialogNext(string nodeID)
+        {
+            sendEvent(nodeID, QHEventType.DialogNext, null);
+        }
+
+
+        public class DialogSetGiveItemParams
+        {
+            public string itemID;
+            public int    amount;
+        }
+
+
+        public static void SendM2A_DialogSetGiveItem(string npcID, DialogSetGiveItemParams p)
+        {
+            sendEvent(npcID, QHEventType.DialogSetGiveItem, p);
+        }
+
+
+        public class DialogGiveItemParams
+        {
+            public string itemID;
+            public int    amount;
+        }
+
+
+        public static void SendM2M_DialogGiveItem(string nodeID, DialogGiveItemParams p)
+        {
+            sendEvent(nodeID, QHEventType.DialogGiveItem, p);
+        }
+
+
+        public class DialogTakeItemParams
+        {
+            public string itemID;
+            public int    amount;
+        }
+
+
+        public static void SendM2M_DialogTakeItem(string nodeID, DialogTakeItemParams p)
+        {
+            sendEvent(nodeID, QHEventType.DialogTakeItem, p);
+        }
+
+
+        #endregion
+
+
+
+      #region QUESTS
+
+
+        public static void SendM2A_AddQuestItem(string sender, string questItemID)
+        {
+            sendEvent(sender, QHEventType.AddQuestItem, questItemID);
+        }
+
+
+        public static void SendM2A_GiveQuestItem(string sender, string questItemID)
+        {
+            sendEvent(sender, QHEventType.GiveQuestItem, questItemID);
+        }
+
+
+        public static void SendM2A_TakeQuestItem(string sender, string questItemID)
+        {
+            sendEvent(sender, QHEventType.TakeQuestItem, questItemID);
+        }
+
+
+        public static void SendM2M_QuestAddExperience(string sender, string experienceID)
+        {
+            sendEvent(sender, QHEventType.AddExperienceByID, experienceID);
+        }
+
+
+        public static void SendM2A_AddExperience(string receiver, int experience)
+        {
+            sendEvent(receiver, QHEventType.AddExperience, experience);
+        }
+
+
+        public static void SendS2S_ExperienceAdded(string receiver, int experience)
+        {
+            sendEvent(receiver, QHEventType.ExperienceAdded, experience);
+        }
+
+
+        public static void SendM2A_OpenLocation(string sender, string locationID)
+        {
+            sendEvent(sender, QHEventType.LocationOpened, locationID);
+        }
+
+
+        public static void SendM2A_OnLocationEnter()
+        {
+            sendEvent(null, QHEventType.EnterLocationCollider, null);
+        }
+
+
+        public static void SendM2A_LocationCompleted(string locationID)
+        {
+            sendEvent(null, QHEventType.LocationComplete, locationID);
+        }
+
+
+        public static void SendM2A_OnLocationExit(string toLocationID)
+        {
+            sendEvent(null, QHEventType.ExitLocationCollider, toLocationID);
+        }
+
+
+        public static void SendM2M_LoadScene(string sender, string sceneName)
+        {
+            sendEvent(sender, QHEventType.LoadScene, sceneName);
+        }
+
+
+        public static void SendM2A_OnSecretFound()
+        {
+            sendEvent(null, QHEventType.OnSecretFound, null);
+        }
+
+
+        public static void SendM2A_PlayMusic(string sender, string music)
+        {
+            sendEvent(sender, QHEventType.PlayMusic, music);
+        }
+
+
+        public static void SendM2A_PlayCutscene(string sender, string scene)
+        {
+            sendEvent(sender, QHEventType.PlayCutscene, scene);
+        }
+
+
+        public static void SendM2A_CompleteAchievement(string achievementID)
+        {
+            sendEvent(null, QHEventType.AchievementCompleted, achievementID);
+        }
+
+        #endregion
+
+
+
+      #region CUSTOM EVENT
+
+
+        public class CustomEventParams
+        {
+            public string eventName;
+        }
+
+
+        public static void SendM2A_CustomEvent(string receiver, CustomEventParams param)
+        {
+            sendEvent(receiver, QHEventType.CustomEvent, param);
+        }
+
+
+        public static void SendM2O_CustomEvent(string receiver, CustomEventParams param)
+        {
+            sendEvent(receiver, QHEventType.CustomEventForOwner, param);
+        }
+
+
+        public static void SendA2A_CustomEvent(string receiver, CustomEventParams param)
+        {
+            sendEvent(receiver, QHEventType.CustomEventForActor, param);
+        }
+
+
+        public static void SendS2S_CustomEvent(string receiver, CustomEventParams param)
+        {
+            sendEvent(receiver, QHEventType.CustomEventForServer, param);
+        }
+
+
+        public class ParticlesPlayParams : CustomEventParams
+        {
+            public string name;
+            public bool play;
+        }
+
+
+        public class PetOwnerParams : CustomEventParams
+        {
+            public string owner;
+        }
+
+
+        public class SetQuestVariableParams
+        {
+            public string variable;
+            public string value;
+        }
+
+
+        public static void SendM2M_SetQuestVariable(SetQuestVariableParams p)
+        {
+            sendEvent(null, QHEventType.SetQuestVariable, p);
+        }
+
+
+        public static void SendM2M_QuestEvent(string eventName)
+        {
+            sendEvent(null, QHEventType.QuestEvent, eventName);
+        }
+
+
+        #endregion
+
+
+        #region Sounds
+
+
+        public static void SendM2O_EnemyPlaySound(string enemyID, EnemySounds.SoundType soundType, bool looped = false)
+        {
+            var st = (int)soundType;
+            if (looped)
+            {
+                st = -st;
+            }
+
+            sendEvent(enemyID, QHEventType.EnemyPlaySound, st);
+        }
+
+
+        #endregion
+
+        #region Ui
+
+        public static void SendLocalServerEvent(PUNServer.Event e)
+        {
+            sendEvent(null, QHEventType.LocalServer, e);
+        }
+
+
+        #endregion
+        #endregion
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace rpg.ui
+{
+    public class MessageWindow : Window
+    {
+        [SerializeField]
+        private Text _Text;
+
+
+        public void SetText(string text)
+        {
+            _Text.text = text;
+        }
+    }
+
+
+}

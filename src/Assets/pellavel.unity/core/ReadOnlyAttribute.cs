@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace pellavel.unity
+{
+	public class ReadOnlyAttribute : PropertyAttribute
+	{
+	}
+}

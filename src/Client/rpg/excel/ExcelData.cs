@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace rpg.excel
+{
+    [DataContract]
+    public class ExcelData
+    {
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+namespace pellavel.ui {
+  public delegate void ProcessTouchDelegate( int fingerId, Touch.Phase phase, Vector2 position, float deltaTime );
+}

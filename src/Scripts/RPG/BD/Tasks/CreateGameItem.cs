@@ -1,0 +1,36 @@
+using UnityEngine;
+using System;
+using rpg.gameobject;
+using rpg.location;
+using NLog;
+using rpg.network;
+using pellavel.unity;
+using rpg.game;
+
+namespace rpg.bd.tasks
+{
+    [BehaviorDesigner.Runtime.Tasks.TaskCategory("Quest Hunter")]
+    public class CreateGameItem : BehaviorDesigner.Runtime.Tasks.Action
+    {
+        [SerializeField]
+        BehaviorDesigner.Runtime.SharedString _GameItemID;
+
+        [SerializeField, BehaviorDesigner.Runtime.Tasks.SharedRequired]
+        SharedGameItem _GameItem;
+
+        public override BehaviorDesigner.Runtime.Tasks.TaskStatus OnUpdate()
+        {
+            var giid = _GameItemID.Value;
+
+            _GameItem.Value = gameitem.GameItemManager.CreateGameItem(giid);
+
+            return BehaviorDesigner.Runtime.Tasks.TaskStatus.Success;
+        }
+
+        public override void OnReset()
+        {
+            _GameItemID = null;
+            _GameItem = null;
+        }
+    }
+}

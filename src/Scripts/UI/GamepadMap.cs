@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace rpg.ui
+{
+  public class GamepadMap : MonoBehaviour
+  {
+    private void Awake()
+    {
+    }
+  }
+}

@@ -1,0 +1,13 @@
+using rpg.game;
+using pellavel;
+using rpg.gameitem;
+
+namespace rpg.location
+{
+	public class Interactable_Storage : Interactable
+	{
+		public override BehaviorType type { get { return BehaviorType.iStorage; } }
+		public override bool needSave { get { return false; } }
+		public override bool changed { get { return false; } }
+	}
+}
