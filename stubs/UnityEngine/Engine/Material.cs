@@ -1,0 +1,118 @@
+// Stand-in for Unity's Material, Shader and MaterialPropertyBlock (UnityEngine): property values and keywords kept, nothing drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class Shader : Object
+	{
+		static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
+		static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
+		static readonly HashSet<string> s_keywords = new HashSet<string>();
+		internal static readonly PropertyValues s_globals = new PropertyValues();
+
+		Shader() { }
+
+		public static Shader Find(string name)
+		{
+			if (string.IsNullOrEmpty(name)) return null;
+			if (!s_shaders.TryGetValue(name, out Shader s) || !s) s_shaders[name] = s = new Shader { name = name };
+			return s;
+		}
+
+		public static int PropertyToID(string name)
+		{
+			if (!s_ids.TryGetValue(name ?? "", out int id)) s_ids[name ?? ""] = id = s_ids.Count + 1;
+			return id;
+		}
+
+		public static void EnableKeyword(string keyword) { s_keywords.Add(keyword); }
+		public static void DisableKeyword(string keyword) { s_keywords.Remove(keyword); }
+		public static bool IsKeywordEnabled(string keyword) { return s_keywords.Contains(keyword); }
+
+		public static void SetGlobalFloat(string name, float value) { s_globals.Set(PropertyToID(name), value); }
+		public static void SetGlobalFloat(int nameID, float value) { s_globals.Set(nameID, value); }
+		public static void SetGlobalColor(string name, Color value) { s_globals.Set(PropertyToID(name), value); }
+		public static void SetGlobalColor(int nameID, Color value) { s_globals.Set(nameID, value); }
+		public static void SetGlobalVector(string name, Vector4 value) { s_globals.Set(PropertyToID(name), value); }
+		public static void SetGlobalVector(int nameID, Vector4 value) { s_globals.Set(nameID, value); }
+		public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_globals.Set(PropertyToID(name), value); }
+		public static float GetGlobalFloat(string name) { return s_globals.Get(PropertyToID(name), 0f); }
+		public static Color GetGlobalColor(string name) { return s_globals.Get(PropertyToID(name), new Color(0f, 0f, 0f, 0f)); }
+		public static Vector4 GetGlobalVector(string name) { return s_globals.Get(PropertyToID(name), Vector4.zero); }
+		public static Matrix4x4 GetGlobalMatrix(string name) { return s_globals.Get(PropertyToID(name), Matrix4x4.identity); }
+	}
+
+	internal class PropertyValues
+	{
+		readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
+
+		public void Set(int id, object value) { m_values[id] = value; }
+		public T Get<T>(int id, T fallback) { return m_values.TryGetValue(id, out object v) && v is T t ? t : fallback; }
+		public bool Has(int id) { return m_values.ContainsKey(id); }
+		public void Clear() { m_values.Clear(); }
+		public void CopyFrom(PropertyValues other) { foreach (var kv in other.m_values) m_values[kv.Key] = kv.Value; }
+	}
+
+	public class Material : Object
+	{
+		internal readonly PropertyValues m_values = new PropertyValues();
+		readonly HashSet<string> m_keywords = new HashSet<string>();
+
+		public Shader shader { get; set; }
+		public int renderQueue { get; set; } = -1;
+
+		Material() { }
+		public Material(Shader shader) { this.shader = shader; name = shader ? shader.name : ""; }
+		public Material(Material source)
+		{
+			shader = source.shader;
+			name = source.name;
+			renderQueue = source.renderQueue;
+			m_values.CopyFrom(source.m_values);
+			m_keywords.UnionWith(source.m_keywords);
+		}
+
+		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+
+		public bool HasProperty(string name) { return m_values.Has(Shader.PropertyToID(name)); }
+		public bool HasProperty(int nameID) { return m_values.Has(nameID); }
+
+		public void SetFloat(string name, float value) { m_values.Set(Shader.PropertyToID(name), value); }
+		public void SetFloat(int nameID, float value) { m_values.Set(nameID, value); }
+		public float GetFloat(string name) { return m_values.Get(Shader.PropertyToID(name), 0f); }
+		public float GetFloat(int nameID) { return m_values.Get(nameID, 0f); }
+		public void SetColor(string name, Color value) { m_values.Set(Shader.PropertyToID(name), value); }
+		public void SetColor(int nameID, Color value) { m_values.Set(nameID, value); }
+		public Color GetColor(string name) { return m_values.Get(Shader.PropertyToID(name), new Color(0f, 0f, 0f, 0f)); }
+		public Color GetColor(int nameID) { return m_values.Get(nameID, new Color(0f, 0f, 0f, 0f)); }
+		public void SetVector(string name, Vector4 value) { m_values.Set(Shader.PropertyToID(name), value); }
+		public void SetVector(int nameID, Vector4 value) { m_values.Set(nameID, value); }
+		public Vector4 GetVector(string name) { return m_values.Get(Shader.PropertyToID(name), Vector4.zero); }
+		public Vector4 GetVector(int nameID) { return m_values.Get(nameID, Vector4.zero); }
+		public void SetTexture(string name, Texture value) { m_values.Set(Shader.PropertyToID(name), value); }
+		public void SetTexture(int nameID, Texture value) { m_values.Set(nameID, value); }
+		public Texture GetTexture(string name) { return m_values.Get<Texture>(Shader.PropertyToID(name), null); }
+		public Texture GetTexture(int nameID) { return m_values.Get<Texture>(nameID, null); }
+
+		public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
+		public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
+		public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
+	}
+
+	public sealed class MaterialPropertyBlock
+	{
+		internal readonly PropertyValues m_values = new PropertyValues();
+
+		public void Clear() { m_values.Clear(); }
+		public void SetFloat(int nameID, float value) { m_values.Set(nameID, value); }
+		public void SetColor(int nameID, Color value) { m_values.Set(nameID, value); }
+		public void SetVector(int nameID, Vector4 value) { m_values.Set(nameID, value); }
+		public void SetMatrix(int nameID, Matrix4x4 value) { m_values.Set(nameID, value); }
+		public float GetFloat(int nameID) { return m_values.Get(nameID, 0f); }
+		public Color GetColor(int nameID) { return m_values.Get(nameID, new Color(0f, 0f, 0f, 0f)); }
+		public Vector4 GetVector(int nameID) { return m_values.Get(nameID, Vector4.zero); }
+		public Matrix4x4 GetMatrix(int nameID) { return m_values.Get(nameID, Matrix4x4.identity); }
+	}
+}

@@ -1,0 +1,110 @@
+// Stand-in for Unity's Renderer, MeshRenderer, TrailRenderer, MeshFilter and Mesh (UnityEngine): materials and values kept, nothing drawn.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class Mesh : Object
+	{
+		public Mesh() { }
+
+		public Bounds bounds { get; set; }
+		public bool isReadable { get { return true; } }
+	}
+
+	public sealed class MeshFilter : Component
+	{
+		Mesh m_instance;
+
+		public Mesh sharedMesh { get; set; }
+		public Mesh mesh
+		{
+			get
+			{
+				if (!sharedMesh || sharedMesh == m_instance) return sharedMesh;
+				m_instance = new Mesh { name = sharedMesh.name + " Instance", bounds = sharedMesh.bounds };
+				sharedMesh = m_instance;
+				return m_instance;
+			}
+			set { sharedMesh = m_instance = value; }
+		}
+	}
+
+	public class Renderer : Component
+	{
+		Material[] m_materials = new Material[0];
+		bool[] m_instanced = new bool[0];
+		readonly PropertyValues m_block = new PropertyValues();
+
+		public bool enabled { get; set; } = true;
+		public bool isVisible { get { return false; } }
+
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])m_materials.Clone(); }
+			set { m_materials = value == null ? new Material[0] : (Material[])value.Clone(); m_instanced = new bool[m_materials.Length]; }
+		}
+		public Material sharedMaterial
+		{
+			get { return m_materials.Length > 0 ? m_materials[0] : null; }
+			set
+			{
+				if (m_materials.Length == 0) sharedMaterials = new[] { value };
+				else { m_materials[0] = value; m_instanced[0] = false; }
+			}
+		}
+		public Material[] materials
+		{
+			get
+			{
+				for (int i = 0; i < m_materials.Length; i++) Instance(i);
+				return (Material[])m_materials.Clone();
+			}
+			set { sharedMaterials = value; for (int i = 0; i < m_instanced.Length; i++) m_instanced[i] = true; }
+		}
+		public Material material
+		{
+			get { return m_materials.Length > 0 ? Instance(0) : null; }
+			set { sharedMaterial = value; if (m_instanced.Length > 0) m_instanced[0] = true; }
+		}
+
+		Material Instance(int i)
+		{
+			Material m = m_materials[i];
+			if (!m || m_instanced[i]) return m;
+			m_materials[i] = new Material(m) { name = m.name + " (Instance)" };
+			m_instanced[i] = true;
+			return m_materials[i];
+		}
+
+		public Bounds bounds
+		{
+			get
+			{
+				MeshFilter f = GetComponent<MeshFilter>();
+				if (!f || !f.sharedMesh) return new Bounds(transform.position, Vector3.zero);
+				Bounds local = f.sharedMesh.bounds;
+				Matrix4x4 m = transform.localToWorldMatrix;
+				Bounds b = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
+				Vector3 e = local.extents;
+				for (int i = 0; i < 8; i++)
+					b.Encapsulate(m.MultiplyPoint3x4(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+				return b;
+			}
+		}
+
+		public void SetPropertyBlock(MaterialPropertyBlock properties)
+		{
+			m_block.Clear();
+			if (properties != null) m_block.CopyFrom(properties.m_values);
+		}
+		public void GetPropertyBlock(MaterialPropertyBlock dest)
+		{
+			dest.Clear();
+			dest.m_values.CopyFrom(m_block);
+		}
+	}
+
+	public class MeshRenderer : Renderer { }
+
+	public class TrailRenderer : Renderer { }
+}

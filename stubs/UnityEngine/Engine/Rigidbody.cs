@@ -1,0 +1,63 @@
+// Stand-in for Unity's Rigidbody, ForceMode, RigidbodyConstraints, CollisionDetectionMode and FixedJoint (UnityEngine): values held, forces change the velocity at once, no simulation.
+using System;
+
+namespace UnityEngine
+{
+	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+
+	public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+
+	[Flags]
+	public enum RigidbodyConstraints
+	{
+		None = 0,
+		FreezePositionX = 2,
+		FreezePositionY = 4,
+		FreezePositionZ = 8,
+		FreezePosition = 14,
+		FreezeRotationX = 16,
+		FreezeRotationY = 32,
+		FreezeRotationZ = 64,
+		FreezeRotation = 112,
+		FreezeAll = 126
+	}
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity { get; set; }
+		public Vector3 angularVelocity { get; set; }
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; } = 0.05f;
+		public bool useGravity { get; set; } = true;
+		public bool isKinematic { get; set; }
+		public bool detectCollisions { get; set; } = true;
+		public RigidbodyConstraints constraints { get; set; }
+		public CollisionDetectionMode collisionDetectionMode { get; set; }
+		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
+
+		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
+		public void AddForce(Vector3 force, ForceMode mode)
+		{
+			if (isKinematic) return;
+			switch (mode)
+			{
+				case ForceMode.Force: velocity += force * (Time.fixedDeltaTime / mass); break;
+				case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
+				case ForceMode.Impulse: velocity += force / mass; break;
+				case ForceMode.VelocityChange: velocity += force; break;
+			}
+		}
+	}
+
+	public class Joint : Component
+	{
+		public Rigidbody connectedBody { get; set; }
+		public bool enableCollision { get; set; }
+		public bool enablePreprocessing { get; set; } = true;
+		public float breakForce { get; set; } = float.PositiveInfinity;
+	}
+
+	public class FixedJoint : Joint { }
+}
