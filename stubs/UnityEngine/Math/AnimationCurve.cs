@@ -1,0 +1,67 @@
+// Stand-in for Unity's AnimationCurve and Keyframe (UnityEngine): curves evaluated by Hermite interpolation between keys.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Keyframe
+	{
+		float m_Time;
+		float m_Value;
+		float m_InTangent;
+		float m_OutTangent;
+
+		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
+		public Keyframe(float time, float value, float inTangent, float outTangent)
+		{
+			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
+		}
+
+		public float time { get { return m_Time; } set { m_Time = value; } }
+		public float value { get { return m_Value; } set { m_Value = value; } }
+		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
+		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+	}
+
+	[Serializable]
+	public class AnimationCurve
+	{
+		Keyframe[] m_keys;
+
+		public AnimationCurve() { m_keys = new Keyframe[0]; }
+		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+		public Keyframe[] keys
+		{
+			get { return (Keyframe[])m_keys.Clone(); }
+			set
+			{
+				m_keys = value != null ? (Keyframe[])value.Clone() : new Keyframe[0];
+				Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
+			}
+		}
+		public int length { get { return m_keys.Length; } }
+		public Keyframe this[int index] { get { return m_keys[index]; } }
+
+		public float Evaluate(float time)
+		{
+			int n = m_keys.Length;
+			if (n == 0) return 0f;
+			if (n == 1 || time <= m_keys[0].time) return m_keys[0].value;
+			if (time >= m_keys[n - 1].time) return m_keys[n - 1].value;
+			int i = 1;
+			while (m_keys[i].time < time) i++;
+			Keyframe k0 = m_keys[i - 1];
+			Keyframe k1 = m_keys[i];
+			float dt = k1.time - k0.time;
+			if (dt <= 0f) return k1.value;
+			if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+			float s = (time - k0.time) / dt;
+			float s2 = s * s;
+			float s3 = s2 * s;
+			float m0 = k0.outTangent * dt;
+			float m1 = k1.inTangent * dt;
+			return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * m0 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * m1;
+		}
+	}
+}

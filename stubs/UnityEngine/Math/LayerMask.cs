@@ -1,0 +1,57 @@
+// Stand-in for Unity's LayerMask (UnityEngine): layer bit masks and the project's layer names.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct LayerMask
+	{
+		static readonly string[] s_names = BuildNames();
+
+		static string[] BuildNames()
+		{
+			string[] names = new string[32];
+			names[0] = "Default";
+			names[1] = "TransparentFX";
+			names[2] = "Ignore Raycast";
+			names[4] = "Water";
+			names[5] = "UI";
+			string[] user = {
+				"Hero", "TriggerHeroMelee", "GameItem", "Drop", "HP", "Wall", "Enemy", "TriggerEnemyAttack",
+				"TriggerLightArea", "TriggerTargets", "TriggerHeroDetection", "Pet", "PetAttackTrigger", "Terrain",
+				"MapRender", "FogOfWarRender", "TouchRaycast", "DecorationPhysics"
+			};
+			for (int i = 0; i < user.Length; i++) names[8 + i] = user[i];
+			return names;
+		}
+
+		int m_Mask;
+
+		public int value { get { return m_Mask; } set { m_Mask = value; } }
+
+		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
+
+		public static string LayerToName(int layer)
+		{
+			if (layer < 0 || layer >= 32) return "";
+			return s_names[layer] ?? "";
+		}
+		public static int NameToLayer(string layerName)
+		{
+			if (string.IsNullOrEmpty(layerName)) return -1;
+			return Array.IndexOf(s_names, layerName);
+		}
+		public static int GetMask(params string[] layerNames)
+		{
+			if (layerNames == null) throw new ArgumentNullException(nameof(layerNames));
+			int mask = 0;
+			foreach (string name in layerNames)
+			{
+				int layer = NameToLayer(name);
+				if (layer != -1) mask |= 1 << layer;
+			}
+			return mask;
+		}
+	}
+}
