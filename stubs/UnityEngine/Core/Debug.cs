@@ -1,0 +1,39 @@
+// Stand-in for Unity's Debug: messages go to the console and to Application.logMessageReceived; drawing does nothing.
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+
+	public static class Debug
+	{
+		public static bool isDebugBuild { get { return true; } }
+
+		static void Write(LogType type, object message, Object context)
+		{
+			string text = message?.ToString() ?? "Null";
+			string trace = type == LogType.Exception && message is Exception e ? e.StackTrace ?? "" : "";
+			Console.WriteLine((type == LogType.Log ? "" : type + ": ") + text + (trace.Length > 0 ? "\n" + trace : ""));
+			Application.RaiseLog(text, trace, type);
+		}
+
+		public static void Log(object message) { Write(LogType.Log, message, null); }
+		public static void Log(object message, Object context) { Write(LogType.Log, message, context); }
+		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
+		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context); }
+		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+		public static void LogError(object message) { Write(LogType.Error, message, null); }
+		public static void LogError(object message, Object context) { Write(LogType.Error, message, context); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+		public static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
+		public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
+		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
+		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
+		public static void Break() { }
+	}
+}

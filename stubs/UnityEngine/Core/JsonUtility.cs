@@ -1,0 +1,55 @@
+// Stand-in for Unity's JsonUtility: JSON of the fields Unity serializes (public or [SerializeField]), through Newtonsoft.Json.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+	public static class JsonUtility
+	{
+		class FieldsResolver : DefaultContractResolver
+		{
+			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+			{
+				if (objectType.IsPrimitive || objectType == typeof(string)) return base.GetSerializableMembers(objectType);
+				return SerializedFields.Of(objectType).Where(f => !typeof(Object).IsAssignableFrom(f.FieldType)).Cast<MemberInfo>().ToList();
+			}
+			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+			{
+				JsonProperty p = base.CreateProperty(member, memberSerialization);
+				p.Readable = p.Writable = true;
+				return p;
+			}
+		}
+
+		static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings
+		{
+			ContractResolver = new FieldsResolver(),
+			ObjectCreationHandling = ObjectCreationHandling.Replace,
+			ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+		};
+
+		public static string ToJson(object obj) { return ToJson(obj, false); }
+		public static string ToJson(object obj, bool prettyPrint)
+		{
+			return obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_settings);
+		}
+		public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
+		public static object FromJson(string json, Type type)
+		{
+			if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+			object obj = Activator.CreateInstance(type, true);
+			SerializedFields.Init(obj);
+			FromJsonOverwrite(json, obj);
+			return obj;
+		}
+		public static void FromJsonOverwrite(string json, object objectToOverwrite)
+		{
+			if (string.IsNullOrEmpty(json)) return;
+			JsonConvert.PopulateObject(json, objectToOverwrite, s_settings);
+		}
+	}
+}
