@@ -58,6 +58,17 @@ namespace UnityEngine
 		public int pixelWidth { get { return (int)pixelRect.width; } }
 		public int pixelHeight { get { return (int)pixelRect.height; } }
 
+		// World to camera space as Unity gives it: the camera looks down its -z.
+		public Matrix4x4 worldToCameraMatrix
+		{
+			get
+			{
+				Matrix4x4 m = Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
+				m.m20 = -m.m20; m.m21 = -m.m21; m.m22 = -m.m22; m.m23 = -m.m23;
+				return m;
+			}
+		}
+
 		public static Camera main
 		{
 			get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")); }
