@@ -1,0 +1,4 @@
+namespace rpg.game {
+    public interface IDataProvider : IDataReader, IDataWriter {
+    }
+}
