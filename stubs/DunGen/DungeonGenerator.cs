@@ -1,0 +1,62 @@
+// Stand-in for DunGen's DungeonGenerator (DunGen): lays the flow's tiles in a row under a new Dungeon object.
+using System;
+using UnityEngine;
+using DunGen.Graph;
+
+namespace DunGen
+{
+	[Serializable]
+	public class DungeonGenerator
+	{
+		public DungeonFlow DungeonFlow;
+		public int Seed;
+		public bool ShouldRandomizeSeed = true;
+
+		public Dungeon CurrentDungeon { get; private set; }
+		public GenerationStatus Status { get; private set; }
+
+		public event Action<DungeonGenerator, GenerationStatus> OnGenerationStatusChanged;
+
+		public bool Generate()
+		{
+			if (ShouldRandomizeSeed)
+				Seed = new System.Random().Next();
+			CurrentDungeon = null;
+			if (DungeonFlow == null || DungeonFlow.Tiles.Count == 0)
+			{
+				Debug.LogError("DungeonGenerator: the dungeon flow has no tiles");
+				ChangeStatus(GenerationStatus.Failed);
+				return false;
+			}
+
+			ChangeStatus(GenerationStatus.MainPath);
+			var root = new GameObject("Dungeon");
+			var dungeon = root.AddComponent<Dungeon>();
+			var size = DungeonFlow.TileSize;
+			for (int i = 0; i < DungeonFlow.Tiles.Count; i++)
+			{
+				var prefab = DungeonFlow.Tiles[i];
+				if (!prefab)
+					continue;
+				var go = UnityEngine.Object.Instantiate(prefab, root.transform);
+				var position = new Vector3(0f, 0f, i * size.z);
+				go.transform.position = position;
+				var tile = go.GetComponent<Tile>();
+				if (!tile)
+					tile = go.AddComponent<Tile>();
+				tile.Placement = new TilePlacementData { Bounds = new Bounds(position + new Vector3(0f, size.y * 0.5f, 0f), size) };
+				dungeon.AddTile(tile, true);
+			}
+			CurrentDungeon = dungeon;
+			ChangeStatus(GenerationStatus.Complete);
+			return true;
+		}
+
+		void ChangeStatus(GenerationStatus status)
+		{
+			Status = status;
+			if (OnGenerationStatusChanged != null)
+				OnGenerationStatusChanged(this, status);
+		}
+	}
+}
