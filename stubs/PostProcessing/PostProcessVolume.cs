@@ -13,7 +13,6 @@ namespace UnityEngine.Rendering.PostProcessing
 					m_profile = ScriptableObject.CreateInstance<PostProcessProfile>();
 				return m_profile;
 			}
-			set { m_profile = value; }
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace BansheeGz.BGSpline.Components
 			var total = math.GetDistance();
 			var from = cursor.Distance;
 			var to = from + Speed * Time.deltaTime;
-			if (to >= total || to <= 0)
+			if (Speed > 0 ? to >= total : to <= 0)
 			{
 				to = Mathf.Clamp(to, 0, total);
 				Stopped = true;
