@@ -1,11 +1,9 @@
 // Stand-in for DunGen's DungeonGenerator (DunGen): lays the flow's tiles in a row under a new Dungeon object.
-using System;
 using UnityEngine;
 using DunGen.Graph;
 
 namespace DunGen
 {
-	[Serializable]
 	public class DungeonGenerator
 	{
 		public DungeonFlow DungeonFlow;
@@ -15,7 +13,7 @@ namespace DunGen
 		public Dungeon CurrentDungeon { get; private set; }
 		public GenerationStatus Status { get; private set; }
 
-		public event Action<DungeonGenerator, GenerationStatus> OnGenerationStatusChanged;
+		public event System.Action<DungeonGenerator, GenerationStatus> OnGenerationStatusChanged;
 
 		public bool Generate()
 		{
