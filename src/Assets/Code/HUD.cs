@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using com.ootii.Input;
 using rpg;
 using rpg.ads;
 using rpg.core;

@@ -1,4 +1,3 @@
-using I2.Loc;
 using rpg.conversation;
 using rpg.game;
 using pellavel;

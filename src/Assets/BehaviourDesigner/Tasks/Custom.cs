@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using App;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using rpg.game;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Coop;
-using I2.Loc;
 using rpg.gameitem;
 using rpg.gameitem.MagicStones;
 using rpg.game;

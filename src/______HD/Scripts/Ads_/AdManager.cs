@@ -1,5 +1,4 @@
 using UnityEngine;
-using PELLAVEL.UI;
 using pellavel;
 using pellavel.unity;
 using pellavel.utils;
