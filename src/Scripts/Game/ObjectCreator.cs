@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using pellavel.game;
 using pellavel.unity;
 using rpg.gameitem;
 using rpg.gameobject;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using pellavel;
-using pellavel.game;
 using pellavel.unity;
 
 namespace rpg

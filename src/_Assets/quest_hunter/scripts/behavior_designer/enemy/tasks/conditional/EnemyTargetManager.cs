@@ -4,14 +4,10 @@ using BehaviorDesigner.Runtime.Tasks;
 using System;
 using UnityEngine;
 using pellavel;
-using pellavel.game;
 using rpg.location;
 using rpg.gameobject;
 using rpg.game;
-using pellavel.algorithm;
 using pellavel.unity;
-using pellavel.unity.gameobject;
-using pellavel.unity.location;
 using rpg.bd.tasks;
 
 namespace rpg.bd

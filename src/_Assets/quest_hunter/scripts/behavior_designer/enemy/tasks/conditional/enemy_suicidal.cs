@@ -3,15 +3,10 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 using pellavel;
-using pellavel.game;
-using pellavel.game.QuestHunter;
 using rpg.location;
 using rpg.gameobject;
 using rpg.game;
-using pellavel.algorithm;
 using pellavel.unity;
-using pellavel.unity.gameobject;
-using pellavel.unity.location;
 
 namespace rpg.bd
 {
