@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace pellavel.utils
@@ -77,6 +78,50 @@ namespace pellavel.utils
 			if (index != last)
 				list[index] = list[last];
 			list.RemoveAt(last);
+		}
+
+		public static int FromBigEndian(byte[] data, int pos)
+		{
+			return (data[pos] << 24) | (data[pos + 1] << 16) | (data[pos + 2] << 8) | data[pos + 3];
+		}
+
+		public static float FromBigEndian_Float(byte[] data, int pos)
+		{
+			return BitConverter.Int32BitsToSingle(FromBigEndian(data, pos));
+		}
+
+		public static void ToBigEndian(int value, byte[] data, int pos)
+		{
+			data[pos] = (byte)(value >> 24);
+			data[pos + 1] = (byte)(value >> 16);
+			data[pos + 2] = (byte)(value >> 8);
+			data[pos + 3] = (byte)value;
+		}
+
+		public static void ToBigEndian(float value, byte[] data, int pos)
+		{
+			ToBigEndian(BitConverter.SingleToInt32Bits(value), data, pos);
+		}
+
+		// arrays of numbers as their bytes in memory
+		public static void ToBytes(int[] values, byte[] data, int pos)
+		{
+			Buffer.BlockCopy(values, 0, data, pos, values.Length * sizeof(int));
+		}
+
+		public static void ToBytes(float[] values, byte[] data, int pos)
+		{
+			Buffer.BlockCopy(values, 0, data, pos, values.Length * sizeof(float));
+		}
+
+		public static void FromBytes(byte[] data, int pos, int[] values, int index, int count)
+		{
+			Buffer.BlockCopy(data, pos, values, index * sizeof(int), count * sizeof(int));
+		}
+
+		public static void FromBytes(byte[] data, int pos, float[] values, int index, int count)
+		{
+			Buffer.BlockCopy(data, pos, values, index * sizeof(float), count * sizeof(float));
 		}
 	}
 }

@@ -49,5 +49,23 @@ namespace pellavel.utils
 				sb.Append(b.ToString("x2"));
 			return sb.ToString();
 		}
+
+		// two bytes a char, low byte first
+		public static void StringToBytes(string value, byte[] data, int pos)
+		{
+			for (int i = 0; i < value.Length; ++i)
+			{
+				data[pos + i * 2] = (byte)value[i];
+				data[pos + i * 2 + 1] = (byte)(value[i] >> 8);
+			}
+		}
+
+		public static string BytesToString(byte[] data, int pos, int length)
+		{
+			var chars = new char[length / 2];
+			for (int i = 0; i < chars.Length; ++i)
+				chars[i] = (char)(data[pos + i * 2] | (data[pos + i * 2 + 1] << 8));
+			return new string(chars);
+		}
 	}
 }

@@ -93,16 +93,27 @@ namespace pellavel
 			Handlers h;
 			if (!m_handlers.TryGetValue(s, out h))
 			{
-				var type = m_owner.GetType();
 				var name = s.ToString();
 				h = new Handlers {
-					enter = type.GetMethod(name + "_Enter", METHOD_FLAGS),
-					update = type.GetMethod(name + "_Update", METHOD_FLAGS),
-					leave = type.GetMethod(name + "_Leave", METHOD_FLAGS),
+					enter = FindMethod(name + "_Enter"),
+					update = FindMethod(name + "_Update"),
+					leave = FindMethod(name + "_Leave"),
 				};
 				m_handlers[s] = h;
 			}
 			return h;
+		}
+
+		// the owner's class or a base class of it
+		private MethodInfo FindMethod(string name)
+		{
+			for (var type = m_owner.GetType(); type != null; type = type.BaseType)
+			{
+				var method = type.GetMethod(name, METHOD_FLAGS | BindingFlags.DeclaredOnly);
+				if (method != null)
+					return method;
+			}
+			return null;
 		}
 
 		private void Invoke(MethodInfo method, params object[] args)

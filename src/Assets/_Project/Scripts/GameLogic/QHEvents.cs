@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using rpg.gameitem;
 using rpg.gameobject;
+using Hero = rpg.gameitem.Hero;
 using pellavel;
 
 

@@ -26,6 +26,7 @@ namespace rpg.game
 		public Position(Vector3 v) : this(v.x, v.y, v.z) {}
 
 		public Vector3 asVector { get { return new Vector3(x, y, z); } }
+		public float length { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 
 		public static Position operator +(Position a, Position b) { return new Position(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Position operator -(Position a, Position b) { return new Position(a.x - b.x, a.y - b.y, a.z - b.z); }
