@@ -12,7 +12,7 @@ namespace rpg.game
 
         public static void SendEvent(string receiver, QHEventType eventType, object eventData = null)
         {
-            if (eventType == QHEventType.NONE)
+            if (eventType == QHEventType.Invalid)
             {
                 return;
             }
@@ -44,7 +44,7 @@ namespace rpg.game
 
         public static void SubscribeForEvent<T>(QHEventType eventType, T receiver, EventHandler<T> handler)
         {
-            if (eventType == QHEventType.NONE)
+            if (eventType == QHEventType.Invalid)
             {
                 pellavel.LOG.ErrorF("SubscribeForEvent: invalid event type. type={0}", typeof(T).FullName);
                 return;
@@ -85,7 +85,7 @@ namespace rpg.game
 
         public static void UnsubscribeEvent(QHEventType eventType, object receiver)
         {
-            if (eventType == QHEventType.NONE)
+            if (eventType == QHEventType.Invalid)
             {
                 pellavel.LOG.ErrorF("UnsubscribeEvent: invalid event type. type={0}", receiver.GetType().FullName);
                 return;

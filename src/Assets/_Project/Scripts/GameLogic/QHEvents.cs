@@ -240,43 +240,43 @@ namespace rpg.game
 
         public static void SendM2P_PutToBackpack(string heroID, PutToBackpackParams p)
         {
-            sendEvent(heroID, QHEventType.PutToBackpackMaster, p);
+            sendEvent(heroID, QHEventType.M2P_PutToBackpack, p);
         }
 
 
         public static void SendS2S_OnPutToBackpack(string heroID, PutToBackpackParams p)
         {
-            sendEvent(heroID, QHEventType.OnPutToBackpack, p);
+            sendEvent(heroID, QHEventType.S2S_OnPutToBackpack, p);
         }
 
 
         public static void SendM2P_TakeFromBackpack(string heroID, TakeFromBackpackParams p)
         {
-            sendEvent(heroID, QHEventType.TakeFromBackpackMaster, p);
+            sendEvent(heroID, QHEventType.M2P_TakeFromBackpack, p);
         }
 
 
         public static void SendS2S_TakenFromBackpack(string heroID, TakeFromBackpackParams p)
         {
-            sendEvent(heroID, QHEventType.TakenFromBackpack, p);
+            sendEvent(heroID, QHEventType.S2S_TakenFromBackpack, p);
         }
 
 
         public static void SendS2S_BackpackFull(string heroID)
         {
-            sendEvent(heroID, QHEventType.BackpackFull, null);
+            sendEvent(heroID, QHEventType.S2S_BackpackFull, null);
         }
 
 
         public static void SendM2M_SMSetState(string smLoid, string state)
         {
-            sendEvent(smLoid, QHEventType.SMSetState, state);
+            sendEvent(smLoid, QHEventType.M2M_SMSetState, state);
         }
 
 
         public static void SendM2A_SMStateSet(string smLoid, string state)
         {
-            sendEvent(smLoid, QHEventType.SMStateSet, state);
+            sendEvent(smLoid, QHEventType.M2A_SMStateSet, state);
         }
 
 
@@ -315,25 +315,25 @@ namespace rpg.game
 
         public static void SendS2S_SwapBackpackSlots(string heroID, SwapBackpackSlotsParams p)
         {
-            sendEvent(heroID, QHEventType.SwapBackpackSlots, p);
+            sendEvent(heroID, QHEventType.S2S_SwapBackpackSlots, p);
         }
 
 
         public static void SendS2S_BackpackSlotsSwapped(string heroID, SwapBackpackSlotsParams p)
         {
-            sendEvent(heroID, QHEventType.BackpackSlotsSwapped, p);
+            sendEvent(heroID, QHEventType.S2S_BackpackSlotsSwapped, p);
         }
 
 
         public static void SendS2S_SortBackpackSlots(string heroID, SortBackpackSlotsParams p)
         {
-            sendEvent(heroID, QHEventType.SortBackpackSlots, p);
+            sendEvent(heroID, QHEventType.S2S_SortBackpackSlots, p);
         }
 
 
         public static void SendS2S_BackpackSlotsSorted(string heroID, Hero.BackpackType p)
         {
-            sendEvent(heroID, QHEventType.BackpackSlotsSorted, p);
+            sendEvent(heroID, QHEventType.S2S_BackpackSlotsSorted, p);
         }
 
 
@@ -359,31 +359,31 @@ namespace rpg.game
 
         public static void SendM2A_TaskSetPointer(string objectLoid)
         {
-            sendEvent(null, QHEventType.TaskSetPointer, objectLoid);
+            sendEvent(null, QHEventType.M2A_TaskSetPointer, objectLoid);
         }
 
 
         public static void SendM2A_TaskGot(string nodeID, string description)
         {
-            sendEvent(nodeID, QHEventType.TaskGot, description);
+            sendEvent(nodeID, QHEventType.M2A_TaskGot, description);
         }
 
 
         public static void SendM2A_TaskComplete(string nodeID, string description)
         {
-            sendEvent(nodeID, QHEventType.TaskComplete, description);
+            sendEvent(nodeID, QHEventType.M2A_TaskComplete, description);
         }
 
 
         public static void SendM2A_CloseTasks(string nodeID, string npcID)
         {
-            sendEvent(nodeID, QHEventType.TaskClose, npcID);
+            sendEvent(nodeID, QHEventType.M2A_CloseTasks, npcID);
         }
 
 
         public static void SendM2A_DecorationEvent(string eventName)
         {
-            sendEvent(null, QHEventType.DecorationEvent, eventName);
+            sendEvent(null, QHEventType.M2A_DecorationEvent, eventName);
         }
 
 
@@ -428,31 +428,31 @@ namespace rpg.game
 
         public static void SendM2A_GameItemAdded(GameItemAddedParams p)
         {
-            sendEvent(null, QHEventType.GameItemAdded, p);
+            sendEvent(null, QHEventType.M2A_GameItemAdded, p);
         }
 
 
         public static void SendS2S_GameItemAdded(GameItemAddedParams p)
         {
-            sendEvent(null, QHEventType.GameItemAddedServer, p);
+            sendEvent(null, QHEventType.S2S_GameItemAdded, p);
         }
 
 
         public static void SendM2A_GameItemDeleted(string loid)
         {
-            sendEvent(loid, QHEventType.GameItemDeleted, null);
+            sendEvent(loid, QHEventType.M2A_GameItemDeleted, null);
         }
 
 
         public static void SendM2A_Transform(string loid, Transformation transform)
         {
-            sendEvent(loid, QHEventType.Transfrom, transform);
+            sendEvent(loid, QHEventType.M2A_Transform, transform);
         }
 
 
         public static void SendM2A_EnemySetImmune(string loid, bool immune)
         {
-            sendEvent(loid, QHEventType.EnemySetImmune, immune);
+            sendEvent(loid, QHEventType.M2A_EnemySetImmune, immune);
         }
 
 
@@ -474,7 +474,7 @@ namespace rpg.game
 
         public static void SendA2A_Hit(string attacker, HitParams p)
         {
-            sendEvent(attacker, QHEventType.Hit, p);
+            sendEvent(attacker, QHEventType.A2A_Hit, p);
         }
 
 
@@ -491,13 +491,13 @@ namespace rpg.game
 
         public static void SendS2S_Damaged(string loid, DamageParams p)
         {
-            sendEvent(loid, QHEventType.DamagedServer, p);
+            sendEvent(loid, QHEventType.S2S_Damaged, p);
         }
 
 
         public static void SendS2S_SetTarget(string loid, string target)
         {
-            sendEvent(loid, QHEventType.SetTarget, target);
+            sendEvent(loid, QHEventType.S2S_SetTarget, target);
         }
 
 
@@ -510,13 +510,13 @@ namespace rpg.game
 
         public static void SendA2A_Freeze(string attacker, FreezeParams p)
         {
-            sendEvent(attacker, QHEventType.Freeze, p);
+            sendEvent(attacker, QHEventType.A2A_Freeze, p);
         }
 
 
         public static void S2S_SendFrozen(string loid, float duration)
         {
-            sendEvent(loid, QHEventType.Frozen, duration);
+            sendEvent(loid, QHEventType.A2A_Freeze, duration);
         }
 
 
@@ -525,13 +525,13 @@ namespace rpg.game
 
         public static void SendM2M_Explode(string loid, string dropperID)
         {
-            sendEvent(loid, QHEventType.Explode, dropperID);
+            sendEvent(loid, QHEventType.M2M_Explode, dropperID);
         }
 
 
         public static void SendM2A_Exploded(string loid)
         {
-            sendEvent(loid, QHEventType.Exploded, null);
+            sendEvent(loid, QHEventType.M2A_Exploded, null);
         }
 
 
@@ -539,31 +539,31 @@ namespace rpg.game
 
         public static void SendA2M_Interact(string loid, string target)
         {
-            sendEvent(loid, QHEventType.BeginInteraction, target);
+            sendEvent(loid, QHEventType.A2M_Interact, target);
         }
 
 
         public static void SendA2M_StopInteraction(string loid, string target)
         {
-            sendEvent(loid, QHEventType.StopInteraction, target);
+            sendEvent(loid, QHEventType.A2M_StopInteraction, target);
         }
 
 
         public static void SendM2M_InteractQuest(string loid, string target)
         {
-            sendEvent(loid, QHEventType.InteractQuest, target);
+            sendEvent(loid, QHEventType.M2M_InteractQuest, target);
         }
 
 
         public static void SendM2A_OnInteraction(string loid, string actorID)
         {
-            sendEvent(loid, QHEventType.Interaction, actorID);
+            sendEvent(loid, QHEventType.M2A_OnInteraction, actorID);
         }
 
 
         public static void SendM2A_InteractionFailed(string loid, string target)
         {
-            sendEvent(loid, QHEventType.BeginInteractionFailed, target);
+            sendEvent(loid, QHEventType.M2A_InteractionFailed, target);
         }
 
 
@@ -576,31 +576,31 @@ namespace rpg.game
 
         public static void SendM2A_InteractionProgress(string loid, InteractionProgressParams p)
         {
-            sendEvent(loid, QHEventType.InteractionProgress, p);
+            sendEvent(loid, QHEventType.M2A_InteractionProgress, p);
         }
 
 
         public static void SendM2A_AvailableForInteraction(string loid, bool available)
         {
-            sendEvent(loid, QHEventType.AvailableForInteraction, available);
+            sendEvent(loid, QHEventType.M2A_AvailableForInteraction, available);
         }
 
 
         public static void SendM2A_InteractionStopped(string loid, string actorID)
         {
-            sendEvent(loid, QHEventType.InteractionStopped, actorID);
+            sendEvent(loid, QHEventType.M2A_InteractionStopped, actorID);
         }
 
 
         public static void SendM2A_Interacted(string loid, string actorID)
         {
-            sendEvent(loid, QHEventType.Interacted, actorID);
+            sendEvent(loid, QHEventType.M2A_Interacted, actorID);
         }
 
 
         public static void SendM2A_Activate(string loid, bool active)
         {
-            sendEvent(loid, QHEventType.Activate, active);
+            sendEvent(loid, QHEventType.M2A_Activate, active);
         }
 
 
@@ -611,19 +611,19 @@ namespace rpg.game
 
         public static void SendA2M_PickItem(string actorLoid, string dropLoid)
         {
-            sendEvent(actorLoid, QHEventType.PickItem, dropLoid);
+            sendEvent(actorLoid, QHEventType.A2M_PickItem, dropLoid);
         }
 
 
         public static void SendM2P_PickItemFailed(string actorLoid, string dropLoid)
         {
-            sendEvent(actorLoid, QHEventType.PickItemMasterFailed, dropLoid);
+            sendEvent(actorLoid, QHEventType.M2P_PickItemFailed, dropLoid);
         }
 
 
         public static void SendM2A_ItemPicked(string actorLoid, string loid)
         {
-            sendEvent(actorLoid, QHEventType.ItemPickedForActor, loid);
+            sendEvent(actorLoid, QHEventType.M2A_ItemPicked, loid);
         }
 
 
@@ -654,13 +654,13 @@ namespace rpg.game
 
         public static void SendM2P_ItemPicked(string actorLoid, ItemPickedParams p)
         {
-            sendEvent(actorLoid, QHEventType.PickItemMaster, p);
+            sendEvent(actorLoid, QHEventType.M2P_ItemPicked, p);
         }
 
 
         public static void SendS2S_ItemPicked(string actorLoid, string loid)
         {
-            sendEvent(actorLoid, QHEventType.OnPickItem, loid);
+            sendEvent(actorLoid, QHEventType.S2S_ItemPicked, loid);
         }
 
 
@@ -671,7 +671,7 @@ namespace rpg.game
 
         public static void SendS2S_EquipItem(string actorLoid, string entityID)
         {
-            sendEvent(actorLoid, QHEventType.EquipItem, entityID);
+            sendEvent(actorLoid, QHEventType.S2S_EquipItem, entityID);
         }
 
 
@@ -684,25 +684,25 @@ namespace rpg.game
 
         public static void SendS2S_EquipFromBackpack(string actorLoid, EquipFromBackpack p)
         {
-            sendEvent(actorLoid, QHEventType.EquipFromBackpack, p);
+            sendEvent(actorLoid, QHEventType.S2S_EquipFromBackpack, p);
         }
 
 
         public static void SendS2S_ItemEquipped(string actorLoid, string entityID)
         {
-            sendEvent(actorLoid, QHEventType.OnEquipItem, entityID);
+            sendEvent(actorLoid, QHEventType.S2S_ItemEquipped, entityID);
         }
 
 
         public static void SendA2O_ItemEquipped(string actorLoid, string itemID)
         {
-            sendEvent(actorLoid, QHEventType.ItemEquippedForOwner, itemID);
+            sendEvent(actorLoid, QHEventType.A2O_ItemEquipped, itemID);
         }
 
 
         public static void SendS2S_UnequipItem(string actorLoid, string entityID)
         {
-            sendEvent(actorLoid, QHEventType.UnequipItem, entityID);
+            sendEvent(actorLoid, QHEventType.S2S_UnequipItem, entityID);
         }
 
 
@@ -721,13 +721,13 @@ namespace rpg.game
 
         public static void SendS2S_UseItem(string heroID, UseItemParams p)
         {
-            sendEvent(heroID, QHEventType.Use, p);
+            sendEvent(heroID, QHEventType.S2S_UseItem, p);
         }
 
 
         public static void SendS2S_ItemUsed(string heroID, string entityID)
         {
-            sendEvent(heroID, QHEventType.OnUse, entityID);
+            sendEvent(heroID, QHEventType.S2S_ItemUsed, entityID);
         }
 
 
@@ -744,7 +744,7 @@ namespace rpg.game
 
         public static void SendS2S_BuyItem(string heroID, SendBuyItemParams p)
         {
-            sendEvent(heroID, QHEventType.Buy, p);
+            sendEvent(heroID, QHEventType.S2S_BuyItem, p);
         }
 
 
@@ -773,7 +773,7 @@ namespace rpg.game
 
         public static void SendS2S_ItemBought(string heroID, ItemBoughtParams p)
         {
-            sendEvent(heroID, QHEventType.Bought, p);
+            sendEvent(heroID, QHEventType.S2S_ItemBought, p);
         }
 
 
@@ -787,7 +787,7 @@ namespace rpg.game
 
         public static void SendS2S_SellItem(string heroID, SendSellItemParams p)
         {
-            sendEvent(heroID, QHEventType.Sell, p);
+            sendEvent(heroID, QHEventType.S2S_SellItem, p);
         }
 
 
@@ -800,7 +800,7 @@ namespace rpg.game
 
         public static void SendS2S_ItemSold(string heroID, SendItemSoldParams p)
         {
-            sendEvent(heroID, QHEventType.Sold, p);
+            sendEvent(heroID, QHEventType.S2S_ItemSold, p);
         }
         #endregion
 
@@ -816,13 +816,13 @@ namespace rpg.game
 
         public static void SendS2S_UpgradeItem(string heroID, SendUpgradeItemParams p)
         {
-            sendEvent(heroID, QHEventType.Upgrade, p);
+            sendEvent(heroID, QHEventType.S2S_UpgradeItem, p);
         }
 
 
         public static void SendA2A_ItemUpgraded(string heroID, SendUpgradeItemParams p)
         {
-            sendEvent(heroID, QHEventType.ItemUpgraded, p);
+            sendEvent(heroID, QHEventType.A2A_ItemUpgraded, p);
         }
 
 
@@ -840,13 +840,13 @@ namespace rpg.game
 
         public static void SendS2S_SetQuickPanelItem(string heroID, SetQuickPanelItemParams p)
         {
-            sendEvent(heroID, QHEventType.SetQuickPanelItem, p);
+            sendEvent(heroID, QHEventType.S2S_SetQuickPanelItem, p);
         }
 
 
         public static void SendS2S_QuickPanelItemSet(string heroID, SetQuickPanelItemParams p)
         {
-            sendEvent(heroID, QHEventType.QuickPanelItemSet, p);
+            sendEvent(heroID, QHEventType.S2S_QuickPanelItemSet, p);
         }
 
 
@@ -859,13 +859,13 @@ namespace rpg.game
 
         public static void SendS2S_SetQuickPanelSkill(string heroID, SetQuickPanelSkillParams p)
        {
-           sendEvent(heroID, QHEventType.SetQuickPanelSkill, p);
+           sendEvent(heroID, QHEventType.S2S_SetQuickPanelSkill, p);
         }
 
 
         public static void SendS2S_QuickPanelSkillSet(string heroID, SetQuickPanelSkillParams p)
         {
-            sendEvent(heroID, QHEventType.QuickPanelSkillSet, p);
+            sendEvent(heroID, QHEventType.S2S_QuickPanelSkillSet, p);
         }
 
         #endregion
@@ -876,25 +876,25 @@ namespace rpg.game
 
         public static void SendA2A_Die(string loid, DamageType deathCause)
         {
-            sendEvent(loid, QHEventType.Die, deathCause);
+            sendEvent(loid, QHEventType.A2A_Die, deathCause);
         }
 
 
         public static void SendS2S_Dead(string loid, DamageType deathCause)
         {
-            sendEvent(loid, QHEventType.DeadServer, deathCause);
+            sendEvent(loid, QHEventType.S2S_Dead, deathCause);
         }
 
 
         public static void SendS2S_DeathShown(string loid, DamageType deathCause)
         {
-            sendEvent(loid, QHEventType.DeathShown, deathCause);
+            sendEvent(loid, QHEventType.S2S_DeathShown, deathCause);
         }
 
 
         public static void SendM2A_Resurrected(string loid, float health)
         {
-            sendEvent(loid, QHEventType.Resurrected, health);
+            sendEvent(loid, QHEventType.M2A_Resurrected, health);
         }
 
 
@@ -913,7 +913,7 @@ namespace rpg.game
 
         public static void SendM2M_Drop(string loid, DropParams p)
         {
-            sendEvent(loid, QHEventType.Drop, p);
+            sendEvent(loid, QHEventType.M2M_Drop, p);
         }
 
 
@@ -927,13 +927,13 @@ namespace rpg.game
 
         public static void SendS2S_DropFromBackpack(string heroID, DromFromBackpackParams p)
         {
-            sendEvent(heroID, QHEventType.DropFromBackpack, p);
+            sendEvent(heroID, QHEventType.S2S_DropFromBackpack, p);
         }
 
 
         public static void SendS2S_DropEquipped(string heroID, string entityID)
         {
-            sendEvent(heroID, QHEventType.DropEquipped, entityID);
+            sendEvent(heroID, QHEventType.S2S_DropEquipped, entityID);
         }
 
 
@@ -959,7 +959,7 @@ namespace rpg.game
 
         public static void SendS2S_ItemDropped(string loid, DropItemParams p)
         {
-            sendEvent(loid, QHEventType.ItemDroppedServer, p);
+            sendEvent(loid, QHEventType.S2S_ItemDropped, p);
         }
 
 
@@ -985,7 +985,7 @@ namespace rpg.game
 
         public static void SendA2O_ItemDropped(string loid, ItemDroppedParams p)
         {
-            sendEvent(loid, QHEventType.ItemDroppedForOwner, p);
+            sendEvent(loid, QHEventType.A2O_ItemDropped, p);
         }
 
 
@@ -1004,7 +1004,7 @@ namespace rpg.game
 
         public static void SendA2M_PlaceFromHand(string senderID, PlaceFromHandParams p)
         {
-            sendEvent(senderID, QHEventType.PlaceFromHand, p);
+            sendEvent(senderID, QHEventType.A2M_PlaceFromHand, p);
         }
 
 
@@ -1019,13 +1019,13 @@ namespace rpg.game
 
         public static void SendA2A_ItemLoosed(string heroID, ItemLoosedParams p)
         {
-            sendEvent(heroID, QHEventType.ItemLoosed, p);
+            sendEvent(heroID, QHEventType.A2A_ItemLoosed, p);
         }
 
 
         public static void SendA2M_TakeToHand(string senderID, string itemLoid)
         {
-            sendEvent(senderID, QHEventType.TakeToHand, itemLoid);
+            sendEvent(senderID, QHEventType.A2M_TakeToHand, itemLoid);
         }
 
 
@@ -1038,37 +1038,37 @@ namespace rpg.game
 
         public static void SendA2M_TakeToHandFromBackpack(string senderID, TakeToHandFromBackpackParams p)
         {
-            sendEvent(senderID, QHEventType.TakeToHandFromBackpack, p);
+            sendEvent(senderID, QHEventType.A2M_TakeToHandFromBackpack, p);
         }
 
 
         public static void SendM2A_TakenToHand(string receiver, string itemLoid)
         {
-            sendEvent(receiver, QHEventType.TookToHand, itemLoid);
+            sendEvent(receiver, QHEventType.M2A_TakenToHand, itemLoid);
         }
 
 
         public static void SendM2P_InHand(string receiver, string inHand)
         {
-            sendEvent(receiver, QHEventType.InHand, inHand);
+            sendEvent(receiver, QHEventType.M2P_InHand, inHand);
         }
 
 
         public static void SendM2P_Freed(string receiver, string inHand)
         {
-            sendEvent(receiver, QHEventType.Freed, inHand);
+            sendEvent(receiver, QHEventType.M2P_Freed, inHand);
         }
 
 
         public static void SendA2M_DropFromHand(string senderID, string itemLOID)
         {
-            sendEvent(senderID, QHEventType.DropFromHand, itemLOID);
+            sendEvent(senderID, QHEventType.A2M_DropFromHand, itemLOID);
         }
 
 
         public static void SendM2A_DroppedFromHand(string senderID, string itemLOID)
         {
-            sendEvent(senderID, QHEventType.DroppedFromHand, itemLOID);
+            sendEvent(senderID, QHEventType.M2A_DroppedFromHand, itemLOID);
         }
 
 
@@ -1099,13 +1099,13 @@ namespace rpg.game
 
         public static void SendM2M_Spawn(string loid, SpawnParams p)
         {
-            sendEvent(loid, QHEventType.Spawn, p);
+            sendEvent(loid, QHEventType.M2M_Spawn, p);
         }
 
 
         public static void SendM2M_Spawned(string spawner, string spawned)
         {
-            sendEvent(spawner, QHEventType.Spawned, spawned);
+            sendEvent(spawner, QHEventType.M2M_Spawned, spawned);
         }
 
 
@@ -1123,24 +1123,24 @@ namespace rpg.game
 
         public static void SendA2A_HeroSkillUsed(string heroID, HeroSkillUsedParams p)
         {
-            sendEvent(heroID, QHEventType.UseHeroSkill, p);
+            sendEvent(heroID, QHEventType.A2A_HeroSkillUsed, p);
         }
 
 
         public static void SendS2S_HeroSkillUsed(string heroID, Hero.SkillType skillType)
         {
-            sendEvent(heroID, QHEventType.HeroSkillUsed, skillType);
+            sendEvent(heroID, QHEventType.S2S_HeroSkillUsed, skillType);
         }
 
 
         public static void SendS2S_UpgradeHeroSkill(string heroID, Hero.SkillType skillType)
         {
-            sendEvent(heroID, QHEventType.UpgradeHeroSkill, skillType);
+            sendEvent(heroID, QHEventType.S2S_UpgradeHeroSkill, skillType);
         }
 
         public static void SendS2S_HeroSkillUpgraded(string heroID, Hero.SkillType skillType)
         {
-            sendEvent(heroID, QHEventType.HeroSkillUpgraded, skillType);
+            sendEvent(heroID, QHEventType.S2S_HeroSkillUpgraded, skillType);
         }
 
         #endregion
@@ -1149,13 +1149,13 @@ namespace rpg.game
 
         public static void SendS2S_UseHeroPoint(string heroID, Hero.PointType pointType)
         {
-            sendEvent(heroID, QHEventType.UseHeroPoint, pointType);
+            sendEvent(heroID, QHEventType.S2S_UseHeroPoint, pointType);
         }
 
 
         public static void SendS2S_HeroPointUsed(string heroID, Hero.PointType pointType)
         {
-            sendEvent(heroID, QHEventType.HeroPointUsed, pointType);
+            sendEvent(heroID, QHEventType.S2S_HeroPointUsed, pointType);
         }
 
 
@@ -1173,13 +1173,13 @@ namespace rpg.game
 
         public static void SendA2A_Heal(string receiver, HealParam p)
         {
-            sendEvent(receiver, QHEventType.Heal, p);
+            sendEvent(receiver, QHEventType.A2A_Heal, p);
         }
 
 
         public static void SendS2S_Healed(string loid, HealParam p)
         {
-            sendEvent(loid, QHEventType.HealedServer, p);
+            sendEvent(loid, QHEventType.S2S_Healed, p);
         }
 
         #endregion
@@ -1199,7 +1199,7 @@ namespace rpg.game
 
         public static void SendA2A_Social(string receiver, SocialParam p)
         {
-            sendEvent(receiver, QHEventType.Social, p);
+            sendEvent(receiver, QHEventType.A2A_Social, p);
         }
 
         #endregion
@@ -1214,13 +1214,13 @@ namespace rpg.game
 
         public static void SendM2A_OnTriggerEnter(string triggerLOID, OnTriggerParam p)
         {
-            sendEvent(triggerLOID, QHEventType.OnTriggerEnter, p);
+            sendEvent(triggerLOID, QHEventType.M2A_OnTriggerEnter, p);
         }
 
 
         public static void SendM2A_OnTriggerExit(string triggerLOID, OnTriggerParam p)
         {
-            sendEvent(triggerLOID, QHEventType.OnTriggerExit, p);
+            sendEvent(triggerLOID, QHEventType.M2A_OnTriggerExit, p);
         }
         #endregion
 
@@ -1233,7 +1233,7 @@ namespace rpg.game
 
         public static void SendA2A_Dig(string loid, Position position)
         {
-            sendEvent(loid, QHEventType.Dig, position);
+            sendEvent(loid, QHEventType.A2A_Dig, position);
         }
 
 
@@ -1247,7 +1247,7 @@ namespace rpg.game
 
         public static void SendS2S_ExitLocation(string heroID, ExitLocationParam p)
         {
-            sendEvent(heroID, QHEventType.ExitLocation, p);
+            sendEvent(heroID, QHEventType.S2S_ExitLocation, p);
         }
 
 
@@ -1269,19 +1269,19 @@ namespace rpg.game
 
         public static void SendM2M_StartDialog(StartDialogParams p)
         {
-            sendEvent(null, QHEventType.StartDialog, p);
+            sendEvent(null, QHEventType.M2M_StartDialog, p);
         }
 
 
         public static void SendM2A_DialogStart(StartDialogParams p)
         {
-            sendEvent(null, QHEventType.DialogStart, p);
+            sendEvent(null, QHEventType.M2A_DialogStart, p);
         }
 
 
         public static void SendM2A_DialogEnd(string nodeID, string npc)
         {
-            sendEvent(npc, QHEventType.DialogEnd, nodeID);
+            sendEvent(npc, QHEventType.M2A_DialogEnd, nodeID);
         }
 
 
@@ -1294,19 +1294,19 @@ namespace rpg.game
 
         public static void SendM2A_DialogAvailable(string npc, DialogAvailableParams p)
         {
-            sendEvent(npc, QHEventType.OnDialogAvailable, p);
+            sendEvent(npc, QHEventType.M2A_DialogAvailable, p);
         }
 
 
         public static void SendM2A_DialogNeedTalk(string npc, bool need)
         {
-            sendEvent(npc, QHEventType.OnDialogNeedTalk, need);
+            sendEvent(npc, QHEventType.M2A_DialogNeedTalk, need);
         }
 
 
         public static void SendM2A_DialogSetSpeech(string npcID, DialogSpeechParams p)
         {
-            sendEvent(npcID, QHEventType.DialogSetActorSpeech, p);
+            sendEvent(npcID, QHEventType.M2A_DialogSetSpeech, p);
         }
 
 
@@ -1340,13 +1340,13 @@ namespace rpg.game
 
         public static void SendA2M_NextDialog(string nodeID, string heroID)
         {
-            sendEvent(nodeID, QHEventType.NextDialog, heroID);
+            sendEvent(nodeID, QHEventType.A2M_NextDialog, heroID);
         }
 
 
         public static void SendM2A_DialogNext(string nodeID)
         {
-            sendEvent(nodeID, QHEventType.DialogNext, null);
+            sendEvent(nodeID, QHEventType.M2A_DialogNext, null);
         }
 
 
@@ -1359,7 +1359,7 @@ namespace rpg.game
 
         public static void SendM2A_DialogSetGiveItem(string npcID, DialogSetGiveItemParams p)
         {
-            sendEvent(npcID, QHEventType.DialogSetGiveItem, p);
+            sendEvent(npcID, QHEventType.M2A_DialogSetGiveItem, p);
         }
 
 
@@ -1372,7 +1372,7 @@ namespace rpg.game
 
         public static void SendM2M_DialogGiveItem(string nodeID, DialogGiveItemParams p)
         {
-            sendEvent(nodeID, QHEventType.DialogGiveItem, p);
+            sendEvent(nodeID, QHEventType.M2M_DialogGiveItem, p);
         }
 
 
@@ -1385,7 +1385,7 @@ namespace rpg.game
 
         public static void SendM2M_DialogTakeItem(string nodeID, DialogTakeItemParams p)
         {
-            sendEvent(nodeID, QHEventType.DialogTakeItem, p);
+            sendEvent(nodeID, QHEventType.M2M_DialogTakeItem, p);
         }
 
 
@@ -1398,91 +1398,91 @@ namespace rpg.game
 
         public static void SendM2A_AddQuestItem(string sender, string questItemID)
         {
-            sendEvent(sender, QHEventType.AddQuestItem, questItemID);
+            sendEvent(sender, QHEventType.M2A_AddQuestItem, questItemID);
         }
 
 
         public static void SendM2A_GiveQuestItem(string sender, string questItemID)
         {
-            sendEvent(sender, QHEventType.GiveQuestItem, questItemID);
+            sendEvent(sender, QHEventType.M2A_GiveQuestItem, questItemID);
         }
 
 
         public static void SendM2A_TakeQuestItem(string sender, string questItemID)
         {
-            sendEvent(sender, QHEventType.TakeQuestItem, questItemID);
+            sendEvent(sender, QHEventType.M2A_TakeQuestItem, questItemID);
         }
 
 
         public static void SendM2M_QuestAddExperience(string sender, string experienceID)
         {
-            sendEvent(sender, QHEventType.AddExperienceByID, experienceID);
+            sendEvent(sender, QHEventType.M2M_QuestAddExperience, experienceID);
         }
 
 
         public static void SendM2A_AddExperience(string receiver, int experience)
         {
-            sendEvent(receiver, QHEventType.AddExperience, experience);
+            sendEvent(receiver, QHEventType.M2A_AddExperience, experience);
         }
 
 
         public static void SendS2S_ExperienceAdded(string receiver, int experience)
         {
-            sendEvent(receiver, QHEventType.ExperienceAdded, experience);
+            sendEvent(receiver, QHEventType.S2S_ExperienceAdded, experience);
         }
 
 
         public static void SendM2A_OpenLocation(string sender, string locationID)
         {
-            sendEvent(sender, QHEventType.LocationOpened, locationID);
+            sendEvent(sender, QHEventType.M2A_OpenLocation, locationID);
         }
 
 
         public static void SendM2A_OnLocationEnter()
         {
-            sendEvent(null, QHEventType.EnterLocationCollider, null);
+            sendEvent(null, QHEventType.M2A_OnLocationEnter, null);
         }
 
 
         public static void SendM2A_LocationCompleted(string locationID)
         {
-            sendEvent(null, QHEventType.LocationComplete, locationID);
+            sendEvent(null, QHEventType.M2A_LocationCompleted, locationID);
         }
 
 
         public static void SendM2A_OnLocationExit(string toLocationID)
         {
-            sendEvent(null, QHEventType.ExitLocationCollider, toLocationID);
+            sendEvent(null, QHEventType.M2A_OnLocationExit, toLocationID);
         }
 
 
         public static void SendM2M_LoadScene(string sender, string sceneName)
         {
-            sendEvent(sender, QHEventType.LoadScene, sceneName);
+            sendEvent(sender, QHEventType.M2M_LoadScene, sceneName);
         }
 
 
         public static void SendM2A_OnSecretFound()
         {
-            sendEvent(null, QHEventType.OnSecretFound, null);
+            sendEvent(null, QHEventType.M2A_OnSecretFound, null);
         }
 
 
         public static void SendM2A_PlayMusic(string sender, string music)
         {
-            sendEvent(sender, QHEventType.PlayMusic, music);
+            sendEvent(sender, QHEventType.M2A_PlayMusic, music);
         }
 
 
         public static void SendM2A_PlayCutscene(string sender, string scene)
         {
-            sendEvent(sender, QHEventType.PlayCutscene, scene);
+            sendEvent(sender, QHEventType.M2A_PlayCutscene, scene);
         }
 
 
         public static void SendM2A_CompleteAchievement(string achievementID)
         {
-            sendEvent(null, QHEventType.AchievementCompleted, achievementID);
+            sendEvent(null, QHEventType.M2A_CompleteAchievement, achievementID);
         }
 
         #endregion
@@ -1500,25 +1500,25 @@ namespace rpg.game
 
         public static void SendM2A_CustomEvent(string receiver, CustomEventParams param)
         {
-            sendEvent(receiver, QHEventType.CustomEvent, param);
+            sendEvent(receiver, QHEventType.M2A_CustomEvent, param);
         }
 
 
         public static void SendM2O_CustomEvent(string receiver, CustomEventParams param)
         {
-            sendEvent(receiver, QHEventType.CustomEventForOwner, param);
+            sendEvent(receiver, QHEventType.M2O_CustomEvent, param);
         }
 
 
         public static void SendA2A_CustomEvent(string receiver, CustomEventParams param)
         {
-            sendEvent(receiver, QHEventType.CustomEventForActor, param);
+            sendEvent(receiver, QHEventType.A2A_CustomEvent, param);
         }
 
 
         public static void SendS2S_CustomEvent(string receiver, CustomEventParams param)
         {
-            sendEvent(receiver, QHEventType.CustomEventForServer, param);
+            sendEvent(receiver, QHEventType.S2S_CustomEvent, param);
         }
 
 
@@ -1544,13 +1544,13 @@ namespace rpg.game
 
         public static void SendM2M_SetQuestVariable(SetQuestVariableParams p)
         {
-            sendEvent(null, QHEventType.SetQuestVariable, p);
+            sendEvent(null, QHEventType.M2M_SetQuestVariable, p);
         }
 
 
         public static void SendM2M_QuestEvent(string eventName)
         {
-            sendEvent(null, QHEventType.QuestEvent, eventName);
+            sendEvent(null, QHEventType.M2M_QuestEvent, eventName);
         }
 
 
@@ -1568,7 +1568,7 @@ namespace rpg.game
                 st = -st;
             }
 
-            sendEvent(enemyID, QHEventType.EnemyPlaySound, st);
+            sendEvent(enemyID, QHEventType.M2O_EnemyPlaySound, st);
         }
 
 
@@ -1578,7 +1578,7 @@ namespace rpg.game
 
         public static void SendLocalServerEvent(PUNServer.Event e)
         {
-            sendEvent(null, QHEventType.LocalServer, e);
+            sendEvent(null, QHEventType.LocalServerEvent, e);
         }
 
 
