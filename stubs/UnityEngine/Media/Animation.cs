@@ -1,0 +1,55 @@
+// Stand-in for Unity's legacy Animation and AnimationClip (UnityEngine): keeps the clips and which one plays; no motion.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class AnimationClip : Object
+	{
+		public float length { get; set; }
+		public float frameRate { get; set; } = 60;
+		public bool legacy { get; set; }
+
+		public AnimationClip() { }
+	}
+
+	public class Animation : Behaviour
+	{
+		readonly Dictionary<string, AnimationClip> m_clips = new Dictionary<string, AnimationClip>();
+		string m_playing;
+
+		public AnimationClip clip { get; set; }
+		public bool playAutomatically { get; set; } = true;
+		public bool isPlaying => m_playing != null;
+
+		public void AddClip(AnimationClip clip, string newName)
+		{
+			m_clips[newName] = clip;
+		}
+
+		public AnimationClip GetClip(string name) => m_clips.TryGetValue(name, out var c) ? c : null;
+
+		public bool Play()
+		{
+			if (!clip)
+				return false;
+			m_playing = clip.name ?? "";
+			return true;
+		}
+
+		public bool Play(string animation)
+		{
+			if (!m_clips.ContainsKey(animation))
+				return false;
+			m_playing = animation;
+			return true;
+		}
+
+		public void CrossFade(string animation, float fadeLength = 0.3f) => Play(animation);
+
+		public bool IsPlaying(string name) => m_playing == name;
+
+		public void Stop() => m_playing = null;
+
+		public void Sample() { }
+	}
+}

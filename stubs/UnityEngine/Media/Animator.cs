@@ -1,0 +1,233 @@
+// Stand-in for Unity's Animator (UnityEngine): keeps parameters and the current state of each layer; no controller, no motion.
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+	public enum AnimatorControllerParameterType
+	{
+		Float = 1,
+		Int = 3,
+		Bool = 4,
+		Trigger = 9,
+	}
+
+	public class AnimatorControllerParameter
+	{
+		public string name { get; set; }
+		public int nameHash => Animator.StringToHash(name);
+		public AnimatorControllerParameterType type { get; set; }
+		public float defaultFloat { get; set; }
+		public int defaultInt { get; set; }
+		public bool defaultBool { get; set; }
+	}
+
+	public struct AnimatorStateInfo
+	{
+		int m_fullPath, m_shortName, m_tag;
+		float m_normalizedTime, m_speed;
+
+		internal AnimatorStateInfo(int fullPathHash, int shortNameHash, int tagHash, float normalizedTime, float speed)
+		{
+			m_fullPath = fullPathHash;
+			m_shortName = shortNameHash;
+			m_tag = tagHash;
+			m_normalizedTime = normalizedTime;
+			m_speed = speed;
+		}
+
+		public int fullPathHash => m_fullPath;
+		public int shortNameHash => m_shortName;
+		public int tagHash => m_tag;
+		public float normalizedTime => m_normalizedTime;
+		public float speed => m_speed;
+		public bool loop => false;
+
+		public bool IsName(string name)
+		{
+			int h = Animator.StringToHash(name);
+			return h == m_fullPath || h == m_shortName;
+		}
+
+		public bool IsTag(string tag) => Animator.StringToHash(tag) == m_tag;
+	}
+
+	public struct AnimatorTransitionInfo
+	{
+		public bool IsName(string name) => false;
+		public bool IsUserName(string name) => false;
+		public float normalizedTime => 0;
+	}
+
+	public class Animator : Behaviour
+	{
+		class Param
+		{
+			public AnimatorControllerParameterType type;
+			public float f;
+			public int i;
+			public bool b;
+		}
+
+		class State
+		{
+			public int shortName, fullPath, tag;
+			public float normalizedTime;
+		}
+
+		static readonly uint[] s_crcTable = BuildCrcTable();
+		static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
+
+		readonly Dictionary<int, Param> m_params = new Dictionary<int, Param>();
+		readonly List<int> m_paramOrder = new List<int>();
+		readonly Dictionary<int, State> m_states = new Dictionary<int, State>();
+
+		public float speed { get; set; } = 1;
+		public bool applyRootMotion { get; set; }
+
+		static uint[] BuildCrcTable()
+		{
+			var t = new uint[256];
+			for (uint n = 0; n < 256; n++)
+			{
+				uint c = n;
+				for (int k = 0; k < 8; k++)
+					c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+				t[n] = c;
+			}
+			return t;
+		}
+
+		// Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.
+		public static int StringToHash(string name)
+		{
+			if (name == null)
+				name = "";
+			uint c = 0xFFFFFFFFu;
+			foreach (byte b in Encoding.UTF8.GetBytes(name))
+				c = s_crcTable[(c ^ b) & 0xFF] ^ (c >> 8);
+			int h = (int)(c ^ 0xFFFFFFFFu);
+			lock (s_names)
+				s_names[h] = name;
+			return h;
+		}
+
+		static string NameOf(int hash)
+		{
+			lock (s_names)
+				return s_names.TryGetValue(hash, out var n) ? n : null;
+		}
+
+		Param GetParam(int hash, AnimatorControllerParameterType type)
+		{
+			if (!m_params.TryGetValue(hash, out var p))
+			{
+				p = new Param { type = type };
+				m_params[hash] = p;
+				m_paramOrder.Add(hash);
+			}
+			return p;
+		}
+
+		float ParamFloat(int hash) => m_params.TryGetValue(hash, out var p) ? p.f : 0;
+		int ParamInt(int hash) => m_params.TryGetValue(hash, out var p) ? p.i : 0;
+		bool ParamBool(int hash) => m_params.TryGetValue(hash, out var p) && p.b;
+
+		public AnimatorControllerParameter[] parameters
+		{
+			get
+			{
+				var res = new AnimatorControllerParameter[m_paramOrder.Count];
+				for (int i = 0; i < res.Length; i++)
+				{
+					int h = m_paramOrder[i];
+					res[i] = new AnimatorControllerParameter { name = NameOf(h), type = m_params[h].type };
+				}
+				return res;
+			}
+		}
+
+		public int parameterCount => m_paramOrder.Count;
+
+		public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
+		public void SetBool(int id, bool value) => GetParam(id, AnimatorControllerParameterType.Bool).b = value;
+		public bool GetBool(string name) => ParamBool(StringToHash(name));
+		public bool GetBool(int id) => ParamBool(id);
+
+		public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
+		public void SetFloat(int id, float value) => GetParam(id, AnimatorControllerParameterType.Float).f = value;
+		public float GetFloat(string name) => ParamFloat(StringToHash(name));
+		public float GetFloat(int id) => ParamFloat(id);
+
+		public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
+		public void SetInteger(int id, int value) => GetParam(id, AnimatorControllerParameterType.Int).i = value;
+		public int GetInteger(string name) => ParamInt(StringToHash(name));
+		public int GetInteger(int id) => ParamInt(id);
+
+		public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+		public void SetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger).b = true;
+		public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
+		public void ResetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger).b = false;
+
+		State GetState(int layer)
+		{
+			if (layer < 0)
+				layer = 0;
+			if (!m_states.TryGetValue(layer, out var s))
+			{
+				s = new State();
+				m_states[layer] = s;
+			}
+			return s;
+		}
+
+		// A state named "Base Layer.X" or "X" by name or by hash. Without a controller, a state's tag is taken to be its
+		// short name (the game's controllers tag each state with its own name).
+		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
+
+		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		{
+			var s = GetState(layer);
+			string name = NameOf(stateNameHash);
+			if (name != null)
+			{
+				int dot = name.LastIndexOf('.');
+				string shortName = dot >= 0 ? name.Substring(dot + 1) : name;
+				s.shortName = StringToHash(shortName);
+				s.fullPath = dot >= 0 ? stateNameHash : StringToHash(LayerName(layer) + "." + shortName);
+			}
+			else
+			{
+				s.shortName = stateNameHash;
+				s.fullPath = stateNameHash;
+			}
+			s.tag = s.shortName;
+			s.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
+		}
+
+		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateName, layer, normalizedTimeOffset);
+		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateHashName, layer, normalizedTimeOffset);
+
+		static string LayerName(int layer) => layer <= 0 ? "Base Layer" : "Layer " + layer;
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			var s = GetState(layerIndex);
+			return new AnimatorStateInfo(s.fullPath, s.shortName, s.tag, s.normalizedTime, speed);
+		}
+
+		public bool IsInTransition(int layerIndex) => false;
+		public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) => default;
+
+		public void Rebind()
+		{
+			foreach (var p in m_params.Values)
+			{
+				p.f = 0;
+				p.i = 0;
+				p.b = false;
+			}
+			m_states.Clear();
+		}
+	}
+}
