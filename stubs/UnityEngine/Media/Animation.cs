@@ -6,8 +6,6 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		public float length { get; set; }
-		public float frameRate { get; set; } = 60;
-		public bool legacy { get; set; }
 
 		public AnimationClip() { }
 	}
@@ -26,8 +24,6 @@ namespace UnityEngine
 			m_clips[newName] = clip;
 		}
 
-		public AnimationClip GetClip(string name) => m_clips.TryGetValue(name, out var c) ? c : null;
-
 		public bool Play()
 		{
 			if (!clip)
@@ -45,8 +41,6 @@ namespace UnityEngine
 		}
 
 		public void CrossFade(string animation, float fadeLength = 0.3f) => Play(animation);
-
-		public bool IsPlaying(string name) => m_playing == name;
 
 		public void Stop() => m_playing = null;
 

@@ -15,33 +15,27 @@ namespace UnityEngine
 	public class AnimatorControllerParameter
 	{
 		public string name { get; set; }
-		public int nameHash => Animator.StringToHash(name);
+		public int nameHash { get; internal set; }
 		public AnimatorControllerParameterType type { get; set; }
-		public float defaultFloat { get; set; }
-		public int defaultInt { get; set; }
-		public bool defaultBool { get; set; }
 	}
 
 	public struct AnimatorStateInfo
 	{
 		int m_fullPath, m_shortName, m_tag;
-		float m_normalizedTime, m_speed;
+		float m_normalizedTime;
 
-		internal AnimatorStateInfo(int fullPathHash, int shortNameHash, int tagHash, float normalizedTime, float speed)
+		internal AnimatorStateInfo(int fullPathHash, int shortNameHash, int tagHash, float normalizedTime)
 		{
 			m_fullPath = fullPathHash;
 			m_shortName = shortNameHash;
 			m_tag = tagHash;
 			m_normalizedTime = normalizedTime;
-			m_speed = speed;
 		}
 
 		public int fullPathHash => m_fullPath;
 		public int shortNameHash => m_shortName;
 		public int tagHash => m_tag;
 		public float normalizedTime => m_normalizedTime;
-		public float speed => m_speed;
-		public bool loop => false;
 
 		public bool IsName(string name)
 		{
@@ -54,9 +48,7 @@ namespace UnityEngine
 
 	public struct AnimatorTransitionInfo
 	{
-		public bool IsName(string name) => false;
 		public bool IsUserName(string name) => false;
-		public float normalizedTime => 0;
 	}
 
 	public class Animator : Behaviour
@@ -83,7 +75,6 @@ namespace UnityEngine
 		readonly Dictionary<int, State> m_states = new Dictionary<int, State>();
 
 		public float speed { get; set; } = 1;
-		public bool applyRootMotion { get; set; }
 
 		static uint[] BuildCrcTable()
 		{
@@ -141,13 +132,11 @@ namespace UnityEngine
 				for (int i = 0; i < res.Length; i++)
 				{
 					int h = m_paramOrder[i];
-					res[i] = new AnimatorControllerParameter { name = NameOf(h), type = m_params[h].type };
+					res[i] = new AnimatorControllerParameter { name = NameOf(h) ?? "", nameHash = h, type = m_params[h].type };
 				}
 				return res;
 			}
 		}
-
-		public int parameterCount => m_paramOrder.Count;
 
 		public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
 		public void SetBool(int id, bool value) => GetParam(id, AnimatorControllerParameterType.Bool).b = value;
@@ -213,7 +202,7 @@ namespace UnityEngine
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			var s = GetState(layerIndex);
-			return new AnimatorStateInfo(s.fullPath, s.shortName, s.tag, s.normalizedTime, speed);
+			return new AnimatorStateInfo(s.fullPath, s.shortName, s.tag, s.normalizedTime);
 		}
 
 		public bool IsInTransition(int layerIndex) => false;

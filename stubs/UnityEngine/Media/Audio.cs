@@ -12,8 +12,6 @@ namespace UnityEngine
 
 	public class AudioListener : Behaviour
 	{
-		public static float volume { get; set; } = 1;
-		public static bool pause { get; set; }
 	}
 
 	public class AudioSource : Behaviour
@@ -25,10 +23,8 @@ namespace UnityEngine
 		public float volume { get; set; } = 1;
 		public float pitch { get; set; } = 1;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public int priority { get; set; } = 128;
-		public float spatialBlend { get; set; }
 		public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		static float Clock => Time.realtimeSinceStartup;
@@ -76,12 +72,6 @@ namespace UnityEngine
 			m_startClock = Clock;
 		}
 
-		public void PlayDelayed(float delay)
-		{
-			Play();
-			m_startClock += delay;
-		}
-
 		public void Stop()
 		{
 			m_playing = false;
@@ -95,15 +85,6 @@ namespace UnityEngine
 			m_pausedAt = Elapsed;
 			m_paused = true;
 			m_playing = false;
-		}
-
-		public void UnPause()
-		{
-			if (!m_paused)
-				return;
-			m_paused = false;
-			m_playing = true;
-			m_startClock = Clock - m_pausedAt / Mathf.Max(Mathf.Abs(pitch), 1e-6f);
 		}
 
 		public void PlayOneShot(AudioClip clip) { }

@@ -9,19 +9,10 @@ namespace UnityEngine.Audio
 		internal string path;
 	}
 
-	public class AudioMixerSnapshot : Object
-	{
-		public AudioMixer audioMixer { get; internal set; }
-
-		public void TransitionTo(float timeToReach) { }
-	}
-
 	public class AudioMixer : Object
 	{
 		readonly Dictionary<string, float> m_values = new Dictionary<string, float>();
 		readonly List<AudioMixerGroup> m_groups = new List<AudioMixerGroup>();
-
-		public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		public AudioMixer() { }
 
@@ -33,8 +24,6 @@ namespace UnityEngine.Audio
 
 		// An exposed parameter nobody has set is unknown: false and 0, as for a name the mixer doesn't expose.
 		public bool GetFloat(string name, out float value) => m_values.TryGetValue(name, out value);
-
-		public bool ClearFloat(string name) => m_values.Remove(name);
 
 		// The mixer's groups are the editor's; a group is made the first time its path is asked for.
 		public AudioMixerGroup[] FindMatchingGroups(string subPath)
