@@ -1,0 +1,17 @@
+// Stand-in for Unity's MaterialPropertyBlock (UnityEngine): per-renderer shader values kept by property id; nothing is drawn.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class MaterialPropertyBlock
+	{
+		readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
+
+		public void SetVector(int nameID, Vector4 value) => m_values[nameID] = value;
+		public void SetMatrix(int nameID, Matrix4x4 value) => m_values[nameID] = value;
+
+		public Vector4 GetVector(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Vector4 x ? x : default;
+		public Matrix4x4 GetMatrix(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Matrix4x4 x ? x : default;
+
+	}
+}
