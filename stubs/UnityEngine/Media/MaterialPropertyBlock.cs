@@ -12,6 +12,5 @@ namespace UnityEngine
 
 		public Vector4 GetVector(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Vector4 x ? x : default;
 		public Matrix4x4 GetMatrix(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Matrix4x4 x ? x : default;
-
 	}
 }
