@@ -1,4 +1,4 @@
-// Stand-in for Unity's Material, Shader and MaterialPropertyBlock (UnityEngine): property values and keywords kept, nothing drawn.
+// Stand-in for Unity's Material and Shader (UnityEngine): property values and keywords kept, nothing drawn.
 using System;
 using System.Collections.Generic;
 
@@ -40,7 +40,6 @@ namespace UnityEngine
 		public static float GetGlobalFloat(string name) { return s_globals.Get(PropertyToID(name), 0f); }
 		public static Color GetGlobalColor(string name) { return s_globals.Get(PropertyToID(name), new Color(0f, 0f, 0f, 0f)); }
 		public static Vector4 GetGlobalVector(string name) { return s_globals.Get(PropertyToID(name), Vector4.zero); }
-		public static Matrix4x4 GetGlobalMatrix(string name) { return s_globals.Get(PropertyToID(name), Matrix4x4.identity); }
 	}
 
 	internal class PropertyValues
@@ -49,8 +48,6 @@ namespace UnityEngine
 
 		public void Set(int id, object value) { m_values[id] = value; }
 		public T Get<T>(int id, T fallback) { return m_values.TryGetValue(id, out object v) && v is T t ? t : fallback; }
-		public bool Has(int id) { return m_values.ContainsKey(id); }
-		public void Clear() { m_values.Clear(); }
 		public void CopyFrom(PropertyValues other) { foreach (var kv in other.m_values) m_values[kv.Key] = kv.Value; }
 	}
 
@@ -60,7 +57,6 @@ namespace UnityEngine
 		readonly HashSet<string> m_keywords = new HashSet<string>();
 
 		public Shader shader { get; set; }
-		public int renderQueue { get; set; } = -1;
 
 		Material() { }
 		public Material(Shader shader) { this.shader = shader; name = shader ? shader.name : ""; }
@@ -68,16 +64,12 @@ namespace UnityEngine
 		{
 			shader = source.shader;
 			name = source.name;
-			renderQueue = source.renderQueue;
 			m_values.CopyFrom(source.m_values);
 			m_keywords.UnionWith(source.m_keywords);
 		}
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
-		public bool HasProperty(string name) { return m_values.Has(Shader.PropertyToID(name)); }
-		public bool HasProperty(int nameID) { return m_values.Has(nameID); }
 
 		public void SetFloat(string name, float value) { m_values.Set(Shader.PropertyToID(name), value); }
 		public void SetFloat(int nameID, float value) { m_values.Set(nameID, value); }
@@ -99,20 +91,5 @@ namespace UnityEngine
 		public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
 		public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
-	}
-
-	public sealed class MaterialPropertyBlock
-	{
-		internal readonly PropertyValues m_values = new PropertyValues();
-
-		public void Clear() { m_values.Clear(); }
-		public void SetFloat(int nameID, float value) { m_values.Set(nameID, value); }
-		public void SetColor(int nameID, Color value) { m_values.Set(nameID, value); }
-		public void SetVector(int nameID, Vector4 value) { m_values.Set(nameID, value); }
-		public void SetMatrix(int nameID, Matrix4x4 value) { m_values.Set(nameID, value); }
-		public float GetFloat(int nameID) { return m_values.Get(nameID, 0f); }
-		public Color GetColor(int nameID) { return m_values.Get(nameID, new Color(0f, 0f, 0f, 0f)); }
-		public Vector4 GetVector(int nameID) { return m_values.Get(nameID, Vector4.zero); }
-		public Matrix4x4 GetMatrix(int nameID) { return m_values.Get(nameID, Matrix4x4.identity); }
 	}
 }

@@ -33,7 +33,7 @@ namespace UnityEngine
 	{
 		Material[] m_materials = new Material[0];
 		bool[] m_instanced = new bool[0];
-		readonly PropertyValues m_block = new PropertyValues();
+		MaterialPropertyBlock m_block;
 
 		public bool enabled { get; set; } = true;
 		public bool isVisible { get { return false; } }
@@ -92,16 +92,7 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetPropertyBlock(MaterialPropertyBlock properties)
-		{
-			m_block.Clear();
-			if (properties != null) m_block.CopyFrom(properties.m_values);
-		}
-		public void GetPropertyBlock(MaterialPropertyBlock dest)
-		{
-			dest.Clear();
-			dest.m_values.CopyFrom(m_block);
-		}
+		public void SetPropertyBlock(MaterialPropertyBlock properties) { m_block = properties; }
 	}
 
 	public class MeshRenderer : Renderer { }

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Runtime.InteropServices;
+using Unity.Collections;
 
 namespace UnityEngine
 {
@@ -74,6 +76,13 @@ namespace UnityEngine
 			for (int y = 0; y < (int)source.height; y++)
 				for (int x = 0; x < (int)source.width; x++)
 					SetPixel(destX + x, destY + y, rt ? rt.GetPixel((int)source.x + x, (int)source.y + y) : Color.black);
+		}
+
+		// The texture's own bytes: writes through the array change the texture.
+		public NativeArray<T> GetRawTextureData<T>() where T : struct
+		{
+			if (m_data is T[] raw) return new NativeArray<T>(raw);
+			return new NativeArray<T>(MemoryMarshal.Cast<byte, T>(m_data).ToArray(), Allocator.None);
 		}
 
 		public void Apply() { }
