@@ -13,12 +13,11 @@ namespace UnityEngine
 
 		public static int width { get { return s_width; } }
 		public static int height { get { return s_height; } }
-		public static bool fullScreen { get; set; } = true;
 		public static Rect safeArea { get { return new Rect(0f, 0f, s_width, s_height); } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			s_width = width; s_height = height; fullScreen = fullscreen;
+			s_width = width; s_height = height;
 		}
 	}
 

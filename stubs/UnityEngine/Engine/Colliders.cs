@@ -5,20 +5,13 @@ namespace UnityEngine
 {
 	public class PhysicMaterial : Object
 	{
-		public float dynamicFriction { get; set; } = 0.6f;
-		public float staticFriction { get; set; } = 0.6f;
-		public float bounciness { get; set; }
-
 		public PhysicMaterial() { }
-		public PhysicMaterial(string name) { this.name = name; }
 	}
 
 	public abstract class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
-		public PhysicMaterial sharedMaterial { get; set; }
-		public PhysicMaterial material { get { return sharedMaterial; } set { sharedMaterial = value; } }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
 		public Bounds bounds
@@ -34,7 +27,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 ClosestPoint(Vector3 position) { return GetShape().Closest(position); }
-		public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
@@ -146,7 +138,6 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		public Mesh sharedMesh { get; set; }
-		public bool convex { get; set; }
 
 		// The mesh is answered as its bounds.
 		internal override Shape GetShape()

@@ -6,7 +6,8 @@ namespace UnityEngine
 	public sealed class ParticleSystem : Component
 	{
 		float m_duration = 5f;
-		bool m_loop = true, m_playing;
+		bool m_playing;
+
 
 		public struct MainModule
 		{
@@ -14,7 +15,6 @@ namespace UnityEngine
 			internal MainModule(ParticleSystem system) { m_system = system; }
 
 			public float duration { get { return m_system.m_duration; } set { m_system.m_duration = value; } }
-			public bool loop { get { return m_system.m_loop; } set { m_system.m_loop = value; } }
 		}
 
 		public MainModule main { get { return new MainModule(this); } }

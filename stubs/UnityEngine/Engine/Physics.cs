@@ -26,17 +26,14 @@ namespace UnityEngine
 		public GameObject gameObject { get { return collider ? collider.gameObject : null; } }
 		public Transform transform { get { return collider ? collider.transform : null; } }
 		public Rigidbody rigidbody { get { return collider ? collider.attachedRigidbody : null; } }
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	public static class Physics
 	{
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
 		public static bool queriesHitTriggers { get; set; } = true;
-		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
 		const float Epsilon = 1e-4f;
 

@@ -49,7 +49,6 @@ namespace UnityEngine.AI
 		public NavMeshBuildSourceShape shape { get; set; }
 		public int area { get; set; }
 		public Object sourceObject { get; set; }
-		public Component component { get; set; }
 	}
 
 	public struct NavMeshBuildSettings
@@ -71,8 +70,6 @@ namespace UnityEngine.AI
 		internal Bounds m_bounds;
 
 		public NavMeshData() { }
-
-		public Bounds sourceBounds { get { return m_bounds; } }
 	}
 
 	public struct NavMeshDataInstance

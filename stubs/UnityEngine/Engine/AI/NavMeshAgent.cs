@@ -19,10 +19,7 @@ namespace UnityEngine.AI
 
 		public float speed { get; set; } = 3.5f;
 		public float angularSpeed { get; set; } = 120f;
-		public float acceleration { get; set; } = 8f;
 		public float radius { get; set; } = 0.5f;
-		public float height { get; set; } = 2f;
-		public float stoppingDistance { get; set; }
 		public int areaMask { get; set; } = NavMesh.AllAreas;
 		public int avoidancePriority { get; set; } = 50;
 		public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
@@ -33,7 +30,6 @@ namespace UnityEngine.AI
 
 		public bool pathPending { get { return false; } }
 		public bool hasPath { get { return m_corners.Length > 0; } }
-		public bool isOnNavMesh { get { return NavMesh.Ground(position, areaMask, out _); } }
 		public Vector3 destination
 		{
 			get { return hasPath ? m_corners[m_corners.Length - 1] : position; }
