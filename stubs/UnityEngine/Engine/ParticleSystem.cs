@@ -8,7 +8,6 @@ namespace UnityEngine
 		float m_duration = 5f;
 		bool m_playing;
 
-
 		public struct MainModule
 		{
 			readonly ParticleSystem m_system;
