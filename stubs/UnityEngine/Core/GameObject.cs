@@ -149,6 +149,14 @@ namespace UnityEngine
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{
 			GameObject go = new GameObject(type.ToString());
+			go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+			go.AddComponent<MeshRenderer>();
+			switch (type)
+			{
+				case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+				case PrimitiveType.Capsule: case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
+				default: go.AddComponent<BoxCollider>(); break;
+			}
 			return go;
 		}
 
