@@ -48,7 +48,7 @@ namespace UnityEngine
 
 		class InvokeEntry { public MonoBehaviour owner; public string method; public float time, repeat; }
 
-		internal static void Clear() { s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroy.Clear(); }
+		internal static void Clear() { Triggers.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroy.Clear(); }
 
 		static MethodInfo Find(Type type, string name)
 		{
@@ -243,6 +243,7 @@ namespace UnityEngine
 			Time.Advance(step);
 			ForEachActive(mb => { if (!mb.m_started) { mb.m_started = true; Send(mb, "Start", null); } });
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "FixedUpdate", null); });
+			Triggers.Update();
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "Update", null); });
 			RunInvokes();
 			RunCoroutines(false);
