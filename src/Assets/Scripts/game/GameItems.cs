@@ -4,14 +4,11 @@ using System.Runtime.Serialization;
 using pellavel;
 using pellavel.store;
 using pellavel.store.helpers;
-using pellavel.gui;
 
 using rpg.game;
 
-using Storage = rpg.game.Storage;
 using rpg.gameobject;
 
-using xlsdata = Xls.Database;
 
 namespace rpg.gameitem {
 	[DataContract]

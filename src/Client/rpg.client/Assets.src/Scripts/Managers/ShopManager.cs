@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using rpg.achieve;
-using rpg.craft;
 using rpg.gameitem;
 using pellavel;
-using pellavel.achieve;
-using pellavel.drop;
 using pellavel.store;
 using pellavel.store.helpers;
 
@@ -41,7 +37,7 @@ namespace rpg
         {
             var item = gi.asItem;
             return (item != null && 
-                    (item.itemType != Item.Type.None));
+                    (item.itemType != Item.ItemType.None));
         }
 
         public static void Init()

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace xlsdata
+{
+	[Serializable]
+	public class Buildings
+	{
+		public List<Params> data = new List<Params>();
+
+		[Serializable]
+		public class Params : XLSDataParam
+		{
+			public string id;
+
+			public override string gameItemType { get { return id; } }
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace pellavel.store {
+
+  // --------------------------------------- Interfaces ---------------------------------------
+
+  /// <summary>
+  /// Экземпляр товара.
+  /// </summary>
+  public interface IGoodInstance: IGood, IInstance {
+  }
+}

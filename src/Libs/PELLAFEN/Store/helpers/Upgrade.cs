@@ -1,0 +1,9 @@
+namespace pellavel.store.helpers {
+
+  public abstract class Upgrade: IUpgrade {
+
+    protected IPrice m_price;
+
+    public IPrice price { get { return m_price; } }
+  }
+}
