@@ -10,6 +10,6 @@ namespace rpg.game {
         Fall,
         PoisonOnlyHero,
         Drown,
-        Fire
+        Fire, Common, Magic, Freeze, Stun, Nitro, Wave
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using pellavel;
-using pellavel.math;
 using xlsdata;
 
 namespace rpg.game
