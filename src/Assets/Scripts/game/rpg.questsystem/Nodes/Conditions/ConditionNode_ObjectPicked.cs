@@ -1,4 +1,3 @@
-using rpg.db;
 using rpg.game;
 using System.Runtime.Serialization;
 

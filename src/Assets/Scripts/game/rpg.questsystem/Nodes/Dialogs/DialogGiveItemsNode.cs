@@ -1,4 +1,3 @@
-using rpg.db;
 using rpg.game;
 
 namespace rpg.questsystem {
