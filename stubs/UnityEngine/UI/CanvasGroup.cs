@@ -1,0 +1,11 @@
+// Stand-in for Unity's CanvasGroup (UnityEngine): alpha, interactable and raycast blocking for a subtree of the UI.
+namespace UnityEngine
+{
+	public class CanvasGroup : Behaviour
+	{
+		public float alpha { get; set; } = 1f;
+		public bool interactable { get; set; } = true;
+		public bool blocksRaycasts { get; set; } = true;
+		public bool ignoreParentGroups { get; set; }
+	}
+}

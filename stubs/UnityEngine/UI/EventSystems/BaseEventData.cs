@@ -1,0 +1,23 @@
+// Stand-in for Unity's BaseEventData (UnityEngine.EventSystems): event data carrying its event system and a used flag.
+namespace UnityEngine.EventSystems
+{
+	public class BaseEventData
+	{
+		readonly EventSystem m_eventSystem;
+
+		public BaseEventData(EventSystem eventSystem)
+		{
+			m_eventSystem = eventSystem;
+		}
+
+		public bool used { get; private set; }
+		public void Use() { used = true; }
+		public void Reset() { used = false; }
+
+		public GameObject selectedObject
+		{
+			get { return m_eventSystem != null ? m_eventSystem.currentSelectedGameObject : null; }
+			set { if (m_eventSystem != null) m_eventSystem.SetSelectedGameObject(value, this); }
+		}
+	}
+}

@@ -1,0 +1,43 @@
+// Stand-in for Unity's ToggleGroup (UnityEngine.UI): keeps at most one of its toggles on.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class ToggleGroup : UIBehaviour
+	{
+		readonly List<Toggle> m_toggles = new List<Toggle>();
+
+		public bool allowSwitchOff { get; set; }
+
+		public void RegisterToggle(Toggle toggle)
+		{
+			if (!m_toggles.Contains(toggle))
+				m_toggles.Add(toggle);
+		}
+
+		public void UnregisterToggle(Toggle toggle)
+		{
+			m_toggles.Remove(toggle);
+		}
+
+		public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+		{
+			foreach (var t in m_toggles.ToArray())
+			{
+				if (t == toggle)
+					continue;
+				if (sendCallback)
+					t.isOn = false;
+				else
+					t.SetIsOnWithoutNotify(false);
+			}
+		}
+
+		public bool AnyTogglesOn()
+		{
+			return m_toggles.Any(t => t.isOn);
+		}
+	}
+}
