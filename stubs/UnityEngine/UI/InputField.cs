@@ -7,8 +7,6 @@ namespace UnityEngine.UI
 {
 	public class InputField : Selectable
 	{
-		public enum InputType { Standard, AutoCorrect, Password }
-
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
 
@@ -20,7 +18,6 @@ namespace UnityEngine.UI
 
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public InputType inputType { get; set; }
 		public bool isFocused { get { return m_focused; } }
 
 		public string text

@@ -8,7 +8,7 @@ namespace UnityEngine.UI
 		protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
 		bool m_interactable = true;
-		Navigation m_navigation = Navigation.defaultNavigation;
+		Navigation m_navigation = new Navigation { mode = Navigation.Mode.Automatic };
 		bool m_hasSelection;
 		bool m_isPointerDown;
 
