@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
 
-		readonly List<string> m_options = new List<string>();
+		List<string> m_options = new List<string>();
 		int m_value;
 
 		public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();

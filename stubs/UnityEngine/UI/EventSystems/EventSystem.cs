@@ -45,7 +45,7 @@ namespace UnityEngine.EventSystems
 		{
 			if (m_selecting)
 			{
-				Debug.LogError("Attempting to select " + selected + "while already selecting an object.");
+				Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
 				return;
 			}
 			m_selecting = true;
