@@ -1,0 +1,595 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
+using pellavel;
+using pellavel.store;
+using rpg.gameitem;
+using rpg.location;
+using rpg.questsystem;
+
+using Hero = rpg.gameitem.Hero;
+using Location = rpg.location.Location;
+
+namespace rpg.game
+{
+	[DataContract]
+	public class Game
+	{
+		public const string MAP_LOCATION = "level_map";
+		public const string CAMP_LOCATION = "level_camp";
+		public const string TAVERN_LOCATION = "level_c2_interior_tavern";
+		public const string SWAMP_LOCATION = "level_c3_swamp";
+		public const string QUESTS_PATH = "Quests/";
+
+		[DataMember] public GameMode gameMode { get; private set; }
+		[DataMember] public GameDifficulty difficulty { get; private set; }
+		[DataMember] public bool survival { get; private set; }
+		[DataMember] public string currentLocationID { get; private set; }
+		[DataMember] public string currentEnterID { get; private set; }
+		[DataMember] public string previousLocationID { get; private set; }
+		[DataMember] public bool currentLocationEntered { get; private set; }
+		[DataMember] public Transformation currentLocationSavePos { get; private set; }
+		[DataMember] public GameVariables gameVariables { get; private set; }
+		[DataMember] public Journal journal { get; private set; }
+		[DataMember] public FogOfWarData fogOfWar { get; private set; }
+		[DataMember] public int lastTipNumber { get; set; }
+		[DataMember] private List<string> questItems = new List<string>();
+		[DataMember] private Dictionary<string, int> heroScores = new Dictionary<string, int>();
+		[DataMember] private Dictionary<string, string> heroesAtTorch = new Dictionary<string, string>();
+
+		private readonly List<Hero> m_heroes = new List<Hero>();
+		private readonly List<Hero> m_localHeroes = new List<Hero>();
+		private readonly Dictionary<string, string> m_lastAttackers = new Dictionary<string, string>();
+		private IDataProvider m_locationStates;
+		private IDataProvider m_questStates;
+		private Location m_initialLocation;
+
+		public IList<Hero> heroes { get { return m_heroes.AsReadOnly(); } }
+		public IList<Hero> localHeroes { get { return m_localHeroes.AsReadOnly(); } }
+		public int heroCount { get { return m_heroes.Count; } }
+		public int localHeroCount { get { return m_localHeroes.Count; } }
+		public Hero firstHero { get { return m_localHeroes.Count > 0 ? m_localHeroes[0] : null; } }
+		public string firstHeroID { get { return firstHero ? firstHero.instanceID : null; } }
+
+		public Location location { get; private set; }
+		public QuestSystem questSystem { get; private set; }
+		public bool onLocation { get { return location != null; } }
+		public ExperienceData experience { get; private set; }
+		public bool regenerateCurrentLocation { get; private set; }
+
+		public IGameDifficulty difficultyParams { get { return GlobalParams.game.GetDifficulty(difficulty); } }
+		public string[] questGameItems { get { return questItems.ToArray(); } }
+		public bool storyComplete { get { return gameVariables.GetGlobalQuestVariable_Bool("story_complete"); } }
+		public bool hasCurrentLocationSave { get { return HasLocationSave(currentLocationID); } }
+		public string currentLocationTorchID { get { return heroesAtTorch.Values.LastOrDefault(); } }
+
+		public bool currentLocationMap { get { return currentLocationID == MAP_LOCATION; } }
+		public bool currentLocationSurvival { get { return survival && onLocation; } }
+		public bool currentLocationCitadel { get { return !string.IsNullOrEmpty(currentLocationID) && currentLocationID.Contains("citadel"); } }
+		public bool currentLocationDungeon { get { return IsDungeonLevel(currentLocationID); } }
+		public bool currentLocationRandom { get { return IsRandomLevel(currentLocationID); } }
+		public bool currentLocationInterior { get { return IsInteriorLevel(currentLocationID); } }
+		public int currentLocationChapterIndex { get { return GetChapterIndex(currentLocationID); } }
+
+		private Game()
+		{
+			AotHelper.EnsureList<string>();
+			AotHelper.EnsureDictionary<string, int>();
+			AotHelper.EnsureDictionary<string, string>();
+		}
+
+		public Game(GameMode gameMode, GameDifficulty difficulty, bool survival)
+			: this()
+		{
+			this.gameMode = gameMode;
+			this.difficulty = difficulty;
+			this.survival = survival;
+			gameVariables = new GameVariables();
+			journal = new Journal();
+		}
+
+		// a game read from a save (or sent by the coop master) gets its data sources here
+		public void Init(GameMode gameMode, IDataProvider locationStates, IDataProvider questStates, ExperienceData experience)
+		{
+			this.gameMode = gameMode;
+			m_locationStates = locationStates;
+			m_questStates = questStates;
+			this.experience = experience;
+			if (gameVariables == null) gameVariables = new GameVariables();
+			if (journal == null) journal = new Journal();
+			if (questItems == null) questItems = new List<string>();
+			if (heroScores == null) heroScores = new Dictionary<string, int>();
+			if (heroesAtTorch == null) heroesAtTorch = new Dictionary<string, string>();
+			GameEvents.Unsubscribe(this);
+			GameEvents.SubscribeForEvent(QHEventType.S2S_Damaged, this, (me, e) => me.OnDamaged(e));
+			GameEvents.SubscribeForEvent(QHEventType.S2S_Dead, this, (me, e) => me.OnDead(e));
+		}
+
+		public void Destroy()
+		{
+			GameEvents.Unsubscribe(this);
+			location = null;
+			questSystem = null;
+		}
+
+		//////////////////////////////////////////////////////////////////////////
+		// heroes
+
+		public void AddHero(Hero hero)
+		{
+			AddHero(hero, true, null);
+		}
+
+		public void AddHero(Hero hero, bool local, Transformation transform = null)
+		{
+			if (!hero || GetHero(hero.instanceID))
+				return;
+			m_heroes.Add(hero);
+			if (local)
+				m_localHeroes.Add(hero);
+			if (onLocation)
+				AddToLocation(hero, transform ?? GameHelpers.FindAddHeroPoint(), hero.instanceID);
+		}
+
+		public void RemoveHero(Hero hero)
+		{
+			if (!hero)
+				return;
+			m_heroes.Remove(hero);
+			m_localHeroes.Remove(hero);
+			RemoveHeroAtTorch(hero.instanceID);
+			if (onLocation && location.Exist(hero.instanceID))
+				location.DeleteObject(hero.instanceID);
+		}
+
+		public Hero GetHero(string heroID)
+		{
+			return m_heroes.FirstOrDefault(h => h.instanceID == heroID);
+		}
+
+		public Hero GetLocalHero(string heroID)
+		{
+			return m_localHeroes.FirstOrDefault(h => h.instanceID == heroID);
+		}
+
+		public Hero GetLocalHero(int index)
+		{
+			return index >= 0 && index < m_localHeroes.Count ? m_localHeroes[index] : null;
+		}
+
+		public bool IsLocalHero(string heroID)
+		{
+			return GetLocalHeroIndex(heroID) != -1;
+		}
+
+		public int GetLocalHeroIndex(string heroID)
+		{
+			return m_localHeroes.FindIndex(h => h.instanceID == heroID);
+		}
+
+		public void ResurrectHero(string heroID)
+		{
+			var hero = GetHero(heroID);
+			if (!hero || hero.alive)
+				return;
+			hero.SetHealth(hero.maxHealth);
+			QHEvents.SendM2A_Resurrected(heroID, hero.health);
+		}
+
+		public bool OnFallDeath(string heroID)
+		{
+			// falling in a survival level does not kill: the hero comes back at the spawn point
+			if (!currentLocationSurvival || !IsLocalHero(heroID))
+				return false;
+			var point = GameHelpers.FindAddHeroPoint();
+			location.SetObjectState_Transform(heroID, point, true);
+			QHEvents.SendM2A_Transform(heroID, point);
+			return true;
+		}
+
+		public int GetHeroScore(string heroID)
+		{
+			int score;
+			heroScores.TryGetValue(heroID, out score);
+			return score;
+		}
+
+		public void SetHeroAtTorch(string torchID, string heroID)
+		{
+			heroesAtTorch.Remove(heroID);
+			heroesAtTorch[heroID] = torchID;
+		}
+
+		public void RemoveHeroAtTorch(string torchID, string heroID)
+		{
+			string t;
+			if (heroesAtTorch.TryGetValue(heroID, out t) && t == torchID)
+				heroesAtTorch.Remove(heroID);
+		}
+
+		void RemoveHeroAtTorch(string heroID)
+		{
+			heroesAtTorch.Remove(heroID);
+		}
+
+		public bool CanInteract(string objectID, string heroID)
+		{
+			if (!onLocation || !IsLocalHero(heroID))
+				return false;
+			var lo = location.GetObject(objectID);
+			if (lo == null || !lo.active)
+				return false;
+			var interactable = lo.behavior as rpg.location.Interactable;
+			return interactable != null && interactable.availableForInteraction;
+		}
+
+		//////////////////////////////////////////////////////////////////////////
+		// items
+
+		public bool HasQuestItem(string itemID)
+		{
+			return questItems.Contains(itemID);
+		}
+
+		public void AddQuestItem(string itemID)
+		{
+			if (!questItems.Contains(itemID))
+				questItems.Add(itemID);
+		}
+
+		public int CanBuyItemAmount(string heroID, string itemID)
+		{
+			var hero = GetHero(heroID);
+			var gi = GameItemManager.CreateGameItem(itemID);
+			if (!hero || !gi)
+				return 0;
+			var price = gi.price as IStorePrice;
+			int amount = int.MaxValue;
+			if (price != null)
+			{
+				foreach (var p in price.prices)
+				{
+					if (p.amount > 0)
+						amount = Math.Min(amount, hero.GetItemAmount(p.itemID) / p.amount);
+				}
+			}
+			if (IsQuestItem(itemID))
+				return Math.Min(amount, HasQuestItem(itemID) ? 0 : 1);
+			while (amount > 0 && !hero.backpack.CanPut(gi, Math.Min(amount, 1000)))
+				amount = amount > 1000 ? 1000 : amount - 1;
+			return amount;
+		}
+
+		public ILocationObject AddToLocation(GameItem gameItem, Transformation transform, string loid = null)
+		{
+			if (!onLocation || !gameItem)
+				return null;
+			var lo = location.AddRuntimeObject(gameItem, transform, null, loid);
+			if (lo != null)
+				QHEvents.SendM2A_GameItemAdded(new QHEvents.GameItemAddedParams { itemID = gameItem.itemID, hero = gameItem.type == GameItem.Type.Hero, gameItem = gameItem, loid = lo.loid, position = transform.position });
+			return lo;
+		}
+
+		public Dictionary<GameItem, int> GetCurrentLocationLoot(string heroID)
+		{
+			var loot = new Dictionary<GameItem, int>();
+			var hero = GetHero(heroID);
+			if (!hero || !onLocation)
+				return loot;
+			var before = gameVariables.GetLevelVariables(currentLocationID).GetVariable<Dictionary<string, int>>(LOOT_VARIABLE_NAME + heroID, null);
+			var backpack = hero.backpack;
+			for (int i = 0; i < backpack.slotCount; ++i)
+			{
+				var slot = backpack.GetSlot(i);
+				if (slot == null || slot.empty)
+					continue;
+				int had = 0;
+				if (before != null) before.TryGetValue(slot.item.itemID, out had);
+				var got = backpack.GetAmount(slot.item.itemID) - had;
+				if (got > 0 && !loot.Keys.Any(k => k.itemID == slot.item.itemID))
+					loot.Add(slot.item, got);
+			}
+			return loot;
+		}
+
+		const string LOOT_VARIABLE_NAME = "loot_at_enter_";
+
+		void RememberLootAtEnter()
+		{
+			var vars = gameVariables.GetLevelVariables(currentLocationID);
+			foreach (var hero in m_localHeroes)
+			{
+				var amounts = new Dictionary<string, int>();
+				var backpack = hero.backpack;
+				for (int i = 0; i < backpack.slotCount; ++i)
+				{
+					var slot = backpack.GetSlot(i);
+					if (slot != null && !slot.empty && !amounts.ContainsKey(slot.item.itemID))
+						amounts[slot.item.itemID] = backpack.GetAmount(slot.item.itemID);
+				}
+				vars.SetVariable(LOOT_VARIABLE_NAME + hero.instanceID, amounts);
+			}
+		}
+
+		//////////////////////////////////////////////////////////////////////////
+		// game state
+
+		public void SetDifficulty(GameDifficulty difficulty)
+		{
+			if (this.difficulty == difficulty)
+				return;
+			this.difficulty = difficulty;
+			if (App.isCoop && App.isMaster)
+				App.server.UpdateCurrentGameParams(difficulty, m_heroes.Select(h => h.level).ToArray());
+		}
+
+		public void SetGameVariables(GameVariables variables)
+		{
+			if (variables != null)
+				gameVariables = variables;
+		}
+
+		public void SetFogOfWar(FogOfWarData data)
+		{
+			fogOfWar = data;
+		}
+
+		public bool CanGoTavern()
+		{
+			return gameVariables.IsLevelOpen(TAVERN_LOCATION);
+		}
+
+		public bool CanGoSwamp()
+		{
+			return gameVariables.IsLevelOpen(SWAMP_LOCATION);
+		}
+
+		//////////////////////////////////////////////////////////////////////////
+		// locations
+
+		public bool HasLocationSave(string locationID)
+		{
+			return !string.IsNullOrEmpty(locationID) && m_locationStates != null && m_locationStates.Exist(locationID);
+		}
+
+		public Location GetCurrentLocation()
+		{
+			return location;
+		}
+
+		public LocationState GetCurrentLocationState()
+		{
+			return location != null ? location.GetState(m_initialLocation) : null;
+		}
+
+		// Stores the state of the current location and its quests, then enters the new one.
+		// state: a serialized location state to start from (the coop master's), or null to use the saved one.
+		public bool EnterLocation(string locationID, string enterID, string state = null)
+		{
+			var initial = LoadLocation(locationID);
+			if (initial == null)
+			{
+				LOG.Error("Game: no location data for ", locationID);
+				return false;
+			}
+
+			LeaveLocation();
+
+			regenerateCurrentLocation = IsRandomLevel(locationID) && currentLocationID != locationID && !HasLocationSave(locationID);
+			if (currentLocationID != locationID)
+			{
+				previousLocationID = currentLocationID;
+				currentLocationSavePos = null;
+				currentLocationEntered = false;
+			}
+			currentLocationID = locationID;
+			currentEnterID = enterID;
+			fogOfWar = null;
+			heroesAtTorch.Clear();
+
+			m_initialLocation = initial;
+			location = LoadLocation(locationID);
+			var locationState = !string.IsNullOrEmpty(state) ? Serializer.Deserialize<LocationState>(state) : m_locationStates.Load<LocationState>(locationID);
+			if (regenerateCurrentLocation)
+				locationState = null;
+			location.Init(locationID, locationState);
+			Localization.ClearLocationTexts();
+			GameHelpers.LoadLocationTexts(locationID);
+
+			questSystem = App.LoadQuestSystem(locationID);
+			if (questSystem != null)
+				questSystem.Init(m_questStates.Load<QuestSystemState>(locationID), CreateQuestCallbacks(), locationID);
+
+			gameVariables.OpenLevel(locationID);
+
+			var startPoint = GetStartPosition(enterID);
+			foreach (var hero in m_heroes)
+				location.AddRuntimeObject(hero, startPoint, null, hero.instanceID);
+			RememberLootAtEnter();
+			currentLocationEntered = true;
+			return true;
+		}
+
+		public void LeaveLocation()
+		{
+			if (location == null)
+				return;
+			SaveCurrentLocation();
+			location = null;
+			questSystem = null;
+			m_initialLocation = null;
+			m_lastAttackers.Clear();
+		}
+
+		// writes the state of the current location and its quests into the save's providers
+		public void SaveCurrentLocation()
+		{
+			if (location == null)
+				return;
+			if (currentLocationRandom && firstHero)
+			{
+				var lo = location.GetObject(firstHeroID);
+				if (lo != null)
+					currentLocationSavePos = lo.transform.asTransformation;
+			}
+			foreach (var hero in m_heroes)
+			{
+				if (location.Exist(hero.instanceID))
+					location.DeleteObject(hero.instanceID);
+			}
+			m_locationStates.Save(currentLocationID, location.GetState(m_initialLocation));
+			if (questSystem != null)
+				m_questStates.Save(currentLocationID, questSystem.GetState());
+			foreach (var hero in m_heroes)
+			{
+				var lo = location.AddRuntimeObject(hero, currentLocationSavePos ?? GetStartPosition(currentEnterID), null, hero.instanceID);
+				if (lo == null) LOG.Error("Game: hero was not put back on the location ", hero.instanceID);
+			}
+		}
+
+		public void Update(float dt)
+		{
+			if (location == null)
+				return;
+			location.Update(dt);
+			if (questSystem != null)
+				questSystem.Update(dt);
+		}
+
+		Transformation GetStartPosition(string enterID)
+		{
+			if (!string.IsNullOrEmpty(enterID))
+			{
+				var enter = location.GetObject(enterID);
+				if (enter != null)
+					return enter.transform.asTransformation;
+			}
+			return location.startPosition ?? new Transformation();
+		}
+
+		static Location LoadLocation(string locationID)
+		{
+			return App.dataReader.Load<Location>(GlobalParams.LOCATIONS_PATH + locationID);
+		}
+
+		QuestSystem.Callbacks CreateQuestCallbacks()
+		{
+			var callbacks = new QuestSystem.Callbacks();
+			callbacks.gameMode = gameMode;
+			callbacks.loadQuestCallback = questID => App.LoadQuestSystem(currentLocationID + "." + questID);
+			callbacks.getVariable = name => gameVariables.GetGlobalQuestVariable(name);
+			callbacks.getItemAmount = itemID => HasQuestItem(itemID) ? 1 : m_heroes.Sum(h => h.GetItemAmount(itemID));
+			callbacks.isItemEquipped = itemID => m_heroes.Any(h => (h.weapon && h.weapon.itemID == itemID) || (h.hat && h.hat.itemID == itemID) || (h.shield && h.shield.itemID == itemID));
+			callbacks.getSMState = loid => {
+				var sm = location != null ? location.GetBehavior<Interactable_StateMachine>(loid) : null;
+				return sm != null ? sm.state : null;
+			};
+			callbacks.inTrigger = (triggerID, objectID) => {
+				var t = location != null ? location.GetBehavior<Interactable_Trigger>(triggerID) : null;
+				return t != null && t.InTrigger(objectID);
+			};
+			callbacks.inTriggerRegex = (triggerID, regex) => {
+				var t = location != null ? location.GetBehavior<Interactable_Trigger>(triggerID) : null;
+				return t != null && t.InTrigger(regex);
+			};
+			callbacks.isAlive = loid => {
+				if (location == null || !location.Exist(loid))
+					return false;
+				var b = location.GetObject(loid).behavior;
+				if (b is rpg.location.Enemy) return ((rpg.location.Enemy)b).alive;
+				if (b is rpg.location.HP) return ((rpg.location.HP)b).alive;
+				if (b is rpg.location.Hero) return ((rpg.location.Hero)b).alive;
+				return true;
+			};
+			callbacks.isInteracted = loid => {
+				var i = location != null ? location.GetBehavior<rpg.location.Interactable>(loid) : null;
+				return i != null && i.interacted;
+			};
+			return callbacks;
+		}
+
+		void OnDamaged(IEvent e)
+		{
+			var p = e.As<QHEvents.DamageParams>();
+			if (p != null && !string.IsNullOrEmpty(p.attacker))
+				m_lastAttackers[e.receiver] = p.attacker;
+		}
+
+		void OnDead(IEvent e)
+		{
+			string attacker;
+			if (!m_lastAttackers.TryGetValue(e.receiver, out attacker))
+				return;
+			m_lastAttackers.Remove(e.receiver);
+			if (!currentLocationSurvival || !GetHero(attacker) || GetHero(e.receiver))
+				return;
+			heroScores[attacker] = GetHeroScore(attacker) + 1;
+		}
+
+		//////////////////////////////////////////////////////////////////////////
+		// level names
+
+		public static bool IsLevel(string levelID)
+		{
+			return !string.IsNullOrEmpty(levelID) && levelID.StartsWith("level_");
+		}
+
+		public static bool IsRoadLevel(string levelID)
+		{
+			return IsLevel(levelID) && levelID.Contains("road");
+		}
+
+		public static bool IsRoadEncounter(string levelID)
+		{
+			return IsLevel(levelID) && levelID.Contains("road_encounter");
+		}
+
+		public static bool IsRoadTreasure(string levelID)
+		{
+			return IsLevel(levelID) && levelID.Contains("road_treasure");
+		}
+
+		public static bool IsRandomLevel(string levelID)
+		{
+			return IsLevel(levelID) && levelID.Contains("random");
+		}
+
+		public static bool IsDungeonLevel(string levelID)
+		{
+			return IsLevel(levelID) && levelID.Contains("dungeon");
+		}
+
+		public static bool IsInteriorLevel(string levelID)
+		{
+			return IsLevel(levelID) && levelID.Contains("_interior");
+		}
+
+		public static bool IsStrangeWoodLevel(string levelID)
+		{
+			return IsLevel(levelID) && levelID.Contains("strange_wood");
+		}
+
+		static readonly Regex CHAPTER_REGEX = new Regex("^level_c(\\d+)_");
+
+		// level_c2_... is chapter 2 (index 1); levels without a chapter belong to the first one
+		public static int GetChapterIndex(string levelID)
+		{
+			if (string.IsNullOrEmpty(levelID))
+				return 0;
+			var m = CHAPTER_REGEX.Match(levelID);
+			return m.Success ? Math.Max(0, int.Parse(m.Groups[1].Value) - 1) : 0;
+		}
+
+		public static bool IsQuestItem(string itemID)
+		{
+			return !string.IsNullOrEmpty(itemID) && itemID.StartsWith("item_quest_");
+		}
+
+		public static bool IsQuestItem(GameItem gameItem)
+		{
+			return gameItem && IsQuestItem(gameItem.itemID);
+		}
+	}
+}
