@@ -295,6 +295,7 @@ namespace rpg
       Layers.Init();
       Shaders.Init();
       NavMeshAreas.Init();
+      NavMeshHelpers.Init();
       LoadBalancing.Init();
 
       dataReader = new DataReader<string>(new AssetDataReader(string.Empty), m_serializer);
@@ -314,8 +315,14 @@ namespace rpg
       GameInput.Reinit(settings.input);
 
       if (GlobalParams.instance)
+      {
         Sound.Init(GlobalParams.sound.mixer);
+        MusicManager.Init(Sound.musicGroup);
+      }
       STAT.Init();
+      STAT.InitEvents();
+      RichPresence.Init();
+      pellavel.ads.AdManager.Init();
 
       server = new GameObject("@server").AddComponent<PUNServer>();
       server.Init(gameVersion.networkVersion);
@@ -338,6 +345,7 @@ namespace rpg
       GameTime.Update();
       if (!m_initialized)
         return;
+      ThreadHelper.Run();
       GameInput.Update();
       server.ProcessEvents();
       if (coop != null)
@@ -346,6 +354,11 @@ namespace rpg
       GameEvents.SendAllEvents();
       if (game != null)
         game.Update(GameTime.gameDeltaTime);
+      LoadBalancing.Update();
+      gameobject.EnemyPriorityManager.Update();
+      AnimatorState.Update();
+      MusicManager.Update(GameTime.realDeltaTime);
+      RichPresence.Update();
       social.Update();
     }
 
@@ -721,9 +734,8 @@ namespace rpg
         heroes.Add(hero);
         heroSaves.Add(heroSave != null ? heroSave.index : GetFreeSaveIndex(heroSaves.ToArray()));
       }
-      var save = saveIndex != -1 ? OpenSave(saveIndex) : null;
-      if (save == null)
-        save = heroSaves[0] != -1 && OpenSave(heroSaves[0]) != null ? OpenSave(heroSaves[0]) : CreateSave(heroSaves[0]);
+      // a new couch game is kept in the first player's save
+      var save = OpenSave(saveIndex != -1 ? saveIndex : heroSaves[0]) ?? CreateSave(heroSaves[0]);
       var g = save.data.Load<Game>("game") ?? new Game(GameMode.Couch, NormalizeDifficulty(difficulty), false);
       GameInput.ResetInput(players.Select(p => p.Item2).ToArray());
       StartGame(g, GameMode.Couch, save, heroes.ToArray(), heroSaves.ToArray());

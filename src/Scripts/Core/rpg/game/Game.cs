@@ -105,6 +105,11 @@ namespace rpg.game
 			GameEvents.Unsubscribe(this);
 			GameEvents.SubscribeForEvent(QHEventType.S2S_Damaged, this, (me, e) => me.OnDamaged(e));
 			GameEvents.SubscribeForEvent(QHEventType.S2S_Dead, this, (me, e) => me.OnDead(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_SetQuestVariable, this, (me, e) => me.OnSetQuestVariable(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_QuestAddExperience, this, (me, e) => me.OnQuestAddExperience(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogGiveItem, this, (me, e) => me.OnDialogGiveItem(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
 		}
 
 		public void Destroy()
@@ -359,9 +364,16 @@ namespace rpg.game
 			return location;
 		}
 
+		// the location's changes, less the heroes: they travel with the game, not with the location
 		public LocationState GetCurrentLocationState()
 		{
-			return location != null ? location.GetState(m_initialLocation) : null;
+			if (location == null)
+				return null;
+			var state = location.GetState(m_initialLocation);
+			if (state.objects != null)
+				foreach (var hero in m_heroes)
+					state.objects.Remove(hero.instanceID);
+			return state;
 		}
 
 		// Stores the state of the current location and its quests, then enters the new one.
@@ -434,19 +446,9 @@ namespace rpg.game
 				if (lo != null)
 					currentLocationSavePos = lo.transform.asTransformation;
 			}
-			foreach (var hero in m_heroes)
-			{
-				if (location.Exist(hero.instanceID))
-					location.DeleteObject(hero.instanceID);
-			}
-			m_locationStates.Save(currentLocationID, location.GetState(m_initialLocation));
+			m_locationStates.Save(currentLocationID, GetCurrentLocationState());
 			if (questSystem != null)
 				m_questStates.Save(currentLocationID, questSystem.GetState());
-			foreach (var hero in m_heroes)
-			{
-				var lo = location.AddRuntimeObject(hero, currentLocationSavePos ?? GetStartPosition(currentEnterID), null, hero.instanceID);
-				if (lo == null) LOG.Error("Game: hero was not put back on the location ", hero.instanceID);
-			}
 		}
 
 		public void Update(float dt)
@@ -526,6 +528,63 @@ namespace rpg.game
 			if (!currentLocationSurvival || !GetHero(attacker) || GetHero(e.receiver))
 				return;
 			heroScores[attacker] = GetHeroScore(attacker) + 1;
+		}
+
+		// the quests' master side: variables, experience, items given and taken in dialogs, scenes to load
+
+		void OnSetQuestVariable(IEvent e)
+		{
+			var p = e.As<QHEvents.SetQuestVariableParams>();
+			if (p != null)
+				gameVariables.SetGlobalQuestVariable(p.variable, p.value);
+		}
+
+		void OnQuestAddExperience(IEvent e)
+		{
+			var id = e.As<string>();
+			if (experience == null || string.IsNullOrEmpty(id))
+				return;
+			var exp = experience.GetExperience(id);
+			foreach (var hero in m_heroes)
+				hero.AddExperience(exp);
+		}
+
+		void OnDialogGiveItem(IEvent e)
+		{
+			var p = e.As<QHEvents.DialogGiveItemParams>();
+			if (p == null)
+				return;
+			if (IsQuestItem(p.itemID))
+			{
+				AddQuestItem(p.itemID);
+				return;
+			}
+			var gi = GameItemManager.CreateGameItem(p.itemID);
+			if (gi && firstHero)
+				firstHero.PutToBackpack(Hero.BackpackType.Backpack, gi, p.amount);
+		}
+
+		void OnDialogTakeItem(IEvent e)
+		{
+			var p = e.As<QHEvents.DialogTakeItemParams>();
+			if (p == null)
+				return;
+			if (IsQuestItem(p.itemID) && questItems.Remove(p.itemID))
+				return;
+			var hero = m_heroes.FirstOrDefault(h => h.GetItemAmount(p.itemID) >= p.amount);
+			if (hero)
+				hero.TakeFromBackpack(Hero.BackpackType.Backpack, p.itemID, p.amount);
+		}
+
+		void OnLoadScene(IEvent e)
+		{
+			var sceneName = e.As<string>();
+			if (string.IsNullOrEmpty(sceneName))
+				return;
+			if (IsLevel(sceneName))
+				App.LoadLevel(sceneName);
+			else
+				App.LoadNonGameScene(sceneName);
 		}
 
 		//////////////////////////////////////////////////////////////////////////
