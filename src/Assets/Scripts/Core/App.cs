@@ -513,9 +513,10 @@ namespace rpg
       return GetDataPath("save" + index + ".zip");
     }
 
+    // a save that can't be read (no info) is not there for the menu
     public static bool HasSave(int index)
     {
-      return index >= 0 && File.Exists(GetSavePath(index));
+      return OpenSave(index) != null;
     }
 
     public static bool HasGameSave(int index)
@@ -538,7 +539,7 @@ namespace rpg
 
     public static void DeleteSave(int index)
     {
-      if (!HasSave(index))
+      if (index < 0 || !File.Exists(GetSavePath(index)))
         return;
       File.Delete(GetSavePath(index));
       if (m_save != null && m_save.index == index)
@@ -576,7 +577,7 @@ namespace rpg
     {
       if (m_save != null && m_save.index == index)
         return m_save;
-      if (!HasSave(index))
+      if (index < 0 || !File.Exists(GetSavePath(index)))
         return null;
       byte[] bytes;
       try
@@ -693,13 +694,17 @@ namespace rpg
       }
     }
 
-    // a coop client keeps only its hero
+    // a coop client keeps only its hero, in the save it came with
     public static void SaveCoop()
     {
-      if (game == null || m_save == null || !game.firstHero)
+      if (game == null || !game.firstHero)
         return;
-      SaveHero(m_save, game.firstHero);
-      WriteSave(m_save);
+      int index;
+      if (!m_heroSaves.TryGetValue(game.firstHeroID, out index) || index < 0)
+        return;
+      var save = OpenSave(index) ?? CreateSave(index);
+      SaveHero(save, game.firstHero);
+      WriteSave(save);
     }
 
     //////////////////////////////////////////////////////////////////////////
@@ -793,7 +798,6 @@ namespace rpg
       else
       {
         // the master sends the game (Coop_LoadGame), then the level to load
-        m_save = save;
         m_heroSaves.Clear();
         m_heroSaves[hero.instanceID] = save.index;
         coop.Init(server, hero);
@@ -811,9 +815,11 @@ namespace rpg
         return;
       }
       if (heroSkills != null) h.InitHero(heroSkills);
-      int index = m_save != null ? m_save.index : -1;
-      var save = m_save ?? new Save(-1, null);
-      StartGame(g, GameMode.Coop, save, new Hero[0], new int[0], false);
+      int index;
+      if (!m_heroSaves.TryGetValue(h.instanceID, out index))
+        index = -1;
+      // the master's game lives only while it is played: the client's save keeps its hero
+      StartGame(g, GameMode.Coop, new Save(-1, null), new Hero[0], new int[0]);
       m_heroSaves[h.instanceID] = index;
       game.AddHero(h, true, transform);
       foreach (var oh in otherHeroes)
@@ -836,8 +842,7 @@ namespace rpg
       return true;
     }
 
-    // the coop clients keep their own copy of the game: its locations' states live only while the game does
-    static void StartGame(Game g, GameMode mode, Save save, Hero[] heroes, int[] heroSaves, bool ownsHeroes = true)
+    static void StartGame(Game g, GameMode mode, Save save, Hero[] heroes, int[] heroSaves)
     {
       if (game != null)
         game.Destroy();
