@@ -46,8 +46,8 @@ namespace rpg.game
 		private IDataProvider m_questStates;
 		private Location m_initialLocation;
 
-		public IList<Hero> heroes { get { return m_heroes.AsReadOnly(); } }
-		public IList<Hero> localHeroes { get { return m_localHeroes.AsReadOnly(); } }
+		public List<Hero> heroes { get { return m_heroes; } }
+		public List<Hero> localHeroes { get { return m_localHeroes; } }
 		public int heroCount { get { return m_heroes.Count; } }
 		public int localHeroCount { get { return m_localHeroes.Count; } }
 		public Hero firstHero { get { return m_localHeroes.Count > 0 ? m_localHeroes[0] : null; } }
