@@ -65,7 +65,11 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
 		{
-			if (typeof(Transform).IsAssignableFrom(type)) return m_transform;
+			if (typeof(Transform).IsAssignableFrom(type))
+			{
+				if (!type.IsInstanceOfType(m_transform)) ReplaceTransform(type);
+				return m_transform;
+			}
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.m_gameObject = this;
 			SerializedFields.Init(c);
@@ -75,6 +79,22 @@ namespace UnityEngine
 					if (need != null && GetComponent(need) == null && !need.IsAbstract) AddComponent(need);
 			if (activeInHierarchy) Runtime.Awaken(c);
 			return c;
+		}
+
+		// As Unity does for a RectTransform added to an object: the new transform takes the old one's place, parent, children and values.
+		void ReplaceTransform(Type type)
+		{
+			Transform old = m_transform, t = (Transform)Activator.CreateInstance(type, true);
+			t.m_gameObject = this;
+			Transform parent = old.parent;
+			int index = old.GetSiblingIndex();
+			t.localPosition = old.localPosition; t.localRotation = old.localRotation; t.localScale = old.localScale;
+			foreach (Transform child in old.m_children.ToArray()) child.SetParent(t, false);
+			old.SetParent(null, false);
+			m_transform = t;
+			m_components[m_components.IndexOf(old)] = t;
+			if (parent != null) { t.SetParent(parent, false); t.SetSiblingIndex(index); }
+			old.m_destroyed = true;
 		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

@@ -122,7 +122,7 @@ namespace UnityEngine
 			if (!Object.Alive(c) || c is Transform && !c.gameObject.m_destroying) return;
 			if (c is MonoBehaviour mb && mb.m_awoken)
 			{
-				if (mb.enabled && mb.gameObject.activeInHierarchy) Send(mb, "OnDisable", null);
+				if (mb.enabled && mb.gameObject.activeInHierarchy && !mb.gameObject.m_destroying) Send(mb, "OnDisable", null);
 				Send(mb, "OnDestroy", null);
 				s_coroutines.RemoveAll(co => co.m_owner == mb);
 				s_invokes.RemoveAll(i => i.owner == mb);

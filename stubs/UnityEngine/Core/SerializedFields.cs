@@ -65,7 +65,7 @@ namespace UnityEngine
 		internal static void Copy(object src, object dst, Dictionary<Object, Object> map)
 		{
 			Type type = src.GetType();
-			for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour); t = t.BaseType)
+			for (Type t = type; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Transform); t = t.BaseType)
 			{
 				if (!IsStub(t)) continue;
 				foreach (FieldInfo f in t.GetFields(Flags))
