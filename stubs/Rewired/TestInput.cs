@@ -1,0 +1,29 @@
+// The stand-in's own test hooks (no Rewired counterpart): connect gamepads and hold keys, buttons and axes, as a person would.
+using System;
+
+namespace Rewired
+{
+	public static class TestInput
+	{
+		// Plugs in a gamepad: ReInput.ControllerConnectedEvent fires; no player gets it until the game assigns it.
+		public static Joystick ConnectJoystick(string name = "Gamepad", Guid hardwareTypeGuid = default) { return ReInput.Connect(name, hardwareTypeGuid); }
+		public static void DisconnectJoystick(Joystick joystick) { ReInput.Disconnect(joystick); }
+
+		// Holds (or lets go of) a key, button or axis from the next frame on, until changed.
+		public static void SetKey(KeyboardKeyCode key, bool down) { ReInput.controllers.Keyboard.Set((int)key, down ? 1f : 0f); }
+		public static void SetMouseButton(int button, bool down) { ReInput.controllers.Mouse.Set(Mouse.LeftButton + button, down ? 1f : 0f); }
+		public static void SetMouseWheel(float value) { ReInput.controllers.Mouse.Set(Mouse.Wheel, value); }
+		public static void SetButton(Controller controller, string elementName, bool down) { controller.Set(ElementId(controller, elementName), down ? 1f : 0f); }
+		public static void SetAxis(Controller controller, string elementName, float value) { controller.Set(ElementId(controller, elementName), value); }
+
+		// Lets go of everything held on every controller.
+		public static void ReleaseAll() { ReInput.ReleaseAll(); }
+
+		static int ElementId(Controller controller, string elementName)
+		{
+			foreach (ControllerElementIdentifier e in controller.ElementIdentifiers)
+				if (e.name == elementName) return e.id;
+			throw new ArgumentException("No element '" + elementName + "' on " + controller.name);
+		}
+	}
+}

@@ -1,0 +1,68 @@
+// Stand-in for Steamworks.NET's handles, ids and enums (Steamworks): plain values; the invalid ones are what a Steam that isn't running hands out.
+namespace Steamworks
+{
+	public enum EResult { k_EResultOK = 1 }
+	public enum ELeaderboardUploadScoreMethod { k_ELeaderboardUploadScoreMethodKeepBest = 1 }
+	public enum EActivateGameOverlayToWebPageMode { k_EActivateGameOverlayToWebPageMode_Default = 0 }
+	public enum EGamepadTextInputMode { k_EGamepadTextInputModeNormal = 0 }
+	public enum EGamepadTextInputLineMode { k_EGamepadTextInputLineModeSingleLine = 0 }
+	public enum EPersonaState { k_EPersonaStateOffline = 0, k_EPersonaStateOnline = 1, k_EPersonaStateLookingToPlay = 6 }
+
+	[System.Flags]
+	public enum EFriendFlags { k_EFriendFlagNone = 0, k_EFriendFlagImmediate = 4 }
+
+	public struct CSteamID
+	{
+		public ulong m_SteamID;
+
+		public CSteamID(ulong id) { m_SteamID = id; }
+
+		public static readonly CSteamID Nil = new CSteamID();
+	}
+
+	public struct AppId_t
+	{
+		public uint m_AppId;
+
+		public AppId_t(uint value) { m_AppId = value; }
+
+		public static readonly AppId_t Invalid = new AppId_t(0);
+	}
+
+	public struct CGameID
+	{
+		public ulong m_GameID;
+
+		public CGameID(AppId_t appId) { m_GameID = appId.m_AppId; }
+
+		public static explicit operator ulong(CGameID id) { return id.m_GameID; }
+	}
+
+	public struct HAuthTicket
+	{
+		public uint m_HAuthTicket;
+
+		public HAuthTicket(uint value) { m_HAuthTicket = value; }
+
+		public static readonly HAuthTicket Invalid = new HAuthTicket(0);
+	}
+
+	public struct SteamAPICall_t
+	{
+		public ulong m_SteamAPICall;
+
+		public SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
+
+		public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0);
+	}
+
+	public struct SteamLeaderboard_t
+	{
+		public ulong m_SteamLeaderboard;
+	}
+
+	public struct SteamLeaderboardEntries_t
+	{
+		public ulong m_SteamLeaderboardEntries;
+	}
+}
