@@ -234,7 +234,6 @@ namespace Rewired
 		internal ControllerStatusChangedEventArgs(Controller controller) { this.controller = controller; }
 
 		public Controller controller { get; private set; }
-		public string name { get { return controller.name; } }
 		public int controllerId { get { return controller.id; } }
 		public ControllerType controllerType { get { return controller.type; } }
 	}

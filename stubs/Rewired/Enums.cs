@@ -1,7 +1,7 @@
 // Stand-in for Rewired's enums (Rewired): controller, element and action kinds.
 namespace Rewired
 {
-	public enum ControllerType { Keyboard = 0, Mouse = 1, Joystick = 2, Custom = 20 }
+	public enum ControllerType { Keyboard = 0, Mouse = 1, Joystick = 2 }
 	public enum ControllerElementType { Axis = 0, Button = 1, CompoundElement = 2 }
 	public enum CompoundControllerElementType { None = -1, Axis2D = 0, Hat = 1 }
 	public enum AxisRange { Full = 0, Positive = 1, Negative = 2 }

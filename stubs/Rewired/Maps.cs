@@ -60,7 +60,6 @@ namespace Rewired
 		public ActionElementMap actionElementMap { get; private set; }
 		public ControllerMap controllerMap { get { return actionElementMap.controllerMap; } }
 		public Controller controller { get { return actionElementMap.controllerMap.controller; } }
-		public ControllerType controllerType { get { return controller.type; } }
 	}
 
 	public class ActionElementMap

@@ -39,7 +39,6 @@ namespace Rewired
 		}
 
 		public float GetAxis(int actionId) { return Value(actionId, false); }
-		public float GetAxisPrev(int actionId) { return Value(actionId, true); }
 		public Vector2 GetAxis2D(int xAxisActionId, int yAxisActionId) { return new Vector2(GetAxis(xAxisActionId), GetAxis(yAxisActionId)); }
 
 		public bool GetButton(int actionId) { return Value(actionId, false) > ButtonThreshold; }

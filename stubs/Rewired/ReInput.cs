@@ -23,7 +23,7 @@ namespace Rewired
 		public static bool isReady { get { Init(); return true; } }
 		public static PlayerHelper players { get { Init(); return PlayerHelper.s_instance; } }
 		public static ControllerHelper controllers { get { Init(); return ControllerHelper.s_instance; } }
-		public static MappingHelper mapping { get { return MappingHelper.s_instance; } }
+		public static MappingHelper mapping { get { Init(); return MappingHelper.s_instance; } }
 
 		// Sets up on first use, as Rewired's input manager would at start; keeps an InputManager object ticking.
 		static void Init()
