@@ -1,4 +1,4 @@
-// Stand-in for Rewired's controllers (Rewired): devices as sets of elements; an element holds what a test set, nothing otherwise.
+// Stand-in for Rewired's controllers (Rewired): devices as sets of elements; keyboard and mouse read Unity's Input, a gamepad what a test holds on it.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -95,6 +95,7 @@ namespace Rewired
 		}
 
 		internal virtual float Calibrate(int elementIndex, float value) { return value; }
+		internal virtual float ReadDevice(int elementId) { return 0f; }
 
 		// What a test holds on the element; seen from the next frame on.
 		internal void Set(int elementId, float value)
@@ -115,7 +116,7 @@ namespace Rewired
 			for (int i = 0; i < m_set.Length; i++)
 			{
 				m_prev[i] = m_value[i];
-				m_value[i] = m_set[i];
+				m_value[i] = m_set[i] != 0f ? m_set[i] : ReadDevice(m_elements[i].id);
 				if (m_value[i] != 0f && m_value[i] != m_prev[i]) lastActiveTime = Time.unscaledTime;
 				if (m_value[i] != 0f && m_prev[i] == 0f) m_downTime[i] = Time.unscaledTime;
 			}
@@ -179,6 +180,9 @@ namespace Rewired
 	{
 		internal Keyboard() : base(0, ControllerType.Keyboard, "Keyboard", Keys()) { }
 
+		// Rewired's key codes are Unity's.
+		internal override float ReadDevice(int elementId) { return Input.GetKey((KeyCode)elementId) ? 1f : 0f; }
+
 		static ControllerElementIdentifier[] Keys()
 		{
 			return Enum.GetValues(typeof(KeyboardKeyCode)).Cast<KeyboardKeyCode>().Where(k => k != KeyboardKeyCode.None)
@@ -204,6 +208,17 @@ namespace Rewired
 			Axis(Horizontal, "Mouse Horizontal"), Axis(Vertical, "Mouse Vertical"), Axis(Wheel, "Mouse Wheel"),
 			Button(LeftButton, "Left Mouse Button"), Button(RightButton, "Right Mouse Button"), Button(MiddleButton, "Mouse Button 3"),
 		}, 0f) { }
+
+		internal override float ReadDevice(int elementId)
+		{
+			switch (elementId)
+			{
+				case Horizontal: return Input.GetAxis("Mouse X");
+				case Vertical: return Input.GetAxis("Mouse Y");
+				case Wheel: return Input.GetAxis("Mouse ScrollWheel");
+				default: return Input.GetMouseButton(elementId - LeftButton) ? 1f : 0f;
+			}
+		}
 	}
 
 	// A gamepad laid out as Rewired's gamepad template: two sticks, two triggers, face buttons, shoulders, d-pad.

@@ -81,9 +81,6 @@ namespace Rewired
 
 		internal static void ReleaseAll()
 		{
-			Init();
-			s_keyboard.ReleaseAll();
-			s_mouse.ReleaseAll();
 			foreach (Joystick j in s_joysticks) j.ReleaseAll();
 		}
 

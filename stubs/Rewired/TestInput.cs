@@ -1,4 +1,4 @@
-// The stand-in's own test hooks (no Rewired counterpart): connect gamepads and hold keys, buttons and axes, as a person would.
+// The stand-in's own test hooks (no Rewired counterpart): plug in gamepads and hold their buttons and sticks. Keys and mouse go through UnityEngine.Input's test API.
 using System;
 
 namespace Rewired
@@ -9,14 +9,11 @@ namespace Rewired
 		public static Joystick ConnectJoystick(string name = "Gamepad", Guid hardwareTypeGuid = default) { return ReInput.Connect(name, hardwareTypeGuid); }
 		public static void DisconnectJoystick(Joystick joystick) { ReInput.Disconnect(joystick); }
 
-		// Holds (or lets go of) a key, button or axis from the next frame on, until changed.
-		public static void SetKey(KeyboardKeyCode key, bool down) { ReInput.controllers.Keyboard.Set((int)key, down ? 1f : 0f); }
-		public static void SetMouseButton(int button, bool down) { ReInput.controllers.Mouse.Set(Mouse.LeftButton + button, down ? 1f : 0f); }
-		public static void SetMouseWheel(float value) { ReInput.controllers.Mouse.Set(Mouse.Wheel, value); }
+		// Holds (or lets go of) a gamepad button or axis from the next frame on, until changed.
 		public static void SetButton(Controller controller, string elementName, bool down) { controller.Set(ElementId(controller, elementName), down ? 1f : 0f); }
 		public static void SetAxis(Controller controller, string elementName, float value) { controller.Set(ElementId(controller, elementName), value); }
 
-		// Lets go of everything held on every controller.
+		// Lets go of everything held on the gamepads.
 		public static void ReleaseAll() { ReInput.ReleaseAll(); }
 
 		static int ElementId(Controller controller, string elementName)
