@@ -1,0 +1,35 @@
+// Stand-in for Behavior Designer's SharedVariable and SharedVariable<T> (BehaviorDesigner.Runtime): a named value a tree's tasks share.
+using System;
+using UnityEngine;
+
+namespace BehaviorDesigner.Runtime {
+	[Serializable]
+	public abstract class SharedVariable {
+		[SerializeField] private string mName;
+		[SerializeField] private bool mIsShared;
+
+		public string Name { get { return mName; } set { mName = value; } }
+		public bool IsShared { get { return mIsShared; } set { mIsShared = value; } }
+		public bool IsNone { get { return mIsShared && string.IsNullOrEmpty(mName); } }
+
+		public abstract object GetValue();
+		public abstract void SetValue(object value);
+	}
+
+	[Serializable]
+	public abstract class SharedVariable<T> : SharedVariable {
+		[SerializeField] protected T mValue;
+
+		public T Value { get { return mValue; } set { mValue = value; } }
+
+		public override object GetValue() { return mValue; }
+
+		public override void SetValue(object value) {
+			if (value == null) mValue = default(T);
+			else if (value is T t) mValue = t;
+			else mValue = (T)Convert.ChangeType(value, typeof(T));
+		}
+
+		public override string ToString() { return mValue == null ? "(null)" : mValue.ToString(); }
+	}
+}
