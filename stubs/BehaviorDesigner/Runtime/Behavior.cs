@@ -155,7 +155,7 @@ namespace BehaviorDesigner.Runtime {
 
 		private void OnEnable() {
 			if (m_pausedByDisable) EnableBehavior();
-			else if (m_started && StartWhenEnabled) EnableBehavior();
+			else if (m_started && StartWhenEnabled && !m_paused) EnableBehavior();
 		}
 
 		private void OnDisable() {
