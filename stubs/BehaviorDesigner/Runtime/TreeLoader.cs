@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace BehaviorDesigner.Runtime {
 	internal class TreeLoader {
+		private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		private readonly Behavior m_owner;
 
 		public TreeLoader(Behavior owner) { m_owner = owner; }
@@ -20,17 +21,22 @@ namespace BehaviorDesigner.Runtime {
 		}
 
 		public Task Clone(Task task) {
-			var copy = (Task)Activator.CreateInstance(task.GetType(), true);
+			var type = task.GetType();
+			var copy = (Task)Activator.CreateInstance(type, true);
 			copy.Owner = m_owner;
-			for (var type = task.GetType(); type != typeof(Task) && type != null; type = type.BaseType) {
-				foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (!IsSerialized(field)) continue;
-					var value = field.GetValue(task);
-					if (typeof(SharedVariable).IsAssignableFrom(field.FieldType)) value = Bind((SharedVariable)value, field.FieldType);
-					else if (value is Array array) value = array.Clone();
-					field.SetValue(copy, value);
+			foreach (var field in SerializedFields.Of(type)) {
+				if (typeof(SharedVariable).IsAssignableFrom(field.FieldType)) continue;
+				var value = field.GetValue(task);
+				field.SetValue(copy, value is Array array ? array.Clone() : value);
+			}
+			for (var t = type; t != typeof(Task); t = t.BaseType) {
+				foreach (var field in t.GetFields(Fields)) {
+					if (field.IsInitOnly || field.IsNotSerialized || !typeof(SharedVariable).IsAssignableFrom(field.FieldType)) continue;
+					if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
+					field.SetValue(copy, Bind((SharedVariable)field.GetValue(task), field.FieldType));
 				}
 			}
+			SerializedFields.Init(copy);
 			if (task is ParentTask parent) {
 				foreach (var child in parent.Children) ((ParentTask)copy).Children.Add(Clone(child));
 			}
@@ -38,17 +44,17 @@ namespace BehaviorDesigner.Runtime {
 		}
 
 		private SharedVariable Bind(SharedVariable variable, Type fieldType) {
-			if (variable == null) return fieldType.IsAbstract ? null : (SharedVariable)Activator.CreateInstance(fieldType, true);
+			if (variable == null) {
+				if (fieldType.IsAbstract) return null;
+				var created = (SharedVariable)Activator.CreateInstance(fieldType, true);
+				SerializedFields.Init(created);
+				return created;
+			}
 			if (variable.IsShared && !string.IsNullOrEmpty(variable.Name)) {
 				var shared = m_owner.GetVariable(variable.Name);
 				if (fieldType.IsInstanceOfType(shared)) return shared;
 			}
 			return Copy(variable);
-		}
-
-		private static bool IsSerialized(FieldInfo field) {
-			if (field.IsStatic || field.IsInitOnly || field.IsNotSerialized) return false;
-			return field.IsPublic || field.IsDefined(typeof(SerializeField), false);
 		}
 	}
 }
