@@ -27,6 +27,7 @@ namespace BehaviorDesigner.Runtime {
 		public override void SetValue(object value) {
 			if (value == null) mValue = default(T);
 			else if (value is T t) mValue = t;
+			else if (typeof(T).IsEnum) mValue = (T)Enum.ToObject(typeof(T), value);
 			else mValue = (T)Convert.ChangeType(value, typeof(T));
 		}
 
