@@ -14,7 +14,7 @@ namespace rpg.bd {
     SharedSceneTarget _SceneTarget;
 
     [SerializeField]
-    [Tooltip("degree per second")]
+    [BehaviorDesigner.Runtime.Tasks.Tooltip("degree per second")]
     SharedFloat _FaceToTargetRotationSpeed;
 
     [SharedRequired]
