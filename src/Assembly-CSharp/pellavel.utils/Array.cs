@@ -5,6 +5,11 @@ namespace pellavel.utils
 {
 	public static class Array
 	{
+		public static T[] GetNonNull<T>(this T[] array) where T : class
+		{
+			return System.Array.FindAll(array, x => x is UnityEngine.Object o ? o : x != null);
+		}
+
 		public static void Fill<T>(T[] array, T value)
 		{
 			for (int i = 0; i < array.Length; ++i)

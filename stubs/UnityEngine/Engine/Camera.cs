@@ -14,11 +14,28 @@ namespace UnityEngine
 		public static int width { get { return s_width; } }
 		public static int height { get { return s_height; } }
 		public static Rect safeArea { get { return new Rect(0f, 0f, s_width, s_height); } }
+		public static bool fullScreen { get; set; } = true;
+		// The display's modes: no display here, so the current size is the only one.
+		public static Resolution[] resolutions { get { return new[] { new Resolution { width = s_width, height = s_height, refreshRate = 60 } }; } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			s_width = width; s_height = height;
+			s_width = width; s_height = height; fullScreen = fullscreen;
 		}
+	}
+
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+	}
+
+	public static class QualitySettings
+	{
+		public static int vSyncCount { get; set; } = 1;
+		public static int antiAliasing { get; set; }
 	}
 
 	public class Camera : Behaviour

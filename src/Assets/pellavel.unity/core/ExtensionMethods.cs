@@ -98,49 +98,49 @@ namespace pellavel.unity
 
 	public static class TransformHelper
 	{
-		public static void SetX(Transform t, float x)
+		public static void SetX(this Transform t, float x)
 		{
 			var position = t.position;
 			position.x = x;
 			t.position = position;
 		}
 		
-		public static void SetY(Transform t, float y)
+		public static void SetY(this Transform t, float y)
 		{
 			var position = t.position;
 			position.y = y;
 			t.position = position;
 		}
 		
-		public static void SetZ(Transform t, float z)
+		public static void SetZ(this Transform t, float z)
 		{
 			var position = t.position;
 			position.z = z;
 			t.position = position;
 		}
 
-		public static void SetLocalX(Transform t, float x)
+		public static void SetLocalX(this Transform t, float x)
 		{
 			var position = t.localPosition;
 			position.x = x;
 			t.localPosition = position;
 		}
 		
-		public static void SetLocalY(Transform t, float y)
+		public static void SetLocalY(this Transform t, float y)
 		{
 			var position = t.localPosition;
 			position.y = y;
 			t.localPosition = position;
 		}
 		
-		public static void SetLocalZ(Transform t, float z)
+		public static void SetLocalZ(this Transform t, float z)
 		{
 			var position = t.localPosition;
 			position.z = z;
 			t.localPosition = position;
 		}
 		
-		public static void Set(Transform to, Transform from)
+		public static void Set(this Transform to, Transform from)
 		{
 			if (!to || !from)
 				return;
@@ -148,25 +148,25 @@ namespace pellavel.unity
 			to.rotation = from.rotation;
 		}
 
-		public static void Set(MonoBehaviour to, Transform from)
+		public static void Set(this MonoBehaviour to, Transform from)
 		{
 			if (to)
 				Set(to.transform, from);
 		}    
 		
-		public static void Set(GameObject to, Transform from)
+		public static void Set(this GameObject to, Transform from)
 		{
 			if (to)
 				Set(to.transform, from);
 		}    
 
-		public static void SetParent<T, T2>(T obj, T2 parent) where T : Component where T2 : Component
+		public static void SetParent<T, T2>(this T obj, T2 parent) where T : Component where T2 : Component
 		{
 			if (obj && parent)
 				obj.transform.SetParent(parent.transform, true);
 		}
         
-		public static void SetParent<T2>(GameObject obj, T2 parent) where T2 : Component
+		public static void SetParent<T2>(this GameObject obj, T2 parent) where T2 : Component
 		{
 			if (obj && parent)
 				obj.transform.SetParent(parent.transform, true);
@@ -175,13 +175,13 @@ namespace pellavel.unity
     
 	public static class UIHelper
 	{
-		public static Color SetAlpha(Color c, float a)
+		public static Color SetAlpha(this Color c, float a)
 		{
 			c.a = a;
 			return c;
 		}
 
-		public static void SetSprite(Image image, Sprite sprite)
+		public static void SetSprite(this Image image, Sprite sprite)
 		{
 			if (!image)
 				return;

@@ -4,13 +4,13 @@ namespace pellavel.unity
 {
 	public static class ObjectHelper
 	{
-		public static void Destroy(Object obj)
+		public static void Destroy(this Object obj)
 		{
 			if (obj)
 				Object.Destroy(obj);
 		}
 
-		public static void Destroy(Object obj, float delay)
+		public static void Destroy(this Object obj, float delay)
 		{
 			if (obj)
 				Object.Destroy(obj, delay);

@@ -14,7 +14,7 @@ namespace rpg.game
 
         private string m_subpath = "";
         
-        public AssetDataReader(string subpath, Func<string, string> pathModifier = null)
+        public AssetDataReader(string subpath = "", Func<string, string> pathModifier = null)
         {
             m_subpath = subpath;
             m_pathModifier = pathModifier;            

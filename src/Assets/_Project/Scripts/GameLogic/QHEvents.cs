@@ -43,7 +43,7 @@ namespace rpg.game
             foreach (var c in typeof(QHEvents).GetNestedTypes(BindingFlags.Public))
             {
 
-                if (!c.IsClass())
+                if (!c.IsClass)
                     continue;
 
 
@@ -172,7 +172,7 @@ namespace rpg.game
 
             var t = data.GetType();
 
-            if (!t.IsClass())
+            if (!t.IsClass)
                 return -1;
 
             int index;

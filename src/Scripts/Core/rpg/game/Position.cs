@@ -27,6 +27,7 @@ namespace rpg.game
 
 		public Vector3 asVector { get { return new Vector3(x, y, z); } }
 		public float length { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
+		public Position normalized { get { float l = length; return l > 1e-5f ? this * (1f / l) : ZERO; } }
 
 		public static Position operator +(Position a, Position b) { return new Position(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Position operator -(Position a, Position b) { return new Position(a.x - b.x, a.y - b.y, a.z - b.z); }
