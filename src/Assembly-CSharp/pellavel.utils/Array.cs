@@ -5,11 +5,6 @@ namespace pellavel.utils
 {
 	public static class Array
 	{
-		public static T[] GetNonNull<T>(this T[] array) where T : class
-		{
-			return System.Array.FindAll(array, x => x is UnityEngine.Object o ? o : x != null);
-		}
-
 		public static void Fill<T>(T[] array, T value)
 		{
 			for (int i = 0; i < array.Length; ++i)
@@ -61,7 +56,7 @@ namespace pellavel.utils
 		}
 
 		// the items that are set; a destroyed Unity object counts as unset
-		public static T[] GetNonNull<T>(T[] array) where T : class
+		public static T[] GetNonNull<T>(this T[] array) where T : class
 		{
 			var result = new List<T>();
 			if (array != null)
