@@ -8,7 +8,6 @@ using pellavel.crypto;
 using rpg;
 using rpg.system;
 using pellavel.unity;
-using pellavel.SOC;
 
 namespace rpg
 {

@@ -32,7 +32,7 @@ namespace rpg
 
         public static void InitEvents()
         {
-            GameEvents.SubscribeForEvent( QHEventType.SET_QUEST_VARIABLE, m_eventSubscriber, (me, e) => OnQuestVariableSet(e) );
+            GameEvents.SubscribeForEvent( QHEventType.M2M_SetQuestVariable, m_eventSubscriber, (me, e) => OnQuestVariableSet(e) );
         }
 
         static void SendEvent( string eventName, EventPropertyCollection collection )

@@ -1,4 +1,4 @@
-using rpg.pellavel.coop;
+using pellavel.unity;
 using pellavel;
 using pellavel.utils;
 using UnityEngine;

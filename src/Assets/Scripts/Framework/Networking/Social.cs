@@ -98,12 +98,12 @@ namespace rpg
         /// </summary>
         public void InitEvents()
         {
-            GameEvents.SubscribeForEvent(QHEventType.dead, this, (me, e) => me.OnDead(e));
-            GameEvents.SubscribeForEvent(QHEventType.interacted, this, (me, e) => me.OnInteracted(e));
-            GameEvents.SubscribeForEvent(QHEventType.secretFound, this, (me, e) => me.OnSecret(e));
-            GameEvents.SubscribeForEvent(QHEventType.levelEntered, this, (me, e) => me.OnLocationOpen(e));
-            GameEvents.SubscribeForEvent(QHEventType.levelCompleted, this, (me, e) => me.OnLocationComplete(e));
-            GameEvents.SubscribeForEvent(QHEventType.completeAchievement, this, (me, e) => me.OnCompleteAchievement(e));
+            GameEvents.SubscribeForEvent(QHEventType.S2S_Dead, this, (me, e) => me.OnDead(e));
+            GameEvents.SubscribeForEvent(QHEventType.M2A_Interacted, this, (me, e) => me.OnInteracted(e));
+            GameEvents.SubscribeForEvent(QHEventType.M2A_OnSecretFound, this, (me, e) => me.OnSecret(e));
+            GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (me, e) => me.OnLocationOpen(e));
+            GameEvents.SubscribeForEvent(QHEventType.M2A_LocationCompleted, this, (me, e) => me.OnLocationComplete(e));
+            GameEvents.SubscribeForEvent(QHEventType.M2A_CompleteAchievement, this, (me, e) => me.OnCompleteAchievement(e));
         }
 
         /// <summary>

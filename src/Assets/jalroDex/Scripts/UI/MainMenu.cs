@@ -504,7 +504,7 @@ namespace rpg.ui {
                 m_connectionStarted = true;
 
                 var cd = new PUNServer.ConnectionData {
-                    connectionType = m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Steamworks : PUNServer.ConnectionType.LAN,
+                    connectionType = m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Cloud : PUNServer.ConnectionType.Lan,
                     token = token,
                     region = _DropdownCoopRegions.value < m_coopRegions.Length ? (CloudRegionCode)m_coopRegions[_DropdownCoopRegions.value] : CloudRegionCode.none,
                     onSuccess = () => {

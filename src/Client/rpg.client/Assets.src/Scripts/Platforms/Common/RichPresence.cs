@@ -1,4 +1,3 @@
-using rpg.localization;
 using pellavel;
 using pellavel.unity;
 

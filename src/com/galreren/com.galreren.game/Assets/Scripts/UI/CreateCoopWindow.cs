@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TMPro;
-using pellavel.net;
 using pellavel.unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
