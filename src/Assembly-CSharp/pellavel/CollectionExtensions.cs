@@ -6,6 +6,11 @@ namespace pellavel
 {
 	public static class CollectionExtensions
 	{
+		public static bool IsNullOrEmpty<T>(this T[] array)
+		{
+			return array == null || array.Length == 0;
+		}
+
 		public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
 		{
 			foreach (var item in items)
