@@ -1,0 +1,84 @@
+// Stand-in for Unity's web requests (UnityEngine.Networking): there is no network, so every request completes with a connection error.
+using System;
+
+namespace UnityEngine.Networking
+{
+	public class UnityWebRequestAsyncOperation : AsyncOperation
+	{
+		public UnityWebRequest webRequest { get; internal set; }
+	}
+
+	public class DownloadHandler : IDisposable
+	{
+		public string text => null;
+		public bool isDone { get; internal set; }
+
+		public void Dispose() { }
+	}
+
+	public class DownloadHandlerBuffer : DownloadHandler
+	{
+	}
+
+	public class DownloadHandlerTexture : DownloadHandler
+	{
+		public DownloadHandlerTexture(bool readable) { }
+
+		public Texture2D texture => null;
+
+		public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
+	}
+
+	public class UnityWebRequest : IDisposable
+	{
+		public enum Result
+		{
+			InProgress,
+			Success,
+			ConnectionError,
+			ProtocolError,
+			DataProcessingError,
+		}
+
+		public const string kHttpVerbGET = "GET";
+
+		public UnityWebRequest(string url, string method)
+		{
+			this.url = url;
+			this.method = method;
+		}
+
+		public string url { get; set; }
+		public string method { get; set; }
+		public DownloadHandler downloadHandler { get; set; }
+		public bool isDone { get; private set; }
+		public Result result { get; private set; } = Result.InProgress;
+		public string error { get; private set; }
+		public bool isNetworkError => result == Result.ConnectionError;
+		public bool isHttpError => result == Result.ProtocolError;
+
+		public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
+
+		public UnityWebRequestAsyncOperation SendWebRequest()
+		{
+			var op = new UnityWebRequestAsyncOperation { webRequest = this };
+			if (!isDone)
+			{
+				isDone = true;
+				result = Result.ConnectionError;
+				error = "Cannot connect to destination host";
+				if (downloadHandler != null)
+					downloadHandler.isDone = true;
+			}
+			op.Complete();
+			return op;
+		}
+
+		public void Dispose() => downloadHandler?.Dispose();
+	}
+
+	public static class UnityWebRequestTexture
+	{
+		public static UnityWebRequest GetTexture(string uri, bool nonReadable) => new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET) { downloadHandler = new DownloadHandlerTexture(!nonReadable) };
+	}
+}
