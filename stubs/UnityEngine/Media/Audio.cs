@@ -44,13 +44,6 @@ namespace UnityEngine
 					return t % len;
 				return Mathf.Min(t, len);
 			}
-			set
-			{
-				if (m_paused)
-					m_pausedAt = value;
-				else
-					m_startClock = Clock - value / Mathf.Max(Mathf.Abs(pitch), 1e-6f);
-			}
 		}
 
 		public bool isPlaying
@@ -88,6 +81,5 @@ namespace UnityEngine
 		}
 
 		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 }
