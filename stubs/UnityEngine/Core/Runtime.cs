@@ -48,7 +48,7 @@ namespace UnityEngine
 
 		class InvokeEntry { public MonoBehaviour owner; public string method; public float time, repeat; }
 
-		internal static void Clear() { s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroy.Clear(); }
+		internal static void Clear() { Triggers.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroy.Clear(); }
 
 		static MethodInfo Find(Type type, string name)
 		{
@@ -122,7 +122,7 @@ namespace UnityEngine
 			if (!Object.Alive(c) || c is Transform && !c.gameObject.m_destroying) return;
 			if (c is MonoBehaviour mb && mb.m_awoken)
 			{
-				if (mb.enabled && mb.gameObject.activeInHierarchy) Send(mb, "OnDisable", null);
+				if (mb.enabled && mb.gameObject.activeInHierarchy && !mb.gameObject.m_destroying) Send(mb, "OnDisable", null);
 				Send(mb, "OnDestroy", null);
 				s_coroutines.RemoveAll(co => co.m_owner == mb);
 				s_invokes.RemoveAll(i => i.owner == mb);
@@ -243,6 +243,7 @@ namespace UnityEngine
 			Time.Advance(step);
 			ForEachActive(mb => { if (!mb.m_started) { mb.m_started = true; Send(mb, "Start", null); } });
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "FixedUpdate", null); });
+			Triggers.Update();
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "Update", null); });
 			RunInvokes();
 			RunCoroutines(false);
