@@ -7,8 +7,10 @@ namespace UnityEngine
 	{
 		class Key
 		{
-			public bool down;
-			public int changedFrame = -1;
+			public bool down, before;
+			public int frame;
+
+			public bool Now => Time.frameCount >= frame ? down : before;
 		}
 
 		static readonly Dictionary<KeyCode, Key> s_keys = new Dictionary<KeyCode, Key>();
@@ -16,15 +18,15 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; private set; }
 
-		// Test API: press or release a key; GetKeyDown/GetKeyUp answer true during the frame this is called in.
+		// Test API: press or release a key. As Unity reads input when a frame starts, the change is seen from the next
+		// frame on, and GetKeyDown/GetKeyUp answer true during that frame only.
 		public static void SetKey(KeyCode key, bool down)
 		{
 			if (!s_keys.TryGetValue(key, out var k))
 				s_keys[key] = k = new Key();
-			if (k.down == down)
-				return;
+			k.before = k.Now;
 			k.down = down;
-			k.changedFrame = Time.frameCount;
+			k.frame = Time.frameCount + 1;
 		}
 
 		public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
@@ -39,8 +41,8 @@ namespace UnityEngine
 			mousePosition = default;
 		}
 
-		static bool Held(KeyCode key) => s_keys.TryGetValue(key, out var k) && k.down;
-		static bool Changed(KeyCode key, bool down) => s_keys.TryGetValue(key, out var k) && k.down == down && k.changedFrame == Time.frameCount;
+		static bool Held(KeyCode key) => s_keys.TryGetValue(key, out var k) && k.Now;
+		static bool Changed(KeyCode key, bool down) => s_keys.TryGetValue(key, out var k) && Time.frameCount == k.frame && k.down == down && k.before != down;
 
 		public static bool GetKey(KeyCode key) => Held(key);
 		public static bool GetKeyDown(KeyCode key) => Changed(key, true);
@@ -57,7 +59,7 @@ namespace UnityEngine
 			get
 			{
 				foreach (var k in s_keys.Values)
-					if (k.down)
+					if (k.Now)
 						return true;
 				return false;
 			}
