@@ -1,4 +1,4 @@
-// Stand-in for Unity's legacy Animation and AnimationClip (UnityEngine): keeps the clips and which one plays; no motion.
+// Stand-in for Unity's legacy Animation and AnimationClip (UnityEngine): keeps the clips and which one plays for its length; no motion.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,11 +13,12 @@ namespace UnityEngine
 	public class Animation : Behaviour
 	{
 		readonly Dictionary<string, AnimationClip> m_clips = new Dictionary<string, AnimationClip>();
-		string m_playing;
+		AnimationClip m_playing;
+		float m_start;
 
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
-		public bool isPlaying => m_playing != null;
+		public bool isPlaying => m_playing != null && Time.time - m_start < m_playing.length;
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
@@ -28,15 +29,17 @@ namespace UnityEngine
 		{
 			if (!clip)
 				return false;
-			m_playing = clip.name ?? "";
+			m_playing = clip;
+			m_start = Time.time;
 			return true;
 		}
 
 		public bool Play(string animation)
 		{
-			if (!m_clips.ContainsKey(animation))
+			if (!m_clips.TryGetValue(animation, out var c) || !c)
 				return false;
-			m_playing = animation;
+			m_playing = c;
+			m_start = Time.time;
 			return true;
 		}
 
