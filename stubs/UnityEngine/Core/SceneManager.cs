@@ -24,10 +24,19 @@ namespace UnityEngine.SceneManagement
 			string n = m_name;
 			return GameObject.s_all.Where(g => g && g.transform.parent == null && g.scene.name == n).ToArray();
 		}
+		public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
 		public static bool operator ==(Scene a, Scene b) { return a.m_name == b.m_name; }
 		public static bool operator !=(Scene a, Scene b) { return a.m_name != b.m_name; }
 		public override bool Equals(object o) { return o is Scene s && s == this; }
 		public override int GetHashCode() { return handle; }
+	}
+
+	public static class SceneUtility
+	{
+		public static string GetScenePathByBuildIndex(int buildIndex)
+		{
+			return buildIndex >= 0 && buildIndex < SceneManager.buildScenes.Count ? new Scene(SceneManager.buildScenes[buildIndex]).path : "";
+		}
 	}
 
 	public static class SceneManager

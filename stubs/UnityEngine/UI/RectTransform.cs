@@ -43,6 +43,27 @@ namespace UnityEngine
 		public Vector2 anchorMax { get { return m_anchorMax; } set { var a = anchoredPosition; m_anchorMax = value; anchoredPosition = a; } }
 		public Vector2 pivot { get { return m_pivot; } set { var a = anchoredPosition; m_pivot = value; anchoredPosition = a; } }
 
+		public Vector2 offsetMin
+		{
+			get { return anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot); }
+			set
+			{
+				Vector2 d = value - offsetMin;
+				m_sizeDelta -= d;
+				anchoredPosition += Vector2.Scale(d, Vector2.one - m_pivot);
+			}
+		}
+		public Vector2 offsetMax
+		{
+			get { return anchoredPosition + Vector2.Scale(m_sizeDelta, Vector2.one - m_pivot); }
+			set
+			{
+				Vector2 d = value - offsetMax;
+				m_sizeDelta += d;
+				anchoredPosition += Vector2.Scale(d, m_pivot);
+			}
+		}
+
 		public void GetWorldCorners(Vector3[] fourCornersArray)
 		{
 			var r = rect;

@@ -17,7 +17,7 @@ namespace rpg.questsystem {
 		}
 
 		protected override void OnInit(NodeState state) {
-			GameEvents.SubscribeForEvent<ConditionNode_LocationEnter>(QHEventType.M2A_LocationEnter, this, (me, e) => {
+			GameEvents.SubscribeForEvent<ConditionNode_LocationEnter>(QHEventType.M2A_OnLocationEnter, this, (me, e) => {
 				me.m_entered = true;
 			});
 		}

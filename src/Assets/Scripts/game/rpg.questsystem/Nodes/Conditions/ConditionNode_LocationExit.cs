@@ -22,7 +22,7 @@ namespace rpg.questsystem {
 		}
 
 		protected override void OnInit(NodeState state) {
-			GameEvents.SubscribeForEvent<ConditionNode_LocationExit>(QHEventType.M2A_LocationExit, this, (me, e) => {
+			GameEvents.SubscribeForEvent<ConditionNode_LocationExit>(QHEventType.M2A_OnLocationExit, this, (me, e) => {
 				me.m_exited = string.IsNullOrEmpty(me.toLocationID) || me.toLocationID == e.asString;
 			});
 		}

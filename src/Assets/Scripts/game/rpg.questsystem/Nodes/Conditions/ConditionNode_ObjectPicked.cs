@@ -43,7 +43,7 @@ namespace rpg.questsystem {
 			if (string.IsNullOrEmpty(objectID)) {
 				return;
 			}
-			GameEvents.SubscribeForEvent<ConditionNode_ObjectPicked>(QHEventType.M2A_ObjectPicked, this, (me, e) => {
+			GameEvents.SubscribeForEvent<ConditionNode_ObjectPicked>(QHEventType.M2A_ItemPicked, this, (me, e) => {
 				if (e.asString == me.objectID) {
 					me.m_picked = true;
 				}

@@ -26,7 +26,7 @@ namespace rpg.questsystem {
 			if (string.IsNullOrEmpty(eventName)) {
 				return;
 			}
-			GameEvents.SubscribeForEvent<ConditionNode_QuestEvent>(QHEventType.M2A_QuestEvent, this, (me, e) => {
+			GameEvents.SubscribeForEvent<ConditionNode_QuestEvent>(QHEventType.M2M_QuestEvent, this, (me, e) => {
 				if (e.asString == me.eventName) {
 					me.m_fired = true;
 				}

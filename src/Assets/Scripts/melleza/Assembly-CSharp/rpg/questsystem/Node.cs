@@ -164,7 +164,7 @@ namespace rpg.questsystem
 			PassNode(next.ToArray());
 		}
 
-		protected void PassNode(int[] _nextNodes)
+		protected void PassNode(params int[] _nextNodes)
 		{
 			passed = true;
 			m_leaveOnUpdate = true;
