@@ -10,6 +10,7 @@ namespace Tests
 		public static string Start(int frames = 1)
 		{
 			EngineLoop.Reset();
+			PhotonRemote.Reset();
 			string data = Path.Combine(Path.GetTempPath(), "qh-tests", Guid.NewGuid().ToString("N"));
 			host.Program.StartGame(data);
 			EngineLoop.Run(frames);

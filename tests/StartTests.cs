@@ -1,4 +1,5 @@
-using System.Linq;
+using System.IO;
+using pellavel;
 using rpg;
 using UnityEngine;
 using Xunit;
@@ -10,14 +11,15 @@ namespace Tests
 		[Fact]
 		public void StartTheGame()
 		{
-			GameHost.Start(3);
+			string data = GameHost.Start(3);
 			GameObject main = GameObject.Find("@main");
-			Assert.NotNull(main);
 			Assert.True(Main.loaded);
-			Assert.Equal(3, Time.frameCount);
 			Assert.Equal("DontDestroyOnLoad", main.scene.name);
+			double before = GameTime.gameTime;
+			EngineLoop.Run(3);
+			Assert.Equal(before + 3 * EngineLoop.deltaStep, GameTime.gameTime, 4);
 			EngineLoop.Quit();
-			Assert.True(EngineLoop.quitRequested);
+			Assert.True(File.Exists(Path.Combine(data, "game_data.json")));
 		}
 	}
 }

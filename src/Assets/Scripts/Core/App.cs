@@ -127,12 +127,12 @@ namespace rpg
 
     public static void Init()
     {
-      if (m_initialized)
+      // Main lives as long as the app; without it (a new start in the same process) the app starts anew
+      if (m_initialized && Main.loaded)
         return;
       m_initialized = true;
 
-      if (!Main.loaded)
-        new GameObject("@main").AddComponent<Main>();
+      new GameObject("@main").AddComponent<Main>();
 
       gameVersion = new GameVersion(Application.version);
       gameData = LoadCustomData<GameData>(GAME_DATA_FILE) ?? new GameData();
