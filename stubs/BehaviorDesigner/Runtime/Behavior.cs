@@ -14,7 +14,7 @@ namespace BehaviorDesigner.Runtime {
 		private Task m_root;
 		private List<SharedVariable> m_variables = new List<SharedVariable>();
 		private Dictionary<string, List<Delegate>> m_events = new Dictionary<string, List<Delegate>>();
-		private bool m_started, m_running, m_paused, m_pausedByDisable, m_awoken;
+		private bool m_treeStarted, m_running, m_paused, m_pausedByDisable, m_treeAwoken;
 
 		public bool StartWhenEnabled { get; set; } = true;
 		public bool PauseWhenDisabled { get; set; }
@@ -29,7 +29,7 @@ namespace BehaviorDesigner.Runtime {
 				m_externalBehavior = value;
 				m_variables = new List<SharedVariable>();
 				m_root = null;
-				m_awoken = false;
+				m_treeAwoken = false;
 				if (value) {
 					foreach (var variable in value.variables) m_variables.Add(TreeLoader.Copy(variable));
 					if (value.RootTask != null) m_root = new TreeLoader(this).Clone(value.RootTask);
@@ -49,8 +49,8 @@ namespace BehaviorDesigner.Runtime {
 			m_running = true;
 			ExecutionStatus = TaskStatus.Running;
 			OnBehaviorStart?.Invoke(this);
-			if (!m_awoken && m_running) {
-				m_awoken = true;
+			if (!m_treeAwoken && m_running) {
+				m_treeAwoken = true;
 				m_root.ForEach(t => t.OnAwake());
 			}
 		}
@@ -149,13 +149,13 @@ namespace BehaviorDesigner.Runtime {
 		}
 
 		private void Start() {
-			m_started = true;
+			m_treeStarted = true;
 			if (StartWhenEnabled) EnableBehavior();
 		}
 
 		private void OnEnable() {
 			if (m_pausedByDisable) EnableBehavior();
-			else if (m_started && StartWhenEnabled && !m_paused) EnableBehavior();
+			else if (m_treeStarted && StartWhenEnabled && !m_paused) EnableBehavior();
 		}
 
 		private void OnDisable() {
