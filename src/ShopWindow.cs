@@ -120,9 +120,9 @@ public class ShopWindow : Window {
 
 	protected override void Awake() {
 		base.Awake();
-		GameEvents.SubscribeForEvent(QHEventType.ItemBought, this, (me, e) => me.OnItemBought(e));
-		GameEvents.SubscribeForEvent(QHEventType.ItemSold, this, (me, e) => me.OnItemSold(e));
-		GameEvents.SubscribeForEvent(QHEventType.ItemUpgraded, this, (me, e) => me.OnItemUpgraded(e));
+		GameEvents.SubscribeForEvent(QHEventType.S2S_ItemBought, this, (me, e) => me.OnItemBought(e));
+		GameEvents.SubscribeForEvent(QHEventType.S2S_ItemSold, this, (me, e) => me.OnItemSold(e));
+		GameEvents.SubscribeForEvent(QHEventType.A2A_ItemUpgraded, this, (me, e) => me.OnItemUpgraded(e));
 	}
 	
 	public void Init() {

@@ -382,19 +382,19 @@ namespace rpg.ui {
 
             App.social.onAchievementUnlocked += OnAchievementUnlocked;
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogBegin, this,
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogStart, this,
                 (me, e) => me.BeginDialog(e.As<QHEvents.StartDialogParams>()));
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogSetSpeech, this, (me, e) => me.OnDialogEvent(e));
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogEnd, this, (me, e) => me.OnDialogEvent(e));
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogSetGiveItem, this, (me, e) => me.OnDialogEvent(e));
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_ChoseAnswer, this, (me, e) => me.OnDialogEvent(e));
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_ReadyForNextDialog, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_NextDialog, this, (me, e) => me.OnDialogEvent(e));
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_NextDialog, this, (me, e) => {
                 if (App.isCoop && me.m_dialogParams != null && me.m_dialogParams.data.heroID != App.game.firstHeroID) {
                     me.NextSpeech(e.receiver);
                 }
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_StartCutscene, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_PlayCutscene, this, (me, e) => {
                 me.PauseGame(true);
                 me._GameHUDAnimator.SetTrigger("Off");
                 me.m_onCutscene = true;
@@ -423,7 +423,7 @@ namespace rpg.ui {
                 }
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_GotItem, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2P_ItemPicked, this, (me, e) => {
                 var qip = e.As<QHEvents.ItemPickedParams>();
                 if (qip == null || !qip.showPickedItem) {
                     return;
@@ -434,7 +434,7 @@ namespace rpg.ui {
             });
 
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_HeroDie, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_Dead, this, (me, e) => {
                 if (!App.isCouch || !App.game.IsLocalHero(e.receiver)) {
                     return;
                 }
@@ -446,7 +446,7 @@ namespace rpg.ui {
                 p._DeadObject.SetActive(true);
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.PreDestroy_Hero, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_DeathShown, this, (me, e) => {
                 if (App.isCoop) {
                     return;
                 }
@@ -480,7 +480,7 @@ namespace rpg.ui {
                 }
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_InteractableOnOff, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_AvailableForInteraction, this, (me, e) => {
                 if (e.asBool && App.game.onLocation) {
                     var locObj = App.game.location.GetObject(e.receiver);
                     if (locObj != null && locObj.behaviorType == BehaviorType.iTreasure) {
@@ -489,7 +489,7 @@ namespace rpg.ui {
                 }
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2S_ExitLocation, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_ExitLocation, this, (me, e) => {
                 if (!App.game.IsLocalHero(e.receiver)) {
                     return;
                 }
@@ -501,18 +501,18 @@ namespace rpg.ui {
                 }
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_BonusLocationFound, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_OnSecretFound, this, (me, e) => {
                 me.AddNotification(Localization.GetUIText("notif_secred_found"));
                 Sound.Play2DSound(me._SecretFoundSound);
             });
 
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_CreateTask, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_TaskGot, this, (me, e) => {
                 me.AddNotification(new NotificationData(Localization.GetLocationText(e.asString), NotificationData.IconType.Default));
                 me.AddTask(e.receiver);
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_CompleteTask, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_TaskComplete, this, (me, e) => {
                 me.AddNotification(new NotificationData(Localization.GetLocationText((string) e.data), NotificationData.IconType.Task));
                 var task = me.m_tasks.Find(t => t.taskID == e.receiver);
                 if (task != null && string.IsNullOrEmpty(task.npcID)) {
@@ -521,11 +521,11 @@ namespace rpg.ui {
                 }
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_TaskReceiverGuidePointer, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_TaskSetPointer, this, (me, e) => {
                 me.m_taskPointerObjectID = e.asString;
             });
 
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.S2S_CloseTask, this,
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_CloseTasks, this,
                 (me, e) => me.CloseAllCompletedTaskForNPC(e.asString));
 
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_OnTriggerEnter, this, (me, e) => me.OnTrigger(e));

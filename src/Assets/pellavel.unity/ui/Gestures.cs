@@ -163,11 +163,11 @@ namespace pellavel.ui
                             //determine swipe direction
                             if (Mathf.Abs(direction.x) >= Mathf.Abs(direction.y))
                             {
-                                AddGesture(direction.x < 0 ? Gesture.Type.SwipeLeft : Gesture.Type.SwipeRight, gestureData.startPos);
+                                AddGesture(direction.x < 0 ? Gesture.Type.Swipe_Left : Gesture.Type.Swipe_Right, gestureData.startPos);
                             }
                             else
                             {
-                                AddGesture(direction.y < 0 ? Gesture.Type.SwipeDown : Gesture.Type.SwipeUp, gestureData.startPos);
+                                AddGesture(direction.y < 0 ? Gesture.Type.Swipe_Down : Gesture.Type.Swipe_Up, gestureData.startPos);
                             }
                         }
 

@@ -250,7 +250,7 @@ namespace rpg
 				{
 					return false;
 				}
-				if ((controlType >= ControlType.MenuUp && controlType <= ControlType.MenuRight)
+				if ((controlType >= ControlType.Up && controlType <= ControlType.Right)
 					|| controlType == ControlType.Map
 					|| (controlType >= ControlType.SellAll && controlType <= ControlType.MoveToChestBackpack))
 				{

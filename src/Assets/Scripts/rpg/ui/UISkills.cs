@@ -117,7 +117,7 @@ namespace rpg.ui
                 }
             });
 
-            GameEvents.SubscribeForEvent<UISkills>(QHEventType.S2S_HeroSkillPointUsed, this, (me, e) =>
+            GameEvents.SubscribeForEvent<UISkills>(QHEventType.S2S_HeroSkillUpgraded, this, (me, e) =>
             {
                 if (me.open && e.receiver == me.m_hero.instanceID)
                 {

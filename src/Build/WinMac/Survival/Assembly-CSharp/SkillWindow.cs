@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using pellavel;
+using pellavel.unity;
 using rpg.game;
 using rpg.gameitem;
 
@@ -53,7 +54,7 @@ namespace rpg.ui {
 			quickB.navigation			= new Navigation() { mode = Navigation.Mode.Explicit, selectOnUp = _UpgradeButton, selectOnLeft = quickA, selectOnRight = quickC };
 			quickC.navigation			= new Navigation() { mode = Navigation.Mode.Explicit, selectOnUp = _UpgradeButton, selectOnLeft = quickB };
 
-			GameEvents.SubscribeForEvent<SkillWindow>(RPGEvents.HERO_SKILL_UPGRADED, this, delegate (SkillWindow me, IEvent e) {
+			GameEvents.SubscribeForEvent<SkillWindow>(QHEventType.S2S_HeroSkillUpgraded, this, delegate (SkillWindow me, IEvent e) {
 				if(!me.open || !me.m_hero || e.receiver != me.m_hero.instanceID) {
 					return;
 				}

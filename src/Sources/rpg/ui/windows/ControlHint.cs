@@ -109,7 +109,7 @@ namespace rpg.ui
 
             if(hideControllerIcon && _ControlName)
             {
-                InputType inputType = isController ? InputType.Gamepad : InputType.PC;
+                InputType inputType = isController ? InputType.Joystick : InputType.Keyboard;
                 
                 _ControlName.text = Localization.GetControlName(inputActions.GetBindingName(_ControlType, inputType));
             }

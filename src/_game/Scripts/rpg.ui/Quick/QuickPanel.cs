@@ -85,25 +85,25 @@ namespace rpg.ui
                 }
             }
 
-            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.ItemCountChanged, this, (me, e) =>
+            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.S2S_ItemUsed, this, (me, e) =>
             {
                 if(me.m_hero && e.receiver == me.m_hero.instanceID)
                     me.UpdateSlots();
             });
 
-            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.ItemChanged, this, (me, e) =>
+            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.S2S_QuickPanelItemSet, this, (me, e) =>
             {
                 if(me.m_hero && e.receiver == me.m_hero.instanceID)
                     me.UpdateSlots();
             });
 
-            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.CreateItem, this, (me, e) =>
+            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.S2S_OnPutToBackpack, this, (me, e) =>
             {
                 if(me.m_hero && e.receiver == me.m_hero.instanceID)
                     me.UpdateSlots();
             });
 
-            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.DestroyItem, this, (me, e) =>
+            GameEvents.SubscribeForEvent<QuickPanel>(QHEventType.S2S_TakenFromBackpack, this, (me, e) =>
             {
                 if(me.m_hero && e.receiver == me.m_hero.instanceID)
                     me.UpdateSlots();

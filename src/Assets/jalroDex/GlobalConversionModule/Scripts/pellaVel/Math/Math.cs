@@ -11,7 +11,7 @@ namespace pellavel.math {
 			return ((float)System.Math.Sin(t * PIf - halfPIf) + 1f) * 0.5f;
 		}
 		
-		public static int Repeat(int a, int length) {
+		public static int Repeat(this int a, int length) {
 			if (a >= 0) return a % length;
 			if (length == 1) return 0;
 			return (length + (a % length)) % length;
