@@ -56,7 +56,7 @@ namespace pellavel.utils
 		}
 
 		// the items that are set; a destroyed Unity object counts as unset
-		public static T[] GetNonNull<T>(T[] array) where T : class
+		public static T[] GetNonNull<T>(this T[] array) where T : class
 		{
 			var result = new List<T>();
 			if (array != null)
