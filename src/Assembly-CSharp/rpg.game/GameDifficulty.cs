@@ -3,6 +3,7 @@ namespace rpg.game {
         None = 0,
         Easy,
         Normal,
-        Hard
+        Hard,
+        Madness
     }
 }

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using rpg;
-using rpg.ads;
-using rpg.core;
 using rpg.game;
 using rpg.gameitem;
 using rpg.gameobject;
 using rpg.location;
 using rpg.questsystem;
-using rpg.systems;
 using pellavel;
 using pellavel.input;
 using pellavel.ui;
@@ -537,7 +534,7 @@ namespace rpg.ui {
                 RebuildPlayers();
             }
 
-            var hudState = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<HUDState>("hud");
+            var hudState = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<HUDState>("hud", null);
             if (hudState != null) {
                 if (hudState.tasks != null) {
                     hudState.tasks.ForEach(t => AddTask(t));
@@ -974,7 +971,7 @@ namespace rpg.ui {
             }
 
             if (window == _ChestWindow) {
-                ClientEvents.SendEvent("storage_closed");
+                ClientEvents.SendEvent("storage_closed", null);
             }
             else if (window == _PauseWindow) {
                 SaveSettings();

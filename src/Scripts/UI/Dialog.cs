@@ -1,5 +1,5 @@
 using rpg.game;
-using rpg.game.Journal;
+using static rpg.game.Journal;
 using System;
 using System.Collections.Generic;
 using pellavel;

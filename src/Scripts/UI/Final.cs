@@ -1,6 +1,7 @@
 using rpg.game;
 using rpg.gameitem;
 using rpg.gameobject;
+using Hero = rpg.gameitem.Hero;
 using System.Collections.Generic;
 using pellavel;
 using pellavel.ui;

@@ -1,4 +1,3 @@
-using rpg.conversation;
 using rpg.game;
 using pellavel;
 using pellavel.unity;

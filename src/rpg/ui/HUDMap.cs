@@ -210,12 +210,12 @@ public class HUDMap:MonoBehaviour
 	{
 		if (m_controlInfoPanel)
 		{
-			m_controlInfoPanel.UpdateInfos(
+			m_controlInfoPanel.UpdateInfos(new [] {
 				ControlInfo.ControlType.SelectLocation,
 				ControlInfo.ControlType.ScrollMap,
 				ControlInfo.ControlType.Apply,
 				ControlInfo.ControlType.Pause
-			);
+			});
 		}
 	}
 

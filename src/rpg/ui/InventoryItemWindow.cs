@@ -16,7 +16,11 @@ namespace rpg.ui
 			Heal,
 			Poison,
 			Explosion,
-			Trap
+			Trap,
+			Drink,
+			Food,
+			Cooking,
+			CookingLine
         }
 
 		public UseType useType
@@ -340,7 +344,7 @@ namespace rpg.ui
 
 		public void ManualUpdate()
         {
-			if (!active || !UI.input) {
+			if (!active || UI.input == null) {
 				return;
 			}
 

@@ -172,7 +172,7 @@ namespace rpg.ui
 
 			m_visibilityUpdater.Update();
 
-			if (!UI.input) {
+			if (UI.input == null) {
 				return;
 			}
 

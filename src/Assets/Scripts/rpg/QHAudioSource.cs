@@ -1,5 +1,6 @@
 using UnityEngine;
 using pellavel;
+using rpg;
 
 public class QHAudioSource : MonoBehaviour
 {

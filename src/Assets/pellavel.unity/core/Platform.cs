@@ -36,6 +36,7 @@ namespace pellavel.unity
 		}
 
 		public static bool ios { get { return Application.platform == RuntimePlatform.IPhonePlayer; } }
+		public static bool @switch { get { return Application.platform == RuntimePlatform.Switch; } }
 		public static bool iPad { get { return ios && SystemInfo.deviceModel.StartsWith("iPad"); } }
 	}
 }

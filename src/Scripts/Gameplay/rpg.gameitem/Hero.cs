@@ -180,7 +180,8 @@ namespace rpg.gameitem
 			Invisible,
 			UnleashHounds,
 			Ghosts,
-			Duplicate
+			Duplicate,
+			Invul
 		}
 		public enum BackpackType
 		{

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using rpg.gameitem;
-using rpg.gameitem.MagicStones;
 using rpg.game;
-using rpg.levelUpTree;
 using pellavel;
 using pellavel.unity;
 using UnityEngine;

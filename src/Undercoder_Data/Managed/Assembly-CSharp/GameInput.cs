@@ -24,7 +24,6 @@ using InputCategory = Rewired.InputCategory;
 using Playerr = Rewired.Player;
 using Pole = Rewired.Pole;
 using rpg.game;
-using rpg.game.settings.input;
 using rpg.ui;
 using CalibrationMap = Rewired.CalibrationMap;
 using Array = pellavel.utils.Array;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using rpg.resource;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using pellavel;

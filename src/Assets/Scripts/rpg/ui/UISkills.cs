@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using pellavel;
-using rpg.resource;
 using rpg.game;
 using Hero = rpg.gameitem.Hero;
 

@@ -159,7 +159,7 @@ namespace rpg.ui {
                 m_menuData.changelogVersion = App.gameVersion;
             }
 
-            Shaders.SetShaderParams();
+            Shaders.SetShaderParams(false, false, false);
 
             var lm = new SimpleLightManager();
             lm.Reinit();
@@ -375,7 +375,7 @@ namespace rpg.ui {
                 m_options.transform.SetParent(_OptionsParent, false);
 
                 InitWindow(m_options);
-                m_options.Init();
+                m_options.Init(false);
             }
 
             m_options.gameObject.SetActive(true);
@@ -1540,7 +1540,7 @@ namespace rpg.ui {
 
         void ShowError(PUNServer.Error error, string errStr, int errorCode)
         {
-            if (error == PUNServer.Error.OK) return;
+            if (error == PUNServer.Error.None) return;
 
             string s = "";
             if (error == PUNServer.Error.GameFull)

@@ -148,7 +148,7 @@ namespace rpg.ui {
 				break;
 			case Hero.SkillType.Freeze:
 			case Hero.SkillType.Invul:
-			case Hero.SkillType.Invis:
+			case Hero.SkillType.Invisible:
 				valueString						= skill.duration.ToString("F0");
 				if(levelParams != null) {
 					nextValueString				= levelParams.duration.ToString("F0");

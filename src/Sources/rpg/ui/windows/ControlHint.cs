@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using pellavel;
-using pellavel.rewired;
 using pellavel.unity;
 
 namespace rpg.ui

@@ -12,14 +12,14 @@ namespace rpg.ui
         [SerializeField] private ScrollRect _HeroScrollRect = null;
 
         private GameSlot m_slotPrefab;
-        private IGameSaves m_gameSaves;
+        private MainMenu.IGameSaves m_gameSaves;
         private List<GameSlot> m_slots = new List<GameSlot>();
         private AutoScroll m_autoScroll = new AutoScroll();
 
         public Action<int> onHeroSelected;
         public Action onCloseWindow;
 
-        public void Init(GameSlot slotPrefab, IGameSaves gameSaves)
+        public void Init(GameSlot slotPrefab, MainMenu.IGameSaves gameSaves)
         {
             m_slotPrefab = slotPrefab;
             m_gameSaves = gameSaves;
@@ -70,7 +70,7 @@ namespace rpg.ui
 
             _HeroScrollRect.verticalNormalizedPosition = 1.0f;
 
-            MainMenu.MainMenu.BuildNavigationForGameSlots(_HeroList, null, false);
+            MainMenu.BuildNavigationForGameSlots(_HeroList, null, false);
         }
 
         public void ResetGameSaves()
@@ -100,7 +100,7 @@ namespace rpg.ui
             });
             m_slots.Add(newGameSlot);
 
-            MainMenu.MainMenu.BuildNavigationForGameSlots(_HeroList, null, false);
+            MainMenu.BuildNavigationForGameSlots(_HeroList, null, false);
         }
 
         protected override void OnOpenWindow()

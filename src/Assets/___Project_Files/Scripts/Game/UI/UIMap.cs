@@ -11,6 +11,8 @@ using rpg.location;
 using rpg.gameobject;
 using rpg.game;
 using rpg.questsystem;
+using Hero = rpg.gameitem.Hero;
+using Interactable = rpg.location.Interactable;
 
 namespace rpg.ui
 {
