@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using pellavel;
-using pellavel.rewired;
 using pellavel.unity;
 
 namespace rpg.ui
@@ -109,7 +108,7 @@ namespace rpg.ui
 
             if(hideControllerIcon && _ControlName)
             {
-                InputType inputType = isController ? InputType.Gamepad : InputType.PC;
+                InputType inputType = isController ? InputType.Joystick : InputType.Keyboard;
                 
                 _ControlName.text = Localization.GetControlName(inputActions.GetBindingName(_ControlType, inputType));
             }
