@@ -1,6 +1,5 @@
 using UnityEngine;
 using pellavel;
-using rpg.gamedata;
 using rpg.gameitem;
 
 namespace rpg

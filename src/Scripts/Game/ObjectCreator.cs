@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using pellavel.unity;
 using rpg.gameitem;
 using rpg.gameobject;
+using Hero = rpg.gameitem.Hero;
 using rpg.ui;
 
 namespace rpg

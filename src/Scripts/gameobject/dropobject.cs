@@ -1,5 +1,6 @@
 using rpg.gameitem;
 using rpg.location;
+using Drop = rpg.location.Drop;
 using pellavel;
 using pellavel.unity;
 using rpg.game;

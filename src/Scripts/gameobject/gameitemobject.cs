@@ -4,7 +4,6 @@ using rpg.location;
 using System;
 using System.Collections.Generic;
 using pellavel;
-using pellavel.net;
 using pellavel.unity;
 using UnityEngine;
 using UnityEngine.AI;

@@ -1,6 +1,7 @@
 using rpg.game;
 using rpg.gameitem;
 using rpg.location;
+using Enemy = rpg.gameitem.Enemy;
 using System.Collections.Generic;
 using pellavel;
 using pellavel.unity;

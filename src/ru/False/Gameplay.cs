@@ -16,13 +16,11 @@ using pellavel.math;
 using pellavel.ui;
 using pellavel.unity;
 
-using rpg.effect;
 using rpg.game;
 using rpg.gameobject;
 using rpg.gameitem;
 using rpg.ui;
 using rpg.location;
-using rpg.glink;
 
 
 

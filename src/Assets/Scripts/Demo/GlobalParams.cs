@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using rpg.game;
-using pellavel.audio;
 using pellavel.unity;
 using UnityEngine;
 using UnityEngine.Audio;

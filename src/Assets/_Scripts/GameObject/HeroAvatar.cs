@@ -1,5 +1,4 @@
 using Hero = rpg.gameitem.Hero;
-using HatObject = rpg.gameitem.HatObject;
 using rpg.gameitem;
 using pellavel.unity;
 using System;

@@ -3,6 +3,7 @@ using rpg.gameitem;
 using rpg.location;
 using rpg.game;
 using rpg.gameobject;
+using Hero = rpg.gameobject.Hero;
 using rpg.ui;
 using pellavel;
 using pellavel.unity;

@@ -7,6 +7,7 @@ using pellavel;
 using pellavel.unity;
 using rpg.game;
 using rpg.gameitem;
+using Interactable = rpg.location.Interactable;
 
 namespace rpg.gameobject
 {

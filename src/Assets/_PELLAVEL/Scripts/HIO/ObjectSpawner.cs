@@ -1,4 +1,5 @@
 using UnityEngine;
+using pellavel;
 using Rewired;
 using rpg.game;
 using rpg.location;

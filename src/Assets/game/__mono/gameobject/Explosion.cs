@@ -1,4 +1,5 @@
 using UnityEngine;
+using pellavel;
 using pellavel.unity;
 using rpg.game;
 using rpg.location;

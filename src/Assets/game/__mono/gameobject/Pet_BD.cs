@@ -7,7 +7,6 @@ using UnityEngine.AI;
 using rpg.gameitem;
 using rpg.location;
 using rpg.game;
-using rpg.lang;
 using rpg.bd;
 using rpg.ui;
 

@@ -3,7 +3,6 @@ using System;
 using rpg.gameobject;
 using rpg.location;
 using NLog;
-using rpg.network;
 using pellavel.unity;
 using rpg.game;
 

@@ -3,7 +3,6 @@ using System;
 using pellavel.unity;
 using rpg.gameobject;
 using rpg.location;
-using rpg.network;
 using rpg.game;
 using UnityEngine.AI;
 

@@ -4,7 +4,6 @@ using pellavel.unity;
 using NLog;
 using rpg.gameobject;
 using rpg.location;
-using rpg.network;
 
 namespace rpg.bd.tasks
 {

@@ -4,7 +4,6 @@ using pellavel.unity;
 using NLog;
 using BehaviorDesigner.Runtime.Tasks;
 using rpg.gameobject;
-using rpg.network;
 using rpg.location;
 
 namespace rpg.bd.tasks

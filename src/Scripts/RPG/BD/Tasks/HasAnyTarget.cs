@@ -4,7 +4,6 @@ using pellavel.unity;
 using pellavel.behaviordesigner.tasks.unity;
 using NLog;
 using rpg.gameobject;
-using rpg.network;
 
 namespace rpg.bd.tasks
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using pellavel.unity;
 using rpg.gameobject;
 using rpg.location;
-using rpg.network;
 using NLog;
 
 namespace rpg.bd.tasks

@@ -81,7 +81,7 @@ namespace pellavel.behaviordesigner.tasks.unity.helpers
 						int cur = next;
 						while (true)
 						{
-							var o = pellavel.math.Random.Default.Next(count);
+							var o = global::pellavel.math.Random.Default.Next(count);
 							next = o;
 							if (o == cur) continue;
 							break;

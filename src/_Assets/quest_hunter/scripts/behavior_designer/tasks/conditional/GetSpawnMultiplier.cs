@@ -2,11 +2,9 @@ using BehaviorDesigner.Designer;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using System;
-using rpg.game.gui;
 using rpg.location;
 using rpg.gameobject;
 using rpg.game;
-using rpg.game.InventoryLogic;
 
 namespace rpg.bd
 {

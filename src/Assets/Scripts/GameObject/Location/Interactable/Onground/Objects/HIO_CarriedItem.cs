@@ -1,4 +1,3 @@
-using rpg.defs;
 using rpg.game;
 using rpg.gameitem;
 using System.Linq;

@@ -1,4 +1,3 @@
-using rpg.quest;
 using rpg.ui;
 using UnityEngine;
 using pellavel.unity;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using gamescene = rpg.state.gamescene;
 using ui = rpg.ui;
 
 namespace rpg.gameobject

@@ -1,4 +1,3 @@
-using gamescene = rpg.state.gamescene;
 using rpg.game;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,10 +1,8 @@
-using gamescene = rpg.state.gamescene;
 using rpg.game;
 using rpg.gameitem;
 using UnityEngine;
 using UnityEngine.Events;
 
-using pellavel.events;
 
 namespace rpg.gameobject
 {

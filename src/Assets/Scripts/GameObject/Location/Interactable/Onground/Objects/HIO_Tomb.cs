@@ -1,4 +1,3 @@
-using rpg.routine;
 using UnityEngine;
 
 namespace rpg.gameobject

@@ -98,7 +98,7 @@ public class Level_Citadel : Level
   {
     base.Init();
 
-    AotHelper.EnsureList<Spawn>();
+    AotHelper.EnsureList<Level_Halloween.SpawnPoint.Wave.Spawn>();
     
     STAT.OnEventStarted("citadel");
 

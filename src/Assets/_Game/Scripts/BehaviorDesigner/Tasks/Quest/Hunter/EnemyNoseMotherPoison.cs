@@ -7,6 +7,7 @@ using pellavel.unity;
 using rpg.game;
 using rpg.location;
 using rpg.gameitem;
+using HP = rpg.gameitem.HP;
 
 namespace rpg.bd {
   [TaskCategory("Quest Hunter")]

@@ -11,8 +11,6 @@ using pellavel.unity;
 using rpg.bd.tasks;
 using UnityEngine;
 using rpg.gameitem;
-using rpg.game.QuestHunter;
-using rpg.quests;
 using System.Linq;
 using pellavel.math;
 

@@ -9,8 +9,6 @@ using rpg.game;
 using pellavel.unity;
 using UnityEngine;
 using rpg.gameitem;
-using rpg.game.QuestHunter;
-using rpg.quests;
 
 namespace rpg.bd
 {

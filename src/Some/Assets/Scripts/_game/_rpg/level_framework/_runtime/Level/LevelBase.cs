@@ -7,7 +7,6 @@ using UnityEngine.AI;
 using pellavel;
 using pellavel.math;
 using pellavel.unity;
-using pellavel.generator;
 
 namespace rpg {
 
@@ -15,6 +14,7 @@ using game;
 using gameobject;
 using location;
 using gameitem;
+using Spawn = rpg.location.Spawn;
 
 //==============================================================================
 /**
@@ -319,7 +319,7 @@ public abstract class LevelBase : SceneEditorLoader
       if (io.behaviorType == BehaviorType.Spawn)
       {
         var spawn = io.behavior as Spawn;
-        if (spawn.spawnType != SpawnType.Chest) continue;
+        if (spawn.spawnType != rpg.location.Spawn.SpawnType.Level) continue;
 
         totalSpawnPoints += 1;
         if (spawn.s)

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 
 using rpg.game;
 
-using Order = rpg.location.Order;
 
 namespace rpg.location
 {

@@ -1,0 +1,4 @@
+namespace rpg.location {
+    public interface IActor {
+    }
+}
