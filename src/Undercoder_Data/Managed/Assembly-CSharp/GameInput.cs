@@ -24,7 +24,6 @@ using InputCategory = Rewired.InputCategory;
 using Playerr = Rewired.Player;
 using Pole = Rewired.Pole;
 using rpg.game;
-using rpg.game.settings.input;
 using rpg.ui;
 using CalibrationMap = Rewired.CalibrationMap;
 using Array = pellavel.utils.Array;
@@ -250,7 +249,7 @@ namespace rpg
 				{
 					return false;
 				}
-				if ((controlType >= ControlType.MenuUp && controlType <= ControlType.MenuRight)
+				if ((controlType >= ControlType.Up && controlType <= ControlType.Right)
 					|| controlType == ControlType.Map
 					|| (controlType >= ControlType.SellAll && controlType <= ControlType.MoveToChestBackpack))
 				{

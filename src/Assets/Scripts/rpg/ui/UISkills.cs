@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using pellavel;
-using rpg.resource;
 using rpg.game;
 using Hero = rpg.gameitem.Hero;
 
@@ -117,7 +116,7 @@ namespace rpg.ui
                 }
             });
 
-            GameEvents.SubscribeForEvent<UISkills>(QHEventType.S2S_HeroSkillPointUsed, this, (me, e) =>
+            GameEvents.SubscribeForEvent<UISkills>(QHEventType.S2S_HeroSkillUpgraded, this, (me, e) =>
             {
                 if (me.open && e.receiver == me.m_hero.instanceID)
                 {

@@ -159,7 +159,7 @@ namespace rpg.ui {
                 m_menuData.changelogVersion = App.gameVersion;
             }
 
-            Shaders.SetShaderParams();
+            Shaders.SetShaderParams(false, false, false);
 
             var lm = new SimpleLightManager();
             lm.Reinit();
@@ -375,7 +375,7 @@ namespace rpg.ui {
                 m_options.transform.SetParent(_OptionsParent, false);
 
                 InitWindow(m_options);
-                m_options.Init();
+                m_options.Init(false);
             }
 
             m_options.gameObject.SetActive(true);
@@ -504,7 +504,7 @@ namespace rpg.ui {
                 m_connectionStarted = true;
 
                 var cd = new PUNServer.ConnectionData {
-                    connectionType = m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Steamworks : PUNServer.ConnectionType.LAN,
+                    connectionType = m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Cloud : PUNServer.ConnectionType.Lan,
                     token = token,
                     region = _DropdownCoopRegions.value < m_coopRegions.Length ? (CloudRegionCode)m_coopRegions[_DropdownCoopRegions.value] : CloudRegionCode.none,
                     onSuccess = () => {
@@ -1540,7 +1540,7 @@ namespace rpg.ui {
 
         void ShowError(PUNServer.Error error, string errStr, int errorCode)
         {
-            if (error == PUNServer.Error.OK) return;
+            if (error == PUNServer.Error.None) return;
 
             string s = "";
             if (error == PUNServer.Error.GameFull)
