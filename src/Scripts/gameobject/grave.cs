@@ -23,7 +23,7 @@ public class Grave : HPObject
             return;
         if (App.game.currentLocationID == "level_tutorial_v2")
         {
-            Hero hero = App.game.GetLocalHero(e.receiver);
+            gameitem.Hero hero = App.game.GetLocalHero(e.receiver);
             if (!hero || hero.level <= 2)
                 return;
         }

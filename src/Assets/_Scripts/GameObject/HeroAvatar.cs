@@ -34,7 +34,7 @@ namespace rpg.gameobject
 		}
 
 		//--------------------------------------------------------
-		public void Setup(Hero h) {
+		public void Setup(gameitem.Hero h) {
 			if (!h) {
 				gameObject.SetActive(false);
 				return;
@@ -43,13 +43,13 @@ namespace rpg.gameobject
 		}
 
 		//--------------------------------------------------------
-		public void Setup(string hat, string weapon, string shield, Hero.Customisation customisation, int backpackUpgradeIndex) {
+		public void Setup(string hat, string weapon, string shield, gameitem.Hero.Customisation customisation, int backpackUpgradeIndex) {
 			Setup(GameItemManager.CreateGameItem<Hat>(hat), GameItemManager.CreateGameItem<Weapon>(weapon),
 					GameItemManager.CreateGameItem<Shield>(shield), customisation, backpackUpgradeIndex);
 		}
 
 		//--------------------------------------------------------
-		public void Setup(Hat hat, Weapon weapon, Shield shield, Hero.Customisation customisation, int backpackUpgradeIndex) {
+		public void Setup(Hat hat, Weapon weapon, Shield shield, gameitem.Hero.Customisation customisation, int backpackUpgradeIndex) {
 			gameObject.SetActive(true);
 			CreateHero();
 			m_items.ForEach(ObjectHelper.DestroyImmediate);

@@ -51,7 +51,7 @@ namespace rpg.gameobject
                 if (eData != null
                 && e.receiver == App.game.firstHeroID
                 && eData.entityID == App.game.firstHeroID
-                && eData.parameterID == Hero.CAMPCHEST_UPGRADE_PARAMETER_NAME)
+                && eData.parameterID == gameitem.Hero.CAMPCHEST_UPGRADE_PARAMETER_NAME)
                 {
                     me.UpdateObject(true);
                 }
@@ -80,7 +80,7 @@ namespace rpg.gameobject
 
         void UpdateObject(bool upgrade = false)
         {
-            var index = App.game.firstHero.GetUpgradeIndex(Hero.CAMPCHEST_UPGRADE_PARAMETER_NAME);
+            var index = App.game.firstHero.GetUpgradeIndex(gameitem.Hero.CAMPCHEST_UPGRADE_PARAMETER_NAME);
             if (index == m_currentUpgradeIndex)
                 return;
 
