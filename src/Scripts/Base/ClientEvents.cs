@@ -54,7 +54,7 @@ namespace rpg
       }
     }
 
-    public static void SendEvent(string eventName, object data)
+    public static void SendEvent(string eventName, object data = null)
     {
       if (String.IsNullOrEmpty(eventName)) return;
 

@@ -165,7 +165,7 @@ public class Gameplay : MonoBehaviour
     if (touchControlledHero)
     {
       touchControlledHero.touchAction = on;
-      touchControlledHero.hero.OnAction(on);
+      touchControlledHero.hero.OnAction(on, true);
     }
   }
 
@@ -174,7 +174,7 @@ public class Gameplay : MonoBehaviour
     if (touchControlledHero)
     {
       touchControlledHero.touchBlock = on;
-      touchControlledHero.hero.Block(on);
+      touchControlledHero.hero.Block(on, true);
     }
   }
 
@@ -383,8 +383,8 @@ public class Gameplay : MonoBehaviour
 
     ProcessGameActions();
 
-    GameEvents.SubscribeForEvent(QHEventType.S2S_ItemLoosed, this, (me, e) => me.OnLooseItem(e));
-    GameEvents.SubscribeForEvent(QHEventType.M2A_ItemDrop, this, (me, e) => me.OnDropEvent(e));
+    GameEvents.SubscribeForEvent(QHEventType.A2A_ItemLoosed, this, (me, e) => me.OnLooseItem(e));
+    GameEvents.SubscribeForEvent(QHEventType.S2S_ItemDropped, this, (me, e) => me.OnDropEvent(e));
 
     // Gampelay object creations via events
     GameEvents.SubscribeForEvent(new[] { QHEventType.M2A_GameItemAdded, QHEventType.S2S_GameItemAdded }, this, (me, e) => {
@@ -440,7 +440,7 @@ public class Gameplay : MonoBehaviour
         me.m_level.UpdateNavMeshAsync();
     });
 
-    GameEvents.SubscribeForEvent(QHEventType.M2A_ObjectRemoved, this, (me, e) => {
+    GameEvents.SubscribeForEvent(QHEventType.M2A_GameItemDeleted, this, (me, e) => {
       var go = GameItemObject.GetByLOID(e.receiver);
       if (go)
         go.DestroyImmediate();
@@ -448,20 +448,20 @@ public class Gameplay : MonoBehaviour
       GameObjectNavMeshAreaMask.Remove(e.receiver);
     });
 
-    GameEvents.SubscribeForEvent(QHEventType.M2A_Pit, this, (me, e) => {
+    GameEvents.SubscribeForEvent(QHEventType.A2A_Dig, this, (me, e) => {
       ObjectCreator.CreatePit(e.As<Position>().asVector);
     });
 
     // Background music
-    GameEvents.SubscribeForEvent(QHEventType.M2A_BackgroundMusic, this, (me, e) => {
+    GameEvents.SubscribeForEvent(QHEventType.M2A_PlayMusic, this, (me, e) => {
       var musicName = e.asString;
       if (musicName == "#default")
         me.PlayNextMusic();
       else
-        MusicManager.PlayMusic(musicName);
+        MusicManager.PlayMusic(musicName, 1f, 1f);
     });
 
-    GameEvents.SubscribeForEvent(QHEventType.M2A_SetCutscenePosition, this, (me, e) => {
+    GameEvents.SubscribeForEvent(QHEventType.M2A_PlayCutscene, this, (me, e) => {
       me.m_heroCamera.SetMode(HeroCamera.Mode.Cutscene);
     });
 
@@ -518,7 +518,7 @@ public class Gameplay : MonoBehaviour
     if (App.onUI != m_onUI)
     {
       m_onUI = App.onUI;
-      if (m_onUI == OnUIType.No)
+      if (m_onUI == OnUIType.None)
         m_heroCamera.UpdateEffects();
     }
 
@@ -859,7 +859,7 @@ public class Gameplay : MonoBehaviour
     var dropDir = (param.dropDir != Position.ZERO) ? param.dropDir.asVector : Random.Default.NextDir3();
     switch (param.dropType)
     {
-      case QHEvents.DropItemParams.DropType.Mob:
+      case QHEvents.DropItemParams.DropType.Other:
         distanceMultiplier = BONUS_DROP_MAX_DISTANCE;
         break;
       case QHEvents.DropItemParams.DropType.Chest:

@@ -634,7 +634,7 @@ namespace rpg.gameobject
 			AddHighglight(m_shovel.gameObject);
 			m_shovel.SetActive(false);
 
-			GameEvents.SubscribeForEvent<Hero>(QHEventType.M2A_HealingStarted, this, (me, e) =>
+			GameEvents.SubscribeForEvent<Hero>(QHEventType.M2A_OnInteraction, this, (me, e) =>
 			{
 				if (e.asString != me.loid || me.m_healingEffect) return;
 				Behavior healer = App.game.location.GetBehavior<Behavior>(e.receiver);
@@ -643,18 +643,18 @@ namespace rpg.gameobject
 					me.m_healingEffect = AutoEffect.Create(me._HealingEffect, me.m_transform);
 				}
 			});
-			GameEvents.SubscribeForEvent<Hero>(QHEventType.M2A_HealingEnded, this, (me, e) =>
+			GameEvents.SubscribeForEvent<Hero>(QHEventType.M2A_Interacted, this, (me, e) =>
 			{
 				if (e.asString != me.loid) return;
 				if (me.m_stateMachine.state == State.Action) me.Idle();
 				ObjectHelper.Destroy(me.m_healingEffect);
 			});
-			GameEvents.SubscribeForEvent<Hero>(QHEventType.M2P_HealingInterrupted, this, (me, e) =>
+			GameEvents.SubscribeForEvent<Hero>(QHEventType.M2A_InteractionStopped, this, (me, e) =>
 			{
 				if (e.asString != me.loid) return;
 				ObjectHelper.Destroy(me.m_healingEffect);
 			});
-			GameEvents.SubscribeForEvent<Hero>(QHEventType.S2S_ItemDisappeared, this, (me, e) =>
+			GameEvents.SubscribeForEvent<Hero>(QHEventType.M2A_GameItemDeleted, this, (me, e) =>
 			{
 				if (me.m_carriedItem == null || !me.m_carriedItem.gio || me.m_carriedItem.gio.loid != e.receiver) return;
 				me.m_carriedItem = null;

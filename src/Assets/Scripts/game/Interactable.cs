@@ -49,6 +49,11 @@ namespace rpg.gameitem {
 				return m_params.value;
 			}
 		}
+		public float value2 {
+			get {
+				return m_params.value2;
+			}
+		}
 
 		public Interactable(string itemID) : base(itemID) {
 			Init();

@@ -34,6 +34,37 @@ namespace rpg.gameitem {
 			}
 		}
 
+		public float speed {
+			get {
+				return m_params.speed;
+			}
+		}
+		public float damage {
+			get {
+				return m_params.damage;
+			}
+		}
+		public float pushBack {
+			get {
+				return m_params.push_back;
+			}
+		}
+		public float meleeAttackDistance {
+			get {
+				return m_params.melee_attack_distance;
+			}
+		}
+		public float rangedAttackDistance {
+			get {
+				return m_params.ranged_attack_distance;
+			}
+		}
+		public float attackInterval {
+			get {
+				return m_params.attack_interval;
+			}
+		}
+
 		public Pet(string itemID) : base(itemID) {
 			Init();
 		}

@@ -50,7 +50,7 @@ namespace rpg.game {
 		public void SetVariable_Variables(string name, Variables value)
 		{ SetVariable(name, value); }
 
-		public T GetVariable<T>(string name, T def) {
+		public T GetVariable<T>(string name, T def = default(T)) {
 			if(!IsValidVariableName(name))
 				return def;
 

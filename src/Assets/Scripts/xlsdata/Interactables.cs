@@ -19,6 +19,7 @@ namespace xlsdata
 			public int health;
 			public float radius;
 			public float value;
+			public float value2;
 
 			public override string gameItemType { get { return id; } }
 		}

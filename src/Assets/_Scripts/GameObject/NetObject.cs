@@ -73,7 +73,7 @@ namespace rpg.gameobject
 		}
 
 		//-------------------------------------------------------------
-		public void SendNetMessage(string message, object param) {
+		public void SendNetMessage(string message, object param = null) {
 			if (isCoop) {
 				App.coop.SendGameObjectMessage(m_netID, message, param);
 			}

@@ -16,7 +16,7 @@ namespace pellavel.unity
 				Object.Destroy(obj, delay);
 		}
 
-		public static void DestroyImmediate(Object obj)
+		public static void DestroyImmediate(this Object obj)
 		{
 			if (obj)
 				Object.DestroyImmediate(obj);

@@ -15,7 +15,7 @@ public class DecorationEventActions : MonoBehaviour
 	//-----------------------------------------------------------------------------	
 	void Awake()
     {
-        GameEvents.SubscribeForEvent(QHEventType.DecorationEvent, this, (me,e) =>
+        GameEvents.SubscribeForEvent(QHEventType.M2A_DecorationEvent, this, (me,e) =>
         {
             if (e.asString == me._EventName)
                 me._Actions.Invoke();

@@ -40,7 +40,7 @@ namespace rpg.gameobject {
 		[SerializeField] private string _InstantRangeAttackPrefab;
 		[Header("[Patrol]")]
 		[SerializeField] private GameObject[] _PatrolPoints;
-		[SerializeField] private SelectFromGameObjectList.Mode _PatrolMode = SelectFromGameObjectList.Mode.Default;
+		[SerializeField] private SelectFromGameObjectList.Mode _PatrolMode = SelectFromGameObjectList.Mode.Next;
 
 		public rpg.gameitem.Enemy enemy { get { return m_enemy; } }
 		public BehaviorTree behaviorTree { get { return m_behaviorTree; } }
@@ -212,7 +212,7 @@ namespace rpg.gameobject {
 			if (groupReg != null) {
 				groupReg();
 			}
-			GameEvents.SubscribeForEvent<Enemy_BD>(QHEventType.C2A_TargetDestroyed, this, (me, e) => {
+			GameEvents.SubscribeForEvent<Enemy_BD>(QHEventType.M2A_GameItemDeleted, this, (me, e) => {
 				var target = me.m_targetVariable.Value;
 				if (target != null && target.target && target.target.loid == e.receiver) {
 					me.m_behaviorTree.SendEvent<object>("clearTarget", target);
@@ -520,7 +520,7 @@ namespace rpg.gameobject {
 						if (string.IsNullOrEmpty(_InstantRangeAttackPrefab)) {
 							return;
 						}
-						var dt = AutoDamageTrigger.Create(_InstantRangeAttackPrefab, m_instantRangedAttackPos);
+						var dt = AutoDamageTrigger.Create(_InstantRangeAttackPrefab, m_instantRangedAttackPos, Quaternion.identity);
 						if (dt) {
 							dt.Init(this.loid, m_enemy.damage, DamageType.Hit, m_enemy.pushBack);
 						}

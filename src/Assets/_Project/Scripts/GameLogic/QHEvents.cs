@@ -886,7 +886,7 @@ namespace rpg.game
         }
 
 
-        public static void SendS2S_DeathShown(string loid, DamageType deathCause)
+        public static void SendS2S_DeathShown(string loid, DamageType deathCause = DamageType.Unknown)
         {
             sendEvent(loid, QHEventType.S2S_DeathShown, deathCause);
         }

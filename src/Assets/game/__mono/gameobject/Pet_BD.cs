@@ -200,7 +200,7 @@ namespace rpg.gameobject
             m_targetVariable = m_behaviorTree.GetVariable("sceneTarget") as SharedSceneTarget;
             m_enemyState = m_behaviorTree.GetVariable("enemyState") as SharedEnemyState;
 
-            GameEvents.SubscribeForEvent<Pet_BD>(QHEventType.Remove, this, (me, e) =>
+            GameEvents.SubscribeForEvent<Pet_BD>(QHEventType.M2A_GameItemDeleted, this, (me, e) =>
             {
                 var st = me.m_targetVariable.Value;
                 if (st != null && st.target && st.target.loid == e.receiver)

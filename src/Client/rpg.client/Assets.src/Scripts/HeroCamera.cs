@@ -101,8 +101,8 @@ namespace rpg
 
             CalcualteBounds();
 
-            GameEvents.SubscribeForEvent(QHEventType.Exploded, this, (me, e) => { me.OnExploded(e); });
-            GameEvents.SubscribeForEvent(QHEventType.DecorationEvent, this, (me, e) => { me.OnDecorationEvent(e); });
+            GameEvents.SubscribeForEvent(QHEventType.M2A_Exploded, this, (me, e) => { me.OnExploded(e); });
+            GameEvents.SubscribeForEvent(QHEventType.M2A_DecorationEvent, this, (me, e) => { me.OnDecorationEvent(e); });
 
             UpdateEffects();
 

@@ -27,5 +27,16 @@ namespace rpg.game
 		public Transformation(Transform transform) : this(transform.position, transform.rotation) {}
 
 		public Transformation asTransformation { get { return this; } }
+
+		public bool IsSamePositionXZ(ref Transformation t, float delta)
+		{
+			float dx = position.x - t.position.x, dz = position.z - t.position.z;
+			return dx * dx + dz * dz <= delta * delta;
+		}
+
+		public bool IsSamePositionY(ref Transformation t, float delta)
+		{
+			return Mathf.Abs(position.y - t.position.y) <= delta;
+		}
 	}
 }

@@ -123,7 +123,7 @@ public class Level_Citadel : Level
 
     Day();
 
-    GameEvents.SubscribeForEvent<Level_Citadel>(QHEventType.A2A_GameItemAdded
+    GameEvents.SubscribeForEvent<Level_Citadel>(QHEventType.M2A_GameItemAdded
       , this, (me, e) => 
       { 
         me.OnGameItemAdded(e); 
