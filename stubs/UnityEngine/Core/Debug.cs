@@ -13,7 +13,7 @@ namespace UnityEngine
 		{
 			string text = message?.ToString() ?? "Null";
 			string trace = type == LogType.Exception && message is Exception e ? e.StackTrace ?? "" : "";
-			Console.WriteLine((type == LogType.Log ? "" : type + ": ") + text + (trace.Length > 0 ? "\n" + trace : ""));
+			Console.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
 			Application.RaiseLog(text, trace, type);
 		}
 

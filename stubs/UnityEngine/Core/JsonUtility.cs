@@ -15,14 +15,29 @@ namespace UnityEngine
 			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
 			{
 				if (objectType.IsPrimitive || objectType == typeof(string)) return base.GetSerializableMembers(objectType);
-				return SerializedFields.Of(objectType).Where(f => !typeof(Object).IsAssignableFrom(f.FieldType)).Cast<MemberInfo>().ToList();
+				return SerializedFields.Of(objectType).Cast<MemberInfo>().ToList();
 			}
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
 			{
 				JsonProperty p = base.CreateProperty(member, memberSerialization);
 				p.Readable = p.Writable = true;
+				if (typeof(Object).IsAssignableFrom(p.PropertyType)) p.Converter = AssetReference.instance;
 				return p;
 			}
+		}
+
+		// A reference to an asset is written as its path under Resources and read back through Resources.Load.
+		class AssetReference : JsonConverter
+		{
+			public static readonly AssetReference instance = new AssetReference();
+			public override bool CanConvert(Type objectType) { return typeof(Object).IsAssignableFrom(objectType); }
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+			{
+				if (reader.TokenType == JsonToken.String) return Resources.Load((string)reader.Value, objectType);
+				serializer.Deserialize(reader);
+				return null;
+			}
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteNull(); }
 		}
 
 		static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings

@@ -4,12 +4,19 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using pellavel;
 using pellavel.unity;
+using rpg.game;
+using rpg.gameitem;
+using rpg.patch;
+using rpg.questsystem;
+
+using Hero = rpg.gameitem.Hero;
+using Object = UnityEngine.Object;
 
 namespace rpg
 {
-  // The rest of App (games, saves, scenes, settings, server, social) comes in with the classes it drives.
   public static class App
   {
     public enum AntiAlliazingMode
@@ -83,12 +90,44 @@ namespace rpg
       }
     }
 
+    [DataContract]
+    public class StoryCompleteData
+    {
+      [DataContract]
+      public class Hero
+      {
+        [DataMember] public string hat;
+        [DataMember] public string weapon;
+        [DataMember] public string shield;
+        [DataMember] public gameitem.Hero.Customisation customisation;
+        [DataMember] public int backpackUpgradeIndex;
+      }
+
+      [DataMember] public bool princessSaved;
+      [DataMember] public Hero[] heroes;
+
+      public static StoryCompleteData Create(Game game)
+      {
+        var data = new StoryCompleteData();
+        data.princessSaved = game.gameVariables.GetGlobalQuestVariable_Bool("princess_protected");
+        data.heroes = game.heroes.Select(h => new Hero {
+          hat = h.hat ? h.hat.itemID : null,
+          weapon = h.weapon ? h.weapon.itemID : null,
+          shield = h.shield ? h.shield.itemID : null,
+          customisation = h.customisation,
+          backpackUpgradeIndex = h.backpackGameItem.upgradeIndex
+        }).ToArray();
+        return data;
+      }
+    }
+
     // what the player has done across all the saves
     [DataContract]
     public class GameData
     {
       [DataMember] List<string> gameEvents = new List<string>();
       [DataMember] public int rateUsPromptCount { get; private set; }
+      [DataMember] public StoryCompleteData storyComplete { get; set; }
 
       public void SetGameEvent(string eventID)
       {
@@ -108,19 +147,130 @@ namespace rpg
       }
     }
 
+    // typed data over a provider of strings (the save's zip)
+    class SerializedDataProvider : IDataProvider
+    {
+      readonly IDataProviderExt m_data;
+      readonly IDataSerializer<string> m_serializer;
+
+      public SerializedDataProvider(IDataProviderExt data, IDataSerializer<string> serializer)
+      {
+        m_data = data;
+        m_serializer = serializer;
+      }
+
+      public SerializedDataProvider GetSubprovider(string path)
+      {
+        return new SerializedDataProvider(m_data.GetSubprovider(path), m_serializer);
+      }
+
+      public bool Exist(string id)
+      {
+        return m_data.Exist(id);
+      }
+
+      public T Load<T>(string id)
+      {
+        var s = m_data.Load<string>(id);
+        if (typeof(T) == typeof(string)) return (T)(object)s;
+        return string.IsNullOrEmpty(s) ? default(T) : m_serializer.Deserialize<T>(s);
+      }
+
+      public void Save<T>(string id, T data)
+      {
+        m_data.Save(id, data is string ? (string)(object)data : m_serializer.Serialize(data));
+      }
+
+      public void Delete(string id)
+      {
+        m_data.Delete(id);
+      }
+    }
+
+    // vibration patterns for the gamepads, kept as binary assets
+    class VibrationDataProvider : GameInput.IDataProvider
+    {
+      public byte[] GetVibrationData(string vibrationID)
+      {
+        var ta = ResourceHelper.Load<TextAsset>(VIBRATIONS_PATH + vibrationID, true);
+        return ta ? ta.bytes : null;
+      }
+    }
+
+    class Save
+    {
+      public int index;
+      public DataProvider_Zip zip;
+      public SerializedDataProvider data;
+      public SerializedDataProvider locations;
+      public SerializedDataProvider quests;
+      public SerializedDataProvider custom;
+      public GameSaveInfo info;
+
+      public Save(int index, byte[] bytes)
+      {
+        this.index = index;
+        zip = new DataProvider_Zip(bytes, SAVE_PASSWORD);
+        data = new SerializedDataProvider(zip, m_serializer);
+        locations = data.GetSubprovider("locations");
+        quests = data.GetSubprovider("quests");
+        custom = data.GetSubprovider("custom");
+        info = data.Load<GameSaveInfo>("info");
+      }
+    }
+
+    public const int MAX_SAVES = 100;
+    const string SAVE_PASSWORD = null;
+    const string SETTINGS_FILE = "settings";
     const string GAME_DATA_FILE = "game_data";
+    const string FIRST_LOCATION = "level_tutorial_v2";
     const string CHANGELOG_PATH = "Core/Changelog";
+    const string VIBRATIONS_PATH = "Core/Vibrations/";
 
+    static readonly Dictionary<string, string> LANGUAGE_MAPPING = new Dictionary<string, string> {
+      { "en-US", "en" }, { "en-GB", "en" }, { "ru-RU", "ru" }, { "de-DE", "de" }, { "fr-FR", "fr" },
+      { "es-ES", "es" }, { "it-IT", "it" }, { "pt-BR", "pt" }, { "pl-PL", "pl" }, { "zh-CN", "zh" },
+    };
+
+    static readonly DataSerializer_Json m_serializer = new DataSerializer_Json();
     static bool m_initialized;
+    static Save m_save;
+    static readonly Dictionary<string, int> m_heroSaves = new Dictionary<string, int>();
+    static ExperienceData m_experience;
 
+    public static Game game { get; private set; }
+    public static Settings settings { get; private set; }
     public static GameData gameData { get; private set; }
     public static GameVersion gameVersion { get; private set; }
+    public static PUNServer server { get; private set; }
+    public static Coop coop { get; private set; }
+    public static Social social { get; private set; }
+    public static Aliases aliases { get; private set; }
+    public static DataReader<string> dataReader { get; private set; }
+    public static Hero.SkillsData heroSkills { get; private set; }
     public static ServerConfigData serverConfigData { get; private set; }
     public static string serverChangelog { get { return serverConfigData != null ? serverConfigData.changelog : null; } }
 
+    public static bool isSingle { get { return game != null && game.gameMode == GameMode.Single; } }
+    public static bool isCouch { get { return game != null && game.gameMode == GameMode.Couch; } }
+    public static bool isCoop { get { return game != null && game.gameMode == GameMode.Coop; } }
+    public static bool isMaster { get { return !isCoop || server.isMaster; } }
+    public static bool isMultiplayer { get { return isCoop && coop != null && coop.playerCount > 1; } }
     public static bool isTouchMode { get { return Application.isMobilePlatform; } }
+    public static bool giveUs5Stars { get { return Platform.ios; } }
     public static bool isStrangeWoodBought { get; private set; }
+    public static bool autoAttack { get { return settings.game.autoAttack; } }
     public static bool lockHeroControl { get; set; }
+
+    // the UI state that the HUD keeps; heroes and gameplay read it from here
+    public static OnUIType onUI
+    {
+      get
+      {
+        var hud = Object.FindObjectOfType<ui.HUD>();
+        return hud ? hud.onUI : OnUIType.None;
+      }
+    }
 
     //////////////////////////////////////////////////////////////////////////
     // start
@@ -134,12 +284,59 @@ namespace rpg
 
       new GameObject("@main").AddComponent<Main>();
 
+      QHLogger.Init();
       gameVersion = new GameVersion(Application.version);
+
+      settings = LoadCustomData<Settings>(SETTINGS_FILE) ?? new Settings();
       gameData = LoadCustomData<GameData>(GAME_DATA_FILE) ?? new GameData();
 
       Plugins.Init();
+      GlobalParams.Init();
+      Layers.Init();
+      Shaders.Init();
+      NavMeshAreas.Init();
+      NavMeshHelpers.Init();
       LoadBalancing.Init();
 
+      dataReader = new DataReader<string>(new AssetDataReader(string.Empty), m_serializer);
+      aliases = dataReader.Load<Aliases>(GlobalParams.ALIASES_PATH) ?? new Aliases();
+      m_experience = dataReader.Load<ExperienceData>(GlobalParams.EXPERIENCE_PATH);
+      heroSkills = dataReader.Load<Hero.SkillsData>(GlobalParams.HERO_SKILLS_PATH);
+
+      if (string.IsNullOrEmpty(settings.language))
+        settings.language = GetSystemLanguage();
+      Localization.Init(settings.language, LANGUAGE_MAPPING, null);
+
+      GameParamManager.Init();
+      GameItemManager.Init(UniqueIDGenerator.GenerateID);
+      Shop.Init();
+
+      GameInput.Init(new VibrationDataProvider());
+      GameInput.Reinit(settings.input);
+
+      if (GlobalParams.instance)
+      {
+        Sound.Init(GlobalParams.sound.mixer);
+        MusicManager.Init(Sound.musicGroup);
+      }
+      STAT.Init();
+      STAT.InitEvents();
+      RichPresence.Init();
+      pellavel.ads.AdManager.Init();
+
+      server = new GameObject("@server").AddComponent<PUNServer>();
+      server.Init(gameVersion.networkVersion);
+      server.SetPlayerName(string.IsNullOrEmpty(settings.playerName) ? Localization.heroName : settings.playerName);
+
+      social = new Social();
+      social.Init(null, settings.social, error => {
+        if (error != null) LOG.Log("social: ", error);
+      });
+      social.InitEvents();
+
+      SceneManager.sceneLoaded += (scene, mode) => QHLogger.SceneLoadingComplete(scene.name);
+
+      ApplyGraphicsSettings();
       LOG.Log("App initialized");
     }
 
@@ -148,30 +345,105 @@ namespace rpg
       GameTime.Update();
       if (!m_initialized)
         return;
+      ThreadHelper.Run();
+      GameInput.Update();
+      server.ProcessEvents();
+      if (coop != null)
+        coop.ManualUpdate();
+      server.ManualUpdate();
+      GameEvents.SendAllEvents();
+      if (game != null)
+        game.Update(GameTime.gameDeltaTime);
       LoadBalancing.Update();
+      gameobject.EnemyPriorityManager.Update();
+      AnimatorState.Update();
+      MusicManager.Update(GameTime.realDeltaTime);
+      RichPresence.Update();
+      social.Update();
     }
 
     public static void OnEndFrame()
     {
+      if (!m_initialized)
+        return;
+      GameEvents.SendAllEvents();
+      server.SendEvents();
+      GameEvents.RemoveDeadSubscribers();
     }
 
     public static void OnApplicationPause(bool pause)
     {
       if (!pause || !m_initialized)
         return;
-      ForceSaveGameData();
+      UpdateSettings();
+      SaveSettings();
     }
 
     public static void OnApplicationQuit()
     {
       if (!m_initialized)
         return;
-      ForceSaveGameData();
+      UpdateSettings();
+      SaveSettings();
+      social.Flush();
     }
 
     public static void Error(string message)
     {
       LOG.Error(message);
+    }
+
+    //////////////////////////////////////////////////////////////////////////
+    // settings
+
+    public static void UpdateSettings()
+    {
+      settings.language = Localization.currentLanguage;
+      settings.input = GameInput.GetState();
+      settings.social = social.GetState();
+    }
+
+    public static void SaveSettings()
+    {
+      SaveCustomData(SETTINGS_FILE, settings);
+      ForceSaveGameData();
+    }
+
+    public static void SetLanguage(string languageCode)
+    {
+      settings.language = languageCode;
+      Localization.Init(languageCode, LANGUAGE_MAPPING, null);
+      SaveSettings();
+    }
+
+    public static void SetResolution(int index)
+    {
+      var resolutions = settings.graphics.availableResolutions;
+      if (index < 0 || index >= resolutions.Length)
+        return;
+      settings.graphics.resolutionIndex = index;
+    }
+
+    public static void ApplyGraphicsSettings()
+    {
+      settings.graphics.Apply();
+    }
+
+    static string GetSystemLanguage()
+    {
+      switch (Application.systemLanguage)
+      {
+        case SystemLanguage.Russian: return "ru-RU";
+        case SystemLanguage.German: return "de-DE";
+        case SystemLanguage.French: return "fr-FR";
+        case SystemLanguage.Spanish: return "es-ES";
+        case SystemLanguage.Italian: return "it-IT";
+        case SystemLanguage.Portuguese: return "pt-BR";
+        case SystemLanguage.Polish: return "pl-PL";
+        case SystemLanguage.Chinese:
+        case SystemLanguage.ChineseSimplified: return "zh-CN";
+        default: return "en-US";
+      }
     }
 
     //////////////////////////////////////////////////////////////////////////
@@ -210,6 +482,11 @@ namespace rpg
       SaveCustomData(GAME_DATA_FILE, gameData);
     }
 
+    public static StoryCompleteData GetStoryCompleteData()
+    {
+      return gameData.storyComplete;
+    }
+
     public static string LoadChangelog()
     {
       var ta = Resources.Load<TextAsset>(CHANGELOG_PATH);
@@ -226,6 +503,466 @@ namespace rpg
     {
       Directory.CreateDirectory(Application.persistentDataPath);
       return Path.Combine(Application.persistentDataPath, file);
+    }
+
+    //////////////////////////////////////////////////////////////////////////
+    // saves
+
+    static string GetSavePath(int index)
+    {
+      return GetDataPath("save" + index + ".zip");
+    }
+
+    // a save that can't be read (no info) is not there for the menu
+    public static bool HasSave(int index)
+    {
+      return OpenSave(index) != null;
+    }
+
+    public static bool HasGameSave(int index)
+    {
+      var save = OpenSave(index);
+      return save != null && save.data.Exist("game");
+    }
+
+    public static IGameSaveInfo GetSaveInfo(int index)
+    {
+      var save = OpenSave(index);
+      return save != null ? save.info : null;
+    }
+
+    public static Hero LoadHeroFromSave(int index)
+    {
+      var save = OpenSave(index);
+      return save != null ? LoadHero(save.data, "hero") : null;
+    }
+
+    public static void DeleteSave(int index)
+    {
+      if (index < 0 || !File.Exists(GetSavePath(index)))
+        return;
+      File.Delete(GetSavePath(index));
+      if (m_save != null && m_save.index == index)
+        m_save = null;
+    }
+
+    public static byte[] GetSaveData()
+    {
+      return m_save != null ? m_save.zip.Save() : null;
+    }
+
+    public static void CurrentSave_SaveCustomData<T>(string name, T data)
+    {
+      if (m_save != null)
+        m_save.custom.Save(name, data);
+    }
+
+    public static T CurrentSave_LoadCustomData<T>(string name)
+    {
+      return m_save != null ? m_save.custom.Load<T>(name) : default(T);
+    }
+
+    public static string LoadLocationState(string locationID)
+    {
+      return m_save != null ? m_save.locations.Load<string>(locationID) : null;
+    }
+
+    public static QuestSystem LoadQuestSystem(string questID)
+    {
+      return dataReader.Load<QuestSystem>(Game.QUESTS_PATH + questID);
+    }
+
+    // reads a save file; an old save is brought up to date; a damaged one (no info) is refused
+    static Save OpenSave(int index)
+    {
+      if (m_save != null && m_save.index == index)
+        return m_save;
+      if (index < 0 || !File.Exists(GetSavePath(index)))
+        return null;
+      byte[] bytes;
+      try
+      {
+        bytes = File.ReadAllBytes(GetSavePath(index));
+      }
+      catch (Exception e)
+      {
+        LOG.Exception("OpenSave " + index, e);
+        return null;
+      }
+      var save = new Save(index, bytes);
+      if (save.info == null)
+      {
+        LOG.Error("save ", index, " is damaged");
+        return null;
+      }
+      if (SavePatcher.IsPatchNeeded(save.info.gameVersion))
+      {
+        SavePatcher.PatchSave(new Params {
+          gameVersion = save.info.gameVersion,
+          saveProvider = save.data,
+          locationStateProvider = save.locations,
+          questProvider = new DataReader<string>(new AssetDataReader(Game.QUESTS_PATH), m_serializer),
+          questStateProvider = save.quests,
+          onPatchApplied = v => {
+            LOG.Log("save ", index, " patched to ", v.fullVersion);
+            save.info.gameVersion = v;
+            save.data.Save("info", save.info);
+          }
+        });
+        WriteSave(save);
+      }
+      return save;
+    }
+
+    static Save CreateSave(int index)
+    {
+      var save = new Save(index, null);
+      save.info = new GameSaveInfo { heroLevel = 1, saveTime = DateTime.UtcNow, gameVersion = gameVersion, defaultHero = true };
+      save.data.Save("info", save.info);
+      return save;
+    }
+
+    static void WriteSave(Save save)
+    {
+      if (save.index < 0)
+        return;
+      try
+      {
+        File.WriteAllBytes(GetSavePath(save.index), save.zip.Save());
+      }
+      catch (Exception e)
+      {
+        LOG.Exception("WriteSave " + save.index, e);
+      }
+    }
+
+    static int GetFreeSaveIndex(params int[] taken)
+    {
+      for (int i = 0; i < MAX_SAVES; ++i)
+        if (!HasSave(i) && !taken.Contains(i))
+          return i;
+      return -1;
+    }
+
+    static Hero LoadHero(IDataReader data, string id)
+    {
+      var hero = data.Load<Hero>(id);
+      if (hero && heroSkills != null)
+        hero.InitHero(heroSkills);
+      return hero;
+    }
+
+    static void SaveHero(Save save, Hero hero)
+    {
+      save.data.Save("hero", hero);
+      save.info.heroLevel = hero.level;
+      save.info.saveTime = DateTime.UtcNow;
+      save.info.gameVersion = gameVersion;
+      save.info.defaultHero = false;
+      save.data.Save("info", save.info);
+    }
+
+    public static void SaveGame()
+    {
+      if (game == null || m_save == null)
+        return;
+      if (!isMaster)
+      {
+        SaveCoop();
+        return;
+      }
+      game.SaveCurrentLocation();
+      m_save.data.Save("game", game);
+      foreach (var hero in game.localHeroes)
+      {
+        int index;
+        if (!m_heroSaves.TryGetValue(hero.instanceID, out index) || index == m_save.index)
+        {
+          SaveHero(m_save, hero);
+          continue;
+        }
+        var heroSave = OpenSave(index) ?? CreateSave(index);
+        SaveHero(heroSave, hero);
+        WriteSave(heroSave);
+      }
+      WriteSave(m_save);
+
+      if (game.storyComplete)
+      {
+        gameData.storyComplete = StoryCompleteData.Create(game);
+        ForceSaveGameData();
+      }
+    }
+
+    // a coop client keeps only its hero, in the save it came with
+    public static void SaveCoop()
+    {
+      if (game == null || !game.firstHero)
+        return;
+      int index;
+      if (!m_heroSaves.TryGetValue(game.firstHeroID, out index) || index < 0)
+        return;
+      var save = OpenSave(index) ?? CreateSave(index);
+      SaveHero(save, game.firstHero);
+      WriteSave(save);
+    }
+
+    //////////////////////////////////////////////////////////////////////////
+    // games
+
+    public static void StartSingle(int saveIndex, GameDifficulty difficulty, Hero.Customisation? customisation)
+    {
+      var save = saveIndex != -1 ? OpenSave(saveIndex) : null;
+      if (save == null)
+        save = CreateSave(saveIndex != -1 ? saveIndex : GetFreeSaveIndex());
+      var hero = LoadHero(save.data, "hero") ?? GameHelpers.CreateHero();
+      if (customisation.HasValue)
+        hero.SetCustomisation(customisation.Value);
+      var g = save.data.Load<Game>("game") ?? new Game(GameMode.Single, NormalizeDifficulty(difficulty), false);
+      StartGame(g, GameMode.Single, save, new[] { hero }, new[] { save.index });
+      SaveGame();
+      LoadFirstLevel();
+    }
+
+    public static void StartCouch(int saveIndex, Tuple<int, IInputActions, Hero.Customisation?>[] players, GameDifficulty difficulty = GameDifficulty.None)
+    {
+      var heroes = new List<Hero>();
+      var heroSaves = new List<int>();
+      foreach (var p in players)
+      {
+        var heroSave = p.Item1 != -1 ? OpenSave(p.Item1) : null;
+        var hero = heroSave != null ? LoadHero(heroSave.data, "hero") : null;
+        if (!hero)
+          hero = GameHelpers.CreateHero();
+        if (p.Item3.HasValue)
+          hero.SetCustomisation(p.Item3.Value);
+        heroes.Add(hero);
+        heroSaves.Add(heroSave != null ? heroSave.index : GetFreeSaveIndex(heroSaves.ToArray()));
+      }
+      // a new couch game is kept in the first player's save
+      var save = OpenSave(saveIndex != -1 ? saveIndex : heroSaves[0]) ?? CreateSave(heroSaves[0]);
+      var g = save.data.Load<Game>("game") ?? new Game(GameMode.Couch, NormalizeDifficulty(difficulty), false);
+      GameInput.ResetInput(players.Select(p => p.Item2).ToArray());
+      StartGame(g, GameMode.Couch, save, heroes.ToArray(), heroSaves.ToArray());
+      STAT.OnCouchGameStarted(heroes.Count);
+      SaveGame();
+      LoadFirstLevel();
+    }
+
+    public static void StartSurvival(string levelID, Tuple<int, IInputActions, Hero.Customisation?>[] players, Hero.Customisation? customisation = null)
+    {
+      var heroes = new List<Hero>();
+      if (players == null)
+      {
+        var hero = GameHelpers.CreateHero(true, true);
+        if (customisation.HasValue) hero.SetCustomisation(customisation.Value);
+        heroes.Add(hero);
+      }
+      else
+      {
+        foreach (var p in players)
+        {
+          var hero = GameHelpers.CreateHero(true, true);
+          if (p.Item3.HasValue) hero.SetCustomisation(p.Item3.Value);
+          heroes.Add(hero);
+        }
+        GameInput.ResetInput(players.Select(p => p.Item2).ToArray());
+      }
+      var mode = players == null ? GameMode.Single : GameMode.Couch;
+      var g = new Game(mode, GameDifficulty.Normal, true);
+      StartGame(g, mode, new Save(-1, null), heroes.ToArray(), heroes.Select(h => -1).ToArray());
+      LoadLevel(levelID);
+    }
+
+    public static bool StartCoop(int saveIndex, Hero.Customisation? customisation, GameDifficulty difficulty)
+    {
+      if (!server.inGame)
+        return false;
+      var save = saveIndex != -1 ? OpenSave(saveIndex) : null;
+      if (save == null)
+        save = CreateSave(saveIndex != -1 ? saveIndex : GetFreeSaveIndex());
+      var hero = LoadHero(save.data, "hero") ?? GameHelpers.CreateHero();
+      if (customisation.HasValue)
+        hero.SetCustomisation(customisation.Value);
+
+      coop = new Coop();
+      if (server.isMaster)
+      {
+        var g = save.data.Load<Game>("game") ?? new Game(GameMode.Coop, NormalizeDifficulty(difficulty), false);
+        StartGame(g, GameMode.Coop, save, new[] { hero }, new[] { save.index });
+        coop.Init(server, hero);
+        STAT.OnCreatedCoopGame();
+        SaveGame();
+        LoadFirstLevel();
+      }
+      else
+      {
+        // the master sends the game (Coop_LoadGame), then the level to load
+        m_heroSaves.Clear();
+        m_heroSaves[hero.instanceID] = save.index;
+        coop.Init(server, hero);
+      }
+      return true;
+    }
+
+    public static void Coop_LoadGame(string hero, string gameState, Transformation transform, string[] otherHeroes)
+    {
+      var h = Serializer.Deserialize<Hero>(hero);
+      var g = Serializer.Deserialize<Game>(gameState);
+      if (!h || g == null)
+      {
+        LOG.Error("Coop_LoadGame: bad game data");
+        return;
+      }
+      if (heroSkills != null) h.InitHero(heroSkills);
+      int index;
+      if (!m_heroSaves.TryGetValue(h.instanceID, out index))
+        index = -1;
+      // the master's game lives only while it is played: the client's save keeps its hero
+      StartGame(g, GameMode.Coop, new Save(-1, null), new Hero[0], new int[0]);
+      m_heroSaves[h.instanceID] = index;
+      game.AddHero(h, true, transform);
+      foreach (var oh in otherHeroes)
+      {
+        var other = Serializer.Deserialize<Hero>(oh);
+        if (!other) continue;
+        if (heroSkills != null) other.InitHero(heroSkills);
+        game.AddHero(other, false);
+      }
+      STAT.OnJoinedCoopGame(game.heroCount);
+    }
+
+    public static bool Coop_LoadLevel(string locationID, string enterID, string state)
+    {
+      if (game == null)
+        return false;
+      if (!game.EnterLocation(locationID, enterID, state))
+        return false;
+      LoadScene(locationID);
+      return true;
+    }
+
+    static void StartGame(Game g, GameMode mode, Save save, Hero[] heroes, int[] heroSaves)
+    {
+      if (game != null)
+        game.Destroy();
+      m_save = save;
+      m_heroSaves.Clear();
+      g.Init(mode, save.locations, save.quests, m_experience);
+      game = g;
+      for (int i = 0; i < heroes.Length; ++i)
+      {
+        game.AddHero(heroes[i], true);
+        m_heroSaves[heroes[i].instanceID] = heroSaves[i];
+      }
+    }
+
+    static GameDifficulty NormalizeDifficulty(GameDifficulty difficulty)
+    {
+      return difficulty == GameDifficulty.None ? GameDifficulty.Normal : difficulty;
+    }
+
+    static void LoadFirstLevel()
+    {
+      if (!string.IsNullOrEmpty(game.currentLocationID))
+        LoadLevel(game.currentLocationID, game.currentEnterID);
+      else
+        LoadLevel(FIRST_LOCATION);
+    }
+
+    public static void ReinitServer()
+    {
+      if (coop != null)
+      {
+        coop.Destroy();
+        coop = null;
+      }
+      server.Disconnect(null);
+    }
+
+    //////////////////////////////////////////////////////////////////////////
+    // scenes
+
+    public static void LoadLevel(string locationID, string enterID = null)
+    {
+      if (game == null || string.IsNullOrEmpty(locationID))
+        return;
+      if (!isMaster)
+        return;
+      game.LeaveLocation();
+      if (coop != null)
+        coop.OnLoadLevel(locationID, enterID);
+      if (!game.EnterLocation(locationID, enterID))
+        return;
+      LoadScene(locationID);
+    }
+
+    public static void LoadMap()
+    {
+      LoadLevel(Game.MAP_LOCATION);
+    }
+
+    public static void LoadCamp(bool resurrect = true)
+    {
+      LoadHub(Game.CAMP_LOCATION, resurrect);
+    }
+
+    public static void LoadTavern(bool resurrect = true)
+    {
+      LoadHub(Game.TAVERN_LOCATION, resurrect);
+    }
+
+    public static void LoadSwamp(bool resurrect = true)
+    {
+      LoadHub(Game.SWAMP_LOCATION, resurrect);
+    }
+
+    public static void LoadTutorial()
+    {
+      LoadLevel(FIRST_LOCATION);
+    }
+
+    static void LoadHub(string locationID, bool resurrect)
+    {
+      if (game == null)
+        return;
+      if (resurrect)
+        game.heroes.ToList().ForEach(h => game.ResurrectHero(h.instanceID));
+      LoadLevel(locationID);
+    }
+
+    public static void LoadMainMenu()
+    {
+      if (game != null)
+      {
+        game.Destroy();
+        game = null;
+      }
+      if (coop != null)
+        ReinitServer();
+      m_save = null;
+      m_heroSaves.Clear();
+      LoadScene(GlobalParams.mainMenuSceneName);
+    }
+
+    public static void LoadChooseUser()
+    {
+      LoadNonGameScene(GlobalParams.chooseUserSceneName);
+    }
+
+    public static void LoadNonGameScene(string sceneName)
+    {
+      if (coop != null)
+        coop.OnLoadScene(sceneName);
+      if (game != null)
+        game.LeaveLocation();
+      LoadScene(sceneName);
+    }
+
+    static void LoadScene(string sceneName)
+    {
+      QHLogger.StartLoadScene(sceneName);
+      SceneManager.LoadScene(sceneName);
     }
   }
 }

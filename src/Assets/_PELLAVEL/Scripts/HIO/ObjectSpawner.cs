@@ -11,7 +11,7 @@ namespace rpg.gameobject
 {
 	public class ObjectSpawner : Spawn
 	{
-		[SerializeField] private TriggerDetector _ObjectDetector;
+		[SerializeField] private TriggerGameObjectDetector _ObjectDetector;
 		[SerializeField] private float _SpawnInterval;
 		[SerializeField] private bool _DropObjects;
 		[SerializeField] private bool _OnlyOne;

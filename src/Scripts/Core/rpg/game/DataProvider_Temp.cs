@@ -57,7 +57,7 @@ namespace rpg.game
 		{
 			if (!string.IsNullOrEmpty(id) && typeof(T) == typeof(string))
 			{
-				m_data[id] = (string)(object)data;
+				m_data[GetPath(id)] = (string)(object)data;
 			}
 		}
 
