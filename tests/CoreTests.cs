@@ -259,8 +259,7 @@ namespace Tests
 			Assert.Contains("exp_quest_small", reader.Load<string>("Experience"));
 			Assert.NotEmpty(reader.Load("Experience"));
 			Assert.Throws<System.NotSupportedException>(() => reader.Load<int>("Experience"));
-			var json = new DataReader<string>(new AssetDataReader("", p => "Data/" + p), new DataSerializer_Json());
-			Assert.Equal(200, json.Load<ExperienceData>("Experience").GetExperience("exp_quest_big"));
+			Assert.True(new AssetDataReader("", p => "Data/" + p).Exist("Spawns"));
 		}
 
 		[Fact]

@@ -1,0 +1,226 @@
+using System.Collections.Generic;
+using System.Linq;
+using rpg;
+using rpg.game;
+using xlsdata;
+using Xunit;
+
+namespace Tests
+{
+	public class ItemsTests
+	{
+		static int PriceOf(pellavel.store.IPrice price, string item)
+		{
+			var p = ((Price)price).prices.FirstOrDefault(x => x.itemID == item);
+			return p == null ? 0 : p.amount;
+		}
+
+		[Fact]
+		public void GameParamManager_LoadsTables()
+		{
+			GameHost.Start();
+			GameParamManager.Init();
+			var sword = GameParamManager.GetWeapon("weapon_sword");
+			Assert.Equal(3, sword.upgradeCount);
+			Assert.Equal(14, sword.GetUpgrade(1).damage);
+			Assert.Equal(40, PriceOf(sword.GetUpgrade(1).price, "item_sc"));
+			Assert.Equal(2, PriceOf(sword.GetUpgrade(1).price, "item_metal"));
+			Assert.Null(sword.GetUpgrade(3));
+			Assert.Equal(new[] { "weapon_axe", "weapon_sword" }, GameParamManager.GetWeapons().OrderBy(x => x));
+			Assert.Equal(250, GameParamManager.GetHero("hero_incognito").GetUpgrade(2).experience);
+			Assert.Equal(5, GameParamManager.GetShield("shield_wood").GetUpgrade(1).block);
+			Assert.Equal(4, GameParamManager.GetHat("hat_cap").GetUpgrade(1).armor);
+			Assert.Equal(30, GameParamManager.GetItem("item_potion_heal").value);
+			Assert.Equal(40, GameParamManager.GetEnemy("enemy_skeleton").health);
+			Assert.Equal("item_key", GameParamManager.GetInteractable("inter_door_locked").needed_item);
+			Assert.Equal(15, GameParamManager.GetHP("hp_barrel").health);
+			Assert.NotNull(GameParamManager.GetPet("pet_skill_kotopes"));
+		}
+
+		[Fact]
+		public void GameParamManager_UpgradesPricesAndDrops()
+		{
+			GameHost.Start();
+			GameParamManager.Init();
+			var backpack = GameParamManager.GetHerobackpack("Backpack");
+			Assert.Equal(new[] { 12, 16, 20 }, Enumerable.Range(0, 3).Select(i => backpack.GetUpgrade(i).slotCount));
+			Assert.Null(backpack.GetUpgrade(0).price); // nothing to pay: no price
+			Assert.Equal(2, ((Price)backpack.GetUpgrade(1).price).priceCount);
+			// unknown or empty ids give nothing
+			Assert.Null(GameParamManager.GetWeapon("weapon_none"));
+			Assert.Null(GameParamManager.GetItem(""));
+			// prices scale by the multiplier, rounded up
+			Price.priceMultiplier = 1.5f;
+			try
+			{
+				Assert.Equal(5, PriceOf(GameParamManager.GetWeapon("weapon_axe").GetUpgrade(0).price, "item_wood"));
+			}
+			finally
+			{
+				Price.priceMultiplier = 1f;
+			}
+			// drops: a row with an id starts a drop, the rows after it are its items
+			var drops = GameParamManager.GetDrops();
+			Assert.Equal(new[] { "drop_spider", "drop_skeleton" }, drops.Select(d => d[0].id));
+			Assert.Equal(new[] { "item_sc", "item_potion_heal", "item_metal" }, drops[1].Select(d => d.item));
+			Assert.Equal("item_potion_heal", GameParamManager.GetDropItems().Single().item);
+		}
+
+		[Fact]
+		public void Price_AddAndSum()
+		{
+			GameHost.Start();
+			var a = new Price();
+			a.AddPrice("item_sc", 5);
+			a.AddPrice("item_sc", 3);
+			a.AddPrice("item_wood", 0); // ignored
+			a.AddPrice("", 4); // ignored
+			var b = new Price();
+			b.AddPrice("item_wood", 2);
+			var sum = a + b;
+			Assert.Equal(2, sum.priceCount);
+			Assert.Equal(8, PriceOf(sum, "item_sc"));
+			Assert.Equal(2, PriceOf(sum, "item_wood"));
+		}
+
+		[Fact]
+		public void DropManager_DropWithExclusions()
+		{
+			GameHost.Start();
+			GameParamManager.Init();
+			var dm = new DropManager();
+			dm.Init(GameParamManager.GetDropItems(), GameParamManager.GetDrops());
+			bool potionSeen = false;
+			for (int i = 0; i < 200; i++)
+			{
+				var drop = dm.Drop("drop_skeleton");
+				Assert.InRange(drop["item_sc"], 2, 5); // always dropped
+				Assert.Equal(2, drop.Count); // and one of the others
+				if (potionSeen)
+				{
+					Assert.False(drop.ContainsKey("item_potion_heal")); // excluded for the next drop
+					Assert.InRange(drop["item_metal"], 1, 2);
+					break;
+				}
+				potionSeen = drop.ContainsKey("item_potion_heal");
+			}
+			Assert.True(potionSeen);
+			Assert.Null(dm.Drop("drop_none"));
+		}
+
+		static Drops.Params Row(string id, float prob, string item, int count, int count2, float subProb, int always = 0)
+		{
+			return new Drops.Params { id = id, prob = prob, item = item, count = count, count2 = count2, sub_prob = subProb, always = always };
+		}
+
+		[Fact]
+		public void DropManager_ExclusionCountsAndCrystals()
+		{
+			GameHost.Start();
+			var dm = new DropManager();
+			dm.Init(
+				new[] { new DropItems.Params { item = "item_potion_heal", next_drop = 2, next_drop2 = 2 } },
+				new[] {
+					new[] { Row("d_potion", 1, "item_potion_heal", 1, 1, 1) },
+					new[] { Row("d_never", 0, "item_sc", 1, 1, 1) },
+					new[] { Row("d_crystal", 1, "item_crystal_red", 3, 0, 1) },
+				});
+			// skipped for exactly the next two drops, then back
+			Assert.Equal(1, dm.Drop("d_potion")["item_potion_heal"]);
+			Assert.Null(dm.Drop("d_potion"));
+			Assert.Null(dm.Drop("d_potion"));
+			Assert.NotNull(dm.Drop("d_potion"));
+			// without exclusions it always drops
+			dm.enableExclusions = false;
+			Assert.NotNull(dm.Drop("d_potion"));
+			Assert.Null(dm.Drop("d_never"));
+			// count2 below count means count; crystals scale by the multiplier
+			Assert.Equal(3, dm.Drop("d_crystal")["item_crystal_red"]);
+			Drop.crystalDropMultiplier = 2f;
+			try
+			{
+				Assert.Equal(6, dm.Drop("d_crystal")["item_crystal_red"]);
+			}
+			finally
+			{
+				Drop.crystalDropMultiplier = 1f;
+			}
+		}
+
+		[Fact]
+		public void SpawnManager_SpawnLevels()
+		{
+			GameHost.Start();
+			var reader = new DataReader<string>(new AssetDataReader("Data"), new DataSerializer_Json());
+			var spawns = new SpawnManager(reader.Load<SpawnsData>("Spawns"));
+			Assert.Equal("enemy_spider", spawns.CalculateSpawn("spawn_forest", 1, false));
+			for (int i = 0; i < 20; i++)
+				Assert.Contains(spawns.CalculateSpawn("spawn_forest", 9, false), new[] { "enemy_spider", "enemy_skeleton" });
+			Assert.Null(spawns.CalculateSpawn("spawn_none", 1, false));
+			Assert.Null(spawns.CalculateSpawn(null, 1, false));
+		}
+
+		[Fact]
+		public void SpawnManager_LevelChoiceAndDungeon()
+		{
+			GameHost.Start();
+			var data = Serializer.Deserialize<SpawnsData>(@"{ ""spawns"": { ""s"": { ""spawnLevels"": [
+				{ ""heroLevel"": 2, ""items"": [ { ""itemID"": ""low"", ""itemIDDun"": ""low_dun"", ""prob"": 1 } ] },
+				{ ""heroLevel"": 5, ""items"": [ { ""itemID"": ""off"", ""prob"": 0 } ] },
+				{ ""heroLevel"": 8, ""items"": [ { ""itemID"": ""high"", ""prob"": 1 } ] } ] } } }");
+			var spawns = new SpawnManager(data);
+			Assert.Equal("low", spawns.CalculateSpawn("s", 2, false));
+			Assert.Equal("low_dun", spawns.CalculateSpawn("s", 2, true));
+			Assert.Null(spawns.CalculateSpawn("s", 3, false)); // the first level at or above the hero's: nothing with a probability
+			Assert.Equal("high", spawns.CalculateSpawn("s", 6, true)); // no dungeon id: the usual one
+			Assert.Equal("high", spawns.CalculateSpawn("s", 20, false)); // above the table: its last level
+		}
+
+		[Fact]
+		public void ExperienceData_Levels()
+		{
+			GameHost.Start();
+			var reader = new DataReader<string>(new AssetDataReader("Data"), new DataSerializer_Json());
+			var exp = reader.Load<ExperienceData>("Experience");
+			Assert.Equal(50, exp.GetExperience("exp_quest_small"));
+			Assert.Equal(200, exp.GetExperience("exp_quest_big"));
+			Assert.Equal(0, exp.GetExperience("exp_none"));
+		}
+
+		[Fact]
+		public void QuickPanel_SetAndClearSlots()
+		{
+			GameHost.Start();
+			var panel = new QuickPanel(3);
+			Assert.True(panel.SetSlot(0, "potion"));
+			Assert.True(panel.SetSlot(2, "potion")); // an item stands in one slot only
+			Assert.Null(panel.GetItem(0));
+			Assert.Equal("potion", panel.GetItem(2));
+			Assert.False(panel.SetSlot(3, "bomb"));
+			Assert.Null(panel.GetItem(-1));
+			panel.SetSlot(1, "bomb");
+			var back = Serializer.Deserialize<QuickPanel>(Serializer.Serialize(panel));
+			Assert.Equal(new[] { null, "bomb", "potion" }, back.slots);
+			back.SetSlot(1, null);
+			back.ClearSlot(2);
+			Assert.All(back.slots, Assert.Null);
+		}
+
+		[Fact]
+		public void MoneyData_EnoughAndArithmetic()
+		{
+			GameHost.Start();
+			var wallet = new MoneyData(10, 5, 0);
+			var cost = new MoneyData(MoneyData.Type.Wood, 6);
+			Assert.True(wallet.Insufficient(cost));
+			Assert.True(wallet.Enough(new MoneyData(10, 5, 0)));
+			var left = wallet - new MoneyData(4, 9, 0);
+			Assert.Equal(6, left.coins);
+			Assert.Equal(0, left.wood); // never below zero
+			Assert.Equal(new MoneyData(20, 10, 0), wallet * 2);
+			Assert.True((wallet + cost) == new MoneyData(10, 11, 0));
+			Assert.True(new MoneyData(MoneyData.Type.HC, -3) == MoneyData.ZERO);
+			Assert.False(wallet == null);
+		}
+	}
+}
