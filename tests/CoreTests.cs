@@ -252,14 +252,14 @@ namespace Tests
 		public void AssetDataReader_ReadsResources()
 		{
 			GameHost.Start();
-			var reader = new AssetDataReader("Data");
+			var reader = new AssetDataReader("Core");
 			Assert.True(reader.Exist("Experience"));
 			Assert.False(reader.Exist("NoSuchTable"));
 			Assert.Null(reader.LoadString("NoSuchTable"));
 			Assert.Contains("exp_quest_small", reader.Load<string>("Experience"));
 			Assert.NotEmpty(reader.Load("Experience"));
 			Assert.Throws<System.NotSupportedException>(() => reader.Load<int>("Experience"));
-			Assert.True(new AssetDataReader("", p => "Data/" + p).Exist("Spawns"));
+			Assert.True(new AssetDataReader("", p => "Core/" + p).Exist("Spawns"));
 		}
 
 		[Fact]

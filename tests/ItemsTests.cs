@@ -151,7 +151,7 @@ namespace Tests
 		public void SpawnManager_SpawnLevels()
 		{
 			GameHost.Start();
-			var reader = new DataReader<string>(new AssetDataReader("Data"), new DataSerializer_Json());
+			var reader = new DataReader<string>(new AssetDataReader("Core"), new DataSerializer_Json());
 			var spawns = new SpawnManager(reader.Load<SpawnsData>("Spawns"));
 			Assert.Equal("enemy_spider", spawns.CalculateSpawn("spawn_forest", 1, false));
 			for (int i = 0; i < 20; i++)
@@ -180,7 +180,7 @@ namespace Tests
 		public void ExperienceData_Levels()
 		{
 			GameHost.Start();
-			var reader = new DataReader<string>(new AssetDataReader("Data"), new DataSerializer_Json());
+			var reader = new DataReader<string>(new AssetDataReader("Core"), new DataSerializer_Json());
 			var exp = reader.Load<ExperienceData>("Experience");
 			Assert.Equal(50, exp.GetExperience("exp_quest_small"));
 			Assert.Equal(200, exp.GetExperience("exp_quest_big"));
