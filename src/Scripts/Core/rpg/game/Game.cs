@@ -110,6 +110,9 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogGiveItem, this, (me, e) => me.OnDialogGiveItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
+			GameEvents.SubscribeForEvent(QHEventType.A2A_Hit, this, (me, e) => me.OnHit(e));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_Interact, this, (me, e) => me.OnInteract(e, true));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_StopInteraction, this, (me, e) => me.OnInteract(e, false));
 		}
 
 		public void Destroy()
@@ -401,6 +404,9 @@ namespace rpg.game
 			fogOfWar = null;
 			heroesAtTorch.Clear();
 
+			var d = difficultyParams;
+			rpg.gameitem.Enemy.healthMultilier = d.enemyHealthMultiplier * (App.isCoop ? d.GetCoopEnemyHealthMultiplier(heroCount) : 1);
+			rpg.gameitem.Enemy.damageMultilier = d.enemyDamageMultiplier * (App.isCoop ? d.GetCoopEnemyDamageMultiplier(heroCount) : 1);
 			m_initialLocation = initial;
 			location = LoadLocation(locationID);
 			var locationState = !string.IsNullOrEmpty(state) ? Serializer.Deserialize<LocationState>(state) : m_locationStates.Load<LocationState>(locationID);
@@ -517,6 +523,36 @@ namespace rpg.game
 			var p = e.As<QHEvents.DamageParams>();
 			if (p != null && !string.IsNullOrEmpty(p.attacker))
 				m_lastAttackers[e.receiver] = p.attacker;
+		}
+
+		// the master's side of a hit: the target's behavior takes the damage, then all learn of it and of a death
+		void OnHit(IEvent e)
+		{
+			var p = e.As<QHEvents.HitParams>();
+			if (p == null || location == null || !App.isMaster)
+				return;
+			var lo = location.GetObject(p.target);
+			var target = lo != null ? lo.behavior as ITarget : null;
+			if (target == null || !target.alive)
+				return;
+			var attacker = location.GetObject(e.receiver);
+			float blocked;
+			var damage = target.CalculateReceivedDamage(p.damage, p.damageType, attacker != null ? attacker.transform : null, out blocked);
+			target.OnDamage(damage, p.damageType);
+			QHEvents.SendS2S_Damaged(p.target, new QHEvents.DamageParams { attacker = e.receiver, receivedDamage = damage, blockedDamage = blocked, damageType = p.damageType, pushBackImpulse = p.pushBackImpulse, targetPointID = p.targetPointID });
+			if (!target.alive)
+				QHEvents.SendS2S_Dead(p.target, p.damageType);
+		}
+
+		void OnInteract(IEvent e, bool start)
+		{
+			var interactable = location != null && App.isMaster ? location.GetBehavior<IInteractable>(e.asString) : null;
+			if (interactable == null)
+				return;
+			if (start)
+				interactable.Interact(e.receiver, null);
+			else
+				interactable.StopInteraction(e.receiver);
 		}
 
 		void OnDead(IEvent e)
