@@ -38,6 +38,7 @@ namespace rpg.game
 		[DataMember] private List<string> questItems = new List<string>();
 		[DataMember] private Dictionary<string, int> heroScores = new Dictionary<string, int>();
 		[DataMember] private Dictionary<string, string> heroesAtTorch = new Dictionary<string, string>();
+		[DataMember] private DropManager dropManager;
 
 		private readonly List<Hero> m_heroes = new List<Hero>();
 		private readonly List<Hero> m_localHeroes = new List<Hero>();
@@ -102,6 +103,8 @@ namespace rpg.game
 			if (questItems == null) questItems = new List<string>();
 			if (heroScores == null) heroScores = new Dictionary<string, int>();
 			if (heroesAtTorch == null) heroesAtTorch = new Dictionary<string, string>();
+			if (dropManager == null) dropManager = new DropManager();
+			dropManager.Init(GameParamManager.GetDropItems(), GameParamManager.GetDrops());
 			GameEvents.Unsubscribe(this);
 			GameEvents.SubscribeForEvent(QHEventType.S2S_Damaged, this, (me, e) => me.OnDamaged(e));
 			GameEvents.SubscribeForEvent(QHEventType.S2S_Dead, this, (me, e) => me.OnDead(e));
@@ -111,6 +114,7 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2A_Hit, this, (me, e) => me.OnHit(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_Drop, this, (me, e) => me.OnDrop(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_Interact, this, (me, e) => me.OnInteract(e, true));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_StopInteraction, this, (me, e) => me.OnInteract(e, false));
 		}
@@ -542,6 +546,23 @@ namespace rpg.game
 			QHEvents.SendS2S_Damaged(p.target, new QHEvents.DamageParams { attacker = e.receiver, receivedDamage = damage, blockedDamage = blocked, damageType = p.damageType, pushBackImpulse = p.pushBackImpulse, targetPointID = p.targetPointID });
 			if (!target.alive)
 				QHEvents.SendS2S_Dead(p.target, p.damageType);
+		}
+
+		// loot rolled from the drop table lies on the location, each item as a drop object that Gameplay throws out
+		void OnDrop(IEvent e)
+		{
+			var p = e.As<QHEvents.DropParams>();
+			var items = p != null && location != null && App.isMaster ? dropManager.Drop(p.dropID) : null;
+			if (items == null)
+				return;
+			byte index = 0;
+			foreach (var item in items)
+			{
+				var lo = location.AddRuntimeObject(GameItemManager.CreateGameItem("locobj_drop"), new Transformation(p.position, Rotation.ZERO));
+				lo.behavior.asDrop.SetDrop(GameItemManager.CreateGameItem(item.Key), item.Value);
+				QHEvents.SendM2A_GameItemAdded(QHEvents.GameItemAddedParams.Create(lo.gameItem, lo.loid, p.position));
+				QHEvents.SendS2S_ItemDropped(lo.loid, new QHEvents.DropItemParams { position = p.position, dropSequenceIndex = index++, playSound = true, dropType = QHEvents.DropItemParams.DropType.Other });
+			}
 		}
 
 		void OnInteract(IEvent e, bool start)
