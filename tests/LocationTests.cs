@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.location;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class LocationTests
+	{
+		// a single game started from the main menu's call: the first location is entered, its hero stands in it
+		internal static Location EnterLocation()
+		{
+			GameHost.Start();
+			App.server.ConnectOffline();
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			EngineLoop.Run(2);
+			return App.game.location;
+		}
+
+		// the editor's part: a location object placed in the scene
+		internal static ILocationObject Place(string itemID, Vector3 position)
+		{
+			var gi = GameItemManager.CreateGameItem(itemID);
+			return App.game.AddToLocation(gi, new Transformation(new Position(position), Rotation.ZERO));
+		}
+
+		internal static List<IEvent> Record(QHEventType type)
+		{
+			var list = new List<IEvent>();
+			GameEvents.SubscribeForEvent(type, list, (l, e) => l.Add(e));
+			return list;
+		}
+
+		static void Hit(string attacker, string target, float damage, DamageType type = DamageType.Hit)
+		{
+			QHEvents.SendA2A_Hit(attacker, new QHEvents.HitParams { target = target, damage = damage, damageType = type });
+			EngineLoop.Run(3);
+		}
+
+		// an enemy killed by a hit dies (S2S_Dead) and leaves its drop on the location
+		[Fact]
+		public void Location_HitKillsEnemyAndDropsLoot()
+		{
+			var location = EnterLocation();
+			var enemy = Place("enemy_skeleton", new Vector3(2, 0, 0));
+			var dead = Record(QHEventType.S2S_Dead);
+			var dropped = Record(QHEventType.S2S_ItemDropped);
+			EngineLoop.Run(40);
+			Hit(App.game.firstHeroID, enemy.loid, 45);
+			Assert.True(((ITarget)enemy.behavior).alive);
+			Assert.Empty(dead);
+			Hit(App.game.firstHeroID, enemy.loid, 45);
+			Assert.False(((ITarget)enemy.behavior).alive);
+			Assert.Equal(enemy.loid, Assert.Single(dead).receiver);
+			Assert.NotEmpty(dropped);
+			var drop = location.GetObject(dropped[0].receiver).behavior.asDrop;
+			Assert.Equal("item_sc", drop.dropItem.itemID);
+			Assert.InRange(drop.dropAmount, 2, 5);
+		}
+	}
+}
