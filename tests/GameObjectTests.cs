@@ -1,0 +1,61 @@
+using System.Reflection;
+using pellavel.unity;
+using rpg;
+using rpg.game;
+using rpg.gameobject;
+using rpg.location;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	public class GameObjectTests
+	{
+		// the editor's part for a location object: its scene object, with a body the triggers see, joined as the level joins it
+		internal static T Spawn<T>(ILocationObject lo, float radius = 0.4f) where T : GameItemObject
+		{
+			var go = new GameObject(lo.gameItem.itemID);
+			go.transform.position = lo.transform.position.asVector;
+			go.AddComponent<SphereCollider>().radius = radius;
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			var gio = go.AddComponent<T>();
+			gio.InitGameItemObject(lo.gameItem, lo.loid);
+			return gio;
+		}
+
+		internal static void Set(object o, string field, object value)
+		{
+			o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
+		}
+
+		// a trigger detector as a prefab holds one: a trigger sphere on the object
+		internal static TriggerDetector Detector(GameObject go, float radius)
+		{
+			var c = go.AddComponent<SphereCollider>();
+			c.isTrigger = true;
+			c.radius = radius;
+			return go.AddComponent<TriggerDetector>();
+		}
+
+		[Fact]
+		public void AutoDamageTrigger_HurtsWhatStandsInIt()
+		{
+			LocationTests.EnterLocation();
+			var barrel = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(3, 0, 0)));
+			var far = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(9, 0, 0)));
+			var dead = LocationTests.Record(QHEventType.S2S_Dead);
+			EngineLoop.Run(40);
+
+			var go = new GameObject("fire");
+			go.transform.position = new Vector3(3.5f, 0, 0);
+			var trigger = go.AddComponent<AutoDamageTrigger>();
+			Set(trigger, "_TargetDetector", Detector(go, 1));
+			trigger.Init(App.game.firstHeroID, 20, DamageType.Fire);
+			EngineLoop.Run(5);
+
+			Assert.False(barrel.behavior.asHP.alive);
+			Assert.Equal(15, far.behavior.asHP.health);
+			Assert.Equal(barrel.loid, Assert.Single(dead).receiver);
+		}
+	}
+}
