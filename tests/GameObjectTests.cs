@@ -12,12 +12,13 @@ namespace Tests
 	public class GameObjectTests
 	{
 		// the editor's part for a location object: its scene object, with a body the triggers see, joined as the level joins it
-		internal static T Spawn<T>(ILocationObject lo, float radius = 0.4f) where T : GameItemObject
+		internal static T Spawn<T>(ILocationObject lo, float radius = 0.4f, System.Action<GameObject> prefab = null) where T : GameItemObject
 		{
 			var go = new GameObject(lo.gameItem.itemID);
 			go.transform.position = lo.transform.position.asVector;
 			go.AddComponent<SphereCollider>().radius = radius;
 			go.AddComponent<Rigidbody>().isKinematic = true;
+			prefab?.Invoke(go);
 			var gio = go.AddComponent<T>();
 			gio.InitGameItemObject(lo.gameItem, lo.loid);
 			return gio;
@@ -56,6 +57,28 @@ namespace Tests
 			Assert.False(barrel.behavior.asHP.alive);
 			Assert.Equal(15, far.behavior.asHP.health);
 			Assert.Equal(barrel.loid, Assert.Single(dead).receiver);
+		}
+
+		// a bomb set on fire explodes: its object's blast hits what stands within its radius, and not what stands beyond
+		[Fact]
+		public void Bomb_ExplodesAndHurtsAround()
+		{
+			LocationTests.EnterLocation();
+			var bomb = Spawn<HIO_Bomb>(LocationTests.Place("inter_barrel_bomb", new Vector3(3, 0, 0)), 0.4f, go => go.AddComponent<UnityEngine.AI.NavMeshObstacle>());
+			var near = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(5, 0, 0)));
+			var far = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(8, 0, 0)));
+			near.gameObject.layer = far.gameObject.layer = Layers.hp;
+			var exploded = LocationTests.Record(QHEventType.M2A_Exploded);
+			EngineLoop.Run(40);
+
+			LocationTests.Hit(App.game.firstHeroID, bomb.loid, 5, DamageType.Hit);
+			Assert.Empty(exploded);
+			LocationTests.Hit(App.game.firstHeroID, bomb.loid, 10, DamageType.Fire);
+			EngineLoop.Run(3);
+
+			Assert.Equal(bomb.loid, Assert.Single(exploded).receiver);
+			Assert.False(near.behavior.asHP.alive);
+			Assert.Equal(15, far.behavior.asHP.health);
 		}
 	}
 }

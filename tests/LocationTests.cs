@@ -34,7 +34,7 @@ namespace Tests
 			return list;
 		}
 
-		static void Hit(string attacker, string target, float damage, DamageType type = DamageType.Hit)
+		internal static void Hit(string attacker, string target, float damage, DamageType type = DamageType.Hit)
 		{
 			QHEvents.SendA2A_Hit(attacker, new QHEvents.HitParams { target = target, damage = damage, damageType = type });
 			EngineLoop.Run(3);
