@@ -60,5 +60,27 @@ namespace Tests
 			Assert.Equal("item_sc", drop.dropItem.itemID);
 			Assert.InRange(drop.dropAmount, 2, 5);
 		}
+
+		// the hero's interaction reaches the door's behavior: it opens once the interaction's time is over, and only once
+		[Fact]
+		public void Door_OpensOnInteraction()
+		{
+			var location = EnterLocation();
+			var door = Place("inter_door_locked", new Vector3(1, 0, 0));
+			var interacted = Record(QHEventType.M2A_Interacted);
+			var states = Record(QHEventType.M2A_SMStateSet);
+			var hero = App.game.firstHeroID;
+			EngineLoop.Run(2);
+			Assert.True(App.game.CanInteract(door.loid, hero));
+
+			QHEvents.SendA2M_Interact(hero, door.loid);
+			EngineLoop.Run(8);
+			Assert.Empty(interacted);
+			EngineLoop.Run(15);
+			Assert.Equal(hero, Assert.Single(interacted).asString);
+			Assert.Equal("open", Assert.Single(states).asString);
+			Assert.Equal("open", location.GetBehavior<Interactable_Door>(door.loid).state);
+			Assert.False(App.game.CanInteract(door.loid, hero));
+		}
 	}
 }
