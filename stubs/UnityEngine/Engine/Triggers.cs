@@ -33,7 +33,7 @@ namespace UnityEngine
 				for (int j = i + 1; j < live.Length; j++)
 				{
 					Collider x = live[i], y = live[j];
-					if (!x.isTrigger && !y.isTrigger || x.attachedRigidbody == null && y.attachedRigidbody == null) continue;
+					if (!x.isTrigger && !y.isTrigger || x.attachedRigidbody == null && y.attachedRigidbody == null || x.attachedRigidbody == y.attachedRigidbody) continue;
 					if (Overlap(x, y)) now[(x.GetInstanceID(), y.GetInstanceID())] = (x, y);
 				}
 			var before = s_touching;
