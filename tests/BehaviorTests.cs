@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using rpg;
+using rpg.bd;
+using rpg.game;
+using rpg.gameobject;
+using rpg.location;
+using UnityEngine;
+using UnityEngine.AI;
+using Xunit;
+
+namespace Tests
+{
+	public class BehaviorTests
+	{
+		// the level's walkable ground, as the level builds its navmesh
+		static void Ground()
+		{
+			var data = new NavMeshData();
+			var ground = new NavMeshBuildSource { shape = NavMeshBuildSourceShape.Box, size = new Vector3(40, 0.1f, 40), transform = Matrix4x4.TRS(new Vector3(0, -0.05f, 0), Quaternion.identity, Vector3.one), area = NavMeshAreas.walkable };
+			NavMeshBuilder.UpdateNavMeshDataAsync(data, NavMesh.GetSettingsByIndex(0), new List<NavMeshBuildSource> { ground }, new Bounds(Vector3.zero, new Vector3(40, 10, 40)));
+			NavMesh.AddNavMeshData(data);
+		}
+
+		static T Shared<T>(string name) where T : SharedVariable, new()
+		{
+			return new T { Name = name, IsShared = true };
+		}
+
+		// the editor's part for an enemy: its prefab's parts and the tree asset, given in code
+		internal static Enemy_BD Enemy(ILocationObject lo, Task root, float detectorRadius)
+		{
+			var tree = ScriptableObject.CreateInstance<ExternalBehavior>();
+			tree.SetVariable("sceneTarget", new SharedSceneTarget());
+			tree.SetVariable("enemyState", new SharedEnemyState());
+			tree.SetVariable("targetDetector", new SharedGameObject());
+			tree.RootTask = root;
+			var enemy = GameObjectTests.Spawn<Enemy_BD>(lo, 0.3f, go => {
+				go.AddComponent<Animator>();
+				go.AddComponent<EnemySounds>();
+				go.AddComponent<NavMeshAgent>();
+				GameObjectTests.Set(go.AddComponent<AutoBehaviorTree>(), "_Behavior", tree);
+			});
+			var detector = new GameObject("detector");
+			detector.transform.SetParent(enemy.transform, false);
+			GameObjectTests.Set(enemy, "_TargetDetector", GameObjectTests.Detector(detector, detectorRadius));
+			return enemy;
+		}
+
+		// an enemy's target manager finds the hero who comes within its detector, and names it the tree's target
+		[Fact]
+		public void EnemyTree_FindsHeroAsTarget()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var heroLo = App.game.location.GetObject(App.game.firstHeroID);
+			var hero = GameObjectTests.Spawn<GameItemObject>(heroLo, 0.3f);
+			hero.transform.position = new Vector3(-10, 0, 0);
+			var manager = new EnemyTargetManager();
+			GameObjectTests.Set(manager, "_SceneTarget", Shared<SharedSceneTarget>("sceneTarget"));
+			GameObjectTests.Set(manager, "_State", Shared<SharedEnemyState>("enemyState"));
+			GameObjectTests.Set(manager, "_TargetDetector", Shared<SharedGameObject>("targetDetector"));
+			var enemy = Enemy(LocationTests.Place("enemy_spider", new Vector3(3, 0, 0)), manager, 4);
+			EngineLoop.Run(10);
+			var targets = new List<SceneTargetWrapper>();
+			enemy.behaviorTree.RegisterEvent<object>("setTarget", t => targets.Add((SceneTargetWrapper)t));
+			EngineLoop.Run(10);
+			Assert.Empty(targets);
+
+			hero.transform.position = new Vector3(1, 0, 0);
+			EngineLoop.Run(10);
+			Assert.NotEmpty(targets);
+			Assert.Equal(heroLo.loid, targets[0].target.loid);
+		}
+	}
+}
