@@ -82,5 +82,33 @@ namespace Tests
 			Assert.Equal("open", location.GetBehavior<Interactable_Door>(door.loid).state);
 			Assert.False(App.game.CanInteract(door.loid, hero));
 		}
+
+		// an enemy's hit takes the hero's health, a deadly one kills him; the death window's "to the camp" resurrects him there
+		[Fact]
+		public void Hero_DiesAndIsResurrectedInCamp()
+		{
+			EnterLocation();
+			var enemy = Place("enemy_skeleton", new Vector3(1, 0, 0));
+			var heroID = App.game.firstHeroID;
+			var hero = App.game.firstHero;
+			var dead = Record(QHEventType.S2S_Dead);
+			var damaged = Record(QHEventType.S2S_Damaged);
+			Hit(enemy.loid, heroID, 30);
+			Assert.Equal(70, hero.health);
+			Assert.Equal(enemy.loid, Assert.Single(damaged).As<QHEvents.DamageParams>().attacker);
+			Hit(enemy.loid, heroID, 80);
+			Assert.False(hero.alive);
+			Assert.Equal(heroID, Assert.Single(dead).receiver);
+			Hit(enemy.loid, heroID, 80);
+			Assert.Equal(2, damaged.Count);
+
+			var resurrected = Record(QHEventType.M2A_Resurrected);
+			App.LoadCamp();
+			EngineLoop.Run(3);
+			Assert.Equal(Game.CAMP_LOCATION, App.game.currentLocationID);
+			Assert.Equal(hero.maxHealth, hero.health);
+			Assert.Single(resurrected);
+			Assert.NotNull(App.game.location.GetObject(heroID));
+		}
 	}
 }
