@@ -19,7 +19,9 @@ namespace Tests
 			go.AddComponent<SphereCollider>().radius = radius;
 			go.AddComponent<Rigidbody>().isKinematic = true;
 			prefab?.Invoke(go);
-			var gio = go.AddComponent<T>();
+			var gio = go.GetComponent<T>();
+			if (!gio)
+				gio = go.AddComponent<T>();
 			gio.InitGameItemObject(lo.gameItem, lo.loid);
 			return gio;
 		}
@@ -79,6 +81,28 @@ namespace Tests
 			Assert.Equal(bomb.loid, Assert.Single(exploded).receiver);
 			Assert.False(near.behavior.asHP.alive);
 			Assert.Equal(15, far.behavior.asHP.health);
+		}
+
+		// spikes that rise in turn hit what stands on them once each time they are up
+		[Fact]
+		public void Trap_HitsWhatStandsOnItWhenUp()
+		{
+			LocationTests.EnterLocation();
+			var on = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(3, 0, 0)));
+			var off = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(6, 0, 0)));
+			var trap = Spawn<Trap>(LocationTests.Place("enemy_trap_spikes", new Vector3(3, 0, 0)), 0.5f, go => {
+				var detector = new GameObject("detector");
+				detector.transform.SetParent(go.transform, false);
+				Set(go.AddComponent<Trap>(), "_TargetDetector", Detector(detector, 1));
+				Set(go.GetComponent<Trap>(), "_Mode", Trap.Mode.Synchro);
+			});
+			EngineLoop.Run(20);
+			Assert.Equal(15, on.behavior.asHP.health);
+			EngineLoop.Run(15);
+			Assert.Equal(9, on.behavior.asHP.health);
+			EngineLoop.Run(60);
+			Assert.Equal(3, on.behavior.asHP.health);
+			Assert.Equal(15, off.behavior.asHP.health);
 		}
 	}
 }
