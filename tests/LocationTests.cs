@@ -110,5 +110,51 @@ namespace Tests
 			Assert.Single(resurrected);
 			Assert.NotNull(App.game.location.GetObject(heroID));
 		}
+
+		// what a hit does to an enemy: nothing in its first half second, nothing by freeze or stun, nothing by poison to the
+		// undead; its protection takes damage before its health
+		[Fact]
+		public void Damage_EnemyRules()
+		{
+			EnterLocation();
+			var skeleton = Place("enemy_skeleton", new Vector3(2, 0, 0));
+			var spider = Place("enemy_spider", new Vector3(4, 0, 0));
+			var s = (rpg.location.Enemy)skeleton.behavior;
+			var hero = App.game.firstHeroID;
+			Hit(hero, skeleton.loid, 5);
+			Assert.Equal(50, s.health);
+			EngineLoop.Run(15);
+			Hit(hero, skeleton.loid, 5, DamageType.Freeze);
+			Hit(hero, skeleton.loid, 5, DamageType.Stun);
+			Hit(hero, skeleton.loid, 5, DamageType.Poison);
+			Assert.Equal(50, s.health);
+			Hit(hero, spider.loid, 5, DamageType.Poison);
+			Assert.Equal(15, ((ITarget)spider.behavior).health);
+			Hit(hero, skeleton.loid, 6);
+			Assert.Equal(4, s.protectionHealth);
+			Assert.Equal(40, s.enemyHealth);
+		}
+
+		// one actor at a time: a second one's interaction fails while the first goes on; a stopped interaction never completes
+		[Fact]
+		public void Interaction_OneActorAtATime()
+		{
+			var location = EnterLocation();
+			var chest = Place("inter_chest", new Vector3(1, 0, 0));
+			var failed = Record(QHEventType.M2A_InteractionFailed);
+			var stopped = Record(QHEventType.M2A_InteractionStopped);
+			var interacted = Record(QHEventType.M2A_Interacted);
+			var hero = App.game.firstHeroID;
+			QHEvents.SendA2M_Interact(hero, chest.loid);
+			EngineLoop.Run(3);
+			QHEvents.SendA2M_Interact("other", chest.loid);
+			EngineLoop.Run(3);
+			Assert.Equal("other", Assert.Single(failed).receiver);
+			QHEvents.SendA2M_StopInteraction(hero, chest.loid);
+			EngineLoop.Run(60);
+			Assert.Equal(hero, Assert.Single(stopped).asString);
+			Assert.Empty(interacted);
+			Assert.False(location.GetBehavior<rpg.location.Interactable>(chest.loid).interacted);
+		}
 	}
 }
