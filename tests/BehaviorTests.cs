@@ -48,6 +48,15 @@ namespace Tests
 			return enemy;
 		}
 
+		static EnemyTargetManager TargetManager()
+		{
+			var manager = new EnemyTargetManager();
+			GameObjectTests.Set(manager, "_SceneTarget", Shared<SharedSceneTarget>("sceneTarget"));
+			GameObjectTests.Set(manager, "_State", Shared<SharedEnemyState>("enemyState"));
+			GameObjectTests.Set(manager, "_TargetDetector", Shared<SharedGameObject>("targetDetector"));
+			return manager;
+		}
+
 		// an enemy's target manager finds the hero who comes within its detector, and names it the tree's target
 		[Fact]
 		public void EnemyTree_FindsHeroAsTarget()
@@ -57,11 +66,7 @@ namespace Tests
 			var heroLo = App.game.location.GetObject(App.game.firstHeroID);
 			var hero = GameObjectTests.Spawn<GameItemObject>(heroLo, 0.3f);
 			hero.transform.position = new Vector3(-10, 0, 0);
-			var manager = new EnemyTargetManager();
-			GameObjectTests.Set(manager, "_SceneTarget", Shared<SharedSceneTarget>("sceneTarget"));
-			GameObjectTests.Set(manager, "_State", Shared<SharedEnemyState>("enemyState"));
-			GameObjectTests.Set(manager, "_TargetDetector", Shared<SharedGameObject>("targetDetector"));
-			var enemy = Enemy(LocationTests.Place("enemy_spider", new Vector3(3, 0, 0)), manager, 4);
+			var enemy = Enemy(LocationTests.Place("enemy_spider", new Vector3(3, 0, 0)), TargetManager(), 4);
 			EngineLoop.Run(10);
 			var targets = new List<SceneTargetWrapper>();
 			enemy.behaviorTree.RegisterEvent<object>("setTarget", t => targets.Add((SceneTargetWrapper)t));
@@ -72,6 +77,43 @@ namespace Tests
 			EngineLoop.Run(10);
 			Assert.NotEmpty(targets);
 			Assert.Equal(heroLo.loid, targets[0].target.loid);
+		}
+
+		// of the targets in its detector the enemy takes the nearest, and the nearer one when another comes closer
+		[Fact]
+		public void TargetChoice_Nearest()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var a = GameObjectTests.Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(5, 0, 0)));
+			var b = GameObjectTests.Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(3, 0, 3)));
+			var enemy = Enemy(LocationTests.Place("enemy_spider", new Vector3(3, 0, 0)), TargetManager(), 4);
+			var targets = new List<string>();
+			EngineLoop.Run(2);
+			enemy.behaviorTree.RegisterEvent<object>("setTarget", t => {
+				var w = (SceneTargetWrapper)t;
+				targets.Add(w.target.loid);
+				enemy.behaviorTree.SetVariableValue("sceneTarget", w);
+			});
+			EngineLoop.Run(10);
+			Assert.Equal(a.loid, targets[0]);
+			b.transform.position = new Vector3(3, 0, 1);
+			EngineLoop.Run(10);
+			Assert.Equal(b.loid, targets[targets.Count - 1]);
+		}
+
+		// a hit pushes the enemy away from the blow, by the impulse the hit carries
+		[Fact]
+		public void PushBack_MovesEnemy()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var enemy = Enemy(LocationTests.Place("enemy_skeleton", new Vector3(3, 0, 0)), new Sequence(), 1);
+			EngineLoop.Run(20);
+			QHEvents.SendA2A_Hit(App.game.firstHeroID, new QHEvents.HitParams { target = enemy.loid, damage = 1, damageType = DamageType.Hit, pushBackImpulse = new Position(new Vector3(1, 0, 0)) });
+			EngineLoop.Run(30);
+			Assert.True(enemy.transform.position.x > 3.5f, enemy.transform.position.ToString());
+			Assert.Equal(0, enemy.transform.position.z, 3);
 		}
 	}
 }
