@@ -115,5 +115,31 @@ namespace Tests
 			Assert.True(enemy.transform.position.x > 3.5f, enemy.transform.position.ToString());
 			Assert.Equal(0, enemy.transform.position.z, 3);
 		}
+
+		// an enemy's attack task in reach of the hero: each blow of its attack animation takes the enemy's damage from the hero
+		[Fact]
+		public void EnemyTree_AttacksHeroInReach()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var heroLo = App.game.location.GetObject(App.game.firstHeroID);
+			var hero = GameObjectTests.Spawn<GameItemObject>(heroLo, 0.3f);
+			var attack = new EnemyAttack();
+			GameObjectTests.Set(attack, "_SceneTarget", Shared<SharedSceneTarget>("sceneTarget"));
+			GameObjectTests.Set(attack, "_State", Shared<SharedEnemyState>("enemyState"));
+			GameObjectTests.Set(attack, "_AttackAnimation", new SharedEnemyAnimation { Value = EnemyAnimationType.Melee });
+			var enemy = Enemy(LocationTests.Place("enemy_skeleton", new Vector3(0.9f, 0, 0)), new Repeater { repeatForever = true, Children = { attack } }, 1);
+			EngineLoop.Run(1);
+			enemy.behaviorTree.SetVariableValue("sceneTarget", new SceneTargetWrapper(hero.sceneTarget));
+			var damaged = LocationTests.Record(QHEventType.S2S_Damaged);
+			EngineLoop.Run(5);
+			Assert.Equal(EnemyState.Melee, ((SharedEnemyState)enemy.behaviorTree.GetVariable("enemyState")).Value);
+			Assert.Empty(damaged);
+
+			enemy.SendMessage("OnAnimationDamage", "");
+			EngineLoop.Run(3);
+			Assert.Equal(enemy.loid, Assert.Single(damaged).As<QHEvents.DamageParams>().attacker);
+			Assert.Equal(92, App.game.firstHero.health);
+		}
 	}
 }
