@@ -31,21 +31,26 @@ namespace Tests
 		// the editor's part for an enemy: its prefab's parts and the tree asset, given in code
 		internal static Enemy_BD Enemy(ILocationObject lo, Task root, float detectorRadius)
 		{
+			var enemy = Fighter<Enemy_BD>(lo, root);
+			var detector = new GameObject("detector");
+			detector.transform.SetParent(enemy.transform, false);
+			GameObjectTests.Set(enemy, "_TargetDetector", GameObjectTests.Detector(detector, detectorRadius));
+			return enemy;
+		}
+
+		static T Fighter<T>(ILocationObject lo, Task root) where T : GameItemObject
+		{
 			var tree = ScriptableObject.CreateInstance<ExternalBehavior>();
 			tree.SetVariable("sceneTarget", new SharedSceneTarget());
 			tree.SetVariable("enemyState", new SharedEnemyState());
 			tree.SetVariable("targetDetector", new SharedGameObject());
 			tree.RootTask = root;
-			var enemy = GameObjectTests.Spawn<Enemy_BD>(lo, 0.3f, go => {
+			return GameObjectTests.Spawn<T>(lo, 0.3f, go => {
 				go.AddComponent<Animator>();
 				go.AddComponent<EnemySounds>();
 				go.AddComponent<NavMeshAgent>();
 				GameObjectTests.Set(go.AddComponent<AutoBehaviorTree>(), "_Behavior", tree);
 			});
-			var detector = new GameObject("detector");
-			detector.transform.SetParent(enemy.transform, false);
-			GameObjectTests.Set(enemy, "_TargetDetector", GameObjectTests.Detector(detector, detectorRadius));
-			return enemy;
 		}
 
 		static EnemyTargetManager TargetManager()
@@ -116,6 +121,15 @@ namespace Tests
 			Assert.Equal(0, enemy.transform.position.z, 3);
 		}
 
+		static Task MeleeAttack()
+		{
+			var attack = new EnemyAttack();
+			GameObjectTests.Set(attack, "_SceneTarget", Shared<SharedSceneTarget>("sceneTarget"));
+			GameObjectTests.Set(attack, "_State", Shared<SharedEnemyState>("enemyState"));
+			GameObjectTests.Set(attack, "_AttackAnimation", new SharedEnemyAnimation { Value = EnemyAnimationType.Melee });
+			return new Repeater { repeatForever = true, Children = { attack } };
+		}
+
 		// an enemy's attack task in reach of the hero: each blow of its attack animation takes the enemy's damage from the hero
 		[Fact]
 		public void EnemyTree_AttacksHeroInReach()
@@ -124,11 +138,7 @@ namespace Tests
 			Ground();
 			var heroLo = App.game.location.GetObject(App.game.firstHeroID);
 			var hero = GameObjectTests.Spawn<GameItemObject>(heroLo, 0.3f);
-			var attack = new EnemyAttack();
-			GameObjectTests.Set(attack, "_SceneTarget", Shared<SharedSceneTarget>("sceneTarget"));
-			GameObjectTests.Set(attack, "_State", Shared<SharedEnemyState>("enemyState"));
-			GameObjectTests.Set(attack, "_AttackAnimation", new SharedEnemyAnimation { Value = EnemyAnimationType.Melee });
-			var enemy = Enemy(LocationTests.Place("enemy_skeleton", new Vector3(0.9f, 0, 0)), new Repeater { repeatForever = true, Children = { attack } }, 1);
+			var enemy = Enemy(LocationTests.Place("enemy_skeleton", new Vector3(0.9f, 0, 0)), MeleeAttack(), 1);
 			EngineLoop.Run(1);
 			enemy.behaviorTree.SetVariableValue("sceneTarget", new SceneTargetWrapper(hero.sceneTarget));
 			var damaged = LocationTests.Record(QHEventType.S2S_Damaged);
@@ -140,6 +150,27 @@ namespace Tests
 			EngineLoop.Run(3);
 			Assert.Equal(enemy.loid, Assert.Single(damaged).As<QHEvents.DamageParams>().attacker);
 			Assert.Equal(92, App.game.firstHero.health);
+		}
+
+		// a pet learns its owner from the hero's call, and its attack task hits the enemy in reach with the pet's damage
+		[Fact]
+		public void Pet_FightsForOwner()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var hero = GameObjectTests.Spawn<GameItemObject>(App.game.location.GetObject(App.game.firstHeroID), 0.3f);
+			var enemyLo = LocationTests.Place("enemy_spider", new Vector3(3, 0, 0));
+			var enemy = GameObjectTests.Spawn<GameItemObject>(enemyLo, 0.3f);
+			var pet = Fighter<Pet_BD>(LocationTests.Place("pet_skill_kotopes", new Vector3(2, 0, 0)), MeleeAttack());
+			QHEvents.SendM2A_CustomEvent(pet.loid, new QHEvents.PetOwnerParams { eventName = "owner", owner = hero.loid });
+			EngineLoop.Run(20);
+			Assert.Same(hero, pet.petOwner);
+			pet.behaviorTree.SetVariableValue("sceneTarget", new SceneTargetWrapper(enemy.sceneTarget));
+			EngineLoop.Run(5);
+
+			pet.SendMessage("OnAnimationDamage", "");
+			EngineLoop.Run(3);
+			Assert.Equal(15, ((ITarget)enemyLo.behavior).health);
 		}
 	}
 }
