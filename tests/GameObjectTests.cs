@@ -104,5 +104,25 @@ namespace Tests
 			Assert.Equal(3, on.behavior.asHP.health);
 			Assert.Equal(15, off.behavior.asHP.health);
 		}
+
+		// gas hurts what stands in it as it comes in and then at each interval, and no more once it has left
+		[Fact]
+		public void Gas_HurtsWhileInside()
+		{
+			LocationTests.EnterLocation();
+			var barrel = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(3, 0, 0)));
+			Spawn<DamageArea>(LocationTests.Place("enemy_gas", new Vector3(3.5f, 0, 0)), 0.5f, go => {
+				var detector = new GameObject("detector");
+				detector.transform.SetParent(go.transform, false);
+				Set(go.AddComponent<DamageArea>(), "_TargetDetector", Detector(detector, 1));
+			});
+			EngineLoop.Run(4);
+			Assert.Equal(13, barrel.behavior.asHP.health);
+			EngineLoop.Run(17);
+			Assert.Equal(11, barrel.behavior.asHP.health);
+			barrel.transform.position = new Vector3(8, 0, 0);
+			EngineLoop.Run(30);
+			Assert.Equal(11, barrel.behavior.asHP.health);
+		}
 	}
 }
