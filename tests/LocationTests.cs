@@ -156,5 +156,43 @@ namespace Tests
 			Assert.Empty(interacted);
 			Assert.False(location.GetBehavior<rpg.location.Interactable>(chest.loid).interacted);
 		}
+
+		// a switch steps through its positions, one each time it is used, back to the first after the last; a quest sets it directly
+		[Fact]
+		public void Switch_StepsThroughPositions()
+		{
+			var location = EnterLocation();
+			var lever = Place("inter_lever", new Vector3(1, 0, 0));
+			var sw = location.GetBehavior<Interactable_Switch>(lever.loid);
+			var hero = App.game.firstHeroID;
+			var positions = new List<int>();
+			for (int i = 0; i < 4; ++i)
+			{
+				QHEvents.SendA2M_Interact(hero, lever.loid);
+				EngineLoop.Run(3);
+				positions.Add(sw.switchPosition);
+			}
+			Assert.Equal(new[] { 0, 1, 2, 0 }, positions);
+			QHEvents.SendM2M_SMSetState(lever.loid, "2");
+			EngineLoop.Run(2);
+			Assert.Equal(2, sw.switchPosition);
+		}
+
+		// digging a tomb takes its time, then its loot lies on the location, and it can't be dug again
+		[Fact]
+		public void Tomb_DugForLoot()
+		{
+			var location = EnterLocation();
+			var tomb = Place("inter_tomb", new Vector3(1, 0, 0));
+			tomb.behavior.drop = "drop_skeleton";
+			var dropped = Record(QHEventType.S2S_ItemDropped);
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, tomb.loid);
+			EngineLoop.Run(20);
+			Assert.Empty(dropped);
+			EngineLoop.Run(20);
+			Assert.NotEmpty(dropped);
+			Assert.Equal("item_sc", location.GetObject(dropped[0].receiver).behavior.asDrop.dropItem.itemID);
+			Assert.False(App.game.CanInteract(tomb.loid, App.game.firstHeroID));
+		}
 	}
 }
