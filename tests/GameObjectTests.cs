@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using pellavel.unity;
 using rpg;
@@ -123,6 +124,23 @@ namespace Tests
 			barrel.transform.position = new Vector3(8, 0, 0);
 			EngineLoop.Run(30);
 			Assert.Equal(11, barrel.behavior.asHP.health);
+		}
+
+		// talking to a merchant opens his shop for the hero who talked (the HUD's "open_shop" with the shop's settings)
+		[Fact]
+		public void Shop_OpensOnInteraction()
+		{
+			LocationTests.EnterLocation();
+			var shop = Spawn<HIO_Shop>(LocationTests.Place("inter_shop", new Vector3(1, 0, 0)), 0.4f, go => Set(go.AddComponent<HIO_Shop>(), "_ShopName", "shop_blacksmith"));
+			ClientEvents.Subscribe("test", "open_shop");
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, shop.loid);
+			EngineLoop.Run(3);
+			var opened = new List<rpg.ui.HUD.ShopParams>();
+			ClientEvents.PopEvents("test", "open_shop", data => opened.Add((rpg.ui.HUD.ShopParams)data));
+			var p = Assert.Single(opened);
+			Assert.Equal("shop_blacksmith", p.shopName);
+			Assert.Equal(App.game.firstHeroID, p.heroID);
+			Assert.Equal(shop.loid, p.npcID);
 		}
 	}
 }
