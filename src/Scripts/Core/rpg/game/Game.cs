@@ -110,6 +110,8 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogGiveItem, this, (me, e) => me.OnDialogGiveItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_StartDialog, this, (me, e) => QHEvents.SendM2A_DialogStart(e.As<QHEvents.StartDialogParams>()));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_NextDialog, this, (me, e) => QHEvents.SendM2A_DialogNext(e.receiver));
 		}
 
 		public void Destroy()
