@@ -4,7 +4,10 @@ using rpg;
 using rpg.game;
 using rpg.gameitem;
 using rpg.questsystem;
+using rpg.ui;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -13,16 +16,50 @@ namespace Tests
 	{
 		const string LOCATION = "level_village";
 
-		// starts a single game and enters the quest location as the game does
-		static Game EnterVillage()
+		static List<IEvent> s_events;
+
+		// starts a single game and enters the quest location as the game does; the quests' events are recorded from there
+		static Game EnterVillage(int saveIndex = -1)
 		{
 			GameHost.Start();
 			App.server.ConnectOffline(); // as the main menu's Single button does
 			EngineLoop.Run(1);
-			App.StartSingle(-1, GameDifficulty.Normal, null);
+			s_events = Record(QHEventType.M2A_DialogAvailable, QHEventType.M2A_DialogNeedTalk, QHEventType.M2A_DialogStart,
+				QHEventType.M2A_DialogSetSpeech, QHEventType.M2A_DialogSetGiveItem, QHEventType.M2A_DialogEnd,
+				QHEventType.M2A_TaskGot, QHEventType.M2A_TaskComplete);
+			App.StartSingle(saveIndex, GameDifficulty.Normal, null);
 			App.LoadLevel(LOCATION);
 			EngineLoop.Run(2);
 			return App.game;
+		}
+
+		static List<T> Events<T>(QHEventType type)
+		{
+			return s_events.Where(e => e.eventType == type).Select(e => e.As<T>()).ToList();
+		}
+
+		static void Set(object o, string field, object value)
+		{
+			o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
+		}
+
+		// the dialog window with three answers, as its prefab has it
+		static Dialog CreateDialogWindow()
+		{
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // the HUD scene's
+			var go = new GameObject("dialog");
+			var dialog = go.AddComponent<Dialog>();
+			Set(dialog, "_Back", new GameObject("back"));
+			for (int i = 1; i <= 3; ++i)
+			{
+				var a = new GameObject("answer" + i);
+				a.transform.SetParent(go.transform);
+				var answer = a.AddComponent<DialogAnswer>();
+				Set(answer, "_Button", a.AddComponent<Button>());
+				Set(answer, "_Text", a.AddComponent<Text>());
+				Set(dialog, "_AnswerText" + i, answer);
+			}
+			return dialog;
 		}
 
 		static List<IEvent> Record(params QHEventType[] types)
@@ -51,6 +88,70 @@ namespace Tests
 			Assert.True(trigger.passed);
 			Assert.Equal(exp + 50, game.firstHero.levelExperience);
 			Assert.True(game.gameVariables.GetGlobalQuestVariable_Bool("wood_found"));
+		}
+	
+		[Fact]
+		public void Dialogs()
+		{
+			var game = EnterVillage();
+			string hero = game.firstHeroID;
+			var available = Events<QHEvents.DialogAvailableParams>(QHEventType.M2A_DialogAvailable).Single();
+			Assert.True(available.available);
+			Assert.Equal("elder", available.nodeID);
+
+			// talking to the NPC: HIO_NPC.OnInteraction sends the node the NPC was told of
+			QHEvents.SendM2M_StartDialog(new QHEvents.StartDialogParams { heroID = hero, npcID = "npc_elder", npcIcon = "UI/Icons/npc_elder", senderID = available.nodeID });
+			EngineLoop.Run(6);
+			var start = Events<QHEvents.StartDialogParams>(QHEventType.M2A_DialogStart).Single();
+			Assert.Equal("npc_elder", start.npcID);
+
+			// the HUD's part: the conversation goes to the journal, Next goes to the node that spoke last
+			var conversation = game.journal.GetCreateLocation(game.currentLocationID).GetCreateNPC(start.npcID).CreateConversation(null);
+			var window = CreateDialogWindow();
+			string sender = start.senderID;
+			bool fresh = true;
+			System.Action<string> next = id => { QHEvents.SendA2M_NextDialog(id ?? sender, hero); fresh = true; };
+			window.ReinitDialog(start, conversation, next);
+			int shown = 0;
+			System.Action show = () => {
+				foreach (var sp in Events<QHEvents.DialogSpeechParams>(QHEventType.M2A_DialogSetSpeech).Skip(shown))
+				{
+					if (fresh) // after Next the HUD takes a window anew
+						window.ReinitDialog(start, conversation, next);
+					fresh = false;
+					window.SetSpeech(sp, sp.senderID);
+					sender = sp.senderID;
+					shown++;
+				}
+			};
+			window.Next();
+			EngineLoop.Run(6);
+			show();
+			Assert.Equal(new[] { "elder_hello" }, Events<QHEvents.DialogSpeechParams>(QHEventType.M2A_DialogSetSpeech).Select(p => p.text));
+			window.Next();
+			EngineLoop.Run(6);
+			show();
+			var speeches = Events<QHEvents.DialogSpeechParams>(QHEventType.M2A_DialogSetSpeech);
+			Assert.Equal(new[] { "elder_hello", "elder_ask", "answer_help", "answer_bye" }, speeches.Select(p => p.text));
+			Assert.True(speeches[1].branch);
+			Assert.True(speeches[2].actorHero && speeches[3].actorHero);
+			Assert.True(game.questSystem.IsOnDialog());
+
+			// the player picks the first answer: the elder gives a potion, then the dialog ends
+			int potions = game.firstHero.GetItemAmount("item_potion_heal");
+			window.Next(0);
+			EngineLoop.Run(6);
+			show();
+			Assert.Equal("item_potion_heal", Events<QHEvents.DialogSetGiveItemParams>(QHEventType.M2A_DialogSetGiveItem).Single().itemID);
+			Assert.Equal(potions + 1, game.firstHero.GetItemAmount("item_potion_heal"));
+			window.Next();
+			EngineLoop.Run(6);
+			Assert.Equal("elder_end", s_events.Single(e => e.eventType == QHEventType.M2A_DialogEnd).asString);
+			Assert.False(Events<QHEvents.DialogAvailableParams>(QHEventType.M2A_DialogAvailable).Last().available);
+			Assert.False(game.questSystem.IsOnDialog());
+			Assert.True(game.questSystem.GetNode("answer_help").passed);
+			Assert.False(game.questSystem.GetNode("answer_bye").passed);
+			Assert.Equal(new[] { "elder_ask", "answer_help" }, conversation.GetSpeeches().Select(sp => sp.speech));
 		}
 	}
 }
