@@ -17,18 +17,25 @@ namespace Tests
 		const string LOCATION = "level_village";
 
 		static List<IEvent> s_events;
+		static int s_slot;
 
-		// starts a single game and enters the quest location as the game does; the quests' events are recorded from there
-		static Game EnterVillage(int saveIndex = -1)
+		// starts a single game and enters the quest location as the game does; the quests' events are recorded from there.
+		// saved: the game saved in the slot of the last start is played on.
+		static Game EnterVillage(bool saved = false)
 		{
-			GameHost.Start();
+			if (!saved)
+			{
+				GameHost.Start();
+				s_slot = Enumerable.Range(0, App.MAX_SAVES).First(i => !App.HasSave(i));
+			}
 			App.server.ConnectOffline(); // as the main menu's Single button does
 			EngineLoop.Run(1);
 			s_events = Record(QHEventType.M2A_DialogAvailable, QHEventType.M2A_DialogNeedTalk, QHEventType.M2A_DialogStart,
 				QHEventType.M2A_DialogSetSpeech, QHEventType.M2A_DialogSetGiveItem, QHEventType.M2A_DialogEnd,
 				QHEventType.M2A_TaskGot, QHEventType.M2A_TaskComplete);
-			App.StartSingle(saveIndex, GameDifficulty.Normal, null);
-			App.LoadLevel(LOCATION);
+			App.StartSingle(s_slot, GameDifficulty.Normal, null); // a saved game goes back to where it was saved
+			if (!saved)
+				App.LoadLevel(LOCATION);
 			EngineLoop.Run(2);
 			return App.game;
 		}
@@ -152,6 +159,33 @@ namespace Tests
 			Assert.True(game.questSystem.GetNode("answer_help").passed);
 			Assert.False(game.questSystem.GetNode("answer_bye").passed);
 			Assert.Equal(new[] { "elder_ask", "answer_help" }, conversation.GetSpeeches().Select(sp => sp.speech));
+		}
+	
+		[Fact]
+		public void Dialogs_SavedMidDialog_RestartAtTheirStart()
+		{
+			var game = EnterVillage();
+			string hero = game.firstHeroID;
+			QHEvents.SendM2M_StartDialog(new QHEvents.StartDialogParams { heroID = hero, npcID = "npc_elder", npcIcon = "UI/Icons/", senderID = "elder" });
+			QHEvents.SendA2M_NextDialog("elder", hero);
+			EngineLoop.Run(6);
+			QHEvents.SendA2M_NextDialog("elder_hello", hero);
+			EngineLoop.Run(6);
+			Assert.True(game.questSystem.IsCurrentNode(game.questSystem.GetNode("answer_bye"))); // waits for an answer
+			Assert.True(game.questSystem.IsOnDialog());
+			App.SaveGame();
+			App.LoadMainMenu();
+			EngineLoop.Run(2);
+
+			game = EnterVillage(true);
+			var qs = game.questSystem;
+			Assert.True(qs.IsCurrentNode(qs.GetNode("elder")));
+			Assert.False(qs.IsCurrentNode(qs.GetNode("answer_bye")));
+			Assert.False(qs.IsOnDialog());
+			Assert.True(qs.GetNode("elder_hello").passed);
+			Assert.True(qs.IsCurrentNode(qs.GetNode("trigger_wood"))); // the rest of the state comes back as saved
+			Assert.False(qs.IsCurrentNode(qs.GetNode("start")));
+			Assert.True(Events<QHEvents.DialogAvailableParams>(QHEventType.M2A_DialogAvailable).Last().available);
 		}
 	}
 }
