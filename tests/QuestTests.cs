@@ -187,5 +187,108 @@ namespace Tests
 			Assert.False(qs.IsCurrentNode(qs.GetNode("start")));
 			Assert.True(Events<QHEvents.DialogAvailableParams>(QHEventType.M2A_DialogAvailable).Last().available);
 		}
+	
+		// a quest graph in the quest files' form
+		static string N(string type, string id, string ins, string outs, string fields = "")
+		{
+			return "{\"$type\":\"rpg.questsystem." + type + ", Assembly-CSharp\",\"nodeID\":\"" + id + "\",\"in\":[" + ins + "],\"out\":[" + outs + "]" + fields + "}";
+		}
+
+		static QuestSystem Read(params string[] nodes)
+		{
+			return Serializer.Deserialize<QuestSystem>("{\"m_nodes\":[" + string.Join(",", nodes) + "]}");
+		}
+
+		static bool Result(QuestSystem qs, string id)
+		{
+			return ((ConditionNode)qs.GetNode(id)).conditionResult;
+		}
+
+		[Fact]
+		public void Conditions_CompareAndCombine()
+		{
+			GameHost.Start();
+			string Item(string op) { return N("ConditionNode_Item", op, "", "", ",\"itemID\":\"item_wood\",\"amount\":2,\"compOp\":\"" + op + "\""); }
+			var qs = Read(Item("GreaterOrEqual"), Item("Greater"), Item("Less"), Item("LessOrEqual"), Item("Equal"),
+				N("ConditionNode_Variable", "door", "", "", ",\"name\":\"door\",\"value\":\"open\""),
+				N("ConditionConjunctionNode", "and", "\"GreaterOrEqual\",\"door\",null", ""),
+				N("ConditionDisjunctionNode", "or", "\"Less\",\"door\",null", ""),
+				N("ConditionInvertNode", "not", "\"door\"", ""));
+			int wood = 0;
+			string door = null;
+			var callbacks = new QuestSystem.Callbacks();
+			callbacks.SetDummy();
+			callbacks.getItemAmount = id => id == "item_wood" ? wood : 0;
+			callbacks.getVariable = name => name == "door" ? door : null;
+			qs.Init(null, callbacks);
+
+			string[] ops = { "GreaterOrEqual", "Greater", "Less", "LessOrEqual", "Equal" };
+			wood = 1;
+			Assert.Equal(new[] { false, false, true, true, false }, ops.Select(op => Result(qs, op)));
+			wood = 2;
+			Assert.Equal(new[] { true, false, false, true, true }, ops.Select(op => Result(qs, op)));
+			wood = 3;
+			Assert.Equal(new[] { true, true, false, false, false }, ops.Select(op => Result(qs, op)));
+
+			// wood 3, door shut: and needs both, or needs one, not turns the variable's result
+			Assert.False(Result(qs, "and"));
+			Assert.False(Result(qs, "or"));
+			Assert.True(Result(qs, "not"));
+			door = "open";
+			Assert.True(Result(qs, "and"));
+			Assert.True(Result(qs, "or"));
+			Assert.False(Result(qs, "not"));
+			door = "closed";
+			wood = 1;
+			Assert.True(Result(qs, "or"));
+			Assert.False(Result(qs, "and"));
+		}
+
+		[Fact]
+		public void Subquests_PassWhenTheirNodesAreDone_AndAreSaved()
+		{
+			GameHost.Start();
+			var main = new[] { N("StartNode", "start", "", "\"sub\""), N("SubquestNode", "sub", "\"start\"", "", ",\"subquestID\":\"hunt\"") };
+			var sub = new[] {
+				N("StartNode", "s_start", "", "\"s_wait\""),
+				N("ConditionNode_Variable", "s_cond", "", "\"s_wait\"", ",\"name\":\"wolf\",\"value\":\"dead\""),
+				N("TriggerNode", "s_wait", "\"s_start\",\"s_cond\"", "\"s_delay\""),
+				N("FloatValueNode_Constant", "s_time", "", "\"s_delay\"", ",\"fvalue\":1.0"),
+				N("DelayNode", "s_delay", "\"s_wait\",\"s_time\"", "null") };
+			string wolf = null;
+			string loaded = null;
+			var callbacks = new QuestSystem.Callbacks();
+			callbacks.SetDummy();
+			callbacks.loadQuestCallback = id => { loaded = id; return Read(sub); };
+			callbacks.getVariable = name => name == "wolf" ? wolf : null;
+			var qs = Read(main);
+			qs.Init(null, callbacks, LOCATION);
+			Assert.Equal("hunt", loaded);
+			qs.Update(0.1f);
+			var subquest = (SubquestNode)qs.GetNode("sub");
+			Assert.True(qs.IsCurrentNode(subquest));
+			Assert.True(qs.IsCurrentNode(qs.GetNodeInChildren("s_wait")));
+
+			// saved and read back while the subquest runs
+			var state = Serializer.Deserialize<QuestSystemState>(Serializer.Serialize(qs.GetState()));
+			qs = Read(main);
+			qs.Init(state, callbacks, LOCATION);
+			subquest = (SubquestNode)qs.GetNode("sub");
+			Assert.True(qs.IsCurrentNode(subquest));
+			Assert.True(qs.GetNodeInChildren("s_start").passed);
+			Assert.True(qs.IsCurrentNode(qs.GetNodeInChildren("s_wait")));
+
+			qs.Update(0.1f);
+			Assert.Equal(1, subquest.questSystem.currentNodeCount);
+			wolf = "dead";
+			qs.Update(0.5f); // the trigger passes to the delay, which counts this frame already
+			Assert.True(qs.IsCurrentNode(qs.GetNodeInChildren("s_delay")));
+			qs.Update(0.4f);
+			Assert.True(qs.IsCurrentNode(subquest)); // 1 s is not over yet
+			qs.Update(0.2f);
+			Assert.Equal(0, subquest.questSystem.currentNodeCount);
+			Assert.True(subquest.passed);
+			Assert.Equal(0, qs.currentNodeCount);
+		}
 	}
 }
