@@ -97,47 +97,66 @@ namespace Tests
 			Assert.True(game.gameVariables.GetGlobalQuestVariable_Bool("wood_found"));
 		}
 	
+		// the HUD's part in a dialog with the elder: the player talks to the NPC, the conversation goes to the journal,
+		// each speech goes to a dialog window taken anew after Next, and Next goes to the node that spoke last
+		class ElderDialog
+		{
+			public Dialog window = CreateDialogWindow();
+			public QHEvents.StartDialogParams start;
+			public Journal.Conversation conversation;
+			string m_sender;
+			bool m_fresh = true;
+			int m_shown;
+
+			public ElderDialog(Game game)
+			{
+				string hero = game.firstHeroID;
+				// HIO_NPC.OnInteraction sends the node the NPC was told of
+				var available = Events<QHEvents.DialogAvailableParams>(QHEventType.M2A_DialogAvailable).Last();
+				QHEvents.SendM2M_StartDialog(new QHEvents.StartDialogParams { heroID = hero, npcID = "npc_elder", npcIcon = "UI/Icons/npc_elder", senderID = available.nodeID });
+				EngineLoop.Run(6);
+				start = Events<QHEvents.StartDialogParams>(QHEventType.M2A_DialogStart).Last();
+				m_sender = start.senderID;
+				conversation = game.journal.GetCreateLocation(game.currentLocationID).GetCreateNPC(start.npcID).CreateConversation(null);
+				window.ReinitDialog(start, conversation, Next);
+			}
+
+			void Next(string id)
+			{
+				QHEvents.SendA2M_NextDialog(id ?? m_sender, start.heroID);
+				m_fresh = true;
+			}
+
+			public void Next(int answer = -1)
+			{
+				if (answer < 0) window.Next(); else window.Next(answer);
+				EngineLoop.Run(6);
+				foreach (var sp in Events<QHEvents.DialogSpeechParams>(QHEventType.M2A_DialogSetSpeech).Skip(m_shown))
+				{
+					if (m_fresh)
+						window.ReinitDialog(start, conversation, Next);
+					m_fresh = false;
+					window.SetSpeech(sp, sp.senderID);
+					m_sender = sp.senderID;
+					m_shown++;
+				}
+			}
+		}
+
 		[Fact]
 		public void Dialogs()
 		{
 			var game = EnterVillage();
-			string hero = game.firstHeroID;
 			var available = Events<QHEvents.DialogAvailableParams>(QHEventType.M2A_DialogAvailable).Single();
 			Assert.True(available.available);
 			Assert.Equal("elder", available.nodeID);
+			Assert.True(Events<bool>(QHEventType.M2A_DialogNeedTalk).Single());
 
-			// talking to the NPC: HIO_NPC.OnInteraction sends the node the NPC was told of
-			QHEvents.SendM2M_StartDialog(new QHEvents.StartDialogParams { heroID = hero, npcID = "npc_elder", npcIcon = "UI/Icons/npc_elder", senderID = available.nodeID });
-			EngineLoop.Run(6);
-			var start = Events<QHEvents.StartDialogParams>(QHEventType.M2A_DialogStart).Single();
-			Assert.Equal("npc_elder", start.npcID);
-
-			// the HUD's part: the conversation goes to the journal, Next goes to the node that spoke last
-			var conversation = game.journal.GetCreateLocation(game.currentLocationID).GetCreateNPC(start.npcID).CreateConversation(null);
-			var window = CreateDialogWindow();
-			string sender = start.senderID;
-			bool fresh = true;
-			System.Action<string> next = id => { QHEvents.SendA2M_NextDialog(id ?? sender, hero); fresh = true; };
-			window.ReinitDialog(start, conversation, next);
-			int shown = 0;
-			System.Action show = () => {
-				foreach (var sp in Events<QHEvents.DialogSpeechParams>(QHEventType.M2A_DialogSetSpeech).Skip(shown))
-				{
-					if (fresh) // after Next the HUD takes a window anew
-						window.ReinitDialog(start, conversation, next);
-					fresh = false;
-					window.SetSpeech(sp, sp.senderID);
-					sender = sp.senderID;
-					shown++;
-				}
-			};
-			window.Next();
-			EngineLoop.Run(6);
-			show();
+			var dialog = new ElderDialog(game);
+			Assert.Equal("npc_elder", dialog.start.npcID);
+			dialog.Next();
 			Assert.Equal(new[] { "elder_hello" }, Events<QHEvents.DialogSpeechParams>(QHEventType.M2A_DialogSetSpeech).Select(p => p.text));
-			window.Next();
-			EngineLoop.Run(6);
-			show();
+			dialog.Next();
 			var speeches = Events<QHEvents.DialogSpeechParams>(QHEventType.M2A_DialogSetSpeech);
 			Assert.Equal(new[] { "elder_hello", "elder_ask", "answer_help", "answer_bye" }, speeches.Select(p => p.text));
 			Assert.True(speeches[1].branch);
@@ -146,21 +165,18 @@ namespace Tests
 
 			// the player picks the first answer: the elder gives a potion, then the dialog ends
 			int potions = game.firstHero.GetItemAmount("item_potion_heal");
-			window.Next(0);
-			EngineLoop.Run(6);
-			show();
+			dialog.Next(0);
 			Assert.Equal("item_potion_heal", Events<QHEvents.DialogSetGiveItemParams>(QHEventType.M2A_DialogSetGiveItem).Single().itemID);
 			Assert.Equal(potions + 1, game.firstHero.GetItemAmount("item_potion_heal"));
-			window.Next();
-			EngineLoop.Run(6);
+			dialog.Next();
 			Assert.Equal("elder_end", s_events.Single(e => e.eventType == QHEventType.M2A_DialogEnd).asString);
 			Assert.False(Events<QHEvents.DialogAvailableParams>(QHEventType.M2A_DialogAvailable).Last().available);
 			Assert.False(game.questSystem.IsOnDialog());
 			Assert.True(game.questSystem.GetNode("answer_help").passed);
 			Assert.False(game.questSystem.GetNode("answer_bye").passed);
-			Assert.Equal(new[] { "elder_ask", "answer_help" }, conversation.GetSpeeches().Select(sp => sp.speech));
+			Assert.Equal(new[] { "elder_ask", "answer_help" }, dialog.conversation.GetSpeeches().Select(sp => sp.speech));
 		}
-	
+
 		[Fact]
 		public void Dialogs_SavedMidDialog_RestartAtTheirStart()
 		{
