@@ -162,6 +162,8 @@ namespace Tests
 			Assert.True(speeches[1].branch);
 			Assert.True(speeches[2].actorHero && speeches[3].actorHero);
 			Assert.True(game.questSystem.IsOnDialog());
+			var answers = dialog.window.GetComponentsInChildren<DialogAnswer>().Where(a => a.gameObject.activeSelf);
+			Assert.Equal(new[] { "Of course.", "Not now. Farewell." }, answers.Select(a => GetText(a, "_Text")));
 
 			// the player picks the first answer: the elder gives a potion, then the dialog ends
 			int potions = game.firstHero.GetItemAmount("item_potion_heal");
@@ -305,6 +307,65 @@ namespace Tests
 			Assert.Equal(0, subquest.questSystem.currentNodeCount);
 			Assert.True(subquest.passed);
 			Assert.Equal(0, qs.currentNodeCount);
+		}
+	
+		static T Prefab<T>(params string[] texts) where T : Component
+		{
+			var go = new GameObject(typeof(T).Name);
+			var c = go.AddComponent<T>();
+			foreach (var field in texts)
+				Set(c, field, new GameObject(field).AddComponent<Text>());
+			if (c.GetType().GetField("_Button", BindingFlags.NonPublic | BindingFlags.Instance) != null)
+				Set(c, "_Button", go.AddComponent<Button>());
+			go.SetActive(false);
+			return c;
+		}
+
+		static string GetText(object o, string field)
+		{
+			return ((Text)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o)).text;
+		}
+
+		static ScrollRect Scroll(RectTransform content)
+		{
+			var scroll = new GameObject("scroll", typeof(RectTransform)).AddComponent<ScrollRect>();
+			scroll.content = content;
+			return scroll;
+		}
+
+		[Fact]
+		public void Journal()
+		{
+			var game = EnterVillage();
+			var dialog = new ElderDialog(game);
+			dialog.Next();
+			dialog.Next();
+			dialog.Next(1); // "bye"
+			dialog.Next();
+			Assert.Equal(new[] { "elder_ask", "answer_bye" }, dialog.conversation.GetSpeeches().Select(sp => sp.speech));
+
+			// the journal window, as its prefab has it, reads the journal
+			var window = new GameObject("journal").AddComponent<JournalWindow>();
+			var quests = new GameObject("quests", typeof(RectTransform)).GetComponent<RectTransform>();
+			var speeches = new GameObject("speeches", typeof(RectTransform)).GetComponent<RectTransform>();
+			Set(window, "_QuestsPanel", quests);
+			Set(window, "_DialogPanel", speeches);
+			Set(window, "_ScrollRectQuest", Scroll(quests));
+			Set(window, "_ScrollRectDialog", Scroll(speeches));
+			Set(window, "_DialogPrefab", Prefab<JournalDialog>("_Caption"));
+			Set(window, "_SpeechPrefabHero", Prefab<JournalSpeech>("_Caption", "_Text"));
+			Set(window, "_SpeechPrefabNPC", Prefab<JournalSpeech>("_Caption", "_Text"));
+			Set(window, "_LocationPrefab", Prefab<JournalLocation>("_TextLocationName"));
+			var task = Prefab<JournalTask>();
+			Set(task, "_TaskSlot", task.gameObject.AddComponent<TaskSlot>());
+			Set(window, "_TaskPrefab", task);
+			window.Init(game.journal);
+			window.OpenWindow();
+			var npc = quests.GetComponentsInChildren<JournalDialog>().Single();
+			Assert.Single(quests.GetComponentsInChildren<JournalLocation>());
+			npc.UI_OnSelect();
+			var lines = speeches.GetComponentsInChildren<JournalSpeech>().Select(l => GetText(l, "_Text")).ToArray();
+			Assert.Equal(new[] { "Will you help us?", "Not now. Farewell." }, lines);
 		}
 	}
 }
