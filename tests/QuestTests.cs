@@ -367,5 +367,45 @@ namespace Tests
 			var lines = speeches.GetComponentsInChildren<JournalSpeech>().Select(l => GetText(l, "_Text")).ToArray();
 			Assert.Equal(new[] { "Will you help us?", "Not now. Farewell." }, lines);
 		}
+	
+		[Fact]
+		public void Tasks_GotAndCompleted_ThenTheQuestGoesOn()
+		{
+			GameHost.Start();
+			App.server.ConnectOffline();
+			var events = Record(QHEventType.M2A_TaskGot, QHEventType.M2A_TaskComplete, QHEventType.M2M_SetQuestVariable);
+			var qs = Read(
+				N("StartNode", "start", "", "\"quest\""),
+				N("QuestNode", "quest", "\"start\"", "\"done\",\"t_wood\",\"t_well\",null", ",\"npcToPassID\":\"npc_elder\""),
+				N("ConditionNode_Item", "c_wood", "", "\"t_wood\"", ",\"itemID\":\"item_wood\",\"amount\":2"),
+				N("TaskNode_Condition", "t_wood", "\"quest\",\"c_wood\"", "", ",\"taskDescriptionID\":\"task_wood\""),
+				N("TaskNode_Interaction", "t_well", "\"quest\"", "", ",\"objectID\":\"well\",\"taskDescriptionID\":\"task_well\""),
+				N("VariableNode", "done", "\"quest\"", "", ",\"name\":\"village_helped\",\"value\":\"true\""));
+			int wood = 0;
+			var callbacks = new QuestSystem.Callbacks();
+			callbacks.SetDummy();
+			callbacks.getItemAmount = id => id == "item_wood" ? wood : 0;
+			qs.Init(null, callbacks, LOCATION);
+			System.Action<float> frame = dt => { qs.Update(dt); EngineLoop.Run(3); };
+			frame(0.1f);
+			var quest = (QuestNode)qs.GetNode("quest");
+			Assert.Equal(new[] { "task_wood", "task_well" }, events.Where(e => e.eventType == QHEventType.M2A_TaskGot).Select(e => e.asString).OrderByDescending(t => t));
+			Assert.False(quest.complete);
+
+			wood = 2;
+			frame(0.1f);
+			Assert.True(quest.tasks[0].complete);
+			Assert.Equal("task_wood", events.Single(e => e.eventType == QHEventType.M2A_TaskComplete).asString);
+			Assert.True(qs.IsCurrentNode(quest)); // the well is still to be seen to
+
+			QHEvents.SendM2A_Interacted("well", "hero");
+			EngineLoop.Run(3);
+			frame(0.1f);
+			Assert.True(quest.complete);
+			Assert.True(quest.passed);
+			Assert.Equal(0, qs.currentNodeCount);
+			Assert.Equal(2, events.Count(e => e.eventType == QHEventType.M2A_TaskComplete));
+			Assert.Equal("village_helped", events.Single(e => e.eventType == QHEventType.M2M_SetQuestVariable).As<QHEvents.SetQuestVariableParams>().variable);
+		}
 	}
 }
