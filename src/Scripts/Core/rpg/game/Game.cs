@@ -423,6 +423,7 @@ namespace rpg.game
 				location.AddRuntimeObject(hero, startPoint, null, hero.instanceID);
 			RememberLootAtEnter();
 			currentLocationEntered = true;
+			QHEvents.SendM2A_OnLocationEnter();
 			return true;
 		}
 
