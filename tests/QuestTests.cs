@@ -81,6 +81,7 @@ namespace Tests
 		{
 			var game = EnterVillage();
 			Assert.NotNull(game.questSystem);
+			Assert.True(game.questSystem.GetNode("trigger_enter").passed); // on entering the location
 			var trigger = game.questSystem.GetNode("trigger_wood");
 			Assert.True(game.questSystem.IsCurrentNode(trigger));
 			int exp = game.firstHero.levelExperience;
