@@ -408,5 +408,43 @@ namespace Tests
 			Assert.Equal(2, events.Count(e => e.eventType == QHEventType.M2A_TaskComplete));
 			Assert.Equal("village_helped", events.Single(e => e.eventType == QHEventType.M2M_SetQuestVariable).As<QHEvents.SetQuestVariableParams>().variable);
 		}
+	
+		[Fact]
+		public void Conditions_FromGameEvents_KeptInSaves()
+		{
+			GameHost.Start();
+			App.server.ConnectOffline();
+			var nodes = new[] {
+				N("ConditionNode_ObjectPicked", "picked", "", "", ",\"objectID\":\"key_1\""),
+				N("ConditionNode_Death", "dead", "", "", ",\"objectID\":\"wolf\""),
+				N("ConditionNode_Interaction", "used", "", "", ",\"objectID\":\"well\""),
+				N("ConditionNode_ObjectTrigger", "inside", "", "", ",\"triggerID\":\"gate\",\"objectID\":\"hero\"") };
+			var callbacks = new QuestSystem.Callbacks();
+			callbacks.SetDummy();
+			callbacks.inTrigger = (trigger, obj) => trigger == "gate" && obj == "hero";
+			var qs = Read(nodes);
+			qs.Init(null, callbacks);
+			Assert.False(Result(qs, "picked") || Result(qs, "dead") || Result(qs, "used"));
+			Assert.True(Result(qs, "inside"));
+
+			QHEvents.SendM2A_ItemPicked("hero", "key_2");
+			QHEvents.SendS2S_Dead("wolf", DamageType.Hit);
+			EngineLoop.Run(3);
+			Assert.False(Result(qs, "picked")); // another object
+			Assert.True(Result(qs, "dead"));
+
+			QHEvents.SendM2A_ItemPicked("hero", "key_1");
+			EngineLoop.Run(3);
+			Assert.True(Result(qs, "picked"));
+
+			var state = Serializer.Deserialize<QuestSystemState>(Serializer.Serialize(qs.GetState()));
+			qs = Read(nodes);
+			qs.Init(state, callbacks);
+			Assert.True(Result(qs, "picked") && Result(qs, "dead"));
+			Assert.False(Result(qs, "used"));
+			QHEvents.SendM2A_Interacted("well", "hero");
+			EngineLoop.Run(3);
+			Assert.True(Result(qs, "used"));
+		}
 	}
 }
