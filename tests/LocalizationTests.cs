@@ -125,6 +125,7 @@ namespace Tests
 			typeof(QHAudioSource).GetField("_Clip", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(source, fire);
 			typeof(QHAudioSource).GetField("_PlayOnAwake", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(source, true);
 			typeof(QHAudioSource).GetField("_Loop", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(source, true);
+			typeof(QHAudioSource).GetField("_SoundRange", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(source, Sound3DRange.Near);
 			torch.SetActive(true);
 			EngineLoop.Step();
 			AudioSource loop = FindPlaying(fire);
