@@ -16,7 +16,7 @@ namespace Tests
 	{
 		// The editor's part: the prefab "Core/RewiredEventSystem" (EventSystem + Rewired's input module + InputModule_Rewired),
 		// which GameInput.Init instantiates; it holds no data, so the test puts the instance where Init would.
-		static InputModule_Rewired EventSystemPrefab()
+		internal static InputModule_Rewired EventSystemPrefab()
 		{
 			var go = new GameObject("RewiredEventSystem");
 			go.AddComponent<EventSystem>();

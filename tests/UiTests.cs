@@ -98,22 +98,65 @@ namespace Tests
 			Assert.Null(GameInput.GetState());
 		}
 
+		static Button MenuButton(Transform parent, string name)
+		{
+			var b = Control<Button>(name);
+			b.gameObject.AddComponent<Animator>();
+			b.transform.SetParent(parent, false);
+			return b;
+		}
+
+		static void Call(object target, string method, params object[] args)
+		{
+			target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+		}
+
 		[Fact]
 		public void Pause_StopsGameTimeAndResumes()
 		{
-			GameHost.Start();
+			string data = GameHost.Start();
+			InputTests.EventSystemPrefab();
+			App.StartSingle(-1, rpg.game.GameDifficulty.Normal, null);
+			EngineLoop.Run(3);
+
+			// the HUD and its pause window as the game scene's prefab has them
+			var pauseGo = new GameObject("PauseWindow");
+			pauseGo.SetActive(false);
+			var pause = pauseGo.AddComponent<PauseWindow>();
+			var resume = MenuButton(pauseGo.transform, "Continue");
+			var camp = Field(pause, "_GoCamp", MenuButton(pauseGo.transform, "Camp"));
+			var tavern = Field(pause, "_GoTavern", MenuButton(pauseGo.transform, "Tavern"));
+			var options = MenuButton(pauseGo.transform, "Options");
+			pauseGo.SetActive(true);
 			var hud = new GameObject("HUD").AddComponent<HUD>();
-			Field(hud, "m_game", new GameObject("Gameplay").AddComponent<Gameplay>()); // as HUD.Init is given it
-			hud.PauseGame(true);
+			Field(hud, "_PauseWindow", pause);
+			Field(hud, "_HeroTabsWindow", new GameObject("HeroTabs").AddComponent<HeroTabsWindow>());
+			Field(hud, "m_game", new GameObject("Gameplay").AddComponent<Gameplay>()); // what HUD.Init is given
+			var players = typeof(HUD).GetField("m_players", BindingFlags.NonPublic | BindingFlags.Instance);
+			players.SetValue(hud, System.Array.CreateInstance(players.FieldType.GetElementType(), 0)); // no hero panels
+			Call(hud, "InitWindow", pause);                                             // as HUD.Init does
+
+			hud.UI_OpenPauselWindow();
+			Assert.True(pause.open);
 			double game = GameTime.gameTime, real = GameTime.realTime;
 			EngineLoop.Run(5);
 			Assert.Equal(0f, Time.timeScale);
 			Assert.Equal(game, GameTime.gameTime);
 			Assert.True(GameTime.realTime > real);
-			hud.PauseGame(false);
+			// a new game: the camp is not reached yet, the tavern not open; the menu runs top-down over what can be pressed
+			Assert.False(camp.interactable);
+			Assert.False(tavern.gameObject.activeSelf);
+			Assert.Same(options, resume.navigation.selectOnDown);
+			Assert.Same(resume, options.navigation.selectOnUp);
+			Assert.Same(resume.gameObject, UI.selectedOrDealyedGameObject);
+
+			File.Delete(Path.Combine(data, "settings.json"));
+			hud.CloseCurrentWindow();
+			Assert.False(pause.open);
 			EngineLoop.Run(5);
 			Assert.Equal(1f, Time.timeScale);
 			Assert.True(GameTime.gameTime > game);
+			Assert.True(File.Exists(Path.Combine(data, "settings.json"))); // settings saved as the pause window closes
 		}
 	}
 }
