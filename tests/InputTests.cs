@@ -27,6 +27,11 @@ namespace Tests
 			return module;
 		}
 
+		static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+		}
+
 		static string StartWithInput()
 		{
 			string data = GameHost.Start();
@@ -97,12 +102,31 @@ namespace Tests
 		public void Controls_RebindingIsSavedAndLoadedBack()
 		{
 			string data = StartWithInput();
-			IInputActions input = GameInput.singlePlayerInput;
-			Assert.True(GameInput.ListenForBinding(input, ControlType.Action, InputType.Keyboard));
+			// the options' row for "Action", as its prefab is made
+			var row = new GameObject("ControlSlot");
+			row.SetActive(false);
+			var slot = row.AddComponent<ControlSlot>();
+			var texts = new Dictionary<string, UnityEngine.UI.Text>();
+			foreach (string f in new[] { "_ControlName", "_TextControl1", "_TextControl2", "_TextControl3", "_ListenBindingText" })
+				Set(slot, f, texts[f] = new GameObject(f).AddComponent<UnityEngine.UI.Text>());
+			foreach (string f in new[] { "_ButtonControl1", "_ButtonControl2", "_ButtonControl3" })
+				Set(slot, f, new GameObject(f).AddComponent<UnityEngine.UI.Button>());
+			Set(slot, "_ListenWindow", new GameObject("Listen").AddComponent<RectTransform>());
+			row.SetActive(true);
+			var listening = new List<bool>();
+			slot.onListening = (on, window) => listening.Add(on);
+			slot.Init(ControlType.Action);
+			slot.UpdateSlot();
+			Assert.Equal("Space", texts["_TextControl1"].text);
+			Assert.Equal("Left Mouse Button", texts["_TextControl2"].text);
+
+			slot.UI_ListenForBiniding((int)InputType.Keyboard);
 			Assert.True(GameInput.IsListeningForBindings());
 			Press(KeyCode.K);
 			Press(KeyCode.K, false);
-			Assert.Equal("K", input.GetBindingName(ControlType.Action, InputType.Keyboard));
+			EngineLoop.Run(3);
+			Assert.Equal(new[] { true, false }, listening);
+			Assert.Equal("K", texts["_TextControl1"].text);
 
 			// the options window closes: settings are gathered and saved (PauseWindow.UI_OpenOptions's onClose)
 			App.UpdateSettings();
@@ -168,7 +192,7 @@ namespace Tests
 			var go = new GameObject("GamepadLost");
 			var window = go.AddComponent<ControllerDisconnectedWindow>();
 			var dummy = new GameObject("Dummy").AddComponent<UnityEngine.UI.Button>();
-			typeof(ControllerDisconnectedWindow).GetField("_DummyButton", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(window, dummy);
+			Set(window, "_DummyButton", dummy);
 			int reconnected = 0;
 			window.Init(input, () => reconnected++);
 			EngineLoop.Run(3);
