@@ -1,5 +1,6 @@
 using rpg.game;
 using rpg.gameitem;
+using pellavel.store;
 using System.Runtime.Serialization;
 
 namespace rpg.location
@@ -23,6 +24,132 @@ namespace rpg.location
 		protected override void OnInit(LocationObjectParams param)
 		{
 			hero = me.gameItem.asHero;
+			GameEvents.SubscribeForReceiver<Hero>(me.loid, this, (me, e) => me.OnHeroEvent(e));
+		}
+
+		protected override void OnDeinit()
+		{
+			GameEvents.UnsubscribeReceiver(me.loid, this);
+		}
+
+		// the master's side of what the hero's windows ask for
+		void OnHeroEvent(IEvent e)
+		{
+			switch(e.eventType) {
+			case QHEventType.M2P_PutToBackpack: {
+				var p = e.As<QHEvents.PutToBackpackParams>();
+				hero.PutToBackpack(p.type, p.gameItem ? p.gameItem : GameItemManager.CreateGameItem(p.itemID), p.amount);
+				break;
+			}
+			case QHEventType.M2P_TakeFromBackpack: {
+				var p = e.As<QHEvents.TakeFromBackpackParams>();
+				hero.TakeFromBackpack(p.type, p.entityID, p.amount);
+				break;
+			}
+			case QHEventType.S2S_SwapBackpackSlots: {
+				var p = e.As<QHEvents.SwapBackpackSlotsParams>();
+				if(p.type1 == p.type2) hero.SwapBackpackSlots(p.type1, p.slot1, p.slot2);
+				break;
+			}
+			case QHEventType.S2S_SortBackpackSlots: {
+				var p = e.As<QHEvents.SortBackpackSlotsParams>();
+				hero.SortBackpack(p.backpackType, p.sortingType);
+				break;
+			}
+			case QHEventType.S2S_EquipItem: Equip(hero.GetItem(e.asString), hero.backpack.GetSlotIndex(e.asString)); break;
+			case QHEventType.S2S_EquipFromBackpack: {
+				var p = e.As<QHEvents.EquipFromBackpack>();
+				Equip(hero.GetItem(p.equipped), p.slot);
+				break;
+			}
+			case QHEventType.S2S_UnequipItem: {
+				var gi = hero.GetItem(e.asString);
+				if(!gi) break;
+				if(gi.type == GameItem.Type.Weapon) hero.UnequipWeapon();
+				else if(gi.type == GameItem.Type.Hat) hero.UnequipHat();
+				else if(gi.type == GameItem.Type.Shield) hero.UnequipShield();
+				break;
+			}
+			case QHEventType.S2S_UseItem: {
+				var p = e.As<QHEvents.UseItemParams>();
+				if(p.quickPanel) hero.UseQuickPanelItem(p.slot);
+				else hero.UseBackpackItem(p.backpack, p.slot);
+				break;
+			}
+			case QHEventType.S2S_SetQuickPanelItem: {
+				var p = e.As<QHEvents.SetQuickPanelItemParams>();
+				hero.SetQuickPanelItem(p.slot, p.enityID);
+				break;
+			}
+			case QHEventType.S2S_SetQuickPanelSkill: {
+				var p = e.As<QHEvents.SetQuickPanelSkillParams>();
+				hero.SetQuickSkill(p.skillType, p.slot);
+				break;
+			}
+			case QHEventType.S2S_UseHeroPoint: hero.UsePoint(e.As<rpg.gameitem.Hero.PointType>()); break;
+			case QHEventType.S2S_UpgradeHeroSkill: UpgradeSkill(e.As<rpg.gameitem.Hero.SkillType>()); break;
+			case QHEventType.S2S_BuyItem: Buy(e.As<QHEvents.SendBuyItemParams>()); break;
+			case QHEventType.S2S_SellItem: Sell(e.As<QHEvents.SendSellItemParams>()); break;
+			case QHEventType.S2S_UpgradeItem: Upgrade(e.As<QHEvents.SendUpgradeItemParams>()); break;
+			}
+		}
+
+		void Equip(GameItem gi, int slot)
+		{
+			if(!gi) return;
+			if(gi.type == GameItem.Type.Weapon) hero.EquipWeapon(slot);
+			else if(gi.type == GameItem.Type.Hat) hero.EquipHat(slot);
+			else if(gi.type == GameItem.Type.Shield) hero.EquipShield(slot);
+		}
+
+		void UpgradeSkill(rpg.gameitem.Hero.SkillType skillType)
+		{
+			if(!hero.CanUpgradeSkill(skillType)) return;
+			var cost = hero.GetSkill(skillType).GetNextLevelParams().upgradeCost;
+			if(!hero.UpgradeSkill(skillType)) return;
+			foreach(var c in cost) hero.TakeFromBackpack(rpg.gameitem.Hero.BackpackType.Backpack, c.Key, c.Value);
+			QHEvents.SendS2S_HeroSkillUpgraded(hero.instanceID, skillType);
+		}
+
+		// takes the price times amount from the backpack, or nothing if the hero has not enough of any part
+		bool Pay(IStorePrice price, int amount)
+		{
+			if(price == null) return true;
+			foreach(var p in price.prices)
+				if(hero.GetItemAmount(p.itemID) < p.amount * amount) return false;
+			foreach(var p in price.prices)
+				if(p.amount > 0) hero.TakeFromBackpack(rpg.gameitem.Hero.BackpackType.Backpack, p.itemID, p.amount * amount);
+			return true;
+		}
+
+		void Buy(QHEvents.SendBuyItemParams p)
+		{
+			var gi = GameItemManager.CreateGameItem(p.entityID);
+			if(!gi || p.amount <= 0 || App.game.CanBuyItemAmount(hero.instanceID, p.entityID) < p.amount || !Pay(gi.price as IStorePrice, p.amount)) return;
+			hero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, gi, p.amount);
+			QHEvents.SendS2S_ItemBought(hero.instanceID, QHEvents.ItemBoughtParams.Create(gi, p.amount));
+		}
+
+		void Sell(QHEvents.SendSellItemParams p)
+		{
+			var gi = hero.backpack.GetSlot(p.entityID) != null ? hero.backpack.GetSlot(p.entityID).item : null;
+			var price = rpg.game.Shop.CreateSellPrice(gi, p.shopName);
+			if(price == null || !hero.TakeFromBackpack(rpg.gameitem.Hero.BackpackType.Backpack, p.entityID, p.amount)) return;
+			foreach(var pp in price.prices)
+				hero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem(pp.itemID), pp.amount * p.amount);
+			QHEvents.SendS2S_ItemSold(hero.instanceID, new QHEvents.SendItemSoldParams { entityID = p.entityID, amount = p.amount });
+		}
+
+		void Upgrade(QHEvents.SendUpgradeItemParams p)
+		{
+			var gi = (p.entityID == hero.instanceID ? hero : hero.GetItem(p.entityID)) as UpgradableGameItem;
+			var param = gi ? gi.GetParameter(p.parameterID) : null;
+			if(param == null) return;
+			int index = gi.GetUpgradeIndex(p.parameterID) + 1;
+			var upgrade = param.GetUpgrade(index);
+			if(upgrade == null || !Pay(upgrade.price as IStorePrice, 1) || !gi.SetUpgradeIndex(p.parameterID, index)) return;
+			hero.UpdateAfterUpgrade();
+			QHEvents.SendA2A_ItemUpgraded(hero.instanceID, p);
 		}
 
 		public void SetOnBlock(bool onBlock)
