@@ -1631,6 +1631,7 @@ namespace rpg.ui {
 
                         #endregion
 
+                        rpg.game.Shop.SetShopItems(shopParams.shopName, shopItems);
                         _ShopWindow.Reset(hero, shopItems, shopParams, _Canvas.worldCamera);
 
                         if (shopParams.shopName == "worker") {
