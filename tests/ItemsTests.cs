@@ -2,13 +2,172 @@ using System.Collections.Generic;
 using System.Linq;
 using rpg;
 using rpg.game;
+using rpg.gameitem;
+using UnityEngine;
 using xlsdata;
 using Xunit;
+using Hero = rpg.gameitem.Hero;
+using Shop = rpg.Shop;
 
 namespace Tests
 {
 	public class ItemsTests
 	{
+		const Hero.BackpackType BACKPACK = Hero.BackpackType.Backpack;
+
+		// a single game as the main menu starts it; the hero stands on the first location
+		static Hero StartSingle()
+		{
+			GameHost.Start();
+			App.server.ConnectOffline();
+			EngineLoop.Run(1);
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			EngineLoop.Run(2);
+			return App.game.firstHero;
+		}
+
+		// what the game gives the hero (dialogs, pickups): the master's put
+		static void Give(Hero hero, string itemID, int amount)
+		{
+			QHEvents.SendM2P_PutToBackpack(hero.instanceID, QHEvents.PutToBackpackParams.Create(BACKPACK, GameItemManager.CreateGameItem(itemID), amount));
+			EngineLoop.Step();
+		}
+
+		static int Slot(Hero hero, string itemID)
+		{
+			return System.Array.FindIndex(hero.backpack.slots, s => !s.empty && s.item.itemID == itemID);
+		}
+
+		[Fact]
+		public void ItemDatabase_AfterStart()
+		{
+			GameHost.Start();
+			var sword = Shop.GetStoreGameItem("weapon_sword") as Weapon;
+			Assert.Equal(20, PriceOf(sword.price, "item_sc"));
+			Assert.Equal(3, sword.upgradeCount);
+			Assert.Equal(8, PriceOf(Shop.GetStoreGameItem("item_potion_heal").price, "item_sc"));
+			Assert.True(Shop.GetStoreGameItem("hat_cap") is Hat);
+			Assert.True(Shop.GetStoreGameItem("shield_wood") is Shield);
+			Assert.Equal(3, Shop.GetStoreGameItem("hero_incognito").asHero.upgradeCount);
+			Assert.Null(Shop.GetStoreGameItem("enemy_spider")); // not for sale, but still an item
+			Assert.True(GameItemManager.IsValidItemID("enemy_spider"));
+			Assert.True(GameItemManager.IsValidItemID("pet_skill_kotopes"));
+			Assert.Same(GameItemManager.CreateGameItem("item_bomb"), GameItemManager.CreateGameItem("item_bomb")); // one item, many instances
+			Assert.NotEqual(GameItemManager.CreateGameItem("weapon_axe").instanceID, GameItemManager.CreateGameItem("weapon_axe").instanceID);
+		}
+
+		[Fact]
+		public void BackpackAndQuickPanel()
+		{
+			var hero = StartSingle();
+			string id = hero.instanceID;
+			Give(hero, "weapon_sword", 1); // the first weapon is the hero's own
+			Assert.Equal("weapon_sword", hero.weapon.itemID);
+			Give(hero, "item_potion_heal", 3);
+			Give(hero, "weapon_axe", 1);
+			Give(hero, "hat_cap", 1);
+			Assert.Equal(new[] { "item_potion_heal", "weapon_axe", "hat_cap" }, hero.backpack.slots.Take(3).Select(s => s.item.itemID));
+
+			// the inventory window: swap, sort, equip
+			QHEvents.SendS2S_SwapBackpackSlots(id, new QHEvents.SwapBackpackSlotsParams { type1 = BACKPACK, slot1 = 0, type2 = BACKPACK, slot2 = 5 });
+			EngineLoop.Step();
+			Assert.Equal(5, Slot(hero, "item_potion_heal"));
+			QHEvents.SendS2S_SortBackpackSlots(id, new QHEvents.SortBackpackSlotsParams { backpackType = BACKPACK, sortingType = Hero.BackpackSortingType.WHSI });
+			EngineLoop.Step();
+			Assert.Equal(new[] { "weapon_axe", "hat_cap", "item_potion_heal" }, hero.backpack.slots.Take(3).Select(s => s.item.itemID));
+			var axe = hero.backpack.GetSlot(0).item;
+			QHEvents.SendS2S_EquipItem(id, axe.instanceID);
+			QHEvents.SendS2S_EquipFromBackpack(id, new QHEvents.EquipFromBackpack { slot = Slot(hero, "hat_cap"), equipped = hero.backpack.GetSlot(1).item.instanceID });
+			EngineLoop.Step();
+			Assert.Same(axe, hero.weapon);
+			Assert.Equal("hat_cap", hero.hat.itemID);
+			Assert.Equal(-1, Slot(hero, "weapon_axe"));
+			QHEvents.SendS2S_UnequipItem(id, hero.hat.instanceID);
+			EngineLoop.Step();
+			Assert.Null(hero.hat);
+			Assert.NotEqual(-1, Slot(hero, "hat_cap"));
+
+			// the item window puts a potion on the quick panel; the panel's key uses it
+			QHEvents.SendS2S_SetQuickPanelItem(id, new QHEvents.SetQuickPanelItemParams { slot = 1, enityID = "item_potion_heal" });
+			EngineLoop.Step();
+			Assert.Equal("item_potion_heal", hero.quickPanel.GetItem(1));
+			QHEvents.SendS2S_UseItem(id, new QHEvents.UseItemParams { slot = 1, quickPanel = true });
+			EngineLoop.Step();
+			Assert.Equal(2, hero.GetItemAmount("item_potion_heal"));
+
+			// and the master takes
+			QHEvents.SendM2P_TakeFromBackpack(id, new QHEvents.TakeFromBackpackParams { type = BACKPACK, entityID = "item_potion_heal", amount = 2 });
+			EngineLoop.Step();
+			Assert.False(hero.HasItem("item_potion_heal"));
+		}
+
+		[Fact]
+		public void Shop_BuyAndSell()
+		{
+			var hero = StartSingle();
+			string id = hero.instanceID;
+			rpg.game.Shop.SetShopItems("huckster", GlobalParams.shop.hucksterItems); // as the HUD does when it opens the shop
+			Give(hero, "item_sc", 30);
+			// the amount window offers what the coins buy, then the shop window buys it
+			Assert.Equal(3, App.game.CanBuyItemAmount(id, "item_potion_heal"));
+			QHEvents.SendS2S_BuyItem(id, new QHEvents.SendBuyItemParams { entityID = "item_potion_heal", amount = 3 });
+			EngineLoop.Step();
+			Assert.Equal(3, hero.GetItemAmount("item_potion_heal"));
+			Assert.Equal(6, hero.GetItemAmount("item_sc"));
+			// too few coins: refused, nothing taken
+			QHEvents.SendS2S_BuyItem(id, new QHEvents.SendBuyItemParams { entityID = "item_potion_heal", amount = 1 });
+			EngineLoop.Step();
+			Assert.Equal(3, hero.GetItemAmount("item_potion_heal"));
+			Assert.Equal(6, hero.GetItemAmount("item_sc"));
+			// sold back for 0.3 of the price in this shop: 8 * 0.3 = 2.4, rounded to 2 a potion
+			QHEvents.SendS2S_SellItem(id, new QHEvents.SendSellItemParams { entityID = "item_potion_heal", shopName = "huckster", amount = 2 });
+			EngineLoop.Step();
+			Assert.Equal(1, hero.GetItemAmount("item_potion_heal"));
+			Assert.Equal(10, hero.GetItemAmount("item_sc"));
+			// the in-app level stays unbought
+			App.PurchaseStrangeWood();
+			Assert.False(App.isStrangeWoodBought);
+		}
+
+		[Fact]
+		public void Progression_LevelSkillAndUpgrade()
+		{
+			var hero = StartSingle();
+			string id = hero.instanceID;
+			// experience raises the level (100 to level 2) and gives its points
+			hero.AddExperience(120);
+			Assert.Equal(2, hero.level);
+			Assert.Equal(20, hero.levelExperience);
+			Assert.Equal(120, hero.maxHealth);
+			QHEvents.SendS2S_UseHeroPoint(id, Hero.PointType.Damage);
+			EngineLoop.Step();
+			Assert.Equal(7, hero.damage);
+
+			// the skill window raises a skill, paid from the backpack
+			Give(hero, "item_sc", 100);
+			QHEvents.SendS2S_UpgradeHeroSkill(id, Hero.SkillType.RoundAttack);
+			EngineLoop.Step();
+			var skill = hero.GetSkill(Hero.SkillType.RoundAttack);
+			Assert.Equal(1, skill.skillLevel);
+			Assert.Equal(80, hero.GetItemAmount("item_sc"));
+			Assert.Equal(Hero.SkillType.RoundAttack, hero.GetQuickSkill(0)); // a new skill goes to the quick panel
+			// used, it waits its cooldown on game time
+			Assert.True(hero.UseSkill(Hero.SkillType.RoundAttack));
+			Assert.False(hero.UseSkill(Hero.SkillType.RoundAttack));
+			EngineLoop.Run((int)(6 / EngineLoop.deltaStep) + 1);
+			Assert.True(hero.UseSkill(Hero.SkillType.RoundAttack));
+
+			// the shop's upgrade tab: the sword to its second level for 40 coins and 2 metal
+			Give(hero, "weapon_sword", 1);
+			Give(hero, "item_metal", 2);
+			QHEvents.SendS2S_UpgradeItem(id, new QHEvents.SendUpgradeItemParams { entityID = hero.weapon.instanceID, parameterID = hero.weapon.upgradeParameterName });
+			EngineLoop.Step();
+			Assert.Equal(1, hero.weapon.upgradeIndex);
+			Assert.Equal(14, hero.weapon.damage);
+			Assert.Equal(0, hero.GetItemAmount("item_metal"));
+			Assert.Equal(40, hero.GetItemAmount("item_sc"));
+		}
+
 		static int PriceOf(pellavel.store.IPrice price, string item)
 		{
 			var p = ((Price)price).prices.FirstOrDefault(x => x.itemID == item);
