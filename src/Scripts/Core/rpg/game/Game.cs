@@ -45,6 +45,8 @@ namespace rpg.game
 		private IDataProvider m_locationStates;
 		private IDataProvider m_questStates;
 		private Location m_initialLocation;
+		private DropManager m_drops;
+		private SpawnManager m_spawns;
 
 		public List<Hero> heroes { get { return m_heroes; } }
 		public List<Hero> localHeroes { get { return m_localHeroes; } }
@@ -110,6 +112,11 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogGiveItem, this, (me, e) => me.OnDialogGiveItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
+			m_drops = new DropManager();
+			m_drops.Init(GameParamManager.GetDropItems(), GameParamManager.GetDrops());
+			m_spawns = new SpawnManager(App.dataReader.Load<SpawnsData>(GlobalParams.SPAWNS_PATH));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_Drop, this, (me, e) => me.OnDrop(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_Spawn, this, (me, e) => me.OnSpawn(e));
 		}
 
 		public void Destroy()
@@ -585,6 +592,31 @@ namespace rpg.game
 				App.LoadLevel(sceneName);
 			else
 				App.LoadNonGameScene(sceneName);
+		}
+
+		// the loot's master side: a drop table rolled where the dropper was, an enemy of the spawn's level
+
+		void OnDrop(IEvent e)
+		{
+			var p = e.As<QHEvents.DropParams>();
+			var items = p != null && onLocation ? m_drops.Drop(p.dropID) : null;
+			if (items == null)
+				return;
+			foreach (var item in items)
+			{
+				var lo = AddToLocation(GameItemManager.CreateGameItem("locobj_drop"), new Transformation(p.position, Rotation.ZERO));
+				if (lo != null)
+					lo.behavior.asDrop.SetDrop(GameItemManager.CreateGameItem(item.Key), item.Value);
+			}
+		}
+
+		void OnSpawn(IEvent e)
+		{
+			var p = e.As<QHEvents.SpawnParams>();
+			var gi = p != null && onLocation ? GameItemManager.CreateGameItem(m_spawns.CalculateSpawn(p.spawnID, p.heroLevel, currentLocationDungeon)) : null;
+			var lo = gi ? AddToLocation(gi, new Transformation(p.position, p.rotation)) : null;
+			if (lo != null)
+				QHEvents.SendM2M_Spawned(e.receiver, lo.loid);
 		}
 
 		//////////////////////////////////////////////////////////////////////////
