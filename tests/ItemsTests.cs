@@ -175,6 +175,35 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Loot_SpawnAndDrop()
+		{
+			var hero = StartSingle();
+			var location = App.game.location;
+			// a spawn point of the level picks an enemy of the hero's level
+			var spawn = (rpg.location.Spawn)App.game.AddToLocation(GameItemManager.CreateGameItem("locobj_spawn"), new Transformation()).behavior;
+			spawn.spawnID = "spawn_forest";
+			spawn.DoSpawn(hero.level);
+			EngineLoop.Step();
+			var enemy = location.GetRuntimeObjects().Single(o => o.gameItem.itemID == "enemy_spider");
+			// killed, it drops from its table: 1-3 coins or a skin, or nothing (0.8)
+			int drops = 0;
+			for (int i = 0; i < 20; i++)
+			{
+				QHEvents.SendM2M_Drop(enemy.loid, new QHEvents.DropParams { dropID = "drop_spider", position = new Position(1, 0, 2) });
+				EngineLoop.Step();
+			}
+			foreach (var lo in location.GetRuntimeObjects().Where(o => o.behavior is rpg.location.Drop))
+			{
+				var d = lo.behavior.asDrop;
+				Assert.Contains(d.dropItem.itemID, new[] { "item_sc", "item_skin" });
+				Assert.InRange(d.dropAmount, 1, 3);
+				Assert.Equal(2, lo.transform.position.z);
+				drops++;
+			}
+			Assert.InRange(drops, 1, 20);
+		}
+
+		[Fact]
 		public void GameParamManager_LoadsTables()
 		{
 			GameHost.Start();
