@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using rpg;
@@ -201,6 +202,126 @@ namespace Tests
 				drops++;
 			}
 			Assert.InRange(drops, 1, 20);
+		}
+
+		static void Upgrade(Hero hero, string entityID, string parameterID)
+		{
+			QHEvents.SendS2S_UpgradeItem(hero.instanceID, new QHEvents.SendUpgradeItemParams { entityID = entityID, parameterID = parameterID });
+			EngineLoop.Step();
+		}
+
+		[Fact]
+		public void Shop_SellPrices()
+		{
+			var hero = StartSingle();
+			rpg.game.Shop.SetShopItems("huckster", GlobalParams.shop.hucksterItems);
+			rpg.game.Shop.SetShopItems("smith", GlobalParams.shop.smithItems);
+			var bomb = GameItemManager.CreateGameItem("item_bomb");
+			// 0.3 of the price where the shop sells it, 0.2 elsewhere, rounded
+			Assert.Equal(3, PriceOf(rpg.game.Shop.CreateSellPrice(bomb, "huckster"), "item_sc"));
+			Assert.Equal(2, PriceOf(rpg.game.Shop.CreateSellPrice(bomb, "smith"), "item_sc"));
+			Assert.Null(rpg.game.Shop.CreateSellPrice(GameItemManager.CreateGameItem("item_wood"), "smith")); // worth nothing: not sold
+			Assert.Null(rpg.game.Shop.CreateSellPrice(bomb, "nobody"));
+			Assert.Null(rpg.game.Shop.CreateSellPrice(GameItemManager.CreateGameItem("item_key"), "huckster")); // no price
+			// an upgradable item is worth all its upgrades so far; resources count at their coin price
+			Give(hero, "weapon_sword", 1);
+			Give(hero, "weapon_axe", 1);
+			var axe = hero.backpack.GetSlot(Slot(hero, "weapon_axe")).item;
+			Assert.Equal(19, PriceOf(rpg.game.Shop.CreateSellPrice(axe, "smith"), "item_sc")); // (60 + 3 wood at 2) * 0.3: wood counted once
+			Assert.Equal(6, PriceOf(rpg.game.Shop.CreateSellPrice(hero.weapon, "smith"), "item_sc"));
+			Give(hero, "item_sc", 40);
+			Give(hero, "item_metal", 2);
+			Upgrade(hero, hero.weapon.instanceID, hero.weapon.upgradeParameterName);
+			Assert.Equal(20, PriceOf(rpg.game.Shop.CreateSellPrice(hero.weapon, "smith"), "item_sc")); // (20 + 40 + metal at 5) * 0.3
+			// what is not in the backpack is not sold
+			QHEvents.SendS2S_SellItem(hero.instanceID, new QHEvents.SendSellItemParams { entityID = "item_bomb", shopName = "huckster", amount = 1 });
+			EngineLoop.Step();
+			Assert.Equal(0, hero.GetItemAmount("item_sc"));
+		}
+
+		[Fact]
+		public void Shop_BuyLimits()
+		{
+			var hero = StartSingle();
+			string id = hero.instanceID;
+			Give(hero, "item_sc", 1000);
+			Give(hero, "item_wood", 2);
+			// a price in two parts: bought while both last
+			Assert.Equal(0, App.game.CanBuyItemAmount(id, "weapon_axe"));
+			Give(hero, "item_wood", 1);
+			Assert.Equal(1, App.game.CanBuyItemAmount(id, "weapon_axe"));
+			// an instance takes a slot of its own: no more than the free slots
+			foreach (var item in new[] { "item_bomb", "item_torch", "item_metal", "item_skin", "item_leather", "item_stone", "item_potion_heal", "item_key", "item_mushroom_poison", "item_hc" })
+				Give(hero, item, 1);
+			Assert.Equal(0, App.game.CanBuyItemAmount(id, "hat_cap"));
+			QHEvents.SendS2S_BuyItem(id, new QHEvents.SendBuyItemParams { entityID = "hat_cap", amount = 1 });
+			EngineLoop.Step();
+			Assert.Equal(-1, Slot(hero, "hat_cap"));
+			Assert.Equal(1000, hero.GetItemAmount("item_sc"));
+			Assert.Equal(125, App.game.CanBuyItemAmount(id, "item_potion_heal")); // a stack joins its slot: as many as the coins pay
+		}
+
+		[Fact]
+		public void Upgrade_PricesAndLimits()
+		{
+			var hero = StartSingle();
+			Give(hero, "weapon_sword", 1);
+			Give(hero, "item_sc", 100);
+			// too few resources: refused, nothing taken
+			Upgrade(hero, hero.weapon.instanceID, hero.weapon.upgradeParameterName);
+			Assert.Equal(0, hero.weapon.upgradeIndex);
+			Assert.Equal(100, hero.GetItemAmount("item_sc"));
+			// the backpack: the worker's upgrade of the hero's own parameter gives slots
+			Give(hero, "item_leather", 3);
+			Upgrade(hero, hero.instanceID, Hero.BACKPACK_UPGRADE_PARAMETER_NAME);
+			Assert.Equal(16, hero.backpack.slotCount);
+			Assert.Equal(1, hero.backpackGameItem.upgradeIndex);
+			Assert.Equal(0, hero.GetItemAmount("item_sc"));
+			Assert.Equal(0, hero.GetItemAmount("item_leather"));
+			// past the last level: refused
+			Give(hero, "item_sc", 1000);
+			Give(hero, "item_metal", 10);
+			Upgrade(hero, hero.weapon.instanceID, hero.weapon.upgradeParameterName);
+			Upgrade(hero, hero.weapon.instanceID, hero.weapon.upgradeParameterName);
+			Upgrade(hero, hero.weapon.instanceID, hero.weapon.upgradeParameterName);
+			Assert.Equal(2, hero.weapon.upgradeIndex);
+			Assert.Equal(1000 - 40 - 80, hero.GetItemAmount("item_sc"));
+			Upgrade(hero, "weapon_none", "weapon");
+			Assert.Equal(880, hero.GetItemAmount("item_sc"));
+		}
+
+		[Fact]
+		public void Progression_LevelAndSkillRules()
+		{
+			var hero = StartSingle();
+			string id = hero.instanceID;
+			Give(hero, "item_sc", 1000);
+			Action<Hero.SkillType> raise = st => { QHEvents.SendS2S_UpgradeHeroSkill(id, st); EngineLoop.Step(); };
+			// Aura needs the round attack first, and the hero's level 2
+			raise(Hero.SkillType.Aura);
+			Assert.Equal(0, hero.GetSkill(Hero.SkillType.Aura).skillLevel);
+			raise(Hero.SkillType.RoundAttack);
+			raise(Hero.SkillType.RoundAttack); // its second level needs level 2 too
+			raise(Hero.SkillType.Aura);
+			Assert.Equal(1, hero.GetSkill(Hero.SkillType.RoundAttack).skillLevel);
+			Assert.Equal(0, hero.GetSkill(Hero.SkillType.Aura).skillLevel);
+			Assert.False(hero.UseSkill(Hero.SkillType.Aura)); // not learned
+			// levels stop at the table's last one, with the experience kept
+			hero.AddExperience(1000);
+			Assert.Equal(3, hero.level);
+			Assert.Equal(650, hero.levelExperience);
+			Assert.Equal(6, hero.unusedPoints);
+			// a level the backpack can't pay (a metal) stays unlearned
+			raise(Hero.SkillType.RoundAttack);
+			Assert.Equal(1, hero.GetSkill(Hero.SkillType.RoundAttack).skillLevel);
+			Give(hero, "item_metal", 1);
+			raise(Hero.SkillType.RoundAttack);
+			raise(Hero.SkillType.RoundAttack); // past its last level
+			Assert.Equal(2, hero.GetSkill(Hero.SkillType.RoundAttack).skillLevel);
+			Assert.Equal(0, hero.GetItemAmount("item_metal"));
+			raise(Hero.SkillType.Aura);
+			Assert.Equal(1000 - 20 - 50 - 40, hero.GetItemAmount("item_sc"));
+			Assert.Equal(Hero.SkillType.Aura, hero.GetQuickSkill(1));
 		}
 
 		[Fact]
