@@ -326,6 +326,7 @@ namespace rpg
 
       server = new GameObject("@server").AddComponent<PUNServer>();
       server.Init(gameVersion.networkVersion);
+      QHEvents.sendEvent = server.SendGameEvent;
       server.SetPlayerName(string.IsNullOrEmpty(settings.playerName) ? Localization.heroName : settings.playerName);
 
       social = new Social();
