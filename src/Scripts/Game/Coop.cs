@@ -249,6 +249,7 @@ namespace rpg
             {
                 m_server.onPlayerDisconnected += OnPlayerDisconnected;
             }
+            InitEvents();
         }
 
         public void Destroy()
