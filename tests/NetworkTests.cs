@@ -174,6 +174,10 @@ namespace Tests
 			EngineLoop.Run(2);
 			Assert.Equal("Bob", ready.name);
 			Assert.True(App.coop.allPlayersReady);
+			App.coop.OnReadyToPlay();
+			EngineLoop.Run(2);
+			Assert.Equal(App.coop.playerID, (int)got.Last(e => e.to == bob).data); // Bob sees the master ready
+			Assert.Equal(Coop.Events.ReadyToPlay, got.Last(e => e.to == bob).code);
 		}
 
 		[Fact]
@@ -280,7 +284,7 @@ namespace Tests
 		{
 			GameHost.Start(3);
 			CreateGame();
-			var bob = JoinPlayer();
+			JoinPlayer();
 			App.LoadMainMenu();
 			EngineLoop.Run(3);
 			Assert.Null(App.coop);
@@ -370,6 +374,7 @@ namespace Tests
 			Assert.Empty(got);
 		}
 
+		// Two players on one machine, keyboard and gamepad, as the couch window hands them on (App.StartCouch).
 		[Fact]
 		public void StartCouch_TwoLocalHeroesWithOwnControls()
 		{
@@ -386,6 +391,7 @@ namespace Tests
 			Assert.NotEqual(App.game.localHeroes[0].instanceID, App.game.localHeroes[1].instanceID);
 			Assert.Same(GameInput.counchPlayerKNMInput, GameInput.GetPlayerInput(0));
 			Assert.Same(GameInput.counchPlayerInputs[0], GameInput.GetPlayerInput(1));
+			Assert.Null(GameInput.GetPlayerInput(2));
 			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
 		}
 	}
