@@ -212,9 +212,9 @@ namespace rpg
         this.index = index;
         zip = new DataProvider_Zip(bytes, SAVE_PASSWORD);
         data = new SerializedDataProvider(zip, m_serializer);
-        locations = data.GetSubprovider("locations");
-        quests = data.GetSubprovider("quests");
-        custom = data.GetSubprovider("custom");
+        locations = new SerializedDataProvider(zip.GetSubprovider("locations", p => p + ".locationstate"), m_serializer);
+        quests = new SerializedDataProvider(zip.GetSubprovider("locations", p => p + ".queststate"), m_serializer);
+        custom = data;
         info = data.Load<GameSaveInfo>("info");
       }
     }
