@@ -281,6 +281,8 @@ namespace rpg
       if (m_initialized && Main.loaded)
         return;
       m_initialized = true;
+      game = null;
+      m_save = null;
 
       new GameObject("@main").AddComponent<Main>();
 
