@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using rpg;
 using rpg.game;
+using rpg.gameitem;
 using Xunit;
 
 namespace Tests
@@ -100,6 +101,116 @@ namespace Tests
 			Assert.True(Serializer.GetSerializedParam(0.5, out float f) && f == 0.5f);
 			Assert.False(Serializer.GetSerializedParam(7L, out string s));
 			Assert.False(Serializer.GetSerializedParam(0.5, out int _));
+		}
+
+		const string VARS = "\"$type\":\"rpg.game.Variables, Assembly-CSharp\"";
+		const string BALD_SKULL_OPEN = "{\"gameMode\":1,\"difficulty\":1,\"gameVariables\":{\"m_variables\":{\"v\":{\"level_bald_skull\":{" + VARS + ",\"v\":{\"sys_open\":true}}}}}}";
+
+		// a save as an older game wrote it: the test's entries beside its info
+		static void WriteSave(string data, int index, string version, params string[] entries)
+		{
+			var zip = new DataProvider_Zip(null, null);
+			zip.Save("info", "{\"heroLevel\":3,\"saveTime\":\"2019-05-01T00:00:00Z\",\"gameVersion\":{\"fullVersion\":\"" + version + "\"}}");
+			for (int i = 0; i < entries.Length; i += 2)
+				zip.Save(entries[i], entries[i + 1]);
+			File.WriteAllBytes(Path.Combine(data, "save" + index + ".zip"), zip.Save());
+		}
+
+		static string ReadEntry(string data, int index, string entry)
+		{
+			return new DataProvider_Zip(File.ReadAllBytes(Path.Combine(data, "save" + index + ".zip")), null).Load<string>(entry);
+		}
+
+		[Fact]
+		public void SaveAndContinue()
+		{
+			GameHost.Start();
+			App.StartSingle(-1, GameDifficulty.Hard, new Hero.Customisation { hair = 2, body = 1 });
+			var hero = App.game.firstHero;
+			Assert.True(hero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_potion_heal"), 3));
+			App.game.gameVariables.SetGlobalQuestVariable("met_king", "true");
+			App.SaveGame();
+			App.LoadMainMenu();
+			Assert.Null(App.game);
+
+			Assert.True(App.HasSave(0) && App.HasGameSave(0));
+			Assert.False(App.HasSave(1));
+			var info = App.GetSaveInfo(0);
+			Assert.Equal(App.gameVersion, info.gameVersion);
+			Assert.False(info.defaultHero);
+			var saved = App.LoadHeroFromSave(0);
+			Assert.Equal(hero.instanceID, saved.instanceID);
+			Assert.Equal(2, saved.customisation.hair);
+
+			App.StartSingle(0, GameDifficulty.None, null); // the menu's "continue" of a customised hero
+			Assert.Equal(GameDifficulty.Hard, App.game.difficulty);
+			Assert.True(App.game.gameVariables.GetGlobalQuestVariable_Bool("met_king"));
+			Assert.Equal("level_tutorial_v2", App.game.currentLocationID);
+			Assert.True(App.game.hasCurrentLocationSave);
+			Assert.Equal(hero.instanceID, App.game.firstHeroID);
+			Assert.Equal(3, App.game.firstHero.backpack.GetAmount("item_potion_heal"));
+			Assert.False(App.HasSave(1)); // the same save, no new one
+		}
+
+		[Fact]
+		public void OldSave_PatchedOnLoad()
+		{
+			string data = GameHost.Start();
+			WriteSave(data, 0, "0.9.10",
+				"game", BALD_SKULL_OPEN,
+				"locations/level_camp.locationstate", "{\"objects\":{\"graveyard_column2\":{\"ia\":true}}}",
+				"locations/level_camp.queststate", "{\"nodeStates\":{\"n1\":{\"$type\":\"rpg.questsystem.SubquestNode+SubquestNodeState, Assembly-CSharp\",\"passed\":true,\"questState\":{\"nodeStates\":{},\"currentNodes\":[\"n2\"]}}},\"currentNodes\":[]}",
+				"locations/level_c2_random_dungeon01.locationstate", "{}",
+				"world_map", "{\"playedRobbery\":[\"level_c2_road_encounter_first_warrior\"]}");
+
+			Assert.Equal(new GameVersion("0.9.90"), App.GetSaveInfo(0).gameVersion); // the last patch that changed the save
+			App.StartSingle(0, GameDifficulty.None, null);
+			Assert.True(App.game.gameVariables.IsLevelOpen("level_c2_big_gate"));    // 0.9.80
+			Assert.True(App.game.gameVariables.IsLevelOpen("level_c3_swamp_lord"));  // 0.9.90
+			Assert.Contains("\"graveyard_column2\":{\"ia\":false}", App.LoadLocationState("level_camp")); // 0.9.11
+			Assert.False(App.game.HasLocationSave("level_c2_random_dungeon01"));     // 0.9.86
+			Assert.Equal(GameDifficulty.Easy, App.game.difficulty);
+		}
+
+		[Fact]
+		public void SavePatcher_RunsPatchesNewerThanTheSave()
+		{
+			string data = GameHost.Start();
+			const string entry = "locations/level_c3_final_interior_dungeon.queststate";
+			const string brave = "{\"currentNodes\":[\"YhV0iU3QAUeWKbuO7FSs\"]}";
+			WriteSave(data, 0, "1.0.10", entry, brave);
+			WriteSave(data, 1, "1.0.11", entry, brave);
+			WriteSave(data, 2, "0.9.9", "game", BALD_SKULL_OPEN); // 0.9.9 is older than 0.9.80
+
+			Assert.Equal(new GameVersion("1.0.11"), App.GetSaveInfo(0).gameVersion);
+			Assert.Contains("p62c-55btkKyW_Xw_uKU", ReadEntry(data, 0, entry)); // patched and written back
+			Assert.DoesNotContain("YhV0iU3QAUeWKbuO7FSs", ReadEntry(data, 0, entry));
+			Assert.Equal(new GameVersion("1.0.11"), App.GetSaveInfo(1).gameVersion);
+			Assert.Equal(brave, ReadEntry(data, 1, entry));                     // already up to date: untouched
+			Assert.Equal(new GameVersion("0.9.80"), App.GetSaveInfo(2).gameVersion);
+			Assert.Contains("level_c2_big_gate", ReadEntry(data, 2, "game"));
+		}
+
+		[Fact]
+		public void DamagedOrMissingSave_IsRefused()
+		{
+			string data = GameHost.Start();
+			File.WriteAllBytes(Path.Combine(data, "save0.zip"), new byte[] { 1, 2, 3 });
+			WriteSave(data, 1, "1.0.15");
+			var noInfo = new DataProvider_Zip(null, null);
+			noInfo.Save("game", "{}");
+			File.WriteAllBytes(Path.Combine(data, "save1.zip"), noInfo.Save());
+			foreach (int i in new[] { 0, 1, 2 })
+			{
+				Assert.False(App.HasSave(i));
+				Assert.False(App.HasGameSave(i));
+				Assert.Null(App.GetSaveInfo(i));
+				Assert.Null(App.LoadHeroFromSave(i));
+			}
+
+			App.StartSingle(0, GameDifficulty.None, null); // a new game takes the damaged one's place
+			Assert.Equal("level_tutorial_v2", App.game.currentLocationID);
+			Assert.True(App.GetSaveInfo(0).heroLevel >= 1);
 		}
 	}
 }
