@@ -7,19 +7,19 @@ namespace pellavel.unity
 		public static void Destroy(this Object obj)
 		{
 			if (obj)
-				Object.Destroy(obj);
+				Object.Destroy(obj is Component ? ((Component)obj).gameObject : obj);
 		}
 
 		public static void Destroy(this Object obj, float delay)
 		{
 			if (obj)
-				Object.Destroy(obj, delay);
+				Object.Destroy(obj is Component ? ((Component)obj).gameObject : obj, delay);
 		}
 
 		public static void DestroyImmediate(this Object obj)
 		{
 			if (obj)
-				Object.DestroyImmediate(obj);
+				Object.DestroyImmediate(obj is Component ? ((Component)obj).gameObject : obj);
 		}
 
 		public static GameObject GetChildByName(string name, GameObject parent)
