@@ -1,0 +1,221 @@
+using System;
+using System.Reflection;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.ui;
+using Rewired.Integration.UnityUI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+	public class MenuTests
+	{
+		static void Set(object target, string field, object value)
+		{
+			for (var t = target.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (f != null) { f.SetValue(target, value); return; }
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+
+		static object Get(object target, string field)
+		{
+			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+		}
+
+		static void Call(object target, string method, params object[] args)
+		{
+			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+		}
+
+		static T Child<T>(GameObject parent, string name) where T : Component
+		{
+			var go = new GameObject(name, typeof(RectTransform));
+			go.transform.SetParent(parent.transform, false);
+			return go.GetComponent<T>() ?? go.AddComponent<T>();
+		}
+
+		static ListControl List(GameObject parent, string name)
+		{
+			var list = Child<ListControl>(parent, name);
+			Set(list, "_Button", Child<Button>(list.gameObject, "button"));
+			return list;
+		}
+
+		// the editor's part: what Core/RewiredEventSystem gives GameInput (the event system the windows select in)
+		static void CreateEventSystem()
+		{
+			var go = new GameObject("RewiredEventSystem");
+			go.SetActive(false);
+			go.AddComponent<EventSystem>();
+			var module = go.AddComponent<InputModule_Rewired>();
+			Set(module, "_InputModule", go.AddComponent<RewiredStandaloneInputModule>());
+			go.SetActive(true);
+			typeof(GameInput).GetField("m_inputModule", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, module);
+		}
+
+		// the editor's part: the main menu with the windows of the new-game flow (the prefab's children)
+		static MainMenu CreateMenu(out DifficultyWindow difficulty, out ListControl difficultyList, out CustomisationWindow customisation)
+		{
+			CreateEventSystem();
+			var root = new GameObject("MainMenu");
+			root.SetActive(false);
+			var menu = root.AddComponent<MainMenu>();
+			Set(menu, "_Canvas", root.AddComponent<Canvas>());
+
+			difficulty = Child<DifficultyWindow>(root, "Difficulty");
+			difficultyList = List(difficulty.gameObject, "select");
+			Set(difficulty, "_SelectDifficulty", difficultyList);
+			Set(difficulty, "_Difficulties", new[] { new GameObject("easy"), new GameObject("normal"), new GameObject("hard") });
+			Set(menu, "_DifficultyWindow", difficulty);
+
+			customisation = Child<CustomisationWindow>(root, "Customisation");
+			Set(customisation, "_HeroImage", Child<Image>(customisation.gameObject, "hero"));
+			foreach (var part in new[] { "_Hair", "_Glasses", "_Mask", "_Body" })
+				Set(customisation, part, List(customisation.gameObject, part));
+			var render = Child<HeroCustomisationRender>(customisation.gameObject, "render"); // what Core/HeroCustomisationRender gives
+			Set(render, "_Camera", render.gameObject.AddComponent<Camera>());
+			render.Init(64);
+			Set(customisation, "m_render", render);
+			Set(menu, "_CustomisationWindow", customisation);
+
+			root.SetActive(true);
+			return menu;
+		}
+
+		[Fact]
+		public void NewGame_FromMainMenu()
+		{
+			GameHost.Start();
+			var menu = CreateMenu(out var difficulty, out var difficultyList, out var customisation);
+
+			Call(menu, "PlaySave_Single", -1); // the "new game" slot
+			Assert.True(difficulty.open);
+			difficultyList.UI_OnClickRight();  // Normal -> Hard
+			difficulty.UI_OnSelected();
+			Assert.False(difficulty.open);
+			Assert.True(customisation.open);
+			customisation.UI_FinishCustomisation();
+			Assert.False(customisation.open);
+
+			Assert.True(App.isSingle);
+			Assert.Equal(GameDifficulty.Hard, App.game.difficulty);
+			Assert.Equal(1, App.game.heroCount);
+			Assert.Equal("level_tutorial_v2", App.game.currentLocationID);
+			Assert.Equal(App.game.firstHeroID, App.LoadHeroFromSave(0).instanceID); // the new game has its save
+			EngineLoop.Step();
+			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
+		}
+
+		[Fact]
+		public void NewCouchGame_TwoHeroes()
+		{
+			GameHost.Start();
+			App.StartSingle(-1, GameDifficulty.Normal, new Hero.Customisation { hair = 3 });
+			var saved = App.game.firstHero;
+			saved.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_metal"), 5);
+			App.SaveGame();
+			App.LoadMainMenu();
+
+			// what StartCouchWindow hands on: a new hero and the hero of save 0, each with its controls
+			App.StartCouch(-1, new[] {
+				Tuple.Create(-1, GameInput.counchPlayerKNMInput, (Hero.Customisation?)new Hero.Customisation { hair = 1 }),
+				Tuple.Create(0, GameInput.counchPlayerInputs[0], (Hero.Customisation?)null),
+			}, GameDifficulty.Hard);
+
+			Assert.True(App.isCouch);
+			Assert.Equal(GameDifficulty.Hard, App.game.difficulty);
+			Assert.Equal(2, App.game.localHeroCount);
+			var first = App.game.GetLocalHero(0);
+			var second = App.game.GetLocalHero(1);
+			Assert.Equal(1, first.customisation.hair);
+			Assert.Equal(0, first.backpack.GetAmount("item_metal"));
+			Assert.Equal(saved.instanceID, second.instanceID);
+			Assert.Equal(5, second.backpack.GetAmount("item_metal"));
+			Assert.Equal("level_tutorial_v2", App.game.currentLocationID);
+
+			// each hero is kept in its own save; the game in the first player's
+			second.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_potion_heal"), 1);
+			App.SaveGame();
+			Assert.Equal(1, App.LoadHeroFromSave(0).backpack.GetAmount("item_potion_heal"));
+			Assert.Equal(first.instanceID, App.LoadHeroFromSave(1).instanceID);
+			Assert.True(App.HasGameSave(1));
+		}
+
+		[Fact]
+		public void DeleteSave_FromDeleteWindow()
+		{
+			GameHost.Start();
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			App.LoadMainMenu();
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			App.LoadMainMenu();
+			EngineLoop.Step();
+
+			CreateEventSystem();
+			var root = new GameObject("MainMenu");
+			root.SetActive(false);
+			var menu = root.AddComponent<MainMenu>();
+			Set(menu, "_Canvas", root.AddComponent<Canvas>());
+			var singleSlots = Child<RectTransform>(root, "single");
+			Set(Get(menu, "_Single"), "_GameSlots", singleSlots);
+			Set(Get(menu, "_Couch"), "_GameSlots", Child<RectTransform>(root, "couch"));
+
+			var window = Child<DeleteGameSaveWindow>(root, "DeleteGameSave");
+			var list = Child<RectTransform>(window.gameObject, "list");
+			Set(window, "_SaveList", list);
+			Set(window, "_SavesScrollRect", Child<ScrollRect>(window.gameObject, "scroll"));
+			var confirm = Child<YesNoWindow>(window.gameObject, "confirm");
+			Set(window, "_ConfirmDeletionWindow", confirm);
+			var slotPrefab = Child<GameSlot>(root, "slot");
+			Set(slotPrefab, "_Text", Child<Text>(slotPrefab.gameObject, "text"));
+			Set(slotPrefab, "_Button", Child<Button>(slotPrefab.gameObject, "button"));
+			Set(slotPrefab, "_Icon", Child<Image>(slotPrefab.gameObject, "icon"));
+			Set(slotPrefab, "_GameSaveIcon", Child<Image>(slotPrefab.gameObject, "saved"));
+			root.SetActive(true);
+
+			var saves = new Saves();
+			window.Init(slotPrefab, saves);
+			window.onDeleteSave = (Action<int>)Delegate.CreateDelegate(typeof(Action<int>), menu, "DeleteSave"); // as MainMenu.Init sets it
+			window.OpenWindow();
+			Assert.Equal(2, list.childCount);
+
+			var slot = list.GetChild(0).GetComponent<GameSlot>(); // the latest save first
+			Assert.Equal(1, slot.saveIndex);
+			slot.UI_OnButton();
+			Assert.True(confirm.open);
+			confirm.UI_Yes();
+			EngineLoop.Step();
+
+			Assert.False(App.HasSave(1));
+			Assert.True(App.HasSave(0));
+			Assert.Equal(1, list.childCount);
+		}
+
+		// the menu's list of saves, read through App as MainMenu's does (its hero pictures need the editor's HeroRender)
+		class Saves : MainMenu.IGameSaves
+		{
+			class Save : MainMenu.IGameSave
+			{
+				public Hero hero { get; set; }
+				public App.IGameSaveInfo info { get; set; }
+				public bool hasGameSave { get; set; }
+				public string saveText { get; set; }
+				public Texture2D heroIcon { get; set; }
+			}
+
+			public MainMenu.IGameSave GetSave(int i)
+			{
+				if (!App.HasSave(i)) return null;
+				return new Save { info = App.GetSaveInfo(i), hasGameSave = App.HasGameSave(i), hero = App.LoadHeroFromSave(i), saveText = "save" + i };
+			}
+		}
+	}
+}
