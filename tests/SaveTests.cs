@@ -47,6 +47,7 @@ namespace Tests
 			level.Save("b", "2");
 			zip.Save("top", "x");
 			Assert.True(zip.Exist("level/a.json"));
+			Assert.Equal("1", level.Load<string>("a")); // written, not saved yet
 			Assert.Throws<System.NotImplementedException>(() => zip.Save("n", 5));
 
 			var reopened = new DataProvider_Zip(zip.Save(), null);
@@ -150,6 +151,8 @@ namespace Tests
 			Assert.Equal(hero.instanceID, App.game.firstHeroID);
 			Assert.Equal(3, App.game.firstHero.backpack.GetAmount("item_potion_heal"));
 			Assert.False(App.HasSave(1)); // the same save, no new one
+			App.LoadTutorial(); // the level left and entered again reads the state written on leaving
+			Assert.True(App.game.onLocation);
 		}
 
 		[Fact]
