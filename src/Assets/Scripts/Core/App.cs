@@ -287,7 +287,6 @@ namespace rpg
       new GameObject("@main").AddComponent<Main>();
 
       QHLogger.Init();
-      QHEvents.sendEvent = (receiver, eventType, data) => GameEvents.SendEvent(receiver, eventType, data);
       gameVersion = new GameVersion(Application.version);
 
       settings = LoadCustomData<Settings>(SETTINGS_FILE) ?? new Settings();
