@@ -354,6 +354,8 @@ namespace rpg
       GameEvents.SendAllEvents();
       if (game != null)
         game.Update(GameTime.gameDeltaTime);
+      if (game != null && game.onLocation && !m_level)
+        InitLevel();
       LoadBalancing.Update();
       gameobject.EnemyPriorityManager.Update();
       AnimatorState.Update();
@@ -957,6 +959,16 @@ namespace rpg
       if (game != null)
         game.LeaveLocation();
       LoadScene(sceneName);
+    }
+
+    // the scene's level (its object was the editor's) starts once the scene is there
+    static LevelBase m_level;
+
+    static void InitLevel()
+    {
+      m_level = Object.FindObjectOfType<LevelBase>();
+      if (m_level)
+        m_level.Init();
     }
 
     static void LoadScene(string sceneName)
