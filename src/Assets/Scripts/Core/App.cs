@@ -892,6 +892,7 @@ namespace rpg
       if (!isMaster)
         return;
       game.LeaveLocation();
+      SaveGame();
       if (coop != null)
         coop.OnLoadLevel(locationID, enterID);
       if (!game.EnterLocation(locationID, enterID))
