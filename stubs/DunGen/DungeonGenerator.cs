@@ -1,4 +1,5 @@
-// Stand-in for DunGen's DungeonGenerator (DunGen): lays the flow's tiles in a row under a new Dungeon object.
+// Stand-in for DunGen's DungeonGenerator (DunGen): lays the flow's tiles in a row under a new Dungeon object;
+// the n-th key of the flow's key manager is spawned at the n-th key place and locks the n-th lock, in tile order.
 using UnityEngine;
 using DunGen.Graph;
 
@@ -46,6 +47,19 @@ namespace DunGen
 				dungeon.AddTile(tile, true);
 			}
 			CurrentDungeon = dungeon;
+			var keyManager = DungeonFlow.KeyManager;
+			if (keyManager)
+			{
+				var places = root.GetComponentsInChildren<IKeySpawnable>();
+				var locks = root.GetComponentsInChildren<IKeyLock>();
+				for (int i = 0; i < keyManager.Keys.Count; i++)
+				{
+					if (i < places.Length)
+						places[i].SpawnKey(keyManager.Keys[i], keyManager);
+					if (i < locks.Length)
+						locks[i].OnKeyAssigned(keyManager.Keys[i], keyManager);
+				}
+			}
 			ChangeStatus(GenerationStatus.Complete);
 			return true;
 		}
