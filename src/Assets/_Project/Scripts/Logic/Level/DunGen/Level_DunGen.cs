@@ -115,6 +115,7 @@ namespace rpg
 		public override void Init()
 		{
 			base.Init();
+			UpdateGameVariableParams();
 			m_lastTileID = 0;
 			allTiles = new System.Collections.ObjectModel.ReadOnlyCollection<Tile>(m_tiles);
 			InitShaders(true, false, App.game.storyComplete);
