@@ -2,6 +2,7 @@ using System.Reflection;
 using rpg;
 using rpg.game;
 using rpg.gameitem;
+using rpg.gameobject;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
@@ -14,7 +15,24 @@ namespace Tests
 		// the editor's part: a serialized private field set as the prefab holds it
 		static void Set(object o, string field, object value)
 		{
-			o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy).SetValue(o, value);
+			var t = o.GetType();
+			while (t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null)
+				t = t.BaseType;
+			t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(o, value);
+		}
+
+		// an element of a serialized array of a nested private class
+		static object Element(object o, string field, int length)
+		{
+			var t = o.GetType();
+			while (t.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
+				t = t.BaseType;
+			var type = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).FieldType.GetElementType();
+			var array = System.Array.CreateInstance(type, length);
+			var e = System.Activator.CreateInstance(type, true);
+			array.SetValue(e, 0);
+			Set(o, field, array);
+			return e;
 		}
 
 		// the scene's content: a level of 20x20 with its ground as a navmesh source
@@ -67,6 +85,84 @@ namespace Tests
 			App.LoadLevel("level_tutorial_v2");
 			EngineLoop.Run(1);
 			Assert.True(App.game.location.Exist("dropped_stone"));
+		}
+
+		// a dungeon of three tiles: the first with the start point, the second with a place for a key, the third with a door
+		static Level_DunGen AddDungeon(string keyName, string doorKey)
+		{
+			var doorPrefab = new GameObject("door_locked");
+			Set(doorPrefab.AddComponent<GameItemObject>(), "_ItemID", "inter_door_locked");
+
+			var flow = ScriptableObject.CreateInstance<DunGen.Graph.DungeonFlow>();
+			flow.KeyManager = ScriptableObject.CreateInstance<DunGen.KeyManager>();
+			flow.KeyManager.Keys.Add(new DunGen.Key { Name = keyName });
+			for (int i = 0; i < 3; i++)
+			{
+				var tile = new GameObject("tile" + i);
+				var dt = tile.AddComponent<DungeonTile>();
+				var place = new GameObject("place");
+				place.transform.SetParent(tile.transform, false);
+				if (i == 0)
+					Set(dt, "_StartPoint", place.transform);
+				if (i == 1)
+				{
+					var drops = place.AddComponent<DunGenKeyToDrop>();
+					var kd = Element(drops, "_KeyToDrop", 1);
+					Set(kd, "_Key", "gold");
+					Set(kd, "_Drop", "drop_key");
+					var spawn = place.AddComponent<DunGenKeySpawn>();
+					Set(spawn, "m_id", "key");
+					Set(spawn, "_GameItemID", "hp_barrel");
+					Set(spawn, "_KeyToDrop", drops);
+				}
+				if (i == 2)
+				{
+					Set(place.AddComponent<DungeonGameItemUID>(), "m_id", "door");
+					var lockGo = new GameObject("lock");
+					lockGo.transform.SetParent(place.transform, false);
+					var door = Element(lockGo.AddComponent<DunGenDoor>(), "_Doors", 1);
+					Set(door, "_DoorPrefab", doorPrefab);
+					Set(door, "_Key", doorKey);
+				}
+				flow.Tiles.Add(tile);
+			}
+			var level = new GameObject("level").AddComponent<Level_DunGen>();
+			Set(level, "_DungeonFlow", flow);
+			return level;
+		}
+
+		[Fact]
+		public void DungeonWithKeyAndDoor()
+		{
+			StartSingle();
+			App.LoadLevel("level_c1_dungeon_random");
+			EngineLoop.Run(1);
+			var level = AddDungeon("gold", "gold");
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			Assert.Equal(3, level.allTiles.Count);
+			Assert.Equal("place", level.dunGenStartPoints[0].name);
+
+			var location = App.game.location;
+			var keyHolder = location.GetObject(level.allTiles[1].id + ":key");
+			Assert.Equal("hp_barrel", keyHolder.gameItem.itemID);
+			Assert.Equal("drop_key", keyHolder.behavior.drop);
+			var door = location.GetObject(level.allTiles[2].id + ":door");
+			Assert.Equal("inter_door_locked", door.gameItem.itemID);
+			Assert.Equal("item_key", door.gameItem.asInteractable.neededItem);
+		}
+
+		[Fact]
+		public void DungeonKeyAndDoorMatchByKeyName()
+		{
+			StartSingle();
+			App.LoadLevel("level_c1_dungeon_random");
+			EngineLoop.Run(1);
+			var level = AddDungeon("silver", "gold");
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			Assert.Null(App.game.location.GetObject(level.allTiles[1].id + ":key"));
+			Assert.Null(App.game.location.GetObject(level.allTiles[2].id + ":door"));
 		}
 	}
 }
