@@ -892,7 +892,7 @@ namespace rpg
       if (!isMaster)
         return;
       game.LeaveLocation();
-      SaveGame();
+      m_save.zip.Save();
       if (coop != null)
         coop.OnLoadLevel(locationID, enterID);
       if (!game.EnterLocation(locationID, enterID))
