@@ -164,5 +164,48 @@ namespace Tests
 			Assert.Null(App.game.location.GetObject(level.allTiles[1].id + ":key"));
 			Assert.Null(App.game.location.GetObject(level.allTiles[2].id + ":door"));
 		}
+
+		static void Kill(string loid, string attacker)
+		{
+			QHEvents.SendS2S_Damaged(loid, new QHEvents.DamageParams { attacker = attacker, receivedDamage = 100 });
+			QHEvents.SendS2S_Dead(loid, DamageType.Hit);
+		}
+
+		[Fact]
+		public void SurvivalScore()
+		{
+			GameHost.Start(2);
+			App.StartSurvival("level_survival_forest", null);
+			EngineLoop.Run(1);
+			Assert.Equal("level_survival_forest", SceneManager.GetActiveScene().name);
+			var level = AddLevel<Level_Halloween>();
+			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
+			Set(spawn, "_Spawn", "survival_gate");
+			Set(level, "_SpawnPoints", new[] { spawn });
+			Set(level, "_Waves", new[] { new Level_Halloween.Wave(), new Level_Halloween.Wave() });
+			EngineLoop.Run(3);
+			Assert.True(level.ready);
+			Assert.True(App.game.currentLocationSurvival);
+
+			var hero = App.game.firstHeroID;
+			var location = App.game.location;
+			for (int i = 0; i < 3; i++)
+				location.AddRuntimeObject(GameItemManager.CreateGameItem("enemy_spider"), new Transformation(), null, "spider" + i);
+			Kill("spider0", hero);
+			Kill("spider1", hero);
+			Kill("spider2", "spider0");
+			EngineLoop.Run(1);
+			Assert.Equal(2, GameHelpers.CalculateSurvivalScore());
+		}
+
+		[Fact]
+		public void KillsScoreOnlyInSurvival()
+		{
+			StartSingle();
+			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("enemy_spider"), new Transformation(), null, "spider");
+			Kill("spider", App.game.firstHeroID);
+			EngineLoop.Run(1);
+			Assert.Equal(0, GameHelpers.CalculateSurvivalScore());
+		}
 	}
 }
