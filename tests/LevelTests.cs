@@ -52,9 +52,11 @@ namespace Tests
 			return level;
 		}
 
+		// the main menu's single play: the server goes offline, then the game starts
 		static void StartSingle()
 		{
 			GameHost.Start(2);
+			App.server.ConnectOffline();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
 		}
@@ -175,6 +177,7 @@ namespace Tests
 		public void SurvivalScore()
 		{
 			GameHost.Start(2);
+			App.server.ConnectOffline();
 			App.StartSurvival("level_survival_forest", null);
 			EngineLoop.Run(1);
 			Assert.Equal("level_survival_forest", SceneManager.GetActiveScene().name);
@@ -194,7 +197,7 @@ namespace Tests
 			Kill("spider0", hero);
 			Kill("spider1", hero);
 			Kill("spider2", "spider0");
-			EngineLoop.Run(1);
+			EngineLoop.Run(2);
 			Assert.Equal(2, GameHelpers.CalculateSurvivalScore());
 		}
 
@@ -204,7 +207,7 @@ namespace Tests
 			StartSingle();
 			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("enemy_spider"), new Transformation(), null, "spider");
 			Kill("spider", App.game.firstHeroID);
-			EngineLoop.Run(1);
+			EngineLoop.Run(2);
 			Assert.Equal(0, GameHelpers.CalculateSurvivalScore());
 		}
 	}
