@@ -893,7 +893,6 @@ namespace rpg
       if (!isMaster)
         return;
       game.LeaveLocation();
-      m_save.zip.Save();
       if (coop != null)
         coop.OnLoadLevel(locationID, enterID);
       if (!game.EnterLocation(locationID, enterID))
