@@ -103,6 +103,17 @@ namespace rpg.game
 			{
 				return null;
 			}
+			if (entry.Source == Ionic.Zip.ZipEntrySource.Stream)
+			{
+				// written since the zip was read: not in the archive yet, read it from its source
+				entry.InputStream.Position = 0;
+				using (StreamReader reader = new StreamReader(entry.InputStream, System.Text.Encoding.UTF8, true, 1024, true))
+				{
+					string s = reader.ReadToEnd();
+					entry.InputStream.Position = 0;
+					return s;
+				}
+			}
 			using (MemoryStream stream = new MemoryStream((int)entry.UncompressedSize))
 			{
 				entry.Extract(stream);
