@@ -110,6 +110,8 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogGiveItem, this, (me, e) => me.OnDialogGiveItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (me, e) => me.gameVariables.OpenLevel(e.asString));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_LocationCompleted, this, (me, e) => me.gameVariables.CompleteLevel(e.asString));
 		}
 
 		public void Destroy()
