@@ -210,5 +210,48 @@ namespace Tests
 			EngineLoop.Run(2);
 			Assert.Equal(0, GameHelpers.CalculateSurvivalScore());
 		}
+
+		[Fact]
+		public void WorldMapOpensStoryLevels()
+		{
+			StartSingle();
+			var variables = App.game.gameVariables;
+			Assert.True(variables.IsLevelOpen("level_tutorial_v2"));
+			Assert.False(variables.IsLevelOpen("level_c1_forest"));
+
+			// what the story's open-level node and the level's completed exit send
+			QHEvents.SendM2A_OpenLocation("node_open_forest", "level_c1_forest");
+			QHEvents.SendM2A_LocationCompleted("level_tutorial_v2");
+			EngineLoop.Run(2);
+			Assert.True(variables.IsLevelOpen("level_c1_forest"));
+			Assert.False(variables.IsLevelCompleted("level_c1_forest"));
+			Assert.True(variables.IsLevelCompleted("level_tutorial_v2"));
+			Assert.False(variables.IsLevelOpen("level_c2_village"));
+		}
+
+		[Fact]
+		public void FogOfWarOpensWhereTheHeroHasBeen()
+		{
+			StartSingle();
+			var level = AddLevel<Level>();
+			EngineLoop.Run(4);
+			// the fog over the level's bounds, in cells of 4, as the HUD makes it
+			var bounds = level.levelBounds;
+			App.game.SetFogOfWar(new FogOfWarData(bounds.size.x, bounds.size.z, 4f));
+			App.game.fogOfWar.Init(new Position(bounds.min));
+			var fog = App.game.fogOfWar;
+			fog.AddPosition(new Position(-9, 0, 9));
+			fog.AddPosition(new Position(50, 0, 50));
+			Assert.True(fog.CheckPosition(new Position(-10, 0, 8.5f)));
+			Assert.False(fog.CheckPosition(new Position(-5, 0, 9)));
+			Assert.False(fog.CheckPosition(new Position(50, 0, 50)));
+
+			// kept with the game's data, and a new level starts in fog
+			var kept = Serializer.Deserialize<Game>(Serializer.Serialize(App.game));
+			kept.fogOfWar.Init(new Position(bounds.min));
+			Assert.True(kept.fogOfWar.CheckPosition(new Position(-9, 0, 9)));
+			App.LoadMap();
+			Assert.Null(App.game.fogOfWar);
+		}
 	}
 }
