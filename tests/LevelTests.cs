@@ -87,6 +87,12 @@ namespace Tests
 			App.LoadLevel("level_tutorial_v2");
 			EngineLoop.Run(1);
 			Assert.True(App.game.location.Exist("dropped_stone"));
+
+			// entered through an enter point: the heroes stand at it
+			App.LoadLevel("level_c1_forest", "enter_road");
+			EngineLoop.Run(1);
+			Assert.Equal("level_c1_forest", SceneManager.GetActiveScene().name);
+			Assert.Equal(new Vector3(-6, 0, 8), App.game.location.GetObject(App.game.firstHeroID).transform.position.asVector);
 		}
 
 		// a dungeon of three tiles: the first with the start point, the second with a place for a key, the third with a door
