@@ -259,5 +259,40 @@ namespace Tests
 			App.LoadMap();
 			Assert.Null(App.game.fogOfWar);
 		}
+
+		// the camera's prefab: a camera looking down at its angle, with its distance params
+		static HeroCamera AddCamera()
+		{
+			var go = new GameObject("camera");
+			go.SetActive(false);
+			var camera = go.AddComponent<HeroCamera>();
+			Set(camera, "_Camera", go.AddComponent<Camera>());
+			Set(camera, "_DistanceParams", go.AddComponent<HeroCameraDistanceParams>());
+			Set(camera, "_Animator", go.AddComponent<Animation>());
+			Set(camera, "_PostprocesVolume", go.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>());
+			go.SetActive(true);
+			return camera;
+		}
+
+		[Fact]
+		public void CameraFollowsTheHero()
+		{
+			StartSingle();
+			var camera = AddCamera();
+			var hero = new Vector3(2, 0, 3);
+			camera.Reset(hero);
+			Assert.Equal(10f, (camera.position - hero).magnitude, 2);
+
+			// the hero walks on, and into a place that keeps the camera farther
+			var area = new GameObject("area").AddComponent<HeroCameraDistanceParams>();
+			Set(area, "_MinDistance", 15f);
+			Set(area, "_MaxDistance", 25f);
+			camera.OverrideDistance(area);
+			hero = new Vector3(2, 0, 8);
+			for (int i = 0; i < 200; i++)
+				camera.ManualUpdate(new System.Collections.Generic.List<Vector3> { hero }, 0.1f);
+			Assert.Equal(15f, (camera.position - hero).magnitude, 1);
+			Assert.Equal(hero.x, camera.position.x, 2);
+		}
 	}
 }
