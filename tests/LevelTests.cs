@@ -294,5 +294,44 @@ namespace Tests
 			Assert.Equal(15f, (camera.position - hero).magnitude, 1);
 			Assert.Equal(hero.x, camera.position.x, 2);
 		}
+
+		static SimpleLightRanged AddLamp(SimpleLightManager lights, Vector3 position, float intensity)
+		{
+			var lamp = new GameObject("lamp").AddComponent<SimpleLightRanged>();
+			lamp.transform.position = position;
+			lamp.intensity = intensity;
+			lights.AddLight(lamp);
+			return lamp;
+		}
+
+		// the shader's twelve light slots: the sun first, then the lit lamps nearest the camera's light point
+		[Fact]
+		public void LightsNearestTheHeroLightTheScene()
+		{
+			StartSingle();
+			var lights = new SimpleLightManager();
+			lights.Reinit();
+			var sun = new GameObject("sun").AddComponent<SimpleLight>();
+			lights.AddLight(sun);
+			var far = AddLamp(lights, new Vector3(100, 0, 0), 1);
+			for (int i = 0; i < 10; i++)
+				AddLamp(lights, new Vector3(10 + i, 0, 0), 1);
+			AddLamp(lights, new Vector3(1, 0, 0), 0);
+			var near = AddLamp(lights, new Vector3(0, 0, 3), 2);
+
+			lights.ManualUpdate(Vector3.zero);
+			Assert.Equal(Color.white, Shader.GetGlobalColor("_Light0Color"));
+			Assert.Equal(new Vector4(0, 0, 3, 0.01f), Shader.GetGlobalVector("_Light1Pos"));
+			Assert.Equal(Color.white * 2, Shader.GetGlobalColor("_Light1Color"));
+			Assert.Equal(new Vector4(19, 0, 0, 0.01f), Shader.GetGlobalVector("_Light11Pos"));
+
+			// the camera's light point moves to the far lamp
+			lights.ManualUpdate(new Vector3(100, 0, 0));
+			Assert.Equal(new Vector4(100, 0, 0, 0.01f), Shader.GetGlobalVector("_Light1Pos"));
+			lights.RemoveLight(near);
+			lights.RemoveLight(far);
+			lights.ManualUpdate(Vector3.zero);
+			Assert.Equal(Color.black, Shader.GetGlobalColor("_Light11Color"));
+		}
 	}
 }
