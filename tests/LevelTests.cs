@@ -21,14 +21,11 @@ namespace Tests
 			t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(o, value);
 		}
 
-		// an element of a serialized array of a nested private class
-		static object Element(object o, string field, int length)
+		// a serialized array of a nested private class, of one element
+		static object Element(object o, string field)
 		{
-			var t = o.GetType();
-			while (t.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
-				t = t.BaseType;
-			var type = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).FieldType.GetElementType();
-			var array = System.Array.CreateInstance(type, length);
+			var type = o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).FieldType.GetElementType();
+			var array = System.Array.CreateInstance(type, 1);
 			var e = System.Activator.CreateInstance(type, true);
 			array.SetValue(e, 0);
 			Set(o, field, array);
@@ -115,7 +112,7 @@ namespace Tests
 				if (i == 1)
 				{
 					var drops = place.AddComponent<DunGenKeyToDrop>();
-					var kd = Element(drops, "_KeyToDrop", 1);
+					var kd = Element(drops, "_KeyToDrop");
 					Set(kd, "_Key", "gold");
 					Set(kd, "_Drop", "drop_key");
 					var spawn = place.AddComponent<DunGenKeySpawn>();
@@ -128,7 +125,7 @@ namespace Tests
 					Set(place.AddComponent<DungeonGameItemUID>(), "m_id", "door");
 					var lockGo = new GameObject("lock");
 					lockGo.transform.SetParent(place.transform, false);
-					var door = Element(lockGo.AddComponent<DunGenDoor>(), "_Doors", 1);
+					var door = Element(lockGo.AddComponent<DunGenDoor>(), "_Doors");
 					Set(door, "_DoorPrefab", doorPrefab);
 					Set(door, "_Key", doorKey);
 				}
