@@ -119,6 +119,8 @@ namespace rpg.game
 			m_spawns = new SpawnManager(App.dataReader.Load<SpawnsData>(GlobalParams.SPAWNS_PATH));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_Drop, this, (me, e) => me.OnDrop(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_Spawn, this, (me, e) => me.OnSpawn(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (me, e) => me.gameVariables.OpenLevel(e.asString));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_LocationCompleted, this, (me, e) => me.gameVariables.CompleteLevel(e.asString));
 		}
 
 		public void Destroy()
