@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using rpg;
 using rpg.game;
 using rpg.gameitem;
@@ -27,6 +28,11 @@ namespace Tests
 			return App.game.AddToLocation(gi, new Transformation(new Position(position), Rotation.ZERO));
 		}
 
+		static rpg.location.Drop[] Drops(Location location)
+		{
+			return location.GetAllLocationObjects().Select(lo => lo.behavior != null ? lo.behavior.asDrop : null).Where(d => d != null).ToArray();
+		}
+
 		internal static List<IEvent> Record(QHEventType type)
 		{
 			var list = new List<IEvent>();
@@ -47,7 +53,6 @@ namespace Tests
 			var location = EnterLocation();
 			var enemy = Place("enemy_skeleton", new Vector3(2, 0, 0));
 			var dead = Record(QHEventType.S2S_Dead);
-			var dropped = Record(QHEventType.S2S_ItemDropped);
 			EngineLoop.Run(40);
 			Hit(App.game.firstHeroID, enemy.loid, 45);
 			Assert.True(((ITarget)enemy.behavior).alive);
@@ -55,8 +60,8 @@ namespace Tests
 			Hit(App.game.firstHeroID, enemy.loid, 45);
 			Assert.False(((ITarget)enemy.behavior).alive);
 			Assert.Equal(enemy.loid, Assert.Single(dead).receiver);
-			Assert.NotEmpty(dropped);
-			var drop = location.GetObject(dropped[0].receiver).behavior.asDrop;
+			Assert.NotEmpty(Drops(location));
+			var drop = Drops(location)[0];
 			Assert.Equal("item_sc", drop.dropItem.itemID);
 			Assert.InRange(drop.dropAmount, 2, 5);
 		}
@@ -185,13 +190,12 @@ namespace Tests
 			var location = EnterLocation();
 			var tomb = Place("inter_tomb", new Vector3(1, 0, 0));
 			tomb.behavior.drop = "drop_skeleton";
-			var dropped = Record(QHEventType.S2S_ItemDropped);
 			QHEvents.SendA2M_Interact(App.game.firstHeroID, tomb.loid);
 			EngineLoop.Run(20);
-			Assert.Empty(dropped);
+			Assert.Empty(Drops(location));
 			EngineLoop.Run(20);
-			Assert.NotEmpty(dropped);
-			Assert.Equal("item_sc", location.GetObject(dropped[0].receiver).behavior.asDrop.dropItem.itemID);
+			Assert.NotEmpty(Drops(location));
+			Assert.Equal("item_sc", Drops(location)[0].dropItem.itemID);
 			Assert.False(App.game.CanInteract(tomb.loid, App.game.firstHeroID));
 		}
 	}

@@ -38,7 +38,6 @@ namespace rpg.game
 		[DataMember] private List<string> questItems = new List<string>();
 		[DataMember] private Dictionary<string, int> heroScores = new Dictionary<string, int>();
 		[DataMember] private Dictionary<string, string> heroesAtTorch = new Dictionary<string, string>();
-		[DataMember] private DropManager dropManager;
 
 		private readonly List<Hero> m_heroes = new List<Hero>();
 		private readonly List<Hero> m_localHeroes = new List<Hero>();
@@ -46,6 +45,8 @@ namespace rpg.game
 		private IDataProvider m_locationStates;
 		private IDataProvider m_questStates;
 		private Location m_initialLocation;
+		private DropManager m_drops;
+		private SpawnManager m_spawns;
 
 		public List<Hero> heroes { get { return m_heroes; } }
 		public List<Hero> localHeroes { get { return m_localHeroes; } }
@@ -103,8 +104,6 @@ namespace rpg.game
 			if (questItems == null) questItems = new List<string>();
 			if (heroScores == null) heroScores = new Dictionary<string, int>();
 			if (heroesAtTorch == null) heroesAtTorch = new Dictionary<string, string>();
-			if (dropManager == null) dropManager = new DropManager();
-			dropManager.Init(GameParamManager.GetDropItems(), GameParamManager.GetDrops());
 			GameEvents.Unsubscribe(this);
 			GameEvents.SubscribeForEvent(QHEventType.S2S_Damaged, this, (me, e) => me.OnDamaged(e));
 			GameEvents.SubscribeForEvent(QHEventType.S2S_Dead, this, (me, e) => me.OnDead(e));
@@ -114,9 +113,17 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2A_Hit, this, (me, e) => me.OnHit(e));
-			GameEvents.SubscribeForEvent(QHEventType.M2M_Drop, this, (me, e) => me.OnDrop(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_Interact, this, (me, e) => me.OnInteract(e, true));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_StopInteraction, this, (me, e) => me.OnInteract(e, false));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_StartDialog, this, (me, e) => QHEvents.SendM2A_DialogStart(e.As<QHEvents.StartDialogParams>()));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_NextDialog, this, (me, e) => QHEvents.SendM2A_DialogNext(e.receiver));
+			m_drops = new DropManager();
+			m_drops.Init(GameParamManager.GetDropItems(), GameParamManager.GetDrops());
+			m_spawns = new SpawnManager(App.dataReader.Load<SpawnsData>(GlobalParams.SPAWNS_PATH));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_Drop, this, (me, e) => me.OnDrop(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_Spawn, this, (me, e) => me.OnSpawn(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (me, e) => me.gameVariables.OpenLevel(e.asString));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_LocationCompleted, this, (me, e) => me.gameVariables.CompleteLevel(e.asString));
 		}
 
 		public void Destroy()
@@ -431,6 +438,7 @@ namespace rpg.game
 				location.AddRuntimeObject(hero, startPoint, null, hero.instanceID);
 			RememberLootAtEnter();
 			currentLocationEntered = true;
+			QHEvents.SendM2A_OnLocationEnter();
 			return true;
 		}
 
@@ -548,23 +556,6 @@ namespace rpg.game
 				QHEvents.SendS2S_Dead(p.target, p.damageType);
 		}
 
-		// loot rolled from the drop table lies on the location, each item as a drop object that Gameplay throws out
-		void OnDrop(IEvent e)
-		{
-			var p = e.As<QHEvents.DropParams>();
-			var items = p != null && location != null && App.isMaster ? dropManager.Drop(p.dropID) : null;
-			if (items == null)
-				return;
-			byte index = 0;
-			foreach (var item in items)
-			{
-				var lo = location.AddRuntimeObject(GameItemManager.CreateGameItem("locobj_drop"), new Transformation(p.position, Rotation.ZERO));
-				lo.behavior.asDrop.SetDrop(GameItemManager.CreateGameItem(item.Key), item.Value);
-				QHEvents.SendM2A_GameItemAdded(QHEvents.GameItemAddedParams.Create(lo.gameItem, lo.loid, p.position));
-				QHEvents.SendS2S_ItemDropped(lo.loid, new QHEvents.DropItemParams { position = p.position, dropSequenceIndex = index++, playSound = true, dropType = QHEvents.DropItemParams.DropType.Other });
-			}
-		}
-
 		void OnInteract(IEvent e, bool start)
 		{
 			var interactable = location != null && App.isMaster ? location.GetBehavior<IInteractable>(e.asString) : null;
@@ -642,6 +633,31 @@ namespace rpg.game
 				App.LoadLevel(sceneName);
 			else
 				App.LoadNonGameScene(sceneName);
+		}
+
+		// the loot's master side: a drop table rolled where the dropper was, an enemy of the spawn's level
+
+		void OnDrop(IEvent e)
+		{
+			var p = e.As<QHEvents.DropParams>();
+			var items = p != null && onLocation ? m_drops.Drop(p.dropID) : null;
+			if (items == null)
+				return;
+			foreach (var item in items)
+			{
+				var lo = AddToLocation(GameItemManager.CreateGameItem("locobj_drop"), new Transformation(p.position, Rotation.ZERO));
+				if (lo != null)
+					lo.behavior.asDrop.SetDrop(GameItemManager.CreateGameItem(item.Key), item.Value);
+			}
+		}
+
+		void OnSpawn(IEvent e)
+		{
+			var p = e.As<QHEvents.SpawnParams>();
+			var gi = p != null && onLocation ? GameItemManager.CreateGameItem(m_spawns.CalculateSpawn(p.spawnID, p.heroLevel, currentLocationDungeon)) : null;
+			var lo = gi ? AddToLocation(gi, new Transformation(p.position, p.rotation)) : null;
+			if (lo != null)
+				QHEvents.SendM2M_Spawned(e.receiver, lo.loid);
 		}
 
 		//////////////////////////////////////////////////////////////////////////

@@ -1,0 +1,334 @@
+using System.Reflection;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.gameobject;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+	public class LevelTests
+	{
+		// the editor's part: a serialized private field set as the prefab holds it
+		static void Set(object o, string field, object value)
+		{
+			var t = o.GetType();
+			while (t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null)
+				t = t.BaseType;
+			t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(o, value);
+		}
+
+		// a serialized array of a nested private class, of one element
+		static object Element(object o, string field)
+		{
+			var type = o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).FieldType.GetElementType();
+			var array = System.Array.CreateInstance(type, 1);
+			var e = System.Activator.CreateInstance(type, true);
+			array.SetValue(e, 0);
+			Set(o, field, array);
+			return e;
+		}
+
+		// the scene's content: a level of 20x20 with its ground as a navmesh source
+		static T AddLevel<T>() where T : LevelBase
+		{
+			var go = new GameObject("level");
+			go.SetActive(false);
+			var bounds = go.AddComponent<BoxCollider>();
+			bounds.size = new Vector3(20, 10, 20);
+			var level = go.AddComponent<T>();
+			if (level is Level)
+				Set(level, "_MapRenderBound", bounds);
+			var ground = new GameObject("ground");
+			ground.AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
+			ground.AddComponent<NavMeshSource>();
+			go.SetActive(true);
+			return level;
+		}
+
+		// the main menu's single play: the server goes offline, then the game starts
+		static void StartSingle()
+		{
+			GameHost.Start(2);
+			App.server.ConnectOffline();
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			EngineLoop.Run(1);
+		}
+
+		[Fact]
+		public void PlayALevel()
+		{
+			StartSingle();
+			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
+			var level = AddLevel<Level>();
+			EngineLoop.Run(4);
+			Assert.True(level.ready);
+			Assert.True(NavMesh.SamplePosition(new Vector3(5, 3, 5), out NavMeshHit hit, 5, NavMesh.AllAreas));
+
+			// something left in the level stays there when the hero comes back
+			var item = GameItemManager.CreateGameItem("item_stone");
+			App.game.location.AddRuntimeObject(item, new Transformation(new Position(1, 0, 1), Rotation.ZERO), null, "dropped_stone");
+			App.LoadMap();
+			EngineLoop.Run(1);
+			Assert.Equal("level_map", SceneManager.GetActiveScene().name);
+			Assert.False(App.game.location.Exist("dropped_stone"));
+
+			App.LoadCamp();
+			EngineLoop.Run(1);
+			Assert.Equal("level_camp", SceneManager.GetActiveScene().name);
+			Assert.Equal(new Vector3(3, 0, 4), App.game.location.GetObject(App.game.firstHeroID).transform.position.asVector);
+
+			App.LoadLevel("level_tutorial_v2");
+			EngineLoop.Run(1);
+			Assert.True(App.game.location.Exist("dropped_stone"));
+
+			// entered through an enter point: the heroes stand at it
+			App.LoadLevel("level_c1_forest", "enter_road");
+			EngineLoop.Run(1);
+			Assert.Equal("level_c1_forest", SceneManager.GetActiveScene().name);
+			Assert.Equal(new Vector3(-6, 0, 8), App.game.location.GetObject(App.game.firstHeroID).transform.position.asVector);
+		}
+
+		// a dungeon of three tiles: the first with the start point, the second with a place for a key, the third with a door
+		static Level_DunGen AddDungeon(string keyName, string doorKey)
+		{
+			var doorPrefab = new GameObject("door_locked");
+			Set(doorPrefab.AddComponent<GameItemObject>(), "_ItemID", "inter_door_locked");
+
+			var flow = ScriptableObject.CreateInstance<DunGen.Graph.DungeonFlow>();
+			flow.KeyManager = ScriptableObject.CreateInstance<DunGen.KeyManager>();
+			flow.KeyManager.Keys.Add(new DunGen.Key { Name = keyName });
+			for (int i = 0; i < 3; i++)
+			{
+				var tile = new GameObject("tile" + i);
+				var dt = tile.AddComponent<DungeonTile>();
+				var place = new GameObject("place");
+				place.transform.SetParent(tile.transform, false);
+				if (i == 0)
+					Set(dt, "_StartPoint", place.transform);
+				if (i == 1)
+				{
+					var drops = place.AddComponent<DunGenKeyToDrop>();
+					var kd = Element(drops, "_KeyToDrop");
+					Set(kd, "_Key", "gold");
+					Set(kd, "_Drop", "drop_key");
+					var spawn = place.AddComponent<DunGenKeySpawn>();
+					Set(spawn, "m_id", "key");
+					Set(spawn, "_GameItemID", "hp_barrel");
+					Set(spawn, "_KeyToDrop", drops);
+				}
+				if (i == 2)
+				{
+					Set(place.AddComponent<DungeonGameItemUID>(), "m_id", "door");
+					var lockGo = new GameObject("lock");
+					lockGo.transform.SetParent(place.transform, false);
+					var door = Element(lockGo.AddComponent<DunGenDoor>(), "_Doors");
+					Set(door, "_DoorPrefab", doorPrefab);
+					Set(door, "_Key", doorKey);
+				}
+				flow.Tiles.Add(tile);
+			}
+			var level = new GameObject("level").AddComponent<Level_DunGen>();
+			Set(level, "_DungeonFlow", flow);
+			return level;
+		}
+
+		[Fact]
+		public void DungeonWithKeyAndDoor()
+		{
+			StartSingle();
+			App.LoadLevel("level_c1_dungeon_random");
+			EngineLoop.Run(1);
+			var level = AddDungeon("gold", "gold");
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			Assert.Equal(3, level.allTiles.Count);
+			Assert.Equal("place", level.dunGenStartPoints[0].name);
+
+			var location = App.game.location;
+			var keyHolder = location.GetObject(level.allTiles[1].id + ":key");
+			Assert.Equal("hp_barrel", keyHolder.gameItem.itemID);
+			Assert.Equal("drop_key", keyHolder.behavior.drop);
+			var door = location.GetObject(level.allTiles[2].id + ":door");
+			Assert.Equal("inter_door_locked", door.gameItem.itemID);
+			Assert.Equal("item_key", door.gameItem.asInteractable.neededItem);
+		}
+
+		[Fact]
+		public void DungeonKeyAndDoorMatchByKeyName()
+		{
+			StartSingle();
+			App.LoadLevel("level_c1_dungeon_random");
+			EngineLoop.Run(1);
+			var level = AddDungeon("silver", "gold");
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			Assert.Null(App.game.location.GetObject(level.allTiles[1].id + ":key"));
+			Assert.Null(App.game.location.GetObject(level.allTiles[2].id + ":door"));
+		}
+
+		static void Kill(string loid, string attacker)
+		{
+			QHEvents.SendS2S_Damaged(loid, new QHEvents.DamageParams { attacker = attacker, receivedDamage = 100 });
+			QHEvents.SendS2S_Dead(loid, DamageType.Hit);
+		}
+
+		[Fact]
+		public void SurvivalScore()
+		{
+			GameHost.Start(2);
+			App.server.ConnectOffline();
+			App.StartSurvival("level_survival_forest", null);
+			EngineLoop.Run(1);
+			Assert.Equal("level_survival_forest", SceneManager.GetActiveScene().name);
+			var level = AddLevel<Level_Halloween>();
+			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
+			Set(spawn, "_Spawn", "survival_gate");
+			Set(level, "_SpawnPoints", new[] { spawn });
+			Set(level, "_Waves", new[] { new Level_Halloween.Wave(), new Level_Halloween.Wave() });
+			EngineLoop.Run(3);
+			Assert.True(level.ready);
+			Assert.True(App.game.currentLocationSurvival);
+
+			var hero = App.game.firstHeroID;
+			var location = App.game.location;
+			for (int i = 0; i < 3; i++)
+				location.AddRuntimeObject(GameItemManager.CreateGameItem("enemy_spider"), new Transformation(), null, "spider" + i);
+			Kill("spider0", hero);
+			Kill("spider1", hero);
+			Kill("spider2", "spider0");
+			EngineLoop.Run(2);
+			Assert.Equal(2, GameHelpers.CalculateSurvivalScore());
+		}
+
+		[Fact]
+		public void KillsScoreOnlyInSurvival()
+		{
+			StartSingle();
+			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("enemy_spider"), new Transformation(), null, "spider");
+			Kill("spider", App.game.firstHeroID);
+			EngineLoop.Run(2);
+			Assert.Equal(0, GameHelpers.CalculateSurvivalScore());
+		}
+
+		[Fact]
+		public void WorldMapOpensStoryLevels()
+		{
+			StartSingle();
+			var variables = App.game.gameVariables;
+			Assert.True(variables.IsLevelOpen("level_tutorial_v2"));
+			Assert.False(variables.IsLevelOpen("level_c1_forest"));
+
+			// what the story's open-level node and the level's completed exit send
+			QHEvents.SendM2A_OpenLocation("node_open_forest", "level_c1_forest");
+			QHEvents.SendM2A_LocationCompleted("level_tutorial_v2");
+			EngineLoop.Run(2);
+			Assert.True(variables.IsLevelOpen("level_c1_forest"));
+			Assert.False(variables.IsLevelCompleted("level_c1_forest"));
+			Assert.True(variables.IsLevelCompleted("level_tutorial_v2"));
+			Assert.False(variables.IsLevelOpen("level_c2_village"));
+		}
+
+		[Fact]
+		public void FogOfWarOpensWhereTheHeroHasBeen()
+		{
+			StartSingle();
+			var level = AddLevel<Level>();
+			EngineLoop.Run(4);
+			// the fog over the level's bounds, in cells of 4, as the HUD makes it
+			var bounds = level.levelBounds;
+			App.game.SetFogOfWar(new FogOfWarData(bounds.size.x, bounds.size.z, 4f));
+			App.game.fogOfWar.Init(new Position(bounds.min));
+			var fog = App.game.fogOfWar;
+			fog.AddPosition(new Position(-9, 0, 9));
+			fog.AddPosition(new Position(50, 0, 50));
+			Assert.True(fog.CheckPosition(new Position(-10, 0, 8.5f)));
+			Assert.False(fog.CheckPosition(new Position(-5, 0, 9)));
+			Assert.False(fog.CheckPosition(new Position(50, 0, 50)));
+
+			// kept with the game's data, and a new level starts in fog
+			var kept = Serializer.Deserialize<Game>(Serializer.Serialize(App.game));
+			kept.fogOfWar.Init(new Position(bounds.min));
+			Assert.True(kept.fogOfWar.CheckPosition(new Position(-9, 0, 9)));
+			App.LoadMap();
+			Assert.Null(App.game.fogOfWar);
+		}
+
+		// the camera's prefab: a camera looking down at its angle, with its distance params
+		static HeroCamera AddCamera()
+		{
+			var go = new GameObject("camera");
+			go.SetActive(false);
+			var camera = go.AddComponent<HeroCamera>();
+			Set(camera, "_Camera", go.AddComponent<Camera>());
+			Set(camera, "_DistanceParams", go.AddComponent<HeroCameraDistanceParams>());
+			Set(camera, "_Animator", go.AddComponent<Animation>());
+			Set(camera, "_PostprocesVolume", go.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>());
+			go.SetActive(true);
+			return camera;
+		}
+
+		[Fact]
+		public void CameraFollowsTheHero()
+		{
+			StartSingle();
+			var camera = AddCamera();
+			var hero = new Vector3(2, 0, 3);
+			camera.Reset(hero);
+			Assert.Equal(10f, (camera.position - hero).magnitude, 2);
+
+			// the hero walks on, and into a place that keeps the camera farther
+			var area = new GameObject("area").AddComponent<HeroCameraDistanceParams>();
+			Set(area, "_MinDistance", 15f);
+			Set(area, "_MaxDistance", 25f);
+			camera.OverrideDistance(area);
+			hero = new Vector3(2, 0, 8);
+			for (int i = 0; i < 200; i++)
+				camera.ManualUpdate(new System.Collections.Generic.List<Vector3> { hero }, 0.1f);
+			Assert.Equal(15f, (camera.position - hero).magnitude, 1);
+			Assert.Equal(hero.x, camera.position.x, 2);
+		}
+
+		static SimpleLightRanged AddLamp(SimpleLightManager lights, Vector3 position, float intensity)
+		{
+			var lamp = new GameObject("lamp").AddComponent<SimpleLightRanged>();
+			lamp.transform.position = position;
+			lamp.intensity = intensity;
+			lights.AddLight(lamp);
+			return lamp;
+		}
+
+		// the shader's twelve light slots: the sun first, then the lit lamps nearest the camera's light point
+		[Fact]
+		public void LightsNearestTheHeroLightTheScene()
+		{
+			StartSingle();
+			var lights = new SimpleLightManager();
+			lights.Reinit();
+			var sun = new GameObject("sun").AddComponent<SimpleLight>();
+			lights.AddLight(sun);
+			var far = AddLamp(lights, new Vector3(100, 0, 0), 1);
+			for (int i = 0; i < 10; i++)
+				AddLamp(lights, new Vector3(10 + i, 0, 0), 1);
+			AddLamp(lights, new Vector3(1, 0, 0), 0);
+			var near = AddLamp(lights, new Vector3(0, 0, 3), 2);
+
+			lights.ManualUpdate(Vector3.zero);
+			Assert.Equal(Color.white, Shader.GetGlobalColor("_Light0Color"));
+			Assert.Equal(new Vector4(0, 0, 3, 0.01f), Shader.GetGlobalVector("_Light1Pos"));
+			Assert.Equal(Color.white * 2, Shader.GetGlobalColor("_Light1Color"));
+			Assert.Equal(new Vector4(19, 0, 0, 0.01f), Shader.GetGlobalVector("_Light11Pos"));
+
+			// the camera's light point moves to the far lamp
+			lights.ManualUpdate(new Vector3(100, 0, 0));
+			Assert.Equal(new Vector4(100, 0, 0, 0.01f), Shader.GetGlobalVector("_Light1Pos"));
+			lights.RemoveLight(near);
+			lights.RemoveLight(far);
+			lights.ManualUpdate(Vector3.zero);
+			Assert.Equal(Color.black, Shader.GetGlobalColor("_Light11Color"));
+		}
+	}
+}
