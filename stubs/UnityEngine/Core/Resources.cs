@@ -52,6 +52,19 @@ namespace UnityEngine
 
 		public static string root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
+		// The stand-in's test hook: the editor's part for a prefab, built in code by a test (inactive, so that nothing in it
+		// wakes) and served under its path; its copies are active.
+		public static void AddPrefab(string path, GameObject prefab)
+		{
+			prefab.m_asset = true;
+			prefab.SetActiveSilently(true);
+			GameObject.s_all.Remove(prefab);
+			foreach (Transform t in prefab.GetComponentsInChildren<Transform>(true)) { t.gameObject.m_asset = true; GameObject.s_all.Remove(t.gameObject); }
+			s_prefabs[path] = prefab;
+		}
+		static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
+		internal static void ClearPrefabs() { s_prefabs.Clear(); }
+
 		static string FindFile(string path)
 		{
 			string full = Path.Combine(root, path.Replace('\\', '/'));
@@ -73,6 +86,8 @@ namespace UnityEngine
 		public static Object Load(string path, Type type)
 		{
 			if (s_cache.TryGetValue((path, type), out Object cached) && Object.Alive(cached)) return cached;
+			if (s_prefabs.TryGetValue(path, out GameObject prefab))
+				return type.IsAssignableFrom(typeof(GameObject)) ? prefab : typeof(Component).IsAssignableFrom(type) || type.IsInterface ? prefab.GetComponent(type) : null;
 			Object asset = LoadFile(FindFile(path), path, type);
 			if (asset != null) s_cache[(path, type)] = asset;
 			return asset;

@@ -32,6 +32,7 @@ namespace UnityEngine
 			GameObject.s_all.Clear();
 			Runtime.Clear();
 			Time.Reset();
+			Resources.ClearPrefabs();
 			Input.ResetAll();
 			SceneManager.Reset();
 			quitRequested = s_quitSent = false;
