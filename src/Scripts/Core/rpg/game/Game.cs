@@ -115,6 +115,9 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.A2A_Hit, this, (me, e) => me.OnHit(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_Interact, this, (me, e) => me.OnInteract(e, true));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_StopInteraction, this, (me, e) => me.OnInteract(e, false));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_PickItem, this, (me, e) => me.OnPickItem(e));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_TakeToHand, this, (me, e) => { if (App.isMaster) QHEvents.SendM2A_TakenToHand(e.receiver, e.asString); });
+			GameEvents.SubscribeForEvent(QHEventType.A2M_DropFromHand, this, (me, e) => { if (App.isMaster) QHEvents.SendM2A_DroppedFromHand(e.receiver, e.asString); });
 			GameEvents.SubscribeForEvent(QHEventType.M2M_StartDialog, this, (me, e) => QHEvents.SendM2A_DialogStart(e.As<QHEvents.StartDialogParams>()));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_NextDialog, this, (me, e) => QHEvents.SendM2A_DialogNext(e.receiver));
 			m_drops = new DropManager();
@@ -565,6 +568,25 @@ namespace rpg.game
 				interactable.Interact(e.receiver, null);
 			else
 				interactable.StopInteraction(e.receiver);
+		}
+
+		// the master's side of a pick: the drop goes to the hero's backpack (a quest item to the game's), leaves the location, all learn of it
+		void OnPickItem(IEvent e)
+		{
+			var drop = location != null && App.isMaster ? location.GetBehavior<rpg.location.Drop>(e.asString) : null;
+			var hero = GetHero(e.receiver);
+			if (drop == null || !hero)
+				return;
+			if (IsQuestItem(drop.dropItem))
+				AddQuestItem(drop.dropItem.itemID);
+			else if (!hero.PutToBackpack(Hero.BackpackType.Backpack, drop.dropItem, drop.dropAmount))
+			{
+				QHEvents.SendM2P_PickItemFailed(e.receiver, e.asString);
+				return;
+			}
+			location.DeleteObject(e.asString);
+			QHEvents.SendM2P_ItemPicked(e.receiver, QHEvents.ItemPickedParams.Create(drop.dropItem, drop.dropAmount, drop.showPickedItem));
+			QHEvents.SendM2A_ItemPicked(e.receiver, e.asString);
 		}
 
 		void OnDead(IEvent e)
