@@ -245,6 +245,7 @@ namespace UnityEngine
 			Time.Advance(step);
 			ForEachActive(mb => { if (!mb.m_started) { mb.m_started = true; Send(mb, "Start", null); } });
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "FixedUpdate", null); });
+			Rigidbody.Move(Time.fixedDeltaTime);
 			Triggers.Update();
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "Update", null); });
 			RunInvokes();

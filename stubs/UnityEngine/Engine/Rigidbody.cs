@@ -1,4 +1,5 @@
-// Stand-in for Unity's Rigidbody, ForceMode, RigidbodyConstraints, CollisionDetectionMode and FixedJoint (UnityEngine): values held, forces change the velocity at once, no simulation.
+// Stand-in for Unity's Rigidbody, ForceMode, RigidbodyConstraints, CollisionDetectionMode and FixedJoint (UnityEngine): values held, forces change the velocity at once; a body
+// that isn't kinematic moves by its velocity each fixed step (no gravity, no collisions).
 using System;
 
 namespace UnityEngine
@@ -32,6 +33,12 @@ namespace UnityEngine
 		public RigidbodyConstraints constraints { get; set; }
 		public CollisionDetectionMode collisionDetectionMode { get; set; }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+
+		internal static void Move(float dt)
+		{
+			foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+				if (!body.isKinematic && body.velocity != Vector3.zero) body.transform.position += body.velocity * dt;
+		}
 
 		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
 		public void AddForce(Vector3 force, ForceMode mode)
