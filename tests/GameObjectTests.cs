@@ -41,6 +41,85 @@ namespace Tests
 			return go.AddComponent<TriggerDetector>();
 		}
 
+		static GameObject Part(GameObject parent, string name)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		static TriggerActions Trigger(GameObject parent, string name, float radius)
+		{
+			var go = Part(parent, name);
+			var c = go.AddComponent<SphereCollider>();
+			c.isTrigger = true;
+			c.radius = radius;
+			return go.AddComponent<TriggerActions>();
+		}
+
+		// the editor's part for the hero: his prefab (body, agent, animator, triggers, lights, bones) and the shovel's, served where
+		// the game loads them; the level instantiates the hero's object as it does for each location object, Gameplay drives it
+		internal static rpg.gameobject.Hero AddHero()
+		{
+			var shovel = new GameObject("weapon_shovel");
+			shovel.SetActive(false);
+			Resources.AddPrefab("Weapons/weapon_shovel", shovel);
+			var go = new GameObject("hero");
+			go.SetActive(false);
+			go.layer = Layers.hero;
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<Animator>();
+			var hero = go.AddComponent<rpg.gameobject.Hero>();
+			Set(hero, "_Agent", go.AddComponent<UnityEngine.AI.NavMeshAgent>());
+			Set(hero, "_Collider", go.AddComponent<CapsuleCollider>());
+			Set(hero, "_HeroRenderer", go.AddComponent<MeshRenderer>());
+			foreach (var light in new[] { "_Light", "_LightCoop", "_LightCouch", "_LightDungeon", "_LightDungeonCoop", "_LightDungeonCouch" })
+				Set(hero, light, Part(go, light).AddComponent<SimpleLight>());
+			foreach (var bone in new[] { "_HatPoint", "_WeaponPoint", "_ShieldPoint", "_GlassesPoint", "_MaskPoint", "_BackpackPoint", "_DigShovelPoint", "_CarriedItemPoint", "_DropPoint" })
+				Set(hero, bone, Part(go, bone).transform);
+			var pick = Trigger(go, "pick", 0.8f);
+			Set(hero, "_PickTrigger", pick.GetComponent<SphereCollider>());
+			Set(hero, "_PickTriggerActions", pick);
+			Set(hero, "_MeleeTriggerActions", Trigger(go, "melee", 2));
+			Set(hero, "_HeroesTriggerActions", Trigger(go, "heroes", 1));
+			Set(hero, "_SpecialMeleeTrigger", Part(go, "special").AddComponent<AutoDamageTrigger>());
+			Resources.AddPrefab("Heroes/" + App.game.firstHero.itemID, go);
+			var lo = App.game.location.GetObject(App.game.firstHeroID);
+			return App.game.firstHero.InstantiateGIObject<rpg.gameobject.Hero>(lo.loid, lo.transform);
+		}
+
+		// the camp, where the hero stands (on the first level he lies until its story gets him up), with his scene object
+		static rpg.gameobject.Hero EnterCamp()
+		{
+			LocationTests.EnterLocation();
+			App.LoadCamp();
+			EngineLoop.Run(3);
+			var hero = AddHero();
+			EngineLoop.Run(2);
+			return hero;
+		}
+
+		// Gameplay's part each frame: the local hero's update
+		static void Play(rpg.gameobject.Hero hero, int frames)
+		{
+			for (int i = 0; i < frames; ++i)
+			{
+				hero.ManualUpdate(Time.deltaTime);
+				EngineLoop.Step();
+			}
+		}
+
+		[Fact]
+		public void Hero_MovesToAPoint()
+		{
+			var hero = EnterCamp();
+			hero.MoveTo(new Vector3(3, 0, 0), true);
+			Play(hero, 300);
+			Assert.InRange(Vector3.Distance(hero.transform.position, new Vector3(3, 0, 0)), 0, 0.1f);
+			Assert.True(hero.stay);
+			Assert.Equal(new Position(new Vector3(3, 0, 0)).asVector.x, App.game.location.GetObject(hero.loid).transform.position.asVector.x, 1);
+		}
+
 		[Fact]
 		public void AutoDamageTrigger_HurtsWhatStandsInIt()
 		{
