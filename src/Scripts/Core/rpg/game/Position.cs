@@ -24,6 +24,8 @@ namespace rpg.game
 		}
 
 		public Position(Vector3 v) : this(v.x, v.y, v.z) {}
+		// a direction on the ground (x, z), as the hits' push-backs give it
+		public Position(Vector2 v) : this(v.x, 0f, v.y) {}
 
 		public Vector3 asVector { get { return new Vector3(x, y, z); } }
 		public float length { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
