@@ -3,6 +3,7 @@ using System.Reflection;
 using pellavel.unity;
 using rpg;
 using rpg.game;
+using rpg.gameitem;
 using rpg.gameobject;
 using rpg.location;
 using UnityEngine;
@@ -118,6 +119,48 @@ namespace Tests
 			Assert.InRange(Vector3.Distance(hero.transform.position, new Vector3(3, 0, 0)), 0, 0.1f);
 			Assert.True(hero.stay);
 			Assert.Equal(new Position(new Vector3(3, 0, 0)).asVector.x, App.game.location.GetObject(hero.loid).transform.position.asVector.x, 1);
+		}
+
+		// the action button with an enemy in the melee trigger: the hero goes for it and his blow (the attack animation's event)
+		// hits it with his damage and his weapon's
+		[Fact]
+		public void Hero_AttacksAnEnemyInReach()
+		{
+			var hero = EnterCamp();
+			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("weapon_sword"), 1);
+			var enemy = Spawn<GameItemObject>(LocationTests.Place("enemy_skeleton", hero.transform.position + hero.transform.forward), 0.3f);
+			var damaged = LocationTests.Record(QHEventType.S2S_Damaged);
+			Play(hero, 40);
+			hero.OnAction(true, true);
+			Play(hero, 60);
+			Assert.Empty(damaged);
+			hero.SendMessage("Animation_Damage");
+			Play(hero, 2);
+			var p = Assert.Single(damaged).As<QHEvents.DamageParams>();
+			Assert.Equal(enemy.loid, damaged[0].receiver);
+			Assert.Equal(hero.loid, p.attacker);
+			Assert.Equal(5 + 10, p.receivedDamage); // his own and the sword's
+			Assert.Equal(App.game.firstHero.fullDamage, p.receivedDamage);
+		}
+
+		// an enemy's blow takes the hero's health and pushes him back by the blow's push-back; a deadly one lays him down
+		// (no more body for the triggers and physics)
+		[Fact]
+		public void Hero_TakesDamageAndDies()
+		{
+			var hero = EnterCamp();
+			var start = hero.transform.position;
+			var enemy = Spawn<GameItemObject>(LocationTests.Place("enemy_skeleton", start + hero.transform.forward * 1.2f), 0.3f);
+			GameHelpers.Damage(hero.sceneTarget, 30, DamageType.Hit, 1.5f, enemy.transform.position, 0.35f, enemy.loid);
+			Play(hero, 60);
+			Assert.Equal(70, App.game.firstHero.health);
+			Assert.Equal(-1.5f, Vector3.Dot(hero.transform.position - start, hero.transform.forward), 1);
+			Assert.True(hero.GetComponent<CapsuleCollider>().enabled);
+			GameHelpers.Damage(hero.sceneTarget, 80, DamageType.Hit, 0, enemy.transform.position, 0.35f, enemy.loid);
+			Play(hero, 3);
+			Assert.False(hero.alive);
+			Assert.False(hero.GetComponent<CapsuleCollider>().enabled);
+			Assert.True(hero.GetComponent<Rigidbody>().isKinematic);
 		}
 
 		[Fact]
