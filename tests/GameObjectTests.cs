@@ -163,6 +163,32 @@ namespace Tests
 			Assert.True(hero.GetComponent<Rigidbody>().isKinematic);
 		}
 
+		// the action button at a locked door: without its key the hero is told what he needs and stays; with it he opens the door
+		[Fact]
+		public void Hero_OpensLockedDoorOnlyWithItsKey()
+		{
+			var hero = EnterCamp();
+			var door = Spawn<HeroInteractionObject>(LocationTests.Place("inter_door_locked", hero.transform.position + hero.transform.forward), 0.4f,
+				go => go.layer = Layers.gameItem);
+			var interacted = LocationTests.Record(QHEventType.M2A_Interacted);
+			ClientEvents.Subscribe("test", "notification");
+			Play(hero, 5);
+			hero.OnAction(true, true);
+			Play(hero, 40);
+			var notes = new List<string>();
+			ClientEvents.PopEvents("test", "notification", data => notes.Add((string)data));
+			Assert.Equal(Localization.GetUIText("notif_need") + " " + rpg.Shop.GetStoreGameItem("item_key").title, Assert.Single(notes));
+			Assert.Empty(interacted);
+			Assert.True(hero.stay);
+
+			hero.OnAction(false, true);
+			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_key"), 1);
+			hero.OnAction(true, true);
+			Play(hero, 40);
+			Assert.Equal(hero.loid, Assert.Single(interacted).asString);
+			Assert.Equal("open", App.game.location.GetBehavior<Interactable_Door>(door.loid).state);
+		}
+
 		[Fact]
 		public void AutoDamageTrigger_HurtsWhatStandsInIt()
 		{
