@@ -189,6 +189,40 @@ namespace Tests
 			Assert.Equal("open", App.game.location.GetBehavior<Interactable_Door>(door.loid).state);
 		}
 
+		// the action button at a bomb: the hero takes it in his hands; pressed again, he throws it ahead; it lands on the ground and
+		// explodes after its fuse, hurting him who stands too near
+		[Fact]
+		public void Hero_CarriesAndThrowsABomb()
+		{
+			var hero = EnterCamp();
+			var ground = new GameObject("ground");
+			ground.layer = Layers.terrain;
+			ground.AddComponent<BoxCollider>().size = new Vector3(40, 0.1f, 40);
+			ground.transform.position = new Vector3(0, -0.05f, 0);
+			var start = hero.transform.position;
+			var bomb = Spawn<HIO_Bomb>(LocationTests.Place("inter_barrel_bomb", start + hero.transform.forward), 0.4f, go => {
+				go.layer = Layers.gameItem;
+				go.AddComponent<UnityEngine.AI.NavMeshObstacle>();
+			});
+			var exploded = LocationTests.Record(QHEventType.M2A_Exploded);
+			Play(hero, 5);
+			hero.OnAction(true, true);
+			Play(hero, 3);
+			Assert.Equal(HIO_CarriedItem.State.Taken, bomb.state);
+			Assert.True(bomb.transform.IsChildOf(hero.transform));
+
+			hero.OnAction(false, true);
+			hero.OnAction(true, true);
+			Play(hero, 60);
+			Assert.Equal(HIO_CarriedItem.State.Laying, bomb.state);
+			Assert.Null(bomb.transform.parent);
+			Assert.True(Vector3.Dot(bomb.transform.position - start, hero.transform.forward) > 0);
+			Assert.Empty(exploded);
+			Play(hero, 150);
+			Assert.Equal(bomb.loid, Assert.Single(exploded).receiver);
+			Assert.Equal(100 - 30, App.game.firstHero.health);
+		}
+
 		[Fact]
 		public void AutoDamageTrigger_HurtsWhatStandsInIt()
 		{
