@@ -223,6 +223,38 @@ namespace Tests
 			Assert.Equal(100 - 30, App.game.firstHero.health);
 		}
 
+		// the hero walks over a drop: the master puts it in his backpack, takes it off the location, and the quest's condition on
+		// that object being picked is met
+		[Fact]
+		public void Hero_PicksAnItem()
+		{
+			var hero = EnterCamp();
+			var quest = Serializer.Deserialize<rpg.questsystem.QuestSystem>("{\"m_nodes\":[{\"$type\":\"rpg.questsystem.ConditionNode_ObjectPicked, Assembly-CSharp\",\"nodeID\":\"picked\",\"objectID\":\"wood_1\",\"in\":[],\"out\":[]}]}");
+			var callbacks = new rpg.questsystem.QuestSystem.Callbacks();
+			callbacks.SetDummy();
+			quest.Init(null, callbacks);
+			var lo = App.game.AddToLocation(GameItemManager.CreateGameItem("locobj_drop"), new Transformation(new Position(hero.transform.position + new Vector3(2, 0, 0)), Rotation.ZERO), "wood_1");
+			lo.behavior.asDrop.SetDrop(GameItemManager.CreateGameItem("item_wood"), 3);
+			var drop = Spawn<DropObject>(lo, 0.3f, go => {
+				go.layer = Layers.drop;
+				var pick = go.AddComponent<DropObject>();
+				Set(pick, "_PickTrigger", go.GetComponent<SphereCollider>());
+				var icon = go.AddComponent<MeshRenderer>();
+				icon.material = new Material((Shader)null);
+				Set(pick, "_IconRenderer", icon);
+			});
+			var picked = LocationTests.Record(QHEventType.M2P_ItemPicked);
+			Play(hero, 5);
+			Assert.Equal(0, App.game.firstHero.GetItemAmount("item_wood"));
+			hero.MoveTo(hero.transform.position + new Vector3(2, 0, 0), true);
+			Play(hero, 60);
+			Assert.Equal(3, App.game.firstHero.GetItemAmount("item_wood"));
+			Assert.Equal(3, Assert.Single(picked).As<QHEvents.ItemPickedParams>().amount);
+			Assert.Null(App.game.location.GetObject("wood_1"));
+			Assert.False(drop);
+			Assert.True(((rpg.questsystem.ConditionNode)quest.GetNode("picked")).conditionResult);
+		}
+
 		[Fact]
 		public void AutoDamageTrigger_HurtsWhatStandsInIt()
 		{
