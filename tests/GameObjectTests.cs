@@ -173,6 +173,7 @@ namespace Tests
 			var interacted = LocationTests.Record(QHEventType.M2A_Interacted);
 			ClientEvents.Subscribe("test", "notification");
 			Play(hero, 5);
+			ClientEvents.PopEvents("test", "notification", data => { }); // none of another test's
 			hero.OnAction(true, true);
 			Play(hero, 40);
 			var notes = new List<string>();
@@ -253,6 +254,38 @@ namespace Tests
 			Assert.Null(App.game.location.GetObject("wood_1"));
 			Assert.False(drop);
 			Assert.True(((rpg.questsystem.ConditionNode)quest.GetNode("picked")).conditionResult);
+		}
+
+		// the master's pick: a drop is picked once only, whoever asks again; one the backpack can't take stays where it lies and
+		// the picker is told
+		[Fact]
+		public void Pick_OnceAndNotIntoAFullBackpack()
+		{
+			LocationTests.EnterLocation();
+			var hero = App.game.firstHero;
+			ILocationObject Drop(string itemID, int amount)
+			{
+				var lo = LocationTests.Place("locobj_drop", new Vector3(2, 0, 0));
+				lo.behavior.asDrop.SetDrop(GameItemManager.CreateGameItem(itemID), amount);
+				return lo;
+			}
+			var picked = LocationTests.Record(QHEventType.M2A_ItemPicked);
+			var failed = LocationTests.Record(QHEventType.M2P_PickItemFailed);
+			var wood = Drop("item_wood", 3);
+			QHEvents.SendA2M_PickItem(hero.instanceID, wood.loid);
+			QHEvents.SendA2M_PickItem(hero.instanceID, wood.loid);
+			EngineLoop.Run(2);
+			Assert.Equal(3, hero.GetItemAmount("item_wood"));
+			Assert.Equal(wood.loid, Assert.Single(picked).asString);
+
+			while (hero.backpack.CanPut(GameItemManager.CreateGameItem("item_stone"), 1))
+				hero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("weapon_axe"), 1);
+			var stone = Drop("item_stone", 1);
+			QHEvents.SendA2M_PickItem(hero.instanceID, stone.loid);
+			EngineLoop.Run(2);
+			Assert.Equal(stone.loid, Assert.Single(failed).asString);
+			Assert.Single(picked);
+			Assert.NotNull(App.game.location.GetObject(stone.loid));
 		}
 
 		[Fact]
