@@ -110,19 +110,23 @@ namespace Tests
 			}
 		}
 
+		// a point touched on the ground (Gameplay's MoveTo): the hero runs there at his speed and stops; the location keeps where he is
 		[Fact]
 		public void Hero_MovesToAPoint()
 		{
 			var hero = EnterCamp();
-			hero.MoveTo(new Vector3(3, 0, 0), true);
-			Play(hero, 300);
-			Assert.InRange(Vector3.Distance(hero.transform.position, new Vector3(3, 0, 0)), 0, 0.1f);
+			var point = hero.transform.position + new Vector3(0, 0, -4);
+			hero.MoveTo(point, true);
+			Play(hero, 60);
+			Assert.False(hero.stay);
+			Play(hero, 240);
 			Assert.True(hero.stay);
-			Assert.Equal(new Position(new Vector3(3, 0, 0)).asVector.x, App.game.location.GetObject(hero.loid).transform.position.asVector.x, 1);
+			Assert.InRange(Vector3.Distance(hero.transform.position, point), 0, 0.1f);
+			Assert.InRange(Vector3.Distance(App.game.location.GetObject(hero.loid).transform.position.asVector, point), 0, 0.1f);
 		}
 
-		// the action button with an enemy in the melee trigger: the hero goes for it and his blow (the attack animation's event)
-		// hits it with his damage and his weapon's
+		// the action button with an enemy in reach: the hero attacks it, and his blow (the attack animation's event) hits it with
+		// his own damage and his weapon's
 		[Fact]
 		public void Hero_AttacksAnEnemyInReach()
 		{
