@@ -359,6 +359,7 @@ namespace rpg
         game.Update(GameTime.gameDeltaTime);
       if (game != null && game.onLocation && !m_level)
         InitLevel();
+      UpdateLevel();
       LoadBalancing.Update();
       gameobject.EnemyPriorityManager.Update();
       AnimatorState.Update();
@@ -964,14 +965,52 @@ namespace rpg
       LoadScene(sceneName);
     }
 
-    // the scene's level (its object was the editor's) starts once the scene is there
-    static LevelBase m_level;
+    // the scene's level (its object was the editor's) starts once the scene is there;
+    // a location's gameplay and HUD once its level is ready, the world map's map at once
+    static SceneEditorLoader m_level;
+    static bool m_levelStarted;
+    static Gameplay m_gameplay;
+    static ui.HUD m_hud;
+    static ui.Map m_map;
 
     static void InitLevel()
     {
-      m_level = Object.FindObjectOfType<LevelBase>();
-      if (m_level)
-        m_level.Init();
+      m_level = Object.FindObjectOfType<SceneEditorLoader>();
+      m_levelStarted = false;
+      var level = m_level as LevelBase;
+      if (level)
+        level.Init();
+      var mapLevel = m_level as Level_Map;
+      if (mapLevel)
+      {
+        mapLevel.Init();
+        m_map = ObjectCreator.CreateMap();
+        if (m_map)
+          m_map.Init(mapLevel);
+      }
+    }
+
+    static void UpdateLevel()
+    {
+      var level = m_level as LevelBase;
+      if (level && level.ready && !m_levelStarted)
+      {
+        m_levelStarted = true;
+        m_gameplay = ObjectCreator.CreateGameplay();
+        m_hud = ObjectCreator.CreateHUD();
+        if (m_gameplay)
+          m_gameplay.Init(level, ObjectCreator.CreateWorldCanvas());
+        if (m_hud)
+          m_hud.Init(m_gameplay, level);
+        if (isMaster)
+          level.Spawn();
+      }
+      if (m_gameplay)
+        m_gameplay.ManualUpdate(GameTime.gameDeltaTime);
+      if (m_hud)
+        m_hud.ManualUpdate(GameTime.realDeltaTime);
+      if (m_map)
+        m_map.ManualUpdate(GameTime.realDeltaTime);
     }
 
     static void LoadScene(string sceneName)
