@@ -92,6 +92,37 @@ namespace Tests
 			Assert.Equal(new Vector3(-6, 0, 8), App.game.location.GetObject(App.game.firstHeroID).transform.position.asVector);
 		}
 
+		[Fact]
+		public void EnteringALevelSpawnsItsEnemies()
+		{
+			StartSingle();
+			App.LoadLevel("level_c1_forest");
+			EngineLoop.Run(1);
+			// the level fills all its spawn points, whatever the heroes' level
+			var level = AddLevel<Level>();
+			Set(level, "_OverrideSpawns", true);
+			Set(level, "_Spawns", new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1)));
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+
+			var spawn = App.game.location.GetBehavior<rpg.location.Spawn>("spawn_wolf_den");
+			Assert.True(spawn.spawned);
+			var enemy = App.game.location.GetObject(spawn.spawnedLOID);
+			Assert.Equal("enemy_spider", enemy.gameItem.itemID);
+			Assert.Equal(new Vector3(4, 0, -5), enemy.transform.position.asVector);
+
+			// coming back, a spawn point whose enemy lives spawns no other
+			App.LoadMap();
+			EngineLoop.Run(1);
+			App.LoadLevel("level_c1_forest");
+			EngineLoop.Run(1);
+			level = AddLevel<Level>();
+			Set(level, "_OverrideSpawns", true);
+			Set(level, "_Spawns", new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1)));
+			EngineLoop.Run(6);
+			Assert.Single(App.game.location.GetAllLocationObjects(), o => o.gameItem && o.gameItem.itemID == "enemy_spider");
+		}
+
 		// a dungeon of three tiles: the first with the start point, the second with a place for a key, the third with a door
 		static Level_DunGen AddDungeon(string keyName, string doorKey)
 		{
