@@ -263,6 +263,77 @@ namespace Tests
 			Assert.False(variables.IsLevelOpen("level_c2_village"));
 		}
 
+		// the world map's scene: its level with a place for each level, and the map's prefab that the game loads
+		static Level_Map AddWorldMap(params string[] levelIDs)
+		{
+			var mapPrefab = new GameObject("map");
+			mapPrefab.SetActive(false);
+			Set(mapPrefab.AddComponent<rpg.ui.Map>(), "_TouchEvents", mapPrefab.AddComponent<pellavel.ui.LocalTouchProvider>());
+			Resources.AddPrefab("UI/Map", mapPrefab);
+
+			var go = new GameObject("level_map");
+			go.SetActive(false);
+			var level = go.AddComponent<Level_Map>();
+			var levels = new GameObject("levels").transform;
+			levels.SetParent(go.transform, false);
+			foreach (var id in levelIDs)
+			{
+				var place = new GameObject(id);
+				place.transform.SetParent(levels, false);
+				place.transform.localPosition = new Vector3(levels.childCount * 10, 0, 0);
+				place.AddComponent<SceneUID>();
+				var mapLevel = place.AddComponent<MapLevel>();
+				Set(mapLevel, "_LevelID", id);
+				var button = new GameObject("button").AddComponent<UnityEngine.UI.Button>();
+				button.transform.SetParent(place.transform, false);
+				Set(mapLevel, "_Button", button);
+			}
+			Set(level, "_Levels", new[] { levels });
+			Set(level, "_Roads", new GameObject("roads").transform);
+			Set(level, "_Camera", new GameObject("camera").AddComponent<Camera>());
+			var scroll = new GameObject("scroll", typeof(RectTransform)).AddComponent<UnityEngine.UI.ScrollRect>();
+			scroll.content = new GameObject("content", typeof(RectTransform)).GetComponent<RectTransform>();
+			scroll.content.SetParent(scroll.transform, false);
+			scroll.viewport = scroll.GetComponent<RectTransform>();
+			Set(level, "_MapScrollRect", scroll);
+			// the map's HUD, asleep: the map asks it only whether a window pauses it
+			var hudGo = new GameObject("hud");
+			hudGo.SetActive(false);
+			var hud = hudGo.AddComponent<rpg.ui.HUDMap>();
+			Set(hud, "_PauseWindow", hudGo.AddComponent<rpg.ui.PauseWindow>());
+			Set(hud, "_DisconnectedWindow", hudGo.AddComponent<rpg.ui.Window>());
+			Set(level, "_MapHUD", hud);
+			Set(level, "_Hero", new GameObject("hero"));
+			Set(level, "_HeroImage", new GameObject("hero_image").AddComponent<UnityEngine.UI.Image>());
+			Set(level, "_Ship", new GameObject("ship"));
+			Set(level, "_Darkness", new GameObject("darkness").AddComponent<UnityEngine.UI.Image>());
+			Set(level, "_DarknessOut", new GameObject("darkness_out").AddComponent<UnityEngine.UI.Image>());
+			Set(level, "_MapCollider", go.AddComponent<MeshCollider>());
+			go.SetActive(true);
+			return level;
+		}
+
+		[Fact]
+		public void WorldMapShowsTheLevelsTheStoryOpened()
+		{
+			StartSingle();
+			InputTests.EventSystemPrefab();
+			GameInput.ResetInput(); // as the main menu does before a game
+			QHEvents.SendM2A_OpenLocation("node_open_forest", "level_c1_forest");
+			EngineLoop.Run(1);
+			App.LoadMap();
+			EngineLoop.Run(1);
+			var level = AddWorldMap("level_tutorial_v2", "level_c1_forest", "level_c2_village");
+			EngineLoop.Run(3);
+			Assert.True(level.ready);
+			Assert.Equal(3, level.levels.Length);
+			Assert.True(level.levels[0].mapObject.activeSelf);
+			Assert.True(level.levels[1].mapObject.activeSelf);
+			Assert.False(level.levels[2].mapObject.activeSelf);
+			// the hero stands at the level he came from
+			Assert.Equal(level.levels[0].transform.position, level.hero.transform.position);
+		}
+
 		[Fact]
 		public void FogOfWarOpensWhereTheHeroHasBeen()
 		{
