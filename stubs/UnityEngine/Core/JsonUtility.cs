@@ -17,6 +17,14 @@ namespace UnityEngine
 				if (objectType.IsPrimitive || objectType == typeof(string)) return base.GetSerializableMembers(objectType);
 				return SerializedFields.Of(objectType).Cast<MemberInfo>().ToList();
 			}
+			// a class made anew for the JSON starts as Unity's does: the fields the JSON leaves out empty, not null
+			protected override JsonObjectContract CreateObjectContract(Type objectType)
+			{
+				JsonObjectContract c = base.CreateObjectContract(objectType);
+				Func<object> create = c.DefaultCreator;
+				if (create != null) c.DefaultCreator = () => { object o = create(); SerializedFields.Init(o); return o; };
+				return c;
+			}
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
 			{
 				JsonProperty p = base.CreateProperty(member, memberSerialization);
