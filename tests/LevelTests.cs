@@ -49,10 +49,12 @@ namespace Tests
 			return level;
 		}
 
-		// the main menu's single play: the server goes offline, then the game starts
+		// the main menu's single play: its input set to the first player, the server offline, then the game starts
 		static void StartSingle()
 		{
 			GameHost.Start(2);
+			InputTests.EventSystemPrefab();
+			GameInput.ResetInput();
 			App.server.ConnectOffline();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
@@ -121,6 +123,74 @@ namespace Tests
 			Set(level, "_Spawns", new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1)));
 			EngineLoop.Run(6);
 			Assert.Single(App.game.location.GetAllLocationObjects(), o => o.gameItem && o.gameItem.itemID == "enemy_spider");
+		}
+
+		// the editor's part for a prefab's parts: each empty field of these types gets a child holding it
+		static void FillParts(Component c, params System.Type[] types)
+		{
+			for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+				{
+					if (System.Array.IndexOf(types, f.FieldType) < 0 || f.GetValue(c) as Object)
+						continue;
+					var part = new GameObject(f.Name);
+					part.transform.SetParent(c.transform, false);
+					f.SetValue(c, f.FieldType == typeof(GameObject) ? part : f.FieldType == typeof(Transform) ? part.transform : (object)part.AddComponent(f.FieldType));
+				}
+		}
+
+		// the prefabs a level's play loads: the hero (with its shovel), the gameplay with its camera, the world canvas, a health bar
+		static void AddPlayPrefabs()
+		{
+			var hero = new GameObject("hero_incognito");
+			hero.SetActive(false);
+			hero.AddComponent<Rigidbody>();
+			hero.AddComponent<Animator>();
+			var heroObject = hero.AddComponent<rpg.gameobject.Hero>();
+			Set(heroObject, "_HeroRenderer", hero.AddComponent<MeshRenderer>());
+			FillParts(heroObject, typeof(Transform), typeof(GameObject), typeof(NavMeshAgent), typeof(CapsuleCollider),
+				typeof(SphereCollider), typeof(pellavel.unity.TriggerActions), typeof(SimpleLight), typeof(AutoDamageTrigger));
+			Resources.AddPrefab("Heroes/hero_incognito", hero);
+			var shovel = new GameObject("shovel");
+			shovel.SetActive(false);
+			Resources.AddPrefab("Weapons/weapon_shovel", shovel);
+
+			var camera = AddCamera();
+			camera.gameObject.SetActive(false);
+			Resources.AddPrefab("Core/HeroCamera", camera.gameObject); // a prefab the gameplay's prefab refers to
+			var game = new GameObject("game");
+			game.SetActive(false);
+			Set(game.AddComponent<Gameplay>(), "_HeroCamera", camera);
+			Resources.AddPrefab("Core/Game", game);
+			var canvas = new GameObject("world_canvas");
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			Resources.AddPrefab("UI/WorldCanvas", canvas);
+			var bar = new GameObject("health_bar");
+			bar.SetActive(false);
+			bar.AddComponent<rpg.ui.ProgressBar>();
+			Resources.AddPrefab("UI/Location/HealthBar", bar);
+		}
+
+		[Fact]
+		public void EnteringALevelStartsItsGameplay()
+		{
+			StartSingle();
+			AddPlayPrefabs();
+			var level = AddLevel<Level>();
+			Set(level, "_OverridenGameMusic", Resources.Load<AudioClip>("Music/level"));
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			var gameplay = Object.FindObjectOfType<Gameplay>();
+			Assert.NotNull(gameplay);
+			var hero = GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
+			Assert.NotNull(hero);
+			Assert.Equal(10f, (gameplay.heroCamera.position - hero.transform.position).magnitude, 1);
+
+			// each frame the gameplay runs: its camera follows the hero
+			hero.transform.position = new Vector3(5, 0, 5);
+			EngineLoop.Run(200);
+			Assert.Equal(5f, gameplay.heroCamera.position.x, 1);
 		}
 
 		// a dungeon of three tiles: the first with the start point, the second with a place for a key, the third with a door
@@ -317,8 +387,6 @@ namespace Tests
 		public void WorldMapShowsTheLevelsTheStoryOpened()
 		{
 			StartSingle();
-			InputTests.EventSystemPrefab();
-			GameInput.ResetInput(); // as the main menu does before a game
 			QHEvents.SendM2A_OpenLocation("node_open_forest", "level_c1_forest");
 			EngineLoop.Run(1);
 			App.LoadMap();
