@@ -450,7 +450,7 @@ namespace rpg
 		}
 		private void OnInteracted(IEvent e)
 		{
-			if(e.receiver != _StartWaveInteractable.loid)
+			if(e.asString != _StartWaveInteractable.loid)
 			{
 				return;
 			}
