@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using rpg;
 using rpg.game;
@@ -303,6 +304,46 @@ namespace Tests
 			Kill("spider2", "spider0");
 			EngineLoop.Run(2);
 			Assert.Equal(2, GameHelpers.CalculateSurvivalScore());
+		}
+
+		[Fact]
+		public void SurvivalWavesSpawn()
+		{
+			GameHost.Start(2);
+			InputTests.EventSystemPrefab();
+			GameInput.ResetInput();
+			App.server.ConnectOffline();
+			App.StartSurvival("level_survival_forest", null);
+			EngineLoop.Run(1);
+			AddPlayPrefabs();
+			var level = AddLevel<Level_Halloween>();
+			Set(level, "_OverridenGameMusic", Resources.Load<AudioClip>("Music/survival"));
+			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
+			spawn.transform.position = new Vector3(-8, 0, 8);
+			Set(spawn, "_Spawn", "survival_gate");
+			Set(level, "_SpawnPoints", new[] { spawn });
+			Set(level, "_Waves", new[] { new Level_Halloween.Wave { _Duration = 3 }, new Level_Halloween.Wave { _Duration = 3 } });
+			// the lever that starts a wave: the scene's object of the location's "start_wave"
+			var lever = new GameObject("start_wave");
+			lever.SetActive(false);
+			Set(lever.AddComponent<SceneUID>(), "m_sceneUID", "start_wave");
+			Set(level, "_StartWaveInteractable", lever.AddComponent<HIO_StateMachine>());
+			lever.SetActive(true);
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+
+			// the lever pulled: the first wave brings a spider at the gate every two seconds
+			QHEvents.SendM2M_SMSetState("start_wave", "1");
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, "start_wave");
+			EngineLoop.Run(30 * 3);
+			Assert.Equal(0, level.currentWave);
+			var spiders = App.game.location.GetAllLocationObjects().Where(o => o.gameItem && o.gameItem.itemID == "enemy_spider").ToList();
+			Assert.Single(spiders);
+			Assert.Equal(new Vector3(-8, 0, 8), spiders[0].transform.position.asVector);
+
+			// its time over and no enemy of it left, the wave is done
+			EngineLoop.Run(30 * 8);
+			Assert.Equal(1, level.completedWaveCount);
 		}
 
 		[Fact]
