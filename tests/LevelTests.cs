@@ -346,6 +346,44 @@ namespace Tests
 			Assert.Equal(1, level.completedWaveCount);
 		}
 
+		static int Count(string itemID)
+		{
+			return App.game.location.GetAllLocationObjects().Count(o => o.gameItem && o.gameItem.itemID == itemID);
+		}
+
+		[Fact]
+		public void CitadelNightBringsItsWave()
+		{
+			StartSingle();
+			App.LoadLevel("level_citadel");
+			EngineLoop.Run(1);
+			AddPlayPrefabs();
+			var level = AddLevel<Level_Citadel>();
+			Set(level, "_OverridenGameMusic", Resources.Load<AudioClip>("Music/citadel"));
+			Set(level, "_Day", new Level_Citadel.DayParam { _DayDuration = 2, _NightDuration = 3 });
+			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
+			spawn.transform.position = new Vector3(8, 0, 0);
+			Set(spawn, "_Spawn", "survival_gate");
+			Set(level, "_SpawnPoints", new[] { spawn });
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			Assert.True(level.isDay);
+			Assert.Equal(0, Count("enemy_spider"));
+
+			// the first night: the first wave's spider at the gate at once
+			EngineLoop.Run(30 * 2);
+			Assert.True(level.isNight);
+			Assert.Equal(1, Count("enemy_spider"));
+
+			// the next day, then the second night's wave: two skeletons
+			EngineLoop.Run(30 * 3);
+			Assert.True(level.isDay);
+			Assert.Equal(1, level.dayNumber);
+			EngineLoop.Run(30 * 2 + 5);
+			Assert.True(level.isNight);
+			Assert.Equal(2, Count("enemy_skeleton"));
+		}
+
 		[Fact]
 		public void KillsScoreOnlyInSurvival()
 		{
