@@ -179,7 +179,6 @@ namespace Tests
 			StartSingle();
 			AddPlayPrefabs();
 			var level = AddLevel<Level>();
-			Set(level, "_OverridenGameMusic", Resources.Load<AudioClip>("Music/level"));
 			EngineLoop.Run(6);
 			Assert.True(level.ready);
 			var gameplay = Object.FindObjectOfType<Gameplay>();
@@ -317,7 +316,6 @@ namespace Tests
 			EngineLoop.Run(1);
 			AddPlayPrefabs();
 			var level = AddLevel<Level_Halloween>();
-			Set(level, "_OverridenGameMusic", Resources.Load<AudioClip>("Music/survival"));
 			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
 			spawn.transform.position = new Vector3(-8, 0, 8);
 			Set(spawn, "_Spawn", "survival_gate");
@@ -359,7 +357,6 @@ namespace Tests
 			EngineLoop.Run(1);
 			AddPlayPrefabs();
 			var level = AddLevel<Level_Citadel>();
-			Set(level, "_OverridenGameMusic", Resources.Load<AudioClip>("Music/citadel"));
 			Set(level, "_Day", new Level_Citadel.DayParam { _DayDuration = 2, _NightDuration = 3 });
 			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
 			spawn.transform.position = new Vector3(8, 0, 0);
