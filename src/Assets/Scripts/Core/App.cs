@@ -854,6 +854,8 @@ namespace rpg
         game.Destroy();
       m_save = save;
       m_heroSaves.Clear();
+      if (mode != GameMode.Coop)
+        server.CreateGameOffline();
       g.Init(mode, save.locations, save.quests, m_experience);
       game = g;
       for (int i = 0; i < heroes.Length; ++i)
