@@ -66,6 +66,7 @@ namespace Tests
 		{
 			StartSingle();
 			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
+			Assert.True(App.server.inGame); // a single game plays in the server's offline room
 			var level = AddLevel<Level>();
 			EngineLoop.Run(4);
 			Assert.True(level.ready);
