@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using rpg;
 using rpg.game;
@@ -49,10 +50,12 @@ namespace Tests
 			return level;
 		}
 
-		// the main menu's single play: the server goes offline, then the game starts
+		// the main menu's single play: its input set to the first player, the server offline, then the game starts
 		static void StartSingle()
 		{
 			GameHost.Start(2);
+			InputTests.EventSystemPrefab();
+			GameInput.ResetInput();
 			App.server.ConnectOffline();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
@@ -63,6 +66,7 @@ namespace Tests
 		{
 			StartSingle();
 			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
+			Assert.True(App.server.inGame); // a single game plays in the server's offline room
 			var level = AddLevel<Level>();
 			EngineLoop.Run(4);
 			Assert.True(level.ready);
@@ -90,6 +94,104 @@ namespace Tests
 			EngineLoop.Run(1);
 			Assert.Equal("level_c1_forest", SceneManager.GetActiveScene().name);
 			Assert.Equal(new Vector3(-6, 0, 8), App.game.location.GetObject(App.game.firstHeroID).transform.position.asVector);
+		}
+
+		[Fact]
+		public void EnteringALevelSpawnsItsEnemies()
+		{
+			StartSingle();
+			App.LoadLevel("level_c1_forest");
+			EngineLoop.Run(1);
+			// the level fills all its spawn points, whatever the heroes' level
+			var level = AddLevel<Level>();
+			Set(level, "_OverrideSpawns", true);
+			Set(level, "_Spawns", new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1)));
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+
+			var spawn = App.game.location.GetBehavior<rpg.location.Spawn>("spawn_wolf_den");
+			Assert.True(spawn.spawned);
+			var enemy = App.game.location.GetObject(spawn.spawnedLOID);
+			Assert.Equal("enemy_spider", enemy.gameItem.itemID);
+			Assert.Equal(new Vector3(4, 0, -5), enemy.transform.position.asVector);
+
+			// coming back, a spawn point whose enemy lives spawns no other
+			App.LoadMap();
+			EngineLoop.Run(1);
+			App.LoadLevel("level_c1_forest");
+			EngineLoop.Run(1);
+			level = AddLevel<Level>();
+			Set(level, "_OverrideSpawns", true);
+			Set(level, "_Spawns", new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1)));
+			EngineLoop.Run(6);
+			Assert.Single(App.game.location.GetAllLocationObjects(), o => o.gameItem && o.gameItem.itemID == "enemy_spider");
+		}
+
+		// the editor's part for a prefab's parts: each empty field of these types gets a child holding it
+		static void FillParts(Component c, params System.Type[] types)
+		{
+			for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+				{
+					if (System.Array.IndexOf(types, f.FieldType) < 0 || f.GetValue(c) as Object)
+						continue;
+					var part = new GameObject(f.Name);
+					part.transform.SetParent(c.transform, false);
+					f.SetValue(c, f.FieldType == typeof(GameObject) ? part : f.FieldType == typeof(Transform) ? part.transform : (object)part.AddComponent(f.FieldType));
+				}
+		}
+
+		// the prefabs a level's play loads: the hero (with its shovel), the gameplay with its camera, the world canvas, a health bar
+		static void AddPlayPrefabs()
+		{
+			var hero = new GameObject("hero_incognito");
+			hero.SetActive(false);
+			hero.AddComponent<Rigidbody>();
+			hero.AddComponent<Animator>();
+			var heroObject = hero.AddComponent<rpg.gameobject.Hero>();
+			Set(heroObject, "_HeroRenderer", hero.AddComponent<MeshRenderer>());
+			FillParts(heroObject, typeof(Transform), typeof(GameObject), typeof(NavMeshAgent), typeof(CapsuleCollider),
+				typeof(SphereCollider), typeof(pellavel.unity.TriggerActions), typeof(SimpleLight), typeof(AutoDamageTrigger));
+			Resources.AddPrefab("Heroes/hero_incognito", hero);
+			var shovel = new GameObject("shovel");
+			shovel.SetActive(false);
+			Resources.AddPrefab("Weapons/weapon_shovel", shovel);
+
+			var camera = AddCamera();
+			camera.gameObject.SetActive(false);
+			Resources.AddPrefab("Core/HeroCamera", camera.gameObject); // a prefab the gameplay's prefab refers to
+			var game = new GameObject("game");
+			game.SetActive(false);
+			Set(game.AddComponent<Gameplay>(), "_HeroCamera", camera);
+			Resources.AddPrefab("Core/Game", game);
+			var canvas = new GameObject("world_canvas");
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			Resources.AddPrefab("UI/WorldCanvas", canvas);
+			var bar = new GameObject("health_bar");
+			bar.SetActive(false);
+			bar.AddComponent<rpg.ui.ProgressBar>();
+			Resources.AddPrefab("UI/Location/HealthBar", bar);
+		}
+
+		[Fact]
+		public void EnteringALevelStartsItsGameplay()
+		{
+			StartSingle();
+			AddPlayPrefabs();
+			var level = AddLevel<Level>();
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			var gameplay = Object.FindObjectOfType<Gameplay>();
+			Assert.NotNull(gameplay);
+			var hero = GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
+			Assert.NotNull(hero);
+			Assert.Equal(10f, (gameplay.heroCamera.position - hero.transform.position).magnitude, 1);
+
+			// each frame the gameplay runs: its camera follows the hero
+			hero.transform.position = new Vector3(5, 0, 5);
+			EngineLoop.Run(200);
+			Assert.Equal(5f, gameplay.heroCamera.position.x, 1);
 		}
 
 		// a dungeon of three tiles: the first with the start point, the second with a place for a key, the third with a door
@@ -205,6 +307,82 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SurvivalWavesSpawn()
+		{
+			GameHost.Start(2);
+			InputTests.EventSystemPrefab();
+			GameInput.ResetInput();
+			App.server.ConnectOffline();
+			App.StartSurvival("level_survival_forest", null);
+			EngineLoop.Run(1);
+			AddPlayPrefabs();
+			var level = AddLevel<Level_Halloween>();
+			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
+			spawn.transform.position = new Vector3(-8, 0, 8);
+			Set(spawn, "_Spawn", "survival_gate");
+			Set(level, "_SpawnPoints", new[] { spawn });
+			Set(level, "_Waves", new[] { new Level_Halloween.Wave { _Duration = 3 }, new Level_Halloween.Wave { _Duration = 3 } });
+			// the lever that starts a wave: the scene's object of the location's "start_wave"
+			var lever = new GameObject("start_wave");
+			lever.SetActive(false);
+			Set(lever.AddComponent<SceneUID>(), "m_sceneUID", "start_wave");
+			Set(level, "_StartWaveInteractable", lever.AddComponent<HIO_StateMachine>());
+			lever.SetActive(true);
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+
+			// the lever pulled: the first wave brings a spider at the gate every two seconds
+			QHEvents.SendM2M_SMSetState("start_wave", "1");
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, "start_wave");
+			EngineLoop.Run(30 * 3);
+			Assert.Equal(0, level.currentWave);
+			var spiders = App.game.location.GetAllLocationObjects().Where(o => o.gameItem && o.gameItem.itemID == "enemy_spider").ToList();
+			Assert.Single(spiders);
+			Assert.Equal(new Vector3(-8, 0, 8), spiders[0].transform.position.asVector);
+
+			// its time over and no enemy of it left, the wave is done
+			EngineLoop.Run(30 * 8);
+			Assert.Equal(1, level.completedWaveCount);
+		}
+
+		static int Count(string itemID)
+		{
+			return App.game.location.GetAllLocationObjects().Count(o => o.gameItem && o.gameItem.itemID == itemID);
+		}
+
+		[Fact]
+		public void CitadelNightBringsItsWave()
+		{
+			StartSingle();
+			App.LoadLevel("level_citadel");
+			EngineLoop.Run(1);
+			AddPlayPrefabs();
+			var level = AddLevel<Level_Citadel>();
+			Set(level, "_Day", new Level_Citadel.DayParam { _DayDuration = 2, _NightDuration = 3 });
+			var spawn = new GameObject("spawn").AddComponent<SurvivalSpawn>();
+			spawn.transform.position = new Vector3(8, 0, 0);
+			Set(spawn, "_Spawn", "survival_gate");
+			Set(level, "_SpawnPoints", new[] { spawn });
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
+			Assert.True(level.isDay);
+			Assert.Equal(0, Count("enemy_spider"));
+
+			// the first night: the first wave's spider at the gate at once
+			EngineLoop.Run(30 * 2);
+			Assert.True(level.isNight);
+			Assert.Equal(1, Count("enemy_spider"));
+
+			// the next day, then the second night's wave: two skeletons
+			EngineLoop.Run(30 * 3);
+			Assert.True(level.isDay);
+			Assert.Equal(1, level.dayNumber);
+			EngineLoop.Run(30 * 2 + 5);
+			Assert.True(level.isNight);
+			Assert.Equal(2, Count("enemy_skeleton"));
+		}
+
+		[Fact]
 		public void KillsScoreOnlyInSurvival()
 		{
 			StartSingle();
@@ -230,6 +408,75 @@ namespace Tests
 			Assert.False(variables.IsLevelCompleted("level_c1_forest"));
 			Assert.True(variables.IsLevelCompleted("level_tutorial_v2"));
 			Assert.False(variables.IsLevelOpen("level_c2_village"));
+		}
+
+		// the world map's scene: its level with a place for each level, and the map's prefab that the game loads
+		static Level_Map AddWorldMap(params string[] levelIDs)
+		{
+			var mapPrefab = new GameObject("map");
+			mapPrefab.SetActive(false);
+			Set(mapPrefab.AddComponent<rpg.ui.Map>(), "_TouchEvents", mapPrefab.AddComponent<pellavel.ui.LocalTouchProvider>());
+			Resources.AddPrefab("UI/Map", mapPrefab);
+
+			var go = new GameObject("level_map");
+			go.SetActive(false);
+			var level = go.AddComponent<Level_Map>();
+			var levels = new GameObject("levels").transform;
+			levels.SetParent(go.transform, false);
+			foreach (var id in levelIDs)
+			{
+				var place = new GameObject(id);
+				place.transform.SetParent(levels, false);
+				place.transform.localPosition = new Vector3(levels.childCount * 10, 0, 0);
+				place.AddComponent<SceneUID>();
+				var mapLevel = place.AddComponent<MapLevel>();
+				Set(mapLevel, "_LevelID", id);
+				var button = new GameObject("button").AddComponent<UnityEngine.UI.Button>();
+				button.transform.SetParent(place.transform, false);
+				Set(mapLevel, "_Button", button);
+			}
+			Set(level, "_Levels", new[] { levels });
+			Set(level, "_Roads", new GameObject("roads").transform);
+			Set(level, "_Camera", new GameObject("camera").AddComponent<Camera>());
+			var scroll = new GameObject("scroll", typeof(RectTransform)).AddComponent<UnityEngine.UI.ScrollRect>();
+			scroll.content = new GameObject("content", typeof(RectTransform)).GetComponent<RectTransform>();
+			scroll.content.SetParent(scroll.transform, false);
+			scroll.viewport = scroll.GetComponent<RectTransform>();
+			Set(level, "_MapScrollRect", scroll);
+			// the map's HUD, asleep: the map asks it only whether a window pauses it
+			var hudGo = new GameObject("hud");
+			hudGo.SetActive(false);
+			var hud = hudGo.AddComponent<rpg.ui.HUDMap>();
+			Set(hud, "_PauseWindow", hudGo.AddComponent<rpg.ui.PauseWindow>());
+			Set(hud, "_DisconnectedWindow", hudGo.AddComponent<rpg.ui.Window>());
+			Set(level, "_MapHUD", hud);
+			Set(level, "_Hero", new GameObject("hero"));
+			Set(level, "_HeroImage", new GameObject("hero_image").AddComponent<UnityEngine.UI.Image>());
+			Set(level, "_Ship", new GameObject("ship"));
+			Set(level, "_Darkness", new GameObject("darkness").AddComponent<UnityEngine.UI.Image>());
+			Set(level, "_DarknessOut", new GameObject("darkness_out").AddComponent<UnityEngine.UI.Image>());
+			Set(level, "_MapCollider", go.AddComponent<MeshCollider>());
+			go.SetActive(true);
+			return level;
+		}
+
+		[Fact]
+		public void WorldMapShowsTheLevelsTheStoryOpened()
+		{
+			StartSingle();
+			QHEvents.SendM2A_OpenLocation("node_open_forest", "level_c1_forest");
+			EngineLoop.Run(1);
+			App.LoadMap();
+			EngineLoop.Run(1);
+			var level = AddWorldMap("level_tutorial_v2", "level_c1_forest", "level_c2_village");
+			EngineLoop.Run(3);
+			Assert.True(level.ready);
+			Assert.Equal(3, level.levels.Length);
+			Assert.True(level.levels[0].mapObject.activeSelf);
+			Assert.True(level.levels[1].mapObject.activeSelf);
+			Assert.False(level.levels[2].mapObject.activeSelf);
+			// the hero stands at the level he came from
+			Assert.Equal(level.levels[0].transform.position, level.hero.transform.position);
 		}
 
 		[Fact]
