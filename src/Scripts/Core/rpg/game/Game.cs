@@ -113,6 +113,7 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2A_Hit, this, (me, e) => me.OnHit(e));
+			GameEvents.SubscribeForEvent(QHEventType.A2A_Heal, this, (me, e) => me.OnHeal(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_Interact, this, (me, e) => me.OnInteract(e, true));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_StopInteraction, this, (me, e) => me.OnInteract(e, false));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_PickItem, this, (me, e) => me.OnPickItem(e));
@@ -557,6 +558,15 @@ namespace rpg.game
 			QHEvents.SendS2S_Damaged(p.target, new QHEvents.DamageParams { attacker = e.receiver, receivedDamage = damage, blockedDamage = blocked, damageType = p.damageType, pushBackImpulse = p.pushBackImpulse, targetPointID = p.targetPointID });
 			if (!target.alive)
 				QHEvents.SendS2S_Dead(p.target, p.damageType);
+		}
+
+		// the master's side of a heal (a potion, a healing point): the hero gets the health, all learn of it
+		void OnHeal(IEvent e)
+		{
+			var p = e.As<QHEvents.HealParam>();
+			var hero = App.isMaster && p != null ? GetHero(e.receiver) : null;
+			if (hero)
+				hero.Heal(p.value, p.healer);
 		}
 
 		void OnInteract(IEvent e, bool start)
