@@ -150,12 +150,20 @@ namespace Tests
 			return level;
 		}
 
-		static HUD EnterLevel()
+		static void Start()
 		{
 			GameHost.Start(2, HudPrefabs);
+			// GlobalParams.json names the fog prefab; its asset is loaded once a process (kept by Resources), so an earlier
+			// test's load may hold none: it holds the served one, as its JSON says
+			GameObjectTests.Set(GlobalParams.map, "_FogOfWarPlayer", Resources.Load<GameObject>("Prefabs/FogOfWarPlayer"));
 			InputTests.EventSystemPrefab();
-			GameInput.ResetInput();
 			App.server.ConnectOffline();
+		}
+
+		static HUD EnterLevel()
+		{
+			Start();
+			GameInput.ResetInput();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
 			PlayPrefabs();
@@ -258,9 +266,7 @@ namespace Tests
 		[Fact]
 		public void CouchHeroesHaveTheirOwnHUDParts()
 		{
-			GameHost.Start(2, HudPrefabs);
-			InputTests.EventSystemPrefab();
-			App.server.ConnectOffline();
+			Start();
 			App.StartCouch(-1, new[]
 			{
 				System.Tuple.Create(-1, GameInput.counchPlayerKNMInput, (rpg.gameitem.Hero.Customisation?)null),
