@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using rpg;
@@ -171,6 +172,71 @@ namespace Tests
 			pet.SendMessage("OnAnimationDamage", "");
 			EngineLoop.Run(3);
 			Assert.Equal(15, ((ITarget)enemyLo.behavior).health);
+		}
+
+		// an enemy's move task takes it along the navmesh to its target, the hero
+		[Fact]
+		public void EnemyTree_ApproachesHero()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var hero = GameObjectTests.Spawn<GameItemObject>(App.game.location.GetObject(App.game.firstHeroID), 0.3f);
+			var move = new MoveToTarget();
+			GameObjectTests.Set(move, "_SceneTarget", Shared<SharedSceneTarget>("sceneTarget"));
+			var enemy = Enemy(LocationTests.Place("enemy_skeleton", new Vector3(8, 0, 0)), new Repeater { repeatForever = true, Children = { move } }, 1);
+			EngineLoop.Run(1);
+			enemy.behaviorTree.SetVariableValue("sceneTarget", new SceneTargetWrapper(hero.sceneTarget));
+			EngineLoop.Run(30);
+			var x = enemy.transform.position.x;
+			Assert.InRange(x, 0, 7);
+			EngineLoop.Run(150);
+			Assert.True(enemy.transform.position.x < x && enemy.transform.position.x < 1.5f, enemy.transform.position.ToString());
+		}
+
+		// an enemy caught in light runs off along the navmesh to a point out of it (far from the other tests' ground)
+		[Fact]
+		public void EnemyTree_FleesFromLight()
+		{
+			LocationTests.EnterLocation();
+			var at = new Vector3(200, 0, 200);
+			var ground = new NavMeshBuildSource { shape = NavMeshBuildSourceShape.Box, size = new Vector3(40, 0.1f, 40), transform = Matrix4x4.TRS(at + new Vector3(0, -0.05f, 0), Quaternion.identity, Vector3.one), area = NavMeshAreas.walkable };
+			var light = new NavMeshBuildSource { shape = NavMeshBuildSourceShape.ModifierBox, size = new Vector3(6, 2, 6), transform = Matrix4x4.TRS(at, Quaternion.identity, Vector3.one), area = NavMeshAreas.lightArea };
+			var data = new NavMeshData();
+			NavMeshBuilder.UpdateNavMeshDataAsync(data, NavMesh.GetSettingsByIndex(0), new List<NavMeshBuildSource> { ground, light }, new Bounds(at, new Vector3(40, 10, 40)));
+			NavMesh.AddNavMeshData(data);
+			var flee = new EnemyFlee();
+			GameObjectTests.Set(flee, "_CurrentNavMeshMask", new SharedInt());
+			var enemy = Enemy(LocationTests.Place("enemy_spider", at + new Vector3(1, 0, 0)), flee, 1);
+			EngineLoop.Run(200);
+			var p = enemy.transform.position - at;
+			Assert.True(Mathf.Abs(p.x) > 3 || Mathf.Abs(p.z) > 3, p.ToString());
+			Assert.Equal(TaskStatus.Success, enemy.behaviorTree.ExecutionStatus);
+		}
+
+		// an enemy's patrol goes from the point nearest it to the next, waits there, and goes on to the next
+		[Fact]
+		public void EnemyTree_Patrols()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var points = new List<GameObject> { new GameObject("a"), new GameObject("b") };
+			points[1].transform.position = new Vector3(6, 0, 0);
+			var patrol = new EnemyPatrol();
+			GameObjectTests.Set(patrol, "_Mode", new SharedInt());
+			GameObjectTests.Set(patrol, "_Points", new SharedGameObjectList { Value = points });
+			GameObjectTests.Set(patrol, "_MinIdleTime", new SharedFloat { Value = 1 });
+			GameObjectTests.Set(patrol, "_MaxIdleTime", new SharedFloat { Value = 1 });
+			var enemy = Enemy(LocationTests.Place("enemy_skeleton", new Vector3(1, 0, 0)), patrol, 1);
+			var xs = new List<float>();
+			for (int i = 0; i < 300; ++i)
+			{
+				EngineLoop.Run(1);
+				xs.Add(enemy.transform.position.x);
+			}
+			var far = xs.Max();
+			Assert.InRange(far, 5.6f, 6);
+			Assert.InRange(xs.Count(x => x == far), 25, 40);
+			Assert.InRange(xs.Skip(xs.IndexOf(far)).Min(), 0, 0.4f);
 		}
 	}
 }
