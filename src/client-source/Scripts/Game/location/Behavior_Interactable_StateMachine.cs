@@ -25,7 +25,7 @@ namespace rpg.location
 			GameEvents.SubscribeForReceiver<Interactable_StateMachine>(me.loid, this, (me, e) => {
 				var et = e.eventType;
 				if(et == QHEventType.M2M_SMSetState) {
-					me.SetState(e.asString);
+					if(me.IsValidState(e.asString)) me.SetState(e.asString);
 				}
 			});
 		}
