@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using rpg;
 using rpg.game;
 using rpg.gameitem;
 using rpg.location;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 
 namespace Tests
@@ -197,6 +199,93 @@ namespace Tests
 			Assert.NotEmpty(Drops(location));
 			Assert.Equal("item_sc", Drops(location)[0].dropItem.itemID);
 			Assert.False(App.game.CanInteract(tomb.loid, App.game.firstHeroID));
+		}
+
+		// a quest's or a level's call opens the gate: its state is "open" and its scene object plays its "open" actions; a state
+		// a gate doesn't have is refused
+		[Fact]
+		public void Gate_Opens()
+		{
+			EnterLocation();
+			var opened = new List<string>();
+			var gate = GameObjectTests.Spawn<rpg.gameobject.HIO_StateMachine>(Place("inter_gate", new Vector3(3, 0, 0)), 0.4f, go => {
+				var sm = go.AddComponent<rpg.gameobject.HIO_StateMachine>();
+				var stateType = typeof(rpg.gameobject.HIO_StateMachine).GetNestedType("State", BindingFlags.NonPublic);
+				var states = System.Array.CreateInstance(stateType, 1);
+				var open = System.Activator.CreateInstance(stateType);
+				GameObjectTests.Set(open, "_Name", "open");
+				var set = new UnityEvent();
+				set.AddListener(() => opened.Add("open"));
+				GameObjectTests.Set(open, "_Set", set);
+				GameObjectTests.Set(open, "_Init", new UnityEvent());
+				states.SetValue(open, 0);
+				GameObjectTests.Set(sm, "_States", states);
+			});
+			var behavior = App.game.location.GetBehavior<Interactable_Gate>(gate.loid);
+			QHEvents.SendM2M_SMSetState(gate.loid, "ajar");
+			EngineLoop.Run(3);
+			Assert.NotEqual("ajar", behavior.state);
+			QHEvents.SendM2M_SMSetState(gate.loid, "open");
+			EngineLoop.Run(3);
+			Assert.Equal("open", behavior.state);
+			Assert.Equal(new[] { "open" }, opened);
+		}
+
+		static UnityEvent Event(List<string> log, string entry)
+		{
+			var e = new UnityEvent();
+			e.AddListener(() => log.Add(entry));
+			return e;
+		}
+
+		// the hero opens the camp chest: its open actions run, their animation's "open_ui" opens the storage window for him
+		// (the HUD's "open_storage"); the window's closing runs the chest's close actions
+		[Fact]
+		public void Storage_OpensForHero()
+		{
+			EnterLocation();
+			var log = new List<string>();
+			var chest = GameObjectTests.Spawn<rpg.gameobject.HIO_Storage>(Place("inter_storage", new Vector3(1, 0, 0)), 0.4f, go => {
+				var storage = go.AddComponent<rpg.gameobject.HIO_Storage>();
+				var upgradeType = typeof(rpg.gameobject.HIO_Storage).GetNestedType("Upgrade", BindingFlags.NonPublic);
+				var upgrades = System.Array.CreateInstance(upgradeType, 1);
+				var upgrade = System.Activator.CreateInstance(upgradeType);
+				GameObjectTests.Set(upgrade, "_Object", new GameObject("chest_model"));
+				var open = Event(log, "open");
+				open.AddListener(() => go.SendMessage("OnAnimationEvent", "open_ui"));
+				GameObjectTests.Set(upgrade, "_OpenActions", open);
+				GameObjectTests.Set(upgrade, "_CloseActions", Event(log, "close"));
+				upgrades.SetValue(upgrade, 0);
+				GameObjectTests.Set(storage, "_Upgrades", upgrades);
+			});
+			ClientEvents.Subscribe("test", "open_storage");
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, chest.loid);
+			EngineLoop.Run(3);
+			var opened = new List<object>();
+			ClientEvents.PopEvents("test", "open_storage", opened.Add);
+			Assert.Equal(App.game.firstHeroID, Assert.Single(opened));
+			Assert.Equal(new[] { "open" }, log);
+
+			ClientEvents.SendEvent("storage_closed", null);
+			EngineLoop.Run(3);
+			Assert.Equal(new[] { "open", "close" }, log);
+		}
+
+		// the hero lights a torch: after the interaction's time its scene object runs its lighting actions, and the torch is lit
+		[Fact]
+		public void Torch_IsLit()
+		{
+			EnterLocation();
+			var log = new List<string>();
+			var torch = GameObjectTests.Spawn<rpg.gameobject.HIO_Torch>(Place("inter_torch", new Vector3(1, 0, 0)));
+			var lit = typeof(rpg.gameobject.HeroInteractionObject).GetField("_OnInteracionEvents", BindingFlags.Instance | BindingFlags.NonPublic);
+			((UnityEvent)lit.GetValue(torch)).AddListener(() => log.Add("lit"));
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, torch.loid);
+			EngineLoop.Run(10);
+			Assert.Empty(log);
+			EngineLoop.Run(30);
+			Assert.Equal(new[] { "lit" }, log);
+			Assert.True(App.game.location.GetBehavior<Interactable_Torch>(torch.loid).interacted);
 		}
 	}
 }
