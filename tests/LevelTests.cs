@@ -434,9 +434,25 @@ namespace Tests
 				var button = new GameObject("button").AddComponent<UnityEngine.UI.Button>();
 				button.transform.SetParent(place.transform, false);
 				Set(mapLevel, "_Button", button);
+				button.onClick.AddListener(mapLevel.LoadLevel);
 			}
 			Set(level, "_Levels", new[] { levels });
-			Set(level, "_Roads", new GameObject("roads").transform);
+			// a road from the first level to the second, its curve through both
+			var road = new GameObject("road");
+			road.SetActive(false);
+			var curve = road.AddComponent<BansheeGz.BGSpline.Curve.BGCurve>();
+			road.AddComponent<BansheeGz.BGSpline.Components.BGCcMath>();
+			road.AddComponent<BansheeGz.BGSpline.Components.BGCcCursor>();
+			road.AddComponent<BansheeGz.BGSpline.Components.BGCcCursorChangeLinear>();
+			var mapRoad = road.AddComponent<MapRoad>();
+			for (int i = 0; i < 2; i++)
+			{
+				curve.AddPoint(new BansheeGz.BGSpline.Curve.BGCurvePoint(curve, levels.GetChild(i).position));
+				Set(mapRoad, "_Level" + (i + 1), levels.GetChild(i).GetComponent<MapLevel>());
+			}
+			road.transform.SetParent(new GameObject("roads").transform, false);
+			road.SetActive(true);
+			Set(level, "_Roads", road.transform.parent);
 			Set(level, "_Camera", new GameObject("camera").AddComponent<Camera>());
 			var scroll = new GameObject("scroll", typeof(RectTransform)).AddComponent<UnityEngine.UI.ScrollRect>();
 			scroll.content = new GameObject("content", typeof(RectTransform)).GetComponent<RectTransform>();
@@ -477,6 +493,30 @@ namespace Tests
 			Assert.False(level.levels[2].mapObject.activeSelf);
 			// the hero stands at the level he came from
 			Assert.Equal(level.levels[0].transform.position, level.hero.transform.position);
+		}
+
+		[Fact]
+		public void WorldMapHeroWalksTheRoadToTheChosenLevel()
+		{
+			StartSingle();
+			QHEvents.SendM2A_OpenLocation("node_open_forest", "level_c1_forest");
+			EngineLoop.Run(1);
+			App.LoadMap();
+			EngineLoop.Run(1);
+			var level = AddWorldMap("level_tutorial_v2", "level_c1_forest");
+			EngineLoop.Run(3);
+			var forest = (UnityEngine.UI.Button)level.levels[1].selectable;
+			forest.onClick.Invoke();
+			EngineLoop.Run(30);
+			Assert.InRange(level.hero.transform.position.x, 11f, 19f);
+			EngineLoop.Run(60);
+			Assert.Equal(level.levels[1].transform.position, level.hero.transform.position);
+			Assert.Equal("level_map", SceneManager.GetActiveScene().name);
+
+			// there, the level chosen again is loaded
+			forest.onClick.Invoke();
+			EngineLoop.Run(1);
+			Assert.Equal("level_c1_forest", SceneManager.GetActiveScene().name);
 		}
 
 		[Fact]
