@@ -306,8 +306,8 @@ namespace Tests
 			Assert.Equal(2, GameHelpers.CalculateSurvivalScore());
 		}
 
-		[Fact]
-		public void SurvivalWavesSpawn()
+		// a survival level of two waves of three seconds, with its lever that starts a wave
+		static Level_Halloween StartSurvivalWaves()
 		{
 			GameHost.Start(2);
 			InputTests.EventSystemPrefab();
@@ -329,6 +329,13 @@ namespace Tests
 			Set(level, "_StartWaveInteractable", lever.AddComponent<HIO_StateMachine>());
 			lever.SetActive(true);
 			EngineLoop.Run(6);
+			return level;
+		}
+
+		[Fact]
+		public void SurvivalWavesSpawn()
+		{
+			var level = StartSurvivalWaves();
 			Assert.True(level.ready);
 
 			// the lever pulled: the first wave brings a spider at the gate every two seconds
@@ -343,6 +350,24 @@ namespace Tests
 			// its time over and no enemy of it left, the wave is done
 			EngineLoop.Run(30 * 8);
 			Assert.Equal(1, level.completedWaveCount);
+		}
+
+		[Fact]
+		public void SurvivalScoreGoesToTheLeaderboardAtTheWavesEnd()
+		{
+			var level = StartSurvivalWaves();
+			Set(level, "_LeaderboardID", "Graveyard");
+			QHEvents.SendM2M_SMSetState("start_wave", "1");
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, "start_wave");
+			EngineLoop.Run(30 * 3);
+			var spider = App.game.location.GetAllLocationObjects().First(o => o.gameItem && o.gameItem.itemID == "enemy_spider");
+			Kill(spider.loid, App.game.firstHeroID);
+			Assert.Equal(0, App.social.GetLeaderboard("Graveyard").value);
+			EngineLoop.Run(30 * 8);
+			Assert.Equal(1, level.completedWaveCount);
+			// Steam isn't running: the best score is kept, unsent
+			Assert.Equal(1, App.social.GetLeaderboard("Graveyard").value);
+			Assert.False(App.social.social.GetLeaderboard("Graveyard").uploaded);
 		}
 
 		static int Count(string itemID)
