@@ -33,6 +33,8 @@ namespace UnityEngine
 			Runtime.Clear();
 			Time.Reset();
 			Resources.ClearPrefabs();
+			UnityEngine.AI.NavMesh.s_active.Clear();
+			UnityEngine.AI.NavMesh.s_surfaces = null;
 			Input.ResetAll();
 			SceneManager.Reset();
 			quitRequested = s_quitSent = false;
