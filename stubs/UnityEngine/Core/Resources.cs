@@ -63,7 +63,7 @@ namespace UnityEngine
 			s_prefabs[path] = prefab;
 		}
 		static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
-		internal static void ClearPrefabs() { s_prefabs.Clear(); }
+		internal static void ClearPrefabs() { s_prefabs.Clear(); s_cache.Clear(); }
 
 		static string FindFile(string path)
 		{
