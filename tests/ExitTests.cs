@@ -1,0 +1,54 @@
+using System.Reflection;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.gameobject;
+using rpg.ui;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+	public class ExitTests
+	{
+		// the hero steps into the level's exit: the HUD opens its exit window, whose button leaves to the map with the level
+		// completed; what was left in the level is there when the hero comes back
+		[Fact]
+		public void LeavingThroughTheExitGoesBackToTheMap()
+		{
+			var hud = (HUD)typeof(HudTests).GetMethod("EnterLevel", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			// the scene's exit (the location's exit_map) and the exit window's button, as the editor joins them
+			var exit = new GameObject("exit_map");
+			exit.SetActive(false);
+			GameObjectTests.Set(exit.AddComponent<SceneUID>(), "m_sceneUID", "exit_map");
+			var trigger = exit.AddComponent<BoxCollider>();
+			trigger.isTrigger = true;
+			trigger.size = new Vector3(2, 2, 2);
+			exit.AddComponent<HIO_Trigger>();
+			exit.transform.position = new Vector3(8, 0, 8);
+			exit.SetActive(true);
+			var window = hud.GetComponentInChildren<LevelCompleteWindow>(true);
+			var button = (UnityEngine.UI.Button)typeof(LevelCompleteWindow).GetField("_ButtonExit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+			button.onClick.AddListener(hud.ExitLevel_LevelComplete);
+			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("item_stone"), new Transformation(new Position(1, 0, 1), Rotation.ZERO), null, "dropped_stone");
+
+			var hero = GameItemObject.GetByLOID(App.game.firstHeroID);
+			hero.gameObject.AddComponent<CapsuleCollider>(); // the hero prefab's body, on its root, and its item
+			typeof(GameItemObject).GetField("_ItemID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hero, "hero_incognito");
+			EngineLoop.Run(100); // the HUD takes an exit 1.5 s after the last one (none yet)
+			Assert.False(window.open);
+			hero.transform.position = new Vector3(8, 0, 8);
+			EngineLoop.Run(2);
+			Assert.True(window.open);
+
+			button.onClick.Invoke();
+			EngineLoop.Run(1);
+			Assert.Equal("level_map", SceneManager.GetActiveScene().name);
+			Assert.True(App.game.gameVariables.IsLevelCompleted("level_tutorial_v2"));
+			App.LoadLevel("level_tutorial_v2");
+			EngineLoop.Run(1);
+			Assert.True(App.game.location.Exist("dropped_stone"));
+		}
+	}
+}
