@@ -17,7 +17,7 @@ namespace Tests
 		[Fact]
 		public void LeavingThroughTheExitGoesBackToTheMap()
 		{
-			var hud = (HUD)typeof(HudTests).GetMethod("EnterLevel", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			var hud = HudTests.EnterLevel();
 			// the scene's exit (the location's exit_map) and the exit window's button, as the editor joins them
 			var exit = new GameObject("exit_map");
 			exit.SetActive(false);

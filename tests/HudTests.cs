@@ -160,7 +160,7 @@ namespace Tests
 			App.server.ConnectOffline();
 		}
 
-		static HUD EnterLevel()
+		internal static HUD EnterLevel()
 		{
 			Start();
 			GameInput.ResetInput();
