@@ -12,10 +12,6 @@ namespace DunGen
 		public bool ShouldRandomizeSeed = true;
 
 		public Dungeon CurrentDungeon { get; private set; }
-		public GenerationStatus Status { get; private set; }
-
-		public event System.Action<DungeonGenerator, GenerationStatus> OnGenerationStatusChanged;
-
 		public bool Generate()
 		{
 			if (ShouldRandomizeSeed)
@@ -24,11 +20,9 @@ namespace DunGen
 			if (DungeonFlow == null || DungeonFlow.Tiles.Count == 0)
 			{
 				Debug.LogError("DungeonGenerator: the dungeon flow has no tiles");
-				ChangeStatus(GenerationStatus.Failed);
 				return false;
 			}
 
-			ChangeStatus(GenerationStatus.MainPath);
 			var root = new GameObject("Dungeon");
 			var dungeon = root.AddComponent<Dungeon>();
 			var size = DungeonFlow.TileSize;
@@ -60,15 +54,7 @@ namespace DunGen
 						locks[i].OnKeyAssigned(keyManager.Keys[i], keyManager);
 				}
 			}
-			ChangeStatus(GenerationStatus.Complete);
 			return true;
-		}
-
-		void ChangeStatus(GenerationStatus status)
-		{
-			Status = status;
-			if (OnGenerationStatusChanged != null)
-				OnGenerationStatusChanged(this, status);
 		}
 	}
 }

@@ -534,7 +534,7 @@ namespace rpg.ui {
                 RebuildPlayers();
             }
 
-            var hudState = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<HUDState>("hud", null);
+            var hudState = App.game.gameVariables.GetLevelVariables(App.game.currentLocationID).GetVariable<HUDState>("hud");
             if (hudState != null) {
                 if (hudState.tasks != null) {
                     hudState.tasks.ForEach(t => AddTask(t));
@@ -971,7 +971,7 @@ namespace rpg.ui {
             }
 
             if (window == _ChestWindow) {
-                ClientEvents.SendEvent("storage_closed", null);
+                ClientEvents.SendEvent("storage_closed");
             }
             else if (window == _PauseWindow) {
                 SaveSettings();

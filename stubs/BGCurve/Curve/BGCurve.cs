@@ -1,4 +1,4 @@
-// Stand-in for BansheeGz BGCurve's BGCurve (BansheeGz.BGSpline.Curve): the points of a curve and the names of their custom fields.
+// Stand-in for BansheeGz BGCurve's BGCurve (BansheeGz.BGSpline.Curve): the points of a curve; no custom fields (they were the editor's).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,7 +7,6 @@ namespace BansheeGz.BGSpline.Curve
 	public class BGCurve : MonoBehaviour
 	{
 		readonly List<BGCurvePointI> m_points = new List<BGCurvePointI>();
-		readonly List<string> m_fields = new List<string>();
 
 		public BGCurvePointI[] Points { get { return m_points.ToArray(); } }
 		public int PointsCount { get { return m_points.Count; } }
@@ -17,15 +16,9 @@ namespace BansheeGz.BGSpline.Curve
 			m_points.Add(point);
 		}
 
-		public void AddField(string name)
-		{
-			if (!m_fields.Contains(name))
-				m_fields.Add(name);
-		}
-
 		public bool HasField(string name)
 		{
-			return m_fields.Contains(name);
+			return false;
 		}
 	}
 }

@@ -1,13 +1,10 @@
-// Stand-in for BansheeGz BGCurve's BGCurvePoint (BansheeGz.BGSpline.Curve): a point with a local position and custom field values.
-using System.Collections.Generic;
+// Stand-in for BansheeGz BGCurve's BGCurvePoint (BansheeGz.BGSpline.Curve): a point with a local position; no custom fields.
 using UnityEngine;
 
 namespace BansheeGz.BGSpline.Curve
 {
 	public class BGCurvePoint : BGCurvePointI
 	{
-		readonly Dictionary<string, object> m_fields = new Dictionary<string, object>();
-
 		public BGCurvePoint(BGCurve curve, Vector3 positionLocal)
 		{
 			Curve = curve;
@@ -20,13 +17,7 @@ namespace BansheeGz.BGSpline.Curve
 
 		public T GetField<T>(string name)
 		{
-			object value;
-			return m_fields.TryGetValue(name, out value) && value is T ? (T)value : default(T);
-		}
-
-		public void SetField<T>(string name, T value)
-		{
-			m_fields[name] = value;
+			return default(T);
 		}
 	}
 }

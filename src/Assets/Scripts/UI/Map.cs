@@ -797,7 +797,7 @@ namespace rpg.ui
 								SetFocusedLevel(r);
 
 								m_autoscroll.ClearScrollPoints();
-								m_autoscroll.AddScrollPoint(mapLevel.transform, SCROLL_TO_LEVEL_DURATION, 0f);
+								m_autoscroll.AddScrollPoint(mapLevel.transform, SCROLL_TO_LEVEL_DURATION);
 							}
 						}
 					}
@@ -1528,7 +1528,7 @@ namespace rpg.ui
 
 		private void ScrollToHero(bool immediately = true, float scrollTime = 0f)
         {
-			m_autoscroll.AddScrollPoint(m_hero.transform, scrollTime, 0f);
+			m_autoscroll.AddScrollPoint(m_hero.transform, scrollTime);
 			if (immediately)
 			{
 				m_autoscroll.ScrollImmediately();

@@ -14,7 +14,7 @@ namespace rpg
 
         public static void PlayVibrationForAllPlayers(string vibrationID)
         {
-            pellavel.CollectionExtensions.ForEach(GameInput.assignedPlayerInputs, i => { i?.PlayVibration(vibrationID); });
+            pellavel.PELLAVELExtensions.ForEach(GameInput.assignedPlayerInputs, i => { i?.PlayVibration(vibrationID); });
         }
 
         public static void StopVibration(string heroID)

@@ -56,7 +56,7 @@ namespace rpg.ui
             SetState(State.Default);
         }
 
-        public void AddScrollPoint(Transform element, float scrollTime, float waitForNext)
+        public void AddScrollPoint(Transform element, float scrollTime, float waitForNext = 0f)
         {
             if(!element)
             {

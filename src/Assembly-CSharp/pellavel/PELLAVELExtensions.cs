@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace pellavel
 {
-	public static class CollectionExtensions
+	public static class PELLAVELExtensions
 	{
 		public static bool IsNullOrEmpty<T>(this T[] array)
 		{
