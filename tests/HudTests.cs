@@ -134,26 +134,10 @@ namespace Tests
 			Resources.AddPrefab("UI/Location/HealthBar", bar);
 		}
 
-		// the scene's level: 20x20 with its ground as a navmesh source
-		static Level AddLevel()
-		{
-			var go = new GameObject("level");
-			go.SetActive(false);
-			var bounds = go.AddComponent<BoxCollider>();
-			bounds.size = new Vector3(20, 10, 20);
-			var level = go.AddComponent<Level>();
-			GameObjectTests.Set(level, "_MapRenderBound", bounds);
-			var ground = new GameObject("ground");
-			ground.AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
-			ground.AddComponent<NavMeshSource>();
-			go.SetActive(true);
-			return level;
-		}
-
 		static void Start()
 		{
 			GameHost.Start(2, HudPrefabs);
-			// GlobalParams.json names the fog prefab; its asset is loaded once a process (kept by Resources), so an earlier
+			// GlobalParams.json names the fog prefab; GlobalParams is loaded once a process (its instance is kept), so an earlier
 			// test's load may hold none: it holds the served one, as its JSON says
 			GameObjectTests.Set(GlobalParams.map, "_FogOfWarPlayer", Resources.Load<GameObject>("Prefabs/FogOfWarPlayer"));
 			InputTests.EventSystemPrefab();
@@ -167,7 +151,7 @@ namespace Tests
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
 			PlayPrefabs();
-			AddLevel();
+			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
 			return Object.FindObjectOfType<HUD>();
 		}
@@ -274,7 +258,7 @@ namespace Tests
 			}, GameDifficulty.Normal);
 			EngineLoop.Run(1);
 			PlayPrefabs();
-			AddLevel();
+			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
 			var hud = Object.FindObjectOfType<HUD>();
 			var heroes = App.game.localHeroes;

@@ -34,7 +34,7 @@ namespace Tests
 		}
 
 		// the scene's content: a level of 20x20 with its ground as a navmesh source
-		static T AddLevel<T>() where T : LevelBase
+		internal static T AddLevel<T>() where T : LevelBase
 		{
 			var go = new GameObject("level");
 			go.SetActive(false);

@@ -716,14 +716,22 @@ namespace rpg
     //////////////////////////////////////////////////////////////////////////
     // games
 
-    public static void StartSingle(int saveIndex, GameDifficulty difficulty, Hero.Customisation? customisation)
+    // the save of a single or co-op game (a new one when there is none) and its hero
+    static Hero OpenHero(int saveIndex, Hero.Customisation? customisation, out Save save)
     {
-      var save = saveIndex != -1 ? OpenSave(saveIndex) : null;
+      save = saveIndex != -1 ? OpenSave(saveIndex) : null;
       if (save == null)
         save = CreateSave(saveIndex != -1 ? saveIndex : GetFreeSaveIndex());
       var hero = LoadHero(save.data, "hero") ?? GameHelpers.CreateHero();
       if (customisation.HasValue)
         hero.SetCustomisation(customisation.Value);
+      return hero;
+    }
+
+    public static void StartSingle(int saveIndex, GameDifficulty difficulty, Hero.Customisation? customisation)
+    {
+      Save save;
+      var hero = OpenHero(saveIndex, customisation, out save);
       var g = save.data.Load<Game>("game") ?? new Game(GameMode.Single, NormalizeDifficulty(difficulty), false);
       StartGame(g, GameMode.Single, save, new[] { hero }, new[] { save.index });
       SaveGame();
@@ -784,12 +792,8 @@ namespace rpg
     {
       if (!server.inGame)
         return false;
-      var save = saveIndex != -1 ? OpenSave(saveIndex) : null;
-      if (save == null)
-        save = CreateSave(saveIndex != -1 ? saveIndex : GetFreeSaveIndex());
-      var hero = LoadHero(save.data, "hero") ?? GameHelpers.CreateHero();
-      if (customisation.HasValue)
-        hero.SetCustomisation(customisation.Value);
+      Save save;
+      var hero = OpenHero(saveIndex, customisation, out save);
 
       coop = new Coop();
       if (server.isMaster)
