@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		public int GetPersistentEventCount() { return 0; }
 		public virtual void RemoveAllListeners() { }
 	}
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
 	{
 		protected readonly List<TDelegate> m_listeners = new List<TDelegate>();
 		public void AddListener(TDelegate call) { m_listeners.Add(call); }
-		public void RemoveListener(TDelegate call) { m_listeners.Remove(call); }
 		public override void RemoveAllListeners() { m_listeners.Clear(); }
 		protected TDelegate[] Listeners() { return m_listeners.ToArray(); }
 	}

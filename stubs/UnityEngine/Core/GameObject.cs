@@ -162,9 +162,7 @@ namespace UnityEngine
 			}
 			return s_all.FirstOrDefault(g => Alive(g) && g.activeInHierarchy && g.name == name);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag) { return s_all.FirstOrDefault(g => Alive(g) && g.activeInHierarchy && g.tag == tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return s_all.Where(g => Alive(g) && g.activeInHierarchy && g.tag == tag).ToArray(); }
 
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{

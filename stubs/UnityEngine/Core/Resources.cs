@@ -142,6 +142,5 @@ namespace UnityEngine
 		}
 
 		public static void UnloadAsset(Object asset) { }
-		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Complete(); return op; }
 	}
 }

@@ -55,7 +55,6 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene() { return new Scene(s_active); }
 		public static Scene GetSceneAt(int index) { return GetActiveScene(); }
 		public static Scene GetSceneByName(string name) { return name == s_active ? GetActiveScene() : default(Scene); }
-		public static bool SetActiveScene(Scene scene) { return scene.name == s_active; }
 		internal static int BuildIndex(string name) { return buildScenes.IndexOf(name); }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
@@ -69,7 +68,6 @@ namespace UnityEngine.SceneManagement
 			s_pending = (sceneName, mode, op);
 			return op;
 		}
-		public static AsyncOperation UnloadSceneAsync(string sceneName) { AsyncOperation op = new AsyncOperation(); op.Complete(); return op; }
 		static string NameOf(int index) { return index >= 0 && index < buildScenes.Count ? buildScenes[index] : "Scene" + index; }
 
 		internal static void EndOfFrame()

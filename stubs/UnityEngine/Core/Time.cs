@@ -16,9 +16,7 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float fixedTime { get { return time; } }
 		public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		public static int frameCount { get; private set; }
-		public static int captureFramerate { get; set; }
 
 		internal static void Advance(float step)
 		{

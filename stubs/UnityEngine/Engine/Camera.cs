@@ -61,7 +61,6 @@ namespace UnityEngine
 			get { return m_aspect > 0f ? m_aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; }
 			set { m_aspect = value; }
 		}
-		public void ResetAspect() { m_aspect = -1f; }
 
 		public Rect pixelRect
 		{
@@ -121,10 +120,6 @@ namespace UnityEngine
 			return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
 		}
 
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewport(position));
-		}
 
 		Vector3 ScreenToViewport(Vector3 p)
 		{

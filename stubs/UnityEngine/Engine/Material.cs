@@ -37,7 +37,6 @@ namespace UnityEngine
 		public static void SetGlobalVector(string name, Vector4 value) { s_globals.Set(PropertyToID(name), value); }
 		public static void SetGlobalVector(int nameID, Vector4 value) { s_globals.Set(nameID, value); }
 		public static void SetGlobalMatrix(string name, Matrix4x4 value) { s_globals.Set(PropertyToID(name), value); }
-		public static float GetGlobalFloat(string name) { return s_globals.Get(PropertyToID(name), 0f); }
 		public static Color GetGlobalColor(string name) { return s_globals.Get(PropertyToID(name), new Color(0f, 0f, 0f, 0f)); }
 		public static Vector4 GetGlobalVector(string name) { return s_globals.Get(PropertyToID(name), Vector4.zero); }
 	}

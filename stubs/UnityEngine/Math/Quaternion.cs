@@ -55,15 +55,6 @@ namespace UnityEngine
 		public void Normalize() { this = Normalize(this); }
 		public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
 		public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-		public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			float cw = Mathf.Clamp(q.w, -1f, 1f);
-			angle = 2f * (float)Math.Acos(cw) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(1f - cw * cw);
-			axis = s > 1E-06f ? new Vector3(q.x / s, q.y / s, q.z / s) : new Vector3(1f, 0f, 0f);
-		}
 
 		public static Quaternion Normalize(Quaternion q)
 		{

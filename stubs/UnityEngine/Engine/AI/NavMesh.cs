@@ -39,7 +39,6 @@ namespace UnityEngine.AI
 			if (m_costs == null) { m_costs = new float[32]; for (int i = 0; i < 32; i++) m_costs[i] = 1f; }
 			m_costs[areaIndex] = cost;
 		}
-		public float GetAreaCost(int areaIndex) { return m_costs == null ? 1f : m_costs[areaIndex]; }
 	}
 
 	public struct NavMeshBuildSource
