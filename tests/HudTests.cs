@@ -70,7 +70,7 @@ namespace Tests
 			slots.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>().constraintCount = 4;
 		}
 
-		static T Prefab<T>(string path, int depth = 1) where T : Component
+		internal static T Prefab<T>(string path, int depth = 1) where T : Component
 		{
 			var go = new GameObject(path);
 			go.SetActive(false);

@@ -27,7 +27,7 @@ namespace Tests
 
 		static object Get(object target, string field)
 		{
-			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 		}
 
 		static void Call(object target, string method, params object[] args)
@@ -88,6 +88,36 @@ namespace Tests
 
 			root.SetActive(true);
 			return menu;
+		}
+
+		// the editor's part: the main menu's prefab with the ones it creates, and the main-menu scene's creator
+		static MainMenu OpenMainMenu()
+		{
+			CreateEventSystem();
+			var prefab = HudTests.Prefab<MainMenu>("UI/MainMenu", 2);
+			HudTests.Prefab<AchievementsWindow>("UI/Achievements");
+			HudTests.Prefab<ChangelogWindow>("UI/Changelog");
+			HudTests.Prefab<HeroRender>("Core/HeroRender");
+			var slot = (GameSlot)Get(prefab, "_GameSlotPrefab");
+			Set(slot, "_Button", slot.gameObject.AddComponent<Button>());
+			new GameObject("MainMenuCreator").AddComponent<MainMenuCreator>();
+			return UnityEngine.Object.FindObjectOfType<MainMenu>();
+		}
+
+		[Fact]
+		public void MainMenu_OpensFromTheStartWithItsSlots()
+		{
+			string data = GameHost.Start();
+			Assert.Equal(GlobalParams.mainMenuSceneName, SceneManager.GetActiveScene().name);
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			App.LoadMainMenu();
+			EngineLoop.Step();
+
+			var menu = OpenMainMenu();
+			Assert.True(((Canvas)Get(menu, "_Canvas")).enabled);
+			var slots = (RectTransform)Get(Get(menu, "_Single"), "_GameSlots");
+			Assert.Equal(3, slots.childCount); // the save, a new game, delete
+			Assert.Equal(0, slots.GetChild(0).GetComponent<GameSlot>().saveIndex);
 		}
 
 		[Fact]

@@ -341,6 +341,7 @@ namespace rpg
 
       ApplyGraphicsSettings();
       LOG.Log("App initialized");
+      LoadMainMenu();
     }
 
     public static void OnBeginFrame()

@@ -7,7 +7,9 @@ namespace rpg.ui
     {
         private void Awake()
         {
-            ObjectCreator.CreateMainMenu();
+            var menu = ObjectCreator.CreateMainMenu();
+            if (menu)
+                menu.Init();
         }
     }
 }
