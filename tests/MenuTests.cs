@@ -98,8 +98,11 @@ namespace Tests
 			HudTests.Prefab<AchievementsWindow>("UI/Achievements");
 			HudTests.Prefab<ChangelogWindow>("UI/Changelog");
 			HudTests.Prefab<HeroRender>("Core/HeroRender");
+			HudTests.Prefab<HeroCustomisationRender>("Core/HeroCustomisationRender");
 			var slot = (GameSlot)Get(prefab, "_GameSlotPrefab");
 			Set(slot, "_Button", slot.gameObject.AddComponent<Button>());
+			var difficulty = (DifficultyWindow)Get(prefab, "_DifficultyWindow");
+			Set(difficulty, "_Difficulties", new[] { Child<Image>(difficulty.gameObject, "easy").gameObject, Child<Image>(difficulty.gameObject, "normal").gameObject, Child<Image>(difficulty.gameObject, "hard").gameObject });
 			new GameObject("MainMenuCreator").AddComponent<MainMenuCreator>();
 			return UnityEngine.Object.FindObjectOfType<MainMenu>();
 		}
@@ -118,6 +121,62 @@ namespace Tests
 			var slots = (RectTransform)Get(Get(menu, "_Single"), "_GameSlots");
 			Assert.Equal(3, slots.childCount); // the save, a new game, delete
 			Assert.Equal(0, slots.GetChild(0).GetComponent<GameSlot>().saveIndex);
+		}
+
+		static void Press(KeyCode key, Rewired.Joystick pad = null)
+		{
+			if (pad != null) Rewired.TestInput.SetButton(pad, "A", true); else Input.SetKey(key, true);
+			EngineLoop.Run(2);
+			if (pad != null) Rewired.TestInput.SetButton(pad, "A", false); else Input.SetKey(key, false);
+			EngineLoop.Run(3);
+		}
+
+		[Fact]
+		public void NewCouchGame_KeyboardAndPadJoinThroughTheMenu()
+		{
+			GameHost.Start();
+			App.StartSingle(-1, GameDifficulty.Easy, null); // save 0: a single game
+			var single = App.game.firstHero;
+			App.LoadMainMenu();
+			EngineLoop.Step();
+			var pad = Rewired.TestInput.ConnectJoystick();
+			try
+			{
+				var menu = OpenMainMenu();
+				var difficulty = (DifficultyWindow)Get(menu, "_DifficultyWindow");
+				var selectHero = (SelectHeroWindow)Get(menu, "_SelectHeroWindow");
+				var heroList = (RectTransform)Get(selectHero, "_HeroList");
+				Call(menu, "PlaySave_Couch", -1); // the couch list's "new game" slot
+				((ListControl)Get(difficulty, "_SelectDifficulty")).UI_OnClickRight(); // Normal -> Hard
+				difficulty.UI_OnSelected();
+				EngineLoop.Run(3);
+
+				Press(KeyCode.Return); // the keyboard joins and takes the hero of save 0
+				Assert.True(selectHero.open);
+				heroList.GetChild(0).GetComponent<GameSlot>().UI_OnButton();
+				EngineLoop.Run(3);
+				Press(KeyCode.None, pad); // the pad joins with a new hero
+				Assert.True(selectHero.open);
+				heroList.GetChild(heroList.childCount - 1).GetComponent<GameSlot>().UI_OnButton();
+				((CustomisationWindow)Get(menu, "_CustomisationWindow")).UI_FinishCustomisation();
+				EngineLoop.Run(3);
+				Press(KeyCode.Return); // both ready
+				Press(KeyCode.None, pad);
+				EngineLoop.Run(100);   // the count-down
+			}
+			finally
+			{
+				Rewired.TestInput.DisconnectJoystick(pad);
+			}
+
+			Assert.True(App.isCouch);
+			Assert.Equal(GameDifficulty.Hard, App.game.difficulty);
+			Assert.Equal(2, App.game.localHeroCount);
+			Assert.Equal(single.instanceID, App.game.GetLocalHero(0).instanceID);
+			App.SaveGame(); // in its own save: save 0 keeps its single game
+			App.LoadMainMenu();
+			App.StartSingle(0, GameDifficulty.None, null);
+			Assert.Equal(GameDifficulty.Easy, App.game.difficulty);
 		}
 
 		[Fact]

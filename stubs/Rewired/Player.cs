@@ -28,10 +28,10 @@ namespace Rewired
 		public bool isPlaying { get; set; }
 		public ControllerHelper controllers { get; private set; }
 
-		// The action's value: what its enabled bindings add up to, within -1..1; nothing while the player is not playing.
+		// The action's value: what its enabled bindings add up to, within -1..1 (a player not playing is still read: the game
+		// watches the single player's submit for couch players joining while it is not playing).
 		float Value(int actionId, bool prev)
 		{
-			if (!isPlaying) return 0f;
 			float v = 0f;
 			foreach (ActionElementMap aem in controllers.ActiveBindings(actionId))
 				v += aem.Contribution(prev);
@@ -71,7 +71,6 @@ namespace Rewired
 
 		public IList<InputActionSourceData> GetCurrentInputSources(int actionId)
 		{
-			if (!isPlaying) return new List<InputActionSourceData>();
 			return controllers.ActiveBindings(actionId).Where(m => m.Contribution(false) != 0f).Select(m => new InputActionSourceData(m)).ToList();
 		}
 

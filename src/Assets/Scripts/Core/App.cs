@@ -754,8 +754,10 @@ namespace rpg
         heroes.Add(hero);
         heroSaves.Add(heroSave != null ? heroSave.index : GetFreeSaveIndex(heroSaves.ToArray()));
       }
-      // a new couch game is kept in the first player's save
-      var save = OpenSave(saveIndex != -1 ? saveIndex : heroSaves[0]) ?? CreateSave(heroSaves[0]);
+      // a new couch game has its own save: the first player's while that holds no game, else a free one
+      var save = saveIndex != -1 ? OpenSave(saveIndex) : null;
+      if (save == null)
+        save = !HasGameSave(heroSaves[0]) ? OpenSave(heroSaves[0]) ?? CreateSave(heroSaves[0]) : CreateSave(GetFreeSaveIndex(heroSaves.ToArray()));
       var g = save.data.Load<Game>("game") ?? new Game(GameMode.Couch, NormalizeDifficulty(difficulty), false);
       GameInput.ResetInput(players.Select(p => p.Item2).ToArray());
       StartGame(g, GameMode.Couch, save, heroes.ToArray(), heroSaves.ToArray());
