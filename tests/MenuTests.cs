@@ -180,6 +180,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Options_KeptAfterARestart()
+		{
+			string data = GameHost.Start();
+			var menu = OpenMainMenu();
+			Set(HudTests.Prefab<OptionsWindow>("UI/Options", 2), "_Controls", new[] { ControlType.Action });
+			HudTests.Prefab<ControlSlot>("UI/ControlSlot");
+			menu.UI_OpenOptions();
+			var options = UnityEngine.Object.FindObjectOfType<OptionsWindow>();
+			((Slider)Get(options, "_SoundVolume")).value = 0.3f;
+			((Slider)Get(options, "_MusicVolume")).value = 0.6f;
+			((Toggle)Get(options, "_AutoAttack")).isOn = false;
+			options.CloseWindow(); // the menu saves the settings
+
+			EngineLoop.Reset();
+			UnityEngine.Object.DestroyImmediate(GlobalParams.instance); // a new process loads it and its mixer anew
+			host.Program.StartGame(data);
+			Assert.Equal(0.3f, Sound.soundVolume, 3);
+			Assert.Equal(0.6f, Sound.musicVolume, 3);
+			Assert.False(App.settings.game.autoAttack);
+		}
+
+		[Fact]
 		public void NewGame_FromMainMenu()
 		{
 			GameHost.Start();

@@ -320,6 +320,8 @@ namespace rpg
       {
         Sound.Init(GlobalParams.sound.mixer);
         MusicManager.Init(Sound.musicGroup);
+        Sound.soundVolume = settings.soundVolume;
+        Sound.musicVolume = settings.musicVolume;
       }
       STAT.Init();
       STAT.InitEvents();
@@ -408,6 +410,8 @@ namespace rpg
       settings.language = Localization.currentLanguage;
       settings.input = GameInput.GetState();
       settings.social = social.GetState();
+      settings.soundVolume = Sound.soundVolume;
+      settings.musicVolume = Sound.musicVolume;
     }
 
     public static void SaveSettings()

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Runtime.Serialization;
 using UnityEngine;
 using pellavel.unity;
@@ -59,6 +60,8 @@ namespace rpg
     [DataMember] public GraphicsSettings graphics { get; private set; } = new GraphicsSettings();
     [DataMember] public GameInput.State input { get; set; }
     [DataMember] public object social { get; set; }
+    [DataMember, DefaultValue(1f)] public float soundVolume { get; set; } = 1;
+    [DataMember, DefaultValue(1f)] public float musicVolume { get; set; } = 1;
 
     [OnDeserialized]
     void OnDeserialized(StreamingContext context)
