@@ -202,6 +202,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PauseWindow_ChangesTheDifficulty()
+		{
+			GameHost.Start();
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			var go = new GameObject("PauseWindow"); // the HUD's pause window with its difficulty list
+			go.SetActive(false);
+			var pause = go.AddComponent<PauseWindow>();
+			var list = List(go, "difficulty");
+			Set(pause, "_Difficulty", list);
+			go.SetActive(true);
+			list.UI_OnClickRight(); // Normal -> Hard (Easy is not on the list)
+			Assert.Equal(GameDifficulty.Hard, App.game.difficulty);
+		}
+
+		[Fact]
 		public void NewGame_FromMainMenu()
 		{
 			GameHost.Start();
