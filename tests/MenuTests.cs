@@ -217,6 +217,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Continue_FromMainMenu()
+		{
+			string data = GameHost.Start();
+			App.StartSingle(-1, GameDifficulty.Hard, null);
+			string hero = App.game.firstHeroID;
+			App.LoadMainMenu();
+			EngineLoop.Step();
+			string save = System.IO.Path.Combine(data, "save0.zip");
+			var written = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+			System.IO.File.SetLastWriteTimeUtc(save, written);
+
+			var menu = OpenMainMenu();
+			Assert.Equal(written, System.IO.File.GetLastWriteTimeUtc(save)); // a save of this build is not patched again
+			var slots = (RectTransform)Get(Get(menu, "_Single"), "_GameSlots");
+			slots.GetChild(0).GetComponent<GameSlot>().UI_OnButton();
+			Assert.Equal(hero, App.game.firstHeroID);
+			Assert.Equal(GameDifficulty.Hard, App.game.difficulty);
+		}
+
+		[Fact]
 		public void NewGame_FromMainMenu()
 		{
 			GameHost.Start();

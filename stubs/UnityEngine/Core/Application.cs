@@ -37,7 +37,7 @@ namespace UnityEngine
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static bool isConsolePlatform { get { return false; } }
 		public static bool isFocused { get { return true; } }
-		public static string version { get; set; } = "1.0";
+		public static string version { get; set; } = "1.0.15";
 		public static string unityVersion { get { return "2018.4.0f1"; } }
 		public static string identifier { get; set; } = "";
 		public static string cloudProjectId { get { return ""; } }
