@@ -237,6 +237,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Loading_ShownWhileALevelLoads()
+		{
+			GameHost.Start();
+			var prefab = new GameObject("Loading"); // the editor's part: the loading screen with a tip
+			prefab.SetActive(false);
+			prefab.AddComponent<Loading>();
+			var tip = Child<Tip>(prefab, "tip");
+			Set(tip, "_Text", tip.gameObject.AddComponent<Text>());
+			Resources.AddPrefab("UI/Loading", prefab);
+
+			App.StartSingle(-1, GameDifficulty.Normal, null);
+			EngineLoop.Run(2);
+			var loading = UnityEngine.Object.FindObjectOfType<Loading>();
+			Assert.NotNull(loading); // kept across the scene's load
+			Assert.Equal("Press the map button to see where to go next", loading.GetComponentInChildren<Text>().text); // tip 1
+			LevelTests.AddLevel<Level>(); // the scene's content
+			EngineLoop.Run(6);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<Loading>()); // gone once the level is ready
+		}
+
+		[Fact]
 		public void NewGame_FromMainMenu()
 		{
 			GameHost.Start();

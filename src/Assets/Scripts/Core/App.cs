@@ -985,6 +985,7 @@ namespace rpg
     static Gameplay m_gameplay;
     static ui.HUD m_hud;
     static ui.Map m_map;
+    static ui.Loading m_loading;
 
     static void InitLevel()
     {
@@ -997,6 +998,7 @@ namespace rpg
       if (mapLevel)
       {
         mapLevel.Init();
+        ObjectHelper.Destroy(m_loading);
         m_map = ObjectCreator.CreateMap();
         if (m_map)
           m_map.Init(mapLevel);
@@ -1009,6 +1011,7 @@ namespace rpg
       if (level && level.ready && !m_levelStarted)
       {
         m_levelStarted = true;
+        ObjectHelper.Destroy(m_loading);
         m_gameplay = ObjectCreator.CreateGameplay();
         m_hud = ObjectCreator.CreateHUD();
         if (m_gameplay)
@@ -1029,6 +1032,11 @@ namespace rpg
     static void LoadScene(string sceneName)
     {
       QHLogger.StartLoadScene(sceneName);
+      // the loading screen stays while a level loads
+      if (game == null || !game.onLocation)
+        ObjectHelper.Destroy(m_loading);
+      else if (!m_loading)
+        m_loading = ObjectCreator.CreateLoading("");
       SceneManager.LoadScene(sceneName);
     }
   }
