@@ -121,6 +121,7 @@ namespace Tests
 			var slots = (RectTransform)Get(Get(menu, "_Single"), "_GameSlots");
 			Assert.Equal(3, slots.childCount); // the save, a new game, delete
 			Assert.Equal(0, slots.GetChild(0).GetComponent<GameSlot>().saveIndex);
+			Assert.Equal("New game", ((Text)Get(slots.GetChild(1).GetComponent<GameSlot>(), "_Text")).text);
 		}
 
 		static void Press(KeyCode key, Rewired.Joystick pad = null)
@@ -269,11 +270,13 @@ namespace Tests
 			difficulty.UI_OnSelected();
 			Assert.False(difficulty.open);
 			Assert.True(customisation.open);
+			((ListControl)Get(customisation, "_Hair")).UI_OnClickRight();
 			customisation.UI_FinishCustomisation();
 			Assert.False(customisation.open);
 
 			Assert.True(App.isSingle);
 			Assert.Equal(GameDifficulty.Hard, App.game.difficulty);
+			Assert.Equal(1, App.game.firstHero.customisation.hair);
 			Assert.Equal(1, App.game.heroCount);
 			Assert.Equal("level_tutorial_v2", App.game.currentLocationID);
 			Assert.Equal(App.game.firstHeroID, App.LoadHeroFromSave(0).instanceID); // the new game has its save
