@@ -166,7 +166,9 @@ namespace Tests
 			var level = new ByteStreamBuffer((byte[])got.Single(e => e.code == Coop.Events.LoadLevel).data);
 			Assert.Equal(App.game.currentLocationID, level.ReadString()); // the level to load together
 
-			App.coop.OnLocationLoaded(); // the level's part: nothing in src calls it
+			LevelTests.AddLevel<Level>(); // the scene's level: once it is ready, the master is on it and tells Bob
+			EngineLoop.Run(6);
+			Assert.Equal(App.coop.playerID, (int)got.Single(e => e.to == bob && e.code == Coop.Events.ReadyToPlay).data);
 			Assert.False(App.coop.allPlayersReady);
 			Coop.IPlayer ready = null;
 			App.coop.onPlayerReady += p => ready = p;
@@ -174,10 +176,6 @@ namespace Tests
 			EngineLoop.Run(2);
 			Assert.Equal("Bob", ready.name);
 			Assert.True(App.coop.allPlayersReady);
-			App.coop.OnReadyToPlay();
-			EngineLoop.Run(2);
-			Assert.Equal(App.coop.playerID, (int)got.Last(e => e.to == bob).data); // Bob sees the master ready
-			Assert.Equal(Coop.Events.ReadyToPlay, got.Last(e => e.to == bob).code);
 		}
 
 		[Fact]
@@ -210,8 +208,10 @@ namespace Tests
 			Assert.Equal("level_tutorial_v2", App.game.currentLocationID);
 			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
 
-			// the master's net view ids reach the client's views, once its level is loaded (the level's part: nothing in src calls it)
-			App.coop.OnLocationLoaded();
+			// the master's net view ids reach the client's views, once its level is ready
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			Assert.Equal(App.coop.playerID, (int)got.Single(e => e.to == ann && e.code == Coop.Events.ReadyToPlay).data);
 			var marker = new GameObject("marker");
 			Assert.False(App.coop.AddNetView_Transform("hero", marker, 5f));
 			Send(ann, Coop.Events.SetNetViewIDs, Pack(b => { b.WriteString("hero"); b.WriteInt(1005); }), ReceiverGroup.Others);

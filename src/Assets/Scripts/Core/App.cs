@@ -993,6 +993,11 @@ namespace rpg
         m_map = ObjectCreator.CreateMap();
         if (m_map)
           m_map.Init(mapLevel);
+        if (coop != null)
+        {
+          coop.OnLocationLoaded();
+          coop.OnReadyToPlay();
+        }
       }
     }
 
@@ -1002,6 +1007,8 @@ namespace rpg
       if (level && level.ready && !m_levelStarted)
       {
         m_levelStarted = true;
+        if (coop != null)
+          coop.OnLocationLoaded();
         m_gameplay = ObjectCreator.CreateGameplay();
         m_hud = ObjectCreator.CreateHUD();
         if (m_gameplay)
@@ -1010,6 +1017,8 @@ namespace rpg
           m_hud.Init(m_gameplay, level);
         if (isMaster)
           level.Spawn();
+        if (coop != null)
+          coop.OnReadyToPlay();
       }
       if (m_gameplay)
         m_gameplay.ManualUpdate(GameTime.gameDeltaTime);
