@@ -7,7 +7,7 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
+		public static bool isDebugBuild { get { return false; } }
 
 		static void Write(LogType type, object message, Object context)
 		{
