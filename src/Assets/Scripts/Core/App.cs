@@ -848,6 +848,7 @@ namespace rpg
         return false;
       if (!game.EnterLocation(locationID, enterID, state))
         return false;
+      STAT.OnLocationEntered();
       LoadScene(locationID);
       return true;
     }
@@ -906,6 +907,7 @@ namespace rpg
         coop.OnLoadLevel(locationID, enterID);
       if (!game.EnterLocation(locationID, enterID))
         return;
+      STAT.OnLocationEntered();
       LoadScene(locationID);
     }
 
