@@ -365,9 +365,9 @@ namespace Tests
 			Assert.Equal(0, App.social.GetLeaderboard("Graveyard").value);
 			EngineLoop.Run(30 * 8);
 			Assert.Equal(1, level.completedWaveCount);
-			// Steam isn't running: the best score is kept, unsent
+			// the best score is kept and sent to Steam
 			Assert.Equal(1, App.social.GetLeaderboard("Graveyard").value);
-			Assert.False(App.social.social.GetLeaderboard("Graveyard").uploaded);
+			Assert.True(App.social.social.GetLeaderboard("Graveyard").uploaded);
 		}
 
 		static int Count(string itemID)

@@ -1,4 +1,5 @@
-// Stand-in for Steamworks.NET's callbacks and call results (Steamworks): handlers are kept, but with Steam not running none is ever called.
+// Stand-in for Steamworks.NET's callbacks and call results (Steamworks): a callback gets each result of its type, a call result
+// the result of the call it was set to (a new call replaces the one before), when SteamAPI.RunCallbacks runs.
 namespace Steamworks
 {
 	public struct GetAuthSessionTicketResponse_t
@@ -63,7 +64,14 @@ namespace Steamworks
 
 		Callback(DispatchDelegate func) { m_func = func; }
 
-		public static Callback<T> Create(DispatchDelegate func) { return new Callback<T>(func); }
+		public static Callback<T> Create(DispatchDelegate func)
+		{
+			var callback = new Callback<T>(func);
+			SteamAPI.callbacks.Add(callback);
+			return callback;
+		}
+
+		internal void Dispatch(T param) { m_func(param); }
 	}
 
 	public sealed class CallResult<T>
@@ -81,7 +89,9 @@ namespace Steamworks
 		public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null)
 		{
 			if (func != null) m_func = func;
+			SteamAPI.calls.Remove(m_handle.m_SteamAPICall);
 			m_handle = hAPICall;
+			SteamAPI.calls[hAPICall.m_SteamAPICall] = result => m_func?.Invoke((T)result, false);
 		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for the SteamManager helper script that ships with Steamworks.NET: starts Steam on Awake; Initialized stays false here.
+// Stand-in for the SteamManager helper script that ships with Steamworks.NET: the first ask starts it (an object kept across
+// scenes), its Awake starts Steam, and each frame it hands Steam's results to their callbacks.
 using Steamworks;
 using UnityEngine;
 
@@ -7,7 +8,14 @@ public class SteamManager : MonoBehaviour
 	static SteamManager s_instance;
 	bool m_initialized;
 
-	public static bool Initialized { get { return s_instance != null && s_instance.m_initialized; } }
+	public static bool Initialized
+	{
+		get
+		{
+			if (s_instance == null) new GameObject("SteamManager").AddComponent<SteamManager>();
+			return s_instance.m_initialized;
+		}
+	}
 
 	void Awake()
 	{
@@ -19,6 +27,11 @@ public class SteamManager : MonoBehaviour
 		s_instance = this;
 		DontDestroyOnLoad(gameObject);
 		m_initialized = SteamAPI.Init();
+	}
+
+	void Update()
+	{
+		if (m_initialized) SteamAPI.RunCallbacks();
 	}
 
 	void OnDestroy()

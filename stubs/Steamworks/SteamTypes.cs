@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET's handles, ids and enums (Steamworks): plain values; the invalid ones are what a Steam that isn't running hands out.
+// Stand-in for Steamworks.NET's handles, ids and enums (Steamworks): plain values; an invalid one (0) stands for none.
 namespace Steamworks
 {
 	public enum EResult { k_EResultOK = 1 }
