@@ -1,5 +1,7 @@
-// Stand-in for Unity's web requests (UnityEngine.Networking): there is no network, so every request completes with a connection error.
+// Stand-in for Unity's web requests (UnityEngine.Networking): a real GET through .NET's HttpClient; done when the answer (or the
+// failure: no host, nothing listening, an HTTP error) is in. Textures stay blank.
 using System;
+using System.Net.Http;
 
 namespace UnityEngine.Networking
 {
@@ -10,7 +12,7 @@ namespace UnityEngine.Networking
 
 	public class DownloadHandler : IDisposable
 	{
-		public string text => null;
+		public string text { get; internal set; }
 		public bool isDone { get; internal set; }
 
 		public void Dispose() { }
@@ -59,18 +61,30 @@ namespace UnityEngine.Networking
 
 		public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() };
 
+		static readonly HttpClient s_http = new HttpClient();
+
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			var op = new UnityWebRequestAsyncOperation { webRequest = this };
-			if (!isDone)
+			System.Threading.Tasks.Task.Run(() => s_http.GetAsync(url)).ContinueWith(t =>
 			{
-				isDone = true;
-				result = Result.ConnectionError;
-				error = "Cannot connect to destination host";
+				if (t.IsFaulted || t.IsCanceled)
+				{
+					result = Result.ConnectionError;
+					error = "Cannot connect to destination host";
+				}
+				else
+				{
+					result = t.Result.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
+					error = t.Result.IsSuccessStatusCode ? null : "HTTP/1.1 " + (int)t.Result.StatusCode + " " + t.Result.ReasonPhrase;
+					if (downloadHandler != null)
+						downloadHandler.text = t.Result.Content.ReadAsStringAsync().Result;
+				}
 				if (downloadHandler != null)
 					downloadHandler.isDone = true;
-			}
-			op.Complete();
+				isDone = true;
+				op.Complete();
+			});
 			return op;
 		}
 

@@ -249,6 +249,7 @@ namespace rpg
     public static DataReader<string> dataReader { get; private set; }
     public static Hero.SkillsData heroSkills { get; private set; }
     public static ServerConfigData serverConfigData { get; private set; }
+    static JsonObjectDownloader<ServerConfigData> m_serverConfigDownloader;
     public static string serverChangelog { get { return serverConfigData != null ? serverConfigData.changelog : null; } }
 
     public static bool isSingle { get { return game != null && game.gameMode == GameMode.Single; } }
@@ -338,6 +339,8 @@ namespace rpg
       social.InitEvents();
 
       SceneManager.sceneLoaded += (scene, mode) => QHLogger.SceneLoadingComplete(scene.name);
+      serverConfigData = null;
+      m_serverConfigDownloader = new JsonObjectDownloader<ServerConfigData>(settings.serverConfigUrl);
 
       ApplyGraphicsSettings();
       LOG.Log("App initialized");
@@ -366,6 +369,12 @@ namespace rpg
       MusicManager.Update(GameTime.realDeltaTime);
       RichPresence.Update();
       social.Update();
+      if (m_serverConfigDownloader != null && m_serverConfigDownloader.Update())
+      {
+        serverConfigData = m_serverConfigDownloader.GetObject();
+        m_serverConfigDownloader.Dispose();
+        m_serverConfigDownloader = null;
+      }
     }
 
     public static void OnEndFrame()

@@ -56,6 +56,7 @@ namespace rpg
     [DataMember] public string language { get; set; }
     [DataMember] public string playerName { get; private set; }
     [DataMember] public GameSettings game { get; private set; } = new GameSettings();
+    [DataMember] public string serverConfigUrl { get; set; } = GlobalParams.QH_SITE_URL + "/config.json";
     [DataMember] public GraphicsSettings graphics { get; private set; } = new GraphicsSettings();
     [DataMember] public GameInput.State input { get; set; }
     [DataMember] public object social { get; set; }
