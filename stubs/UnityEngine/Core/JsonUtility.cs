@@ -30,11 +30,13 @@ namespace UnityEngine
 				JsonProperty p = base.CreateProperty(member, memberSerialization);
 				p.Readable = p.Writable = true;
 				if (typeof(Object).IsAssignableFrom(p.PropertyType)) p.Converter = AssetReference.instance;
+				Type item = p.PropertyType.IsArray ? p.PropertyType.GetElementType() : p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(List<>) ? p.PropertyType.GetGenericArguments()[0] : null;
+				if (item != null && typeof(Object).IsAssignableFrom(item)) p.ItemConverter = AssetReference.instance;
 				return p;
 			}
 		}
 
-		// A reference to an asset is written as its path under Resources and read back through Resources.Load.
+		// A reference to an asset (alone or in an array or list) is written as its path under Resources and read back through Resources.Load.
 		class AssetReference : JsonConverter
 		{
 			public static readonly AssetReference instance = new AssetReference();
