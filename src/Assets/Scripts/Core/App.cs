@@ -249,6 +249,7 @@ namespace rpg
     public static DataReader<string> dataReader { get; private set; }
     public static Hero.SkillsData heroSkills { get; private set; }
     public static ServerConfigData serverConfigData { get; private set; }
+    static JsonObjectDownloader<ServerConfigData> m_serverConfigDownloader;
     public static string serverChangelog { get { return serverConfigData != null ? serverConfigData.changelog : null; } }
 
     public static bool isSingle { get { return game != null && game.gameMode == GameMode.Single; } }
@@ -340,6 +341,8 @@ namespace rpg
       social.InitEvents();
 
       SceneManager.sceneLoaded += (scene, mode) => QHLogger.SceneLoadingComplete(scene.name);
+      serverConfigData = null;
+      m_serverConfigDownloader = new JsonObjectDownloader<ServerConfigData>(settings.serverConfigUrl);
 
       ApplyGraphicsSettings();
       LOG.Log("App initialized");
@@ -369,6 +372,12 @@ namespace rpg
       MusicManager.Update(GameTime.realDeltaTime);
       RichPresence.Update();
       social.Update();
+      if (m_serverConfigDownloader != null && m_serverConfigDownloader.Update())
+      {
+        serverConfigData = m_serverConfigDownloader.GetObject();
+        m_serverConfigDownloader.Dispose();
+        m_serverConfigDownloader = null;
+      }
     }
 
     public static void OnEndFrame()
@@ -855,6 +864,7 @@ namespace rpg
         return false;
       if (!game.EnterLocation(locationID, enterID, state))
         return false;
+      STAT.OnLocationEntered();
       LoadScene(locationID);
       return true;
     }
@@ -913,6 +923,7 @@ namespace rpg
         coop.OnLoadLevel(locationID, enterID);
       if (!game.EnterLocation(locationID, enterID))
         return;
+      STAT.OnLocationEntered();
       LoadScene(locationID);
     }
 
@@ -1002,6 +1013,11 @@ namespace rpg
         m_map = ObjectCreator.CreateMap();
         if (m_map)
           m_map.Init(mapLevel);
+        if (coop != null)
+        {
+          coop.OnLocationLoaded();
+          coop.OnReadyToPlay();
+        }
       }
     }
 
@@ -1012,6 +1028,8 @@ namespace rpg
       {
         m_levelStarted = true;
         ObjectHelper.Destroy(m_loading);
+        if (coop != null)
+          coop.OnLocationLoaded();
         m_gameplay = ObjectCreator.CreateGameplay();
         m_hud = ObjectCreator.CreateHUD();
         if (m_gameplay)
@@ -1020,6 +1038,8 @@ namespace rpg
           m_hud.Init(m_gameplay, level);
         if (isMaster)
           level.Spawn();
+        if (coop != null)
+          coop.OnReadyToPlay();
       }
       if (m_gameplay)
         m_gameplay.ManualUpdate(GameTime.gameDeltaTime);
