@@ -48,6 +48,26 @@ namespace Tests
 			EngineLoop.Run(3);
 		}
 
+		// a request of the hero's windows is handled once after any number of level changes: a point used spends one point, and
+		// the skills window learns of it
+		[Fact]
+		public void Requests_HandledOnceAfterLevelChanges()
+		{
+			EnterLocation();
+			for (int i = 0; i < 2; ++i)
+			{
+				App.LoadCamp();
+				EngineLoop.Run(3);
+			}
+			var hero = App.game.firstHero;
+			hero.AddHeroPoints(3);
+			var used = Record(QHEventType.S2S_HeroPointUsed);
+			QHEvents.SendS2S_UseHeroPoint(hero.instanceID, rpg.gameitem.Hero.PointType.Damage);
+			EngineLoop.Run(2);
+			Assert.Equal(2, hero.unusedPoints);
+			Assert.Equal(rpg.gameitem.Hero.PointType.Damage, Assert.Single(used).As<rpg.gameitem.Hero.PointType>());
+		}
+
 		// an enemy killed by a hit dies (S2S_Dead) and leaves its drop on the location
 		[Fact]
 		public void Location_HitKillsEnemyAndDropsLoot()

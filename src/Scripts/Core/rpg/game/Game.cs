@@ -133,6 +133,7 @@ namespace rpg.game
 		public void Destroy()
 		{
 			GameEvents.Unsubscribe(this);
+			DeinitLocation();
 			location = null;
 			questSystem = null;
 		}
@@ -451,10 +452,18 @@ namespace rpg.game
 			if (location == null)
 				return;
 			SaveCurrentLocation();
+			DeinitLocation();
 			location = null;
 			questSystem = null;
 			m_initialLocation = null;
 			m_lastAttackers.Clear();
+		}
+
+		// the left location's behaviours stop listening
+		void DeinitLocation()
+		{
+			if (location != null)
+				location.ForEach(lo => { if (lo.behavior) lo.behavior.Deinit(); });
 		}
 
 		// writes the state of the current location and its quests into the save's providers

@@ -86,7 +86,7 @@ namespace rpg.location
 				hero.SetQuickSkill(p.skillType, p.slot);
 				break;
 			}
-			case QHEventType.S2S_UseHeroPoint: hero.UsePoint(e.As<rpg.gameitem.Hero.PointType>()); break;
+			case QHEventType.S2S_UseHeroPoint: if(hero.UsePoint(e.As<rpg.gameitem.Hero.PointType>())) QHEvents.SendS2S_HeroPointUsed(hero.instanceID, e.As<rpg.gameitem.Hero.PointType>()); break;
 			case QHEventType.S2S_UpgradeHeroSkill: UpgradeSkill(e.As<rpg.gameitem.Hero.SkillType>()); break;
 			case QHEventType.S2S_BuyItem: Buy(e.As<QHEvents.SendBuyItemParams>()); break;
 			case QHEventType.S2S_SellItem: Sell(e.As<QHEvents.SendSellItemParams>()); break;

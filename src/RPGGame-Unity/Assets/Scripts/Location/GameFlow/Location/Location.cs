@@ -159,6 +159,8 @@ namespace rpg.location
             if (lo.runtime == false && m_deletedObjects.Contains(loid) == false)
                 m_deletedObjects.Add(loid);
             objects.Remove(loid);
+            if (lo.behavior)
+                lo.behavior.Deinit();
 
             IUpdatable updatable = lo.behavior as IUpdatable;
             if (updatable != null)
