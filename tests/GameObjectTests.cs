@@ -377,6 +377,27 @@ namespace Tests
 			Assert.Equal(11, barrel.behavior.asHP.health);
 		}
 
+		// the hero's freeze skill: its effect's trigger (the prefab's) freezes a living enemy that comes in, once, for the skill's time
+		[Fact]
+		public void FreezeSkill_FreezesEnemy()
+		{
+			LocationTests.EnterLocation();
+			var enemy = BehaviorTests.Enemy(LocationTests.Place("enemy_skeleton", new Vector3(6, 0, 0)), new rpg.bd.MoveToTarget(), 1);
+			var frozen = LocationTests.Record(QHEventType.S2S_Frozen);
+			EngineLoop.Run(2);
+			var go = new GameObject("skill_freeze");
+			go.AddComponent<FreezeTrigger>();
+			Set(go.GetComponent<FreezeTrigger>(), "_TargetDetector", Detector(go, 2));
+			go.GetComponent<FreezeTrigger>().Init(App.game.firstHeroID, 3);
+			EngineLoop.Run(2);
+			Assert.Empty(frozen);
+			enemy.transform.position = new Vector3(1, 0, 0);
+			EngineLoop.Run(3);
+			Assert.True(enemy.frozen);
+			Assert.Equal(3f, Assert.Single(frozen).asFloat);
+			Assert.Equal(enemy.loid, frozen[0].receiver);
+		}
+
 		// talking to a merchant opens his shop for the hero who talked (the HUD's "open_shop" with the shop's settings)
 		[Fact]
 		public void Shop_OpensOnInteraction()

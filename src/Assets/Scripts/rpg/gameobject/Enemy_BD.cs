@@ -40,7 +40,7 @@ namespace rpg.gameobject {
 		[SerializeField] private string _InstantRangeAttackPrefab;
 		[Header("[Patrol]")]
 		[SerializeField] private GameObject[] _PatrolPoints;
-		[SerializeField] private SelectFromGameObjectList.Mode _PatrolMode = SelectFromGameObjectList.Mode.Next;
+		[SerializeField] private SelectFromGameObjectList.Mode _PatrolMode = SelectFromGameObjectList.Mode.Default;
 
 		public rpg.gameitem.Enemy enemy { get { return m_enemy; } }
 		public BehaviorTree behaviorTree { get { return m_behaviorTree; } }

@@ -516,7 +516,7 @@ namespace rpg.game
 
         public static void S2S_SendFrozen(string loid, float duration)
         {
-            sendEvent(loid, QHEventType.A2A_Freeze, duration);
+            sendEvent(loid, QHEventType.S2S_Frozen, duration);
         }
 
 

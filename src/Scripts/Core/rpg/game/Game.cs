@@ -128,6 +128,7 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_Spawn, this, (me, e) => me.OnSpawn(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (me, e) => me.gameVariables.OpenLevel(e.asString));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_LocationCompleted, this, (me, e) => me.gameVariables.CompleteLevel(e.asString));
+			GameEvents.SubscribeForEvent(QHEventType.A2A_Freeze, this, (me, e) => me.OnFreeze(e));
 		}
 
 		public void Destroy()
@@ -576,6 +577,17 @@ namespace rpg.game
 			var hero = App.isMaster && p != null ? GetHero(e.receiver) : null;
 			if (hero)
 				hero.Heal(p.value, p.healer);
+		}
+
+		// the master's side of a freeze: a living target is frozen for the freezer's time, all learn of it
+		void OnFreeze(IEvent e)
+		{
+			var p = e.As<QHEvents.FreezeParams>();
+			var target = p != null && location != null && App.isMaster ? location.GetBehavior<ITarget>(p.target) : null;
+			if (target == null || !target.alive)
+				return;
+			target.OnFreeze(p.duration);
+			QHEvents.S2S_SendFrozen(p.target, p.duration);
 		}
 
 		void OnInteract(IEvent e, bool start)

@@ -19,7 +19,8 @@ namespace pellavel.behaviordesigner.tasks.unity.helpers
 			Next,
 			Previous,
 			Random,
-			ByIndex
+			ByIndex,
+			Default
 		}
 
 		[SerializeField] private SharedInt _Mode;
