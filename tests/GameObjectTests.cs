@@ -148,7 +148,7 @@ namespace Tests
 		}
 
 		// an enemy's blow takes the hero's health and pushes him back by the blow's push-back; a deadly one lays him down
-		// (no more body for the triggers and physics)
+		// (no more body for the triggers and physics), and once his death is played the death window is shown
 		[Fact]
 		public void Hero_TakesDamageAndDies()
 		{
@@ -165,6 +165,24 @@ namespace Tests
 			Assert.False(hero.alive);
 			Assert.False(hero.GetComponent<CapsuleCollider>().enabled);
 			Assert.True(hero.GetComponent<Rigidbody>().isKinematic);
+			var shown = LocationTests.Record(QHEventType.S2S_DeathShown);
+			Play(hero, 150);
+			Assert.Equal(hero.loid, Assert.Single(shown).receiver);
+		}
+
+		// on the first level of a new game the hero lies; the story's call gets him up, and once up he stands
+		[Fact]
+		public void Hero_GetsUpOnTheFirstLevel()
+		{
+			LocationTests.EnterLocation();
+			var hero = AddHero();
+			Play(hero, 60);
+			Assert.False(hero.stay);
+			new GameObject("story").AddComponent<ActionHelper>().GetUpHero();
+			Play(hero, 10);
+			Assert.False(hero.stay);
+			Play(hero, 40);
+			Assert.True(hero.stay);
 		}
 
 		// the action button at a locked door: without its key the hero is told what he needs and stays; with it he opens the door

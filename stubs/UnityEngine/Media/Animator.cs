@@ -1,4 +1,6 @@
 // Stand-in for Unity's Animator (UnityEngine): keeps parameters and the current state of each layer; no controller, no motion.
+// As the game's controllers do, a trigger leads to the state of its name. Clips are blank: a state played ends after one plain
+// length and the layer goes back to its default state (the first one it entered), which goes on.
 using System.Collections.Generic;
 using System.Text;
 
@@ -64,8 +66,11 @@ namespace UnityEngine
 		class State
 		{
 			public int shortName, fullPath, tag;
-			public float normalizedTime;
+			public float normalizedTime, at;
+			public int endFrame;
 		}
+
+		const float CLIP_LENGTH = 1;
 
 		static readonly uint[] s_crcTable = BuildCrcTable();
 		static readonly Dictionary<int, string> s_names = new Dictionary<int, string>();
@@ -73,8 +78,19 @@ namespace UnityEngine
 		readonly Dictionary<int, Param> m_params = new Dictionary<int, Param>();
 		readonly List<int> m_paramOrder = new List<int>();
 		readonly Dictionary<int, State> m_states = new Dictionary<int, State>();
+		readonly Dictionary<int, State> m_defaults = new Dictionary<int, State>();
+		float m_speed = 1;
 
-		public float speed { get; set; } = 1;
+		public float speed
+		{
+			get { return m_speed; }
+			set
+			{
+				foreach (var layer in new List<int>(m_states.Keys))
+					Current(layer);
+				m_speed = value;
+			}
+		}
 
 		static uint[] BuildCrcTable()
 		{
@@ -154,7 +170,11 @@ namespace UnityEngine
 		public int GetInteger(int id) => ParamInt(id);
 
 		public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-		public void SetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger).b = true;
+		public void SetTrigger(int id)
+		{
+			GetParam(id, AnimatorControllerParameterType.Trigger);
+			Play(id);
+		}
 		public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
 		public void ResetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger).b = false;
 
@@ -192,6 +212,31 @@ namespace UnityEngine
 			}
 			s.tag = s.shortName;
 			s.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
+			s.at = Time.time;
+			s.endFrame = 0;
+			if (!m_defaults.ContainsKey(Mathf.Max(layer, 0)))
+				m_defaults[Mathf.Max(layer, 0)] = new State { shortName = s.shortName, fullPath = s.fullPath, tag = s.tag };
+		}
+
+		// the layer's state at this time: a played state that ran out its length a frame before is back in the default one
+		State Current(int layer)
+		{
+			var s = GetState(layer);
+			s.normalizedTime += (Time.time - s.at) * m_speed / CLIP_LENGTH;
+			s.at = Time.time;
+			if (s.normalizedTime < 1 || !m_defaults.TryGetValue(Mathf.Max(layer, 0), out var d) || d.shortName == s.shortName)
+				return s;
+			if (s.endFrame == 0)
+				s.endFrame = Time.frameCount;
+			else if (Time.frameCount > s.endFrame)
+			{
+				s.shortName = d.shortName;
+				s.fullPath = d.fullPath;
+				s.tag = d.tag;
+				s.normalizedTime = 0;
+				s.endFrame = 0;
+			}
+			return s;
 		}
 
 		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateName, layer, normalizedTimeOffset);
@@ -201,7 +246,7 @@ namespace UnityEngine
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			var s = GetState(layerIndex);
+			var s = Current(layerIndex);
 			return new AnimatorStateInfo(s.fullPath, s.shortName, s.tag, s.normalizedTime);
 		}
 
@@ -217,6 +262,7 @@ namespace UnityEngine
 				p.b = false;
 			}
 			m_states.Clear();
+			m_defaults.Clear();
 		}
 	}
 }
