@@ -52,7 +52,7 @@ namespace UnityEngine
 
 		class InvokeEntry { public MonoBehaviour owner; public string method; public float time, repeat; }
 
-		internal static void Clear() { Triggers.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroy.Clear(); }
+		internal static void Clear() { Triggers.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroy.Clear(); s_fixedTime = 0; }
 
 		static MethodInfo Find(Type type, string name)
 		{
@@ -242,12 +242,18 @@ namespace UnityEngine
 				if (mb.isActiveAndEnabled) action(mb);
 		}
 
+		// the game time the fixed steps have reached: as many run in a frame as fit in its time
+		static float s_fixedTime;
+
 		internal static void Frame(float step)
 		{
 			Time.Advance(step);
 			ForEachActive(mb => { if (!mb.m_started) { mb.m_started = true; Send(mb, "Start", null); } });
-			ForEachActive(mb => { if (mb.m_started) Send(mb, "FixedUpdate", null); });
-			Rigidbody.Move(Time.fixedDeltaTime);
+			for (; s_fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f; s_fixedTime += Time.fixedDeltaTime)
+			{
+				ForEachActive(mb => { if (mb.m_started) Send(mb, "FixedUpdate", null); });
+				Rigidbody.Move(Time.fixedDeltaTime);
+			}
 			Triggers.Update();
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "Update", null); });
 			RunInvokes();
