@@ -138,6 +138,21 @@ namespace Tests
 			Assert.NotNull(App.game.location.GetObject(heroID));
 		}
 
+		// the hero at a healing point gets back the health he lacks, in the time the point's rate takes for it
+		[Fact]
+		public void HealingPoint_HealsHero()
+		{
+			EnterLocation();
+			var point = Place("inter_healing_point", new Vector3(1, 0, 0));
+			var hero = App.game.firstHero;
+			Hit(point.loid, hero.instanceID, 30);
+			QHEvents.SendA2M_Interact(hero.instanceID, point.loid);
+			EngineLoop.Run(30);
+			Assert.InRange(hero.health, 80, 99);
+			EngineLoop.Run(30);
+			Assert.Equal(hero.maxHealth, hero.health);
+		}
+
 		// what a hit does to an enemy: nothing in its first half second, nothing by freeze or stun, nothing by poison to the
 		// undead; its protection takes damage before its health
 		[Fact]

@@ -590,13 +590,15 @@ namespace rpg.game
 			QHEvents.S2S_SendFrozen(p.target, p.duration);
 		}
 
+		// an interaction's param is the health the actor lacks (what a healing point heals)
 		void OnInteract(IEvent e, bool start)
 		{
 			var interactable = location != null && App.isMaster ? location.GetBehavior<IInteractable>(e.asString) : null;
 			if (interactable == null)
 				return;
+			var hero = GetHero(e.receiver);
 			if (start)
-				interactable.Interact(e.receiver, null);
+				interactable.Interact(e.receiver, hero ? (float)(hero.maxHealth - hero.health) : 0f);
 			else
 				interactable.StopInteraction(e.receiver);
 		}
