@@ -125,6 +125,21 @@ namespace Tests
 			Assert.InRange(Vector3.Distance(App.game.location.GetObject(hero.loid).transform.position.asVector, point), 0, 0.1f);
 		}
 
+		// the move key held in a level entered from a new game: once up, the hero walks at his speed (the plain prefab's, 1 m/s)
+		[Fact]
+		public void Hero_WalksAtHisSpeedByKeys()
+		{
+			HudTests.EnterLevel();
+			var hero = GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
+			new GameObject("story").AddComponent<ActionHelper>().GetUpHero();
+			EngineLoop.Run(60);
+			var start = hero.transform.position;
+			Input.SetKey(KeyCode.W, true);
+			EngineLoop.Run(90);
+			Input.SetKey(KeyCode.W, false);
+			Assert.InRange(Vector3.Distance(hero.transform.position, start), 2.9f, 3.05f);
+		}
+
 		// the action button with an enemy in reach: the hero attacks it, and his blow (the attack animation's event) hits it with
 		// his own damage and his weapon's
 		[Fact]
@@ -148,7 +163,7 @@ namespace Tests
 		}
 
 		// an enemy's blow takes the hero's health and pushes him back by the blow's push-back; a deadly one lays him down
-		// (no more body for the triggers and physics)
+		// (no more body for the triggers and physics), and once his death is played the death window is shown
 		[Fact]
 		public void Hero_TakesDamageAndDies()
 		{
@@ -165,6 +180,24 @@ namespace Tests
 			Assert.False(hero.alive);
 			Assert.False(hero.GetComponent<CapsuleCollider>().enabled);
 			Assert.True(hero.GetComponent<Rigidbody>().isKinematic);
+			var shown = LocationTests.Record(QHEventType.S2S_DeathShown);
+			Play(hero, 150);
+			Assert.Equal(hero.loid, Assert.Single(shown).receiver);
+		}
+
+		// on the first level of a new game the hero lies; the story's call gets him up, and once up he stands
+		[Fact]
+		public void Hero_GetsUpOnTheFirstLevel()
+		{
+			LocationTests.EnterLocation();
+			var hero = AddHero();
+			Play(hero, 60);
+			Assert.False(hero.stay);
+			new GameObject("story").AddComponent<ActionHelper>().GetUpHero();
+			Play(hero, 10);
+			Assert.False(hero.stay);
+			Play(hero, 40);
+			Assert.True(hero.stay);
 		}
 
 		// the action button at a locked door: without its key the hero is told what he needs and stays; with it he opens the door
@@ -375,6 +408,27 @@ namespace Tests
 			barrel.transform.position = new Vector3(8, 0, 0);
 			EngineLoop.Run(30);
 			Assert.Equal(11, barrel.behavior.asHP.health);
+		}
+
+		// the hero's freeze skill: its effect's trigger (the prefab's) freezes a living enemy that comes in, once, for the skill's time
+		[Fact]
+		public void FreezeSkill_FreezesEnemy()
+		{
+			LocationTests.EnterLocation();
+			var enemy = BehaviorTests.Enemy(LocationTests.Place("enemy_skeleton", new Vector3(6, 0, 0)), new rpg.bd.MoveToTarget(), 1);
+			var frozen = LocationTests.Record(QHEventType.S2S_Frozen);
+			EngineLoop.Run(2);
+			var go = new GameObject("skill_freeze");
+			go.AddComponent<FreezeTrigger>();
+			Set(go.GetComponent<FreezeTrigger>(), "_TargetDetector", Detector(go, 2));
+			go.GetComponent<FreezeTrigger>().Init(App.game.firstHeroID, 3);
+			EngineLoop.Run(2);
+			Assert.Empty(frozen);
+			enemy.transform.position = new Vector3(1, 0, 0);
+			EngineLoop.Run(3);
+			Assert.True(enemy.frozen);
+			Assert.Equal(3f, Assert.Single(frozen).asFloat);
+			Assert.Equal(enemy.loid, frozen[0].receiver);
 		}
 
 		// talking to a merchant opens his shop for the hero who talked (the HUD's "open_shop" with the shop's settings)

@@ -48,6 +48,26 @@ namespace Tests
 			EngineLoop.Run(3);
 		}
 
+		// a request of the hero's windows is handled once after any number of level changes: a point used spends one point, and
+		// the skills window learns of it
+		[Fact]
+		public void Requests_HandledOnceAfterLevelChanges()
+		{
+			EnterLocation();
+			for (int i = 0; i < 2; ++i)
+			{
+				App.LoadCamp();
+				EngineLoop.Run(3);
+			}
+			var hero = App.game.firstHero;
+			hero.AddHeroPoints(3);
+			var used = Record(QHEventType.S2S_HeroPointUsed);
+			QHEvents.SendS2S_UseHeroPoint(hero.instanceID, rpg.gameitem.Hero.PointType.Damage);
+			EngineLoop.Run(2);
+			Assert.Equal(2, hero.unusedPoints);
+			Assert.Equal(rpg.gameitem.Hero.PointType.Damage, Assert.Single(used).As<rpg.gameitem.Hero.PointType>());
+		}
+
 		// an enemy killed by a hit dies (S2S_Dead) and leaves its drop on the location
 		[Fact]
 		public void Location_HitKillsEnemyAndDropsLoot()
@@ -116,6 +136,21 @@ namespace Tests
 			Assert.Equal(hero.maxHealth, hero.health);
 			Assert.Single(resurrected);
 			Assert.NotNull(App.game.location.GetObject(heroID));
+		}
+
+		// the hero at a healing point gets back the health he lacks, in the time the point's rate takes for it
+		[Fact]
+		public void HealingPoint_HealsHero()
+		{
+			EnterLocation();
+			var point = Place("inter_healing_point", new Vector3(1, 0, 0));
+			var hero = App.game.firstHero;
+			Hit(point.loid, hero.instanceID, 30);
+			QHEvents.SendA2M_Interact(hero.instanceID, point.loid);
+			EngineLoop.Run(30);
+			Assert.InRange(hero.health, 80, 99);
+			EngineLoop.Run(30);
+			Assert.Equal(hero.maxHealth, hero.health);
 		}
 
 		// what a hit does to an enemy: nothing in its first half second, nothing by freeze or stun, nothing by poison to the

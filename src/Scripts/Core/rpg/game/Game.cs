@@ -128,11 +128,13 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_Spawn, this, (me, e) => me.OnSpawn(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (me, e) => me.gameVariables.OpenLevel(e.asString));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_LocationCompleted, this, (me, e) => me.gameVariables.CompleteLevel(e.asString));
+			GameEvents.SubscribeForEvent(QHEventType.A2A_Freeze, this, (me, e) => me.OnFreeze(e));
 		}
 
 		public void Destroy()
 		{
 			GameEvents.Unsubscribe(this);
+			DeinitLocation();
 			location = null;
 			questSystem = null;
 		}
@@ -451,10 +453,18 @@ namespace rpg.game
 			if (location == null)
 				return;
 			SaveCurrentLocation();
+			DeinitLocation();
 			location = null;
 			questSystem = null;
 			m_initialLocation = null;
 			m_lastAttackers.Clear();
+		}
+
+		// the left location's behaviours stop listening
+		void DeinitLocation()
+		{
+			if (location != null)
+				location.ForEach(lo => { if (lo.behavior) lo.behavior.Deinit(); });
 		}
 
 		// writes the state of the current location and its quests into the save's providers
@@ -569,13 +579,26 @@ namespace rpg.game
 				hero.Heal(p.value, p.healer);
 		}
 
+		// the master's side of a freeze: a living target is frozen for the freezer's time, all learn of it
+		void OnFreeze(IEvent e)
+		{
+			var p = e.As<QHEvents.FreezeParams>();
+			var target = p != null && location != null && App.isMaster ? location.GetBehavior<ITarget>(p.target) : null;
+			if (target == null || !target.alive)
+				return;
+			target.OnFreeze(p.duration);
+			QHEvents.S2S_SendFrozen(p.target, p.duration);
+		}
+
+		// an interaction's param is the health the actor lacks (what a healing point heals)
 		void OnInteract(IEvent e, bool start)
 		{
 			var interactable = location != null && App.isMaster ? location.GetBehavior<IInteractable>(e.asString) : null;
 			if (interactable == null)
 				return;
+			var hero = GetHero(e.receiver);
 			if (start)
-				interactable.Interact(e.receiver, null);
+				interactable.Interact(e.receiver, hero ? (float)(hero.maxHealth - hero.health) : 0f);
 			else
 				interactable.StopInteraction(e.receiver);
 		}
