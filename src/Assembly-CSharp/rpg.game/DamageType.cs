@@ -10,6 +10,12 @@ namespace rpg.game {
         Fall,
         PoisonOnlyHero,
         Drown,
-        Fire, Common, Magic, Freeze, Stun, Nitro, Wave
+        Fire,
+        Common,
+        Magic,
+        Freeze,
+        Stun,
+        Nitro,
+        Wave
     }
 }

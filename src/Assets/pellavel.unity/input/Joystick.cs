@@ -20,7 +20,7 @@ namespace pellavel.input
 
         public ValueChangeEvent OnValueChange = new ValueChangeEvent();
 
-        public bool isDragging => m_dragging;
+        public bool isDragging { get { return m_dragging; } }
 
         private bool m_dragging;
         private bool m_released;

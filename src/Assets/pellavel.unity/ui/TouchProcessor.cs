@@ -11,7 +11,7 @@ namespace pellavel.ui
         private readonly List<Touch> m_touches = new List<Touch>(8);
 
         public IEnumerable<Touch> touches => m_touches;
-        public int touchCount => m_touches.Count;
+        public int touchCount { get { return m_touches.Count; } }
 
         public void ProcessTouch(int fingerId, Touch.Phase phase, Vector2 position, float deltaTime)
         {
