@@ -5,12 +5,10 @@ using UnityEngine;
 namespace BehaviorDesigner.Runtime {
 	[Serializable]
 	public abstract class SharedVariable {
-		[SerializeField] private string mName;
-		[SerializeField] private bool mIsShared;
-
-		public string Name { get { return mName; } set { mName = value; } }
-		public bool IsShared { get { return mIsShared; } set { mIsShared = value; } }
-		public bool IsNone { get { return mIsShared && string.IsNullOrEmpty(mName); } }
+		public string Name { get; set; }
+		public bool IsShared { get; set; }
+		// a task's field set to stand for a tree variable, with no variable named
+		public bool IsNone { get { return IsShared && string.IsNullOrEmpty(Name); } }
 
 		public abstract object GetValue();
 		public abstract void SetValue(object value);
