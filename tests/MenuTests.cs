@@ -30,11 +30,6 @@ namespace Tests
 			return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 		}
 
-		static void Call(object target, string method, params object[] args)
-		{
-			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-		}
-
 		static T Child<T>(GameObject parent, string name) where T : Component
 		{
 			var go = new GameObject(name, typeof(RectTransform));
@@ -61,35 +56,6 @@ namespace Tests
 			typeof(GameInput).GetField("m_inputModule", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, module);
 		}
 
-		// the editor's part: the main menu with the windows of the new-game flow (the prefab's children)
-		static MainMenu CreateMenu(out DifficultyWindow difficulty, out ListControl difficultyList, out CustomisationWindow customisation)
-		{
-			CreateEventSystem();
-			var root = new GameObject("MainMenu");
-			root.SetActive(false);
-			var menu = root.AddComponent<MainMenu>();
-			Set(menu, "_Canvas", root.AddComponent<Canvas>());
-
-			difficulty = Child<DifficultyWindow>(root, "Difficulty");
-			difficultyList = List(difficulty.gameObject, "select");
-			Set(difficulty, "_SelectDifficulty", difficultyList);
-			Set(difficulty, "_Difficulties", new[] { new GameObject("easy"), new GameObject("normal"), new GameObject("hard") });
-			Set(menu, "_DifficultyWindow", difficulty);
-
-			customisation = Child<CustomisationWindow>(root, "Customisation");
-			Set(customisation, "_HeroImage", Child<Image>(customisation.gameObject, "hero"));
-			foreach (var part in new[] { "_Hair", "_Glasses", "_Mask", "_Body" })
-				Set(customisation, part, List(customisation.gameObject, part));
-			var render = Child<HeroCustomisationRender>(customisation.gameObject, "render"); // what Core/HeroCustomisationRender gives
-			Set(render, "_Camera", render.gameObject.AddComponent<Camera>());
-			render.Init(64);
-			Set(customisation, "m_render", render);
-			Set(menu, "_CustomisationWindow", customisation);
-
-			root.SetActive(true);
-			return menu;
-		}
-
 		// the editor's part: the main menu's prefab with the ones it creates, and the main-menu scene's creator
 		static MainMenu OpenMainMenu()
 		{
@@ -102,7 +68,7 @@ namespace Tests
 			var slot = (GameSlot)Get(prefab, "_GameSlotPrefab");
 			Set(slot, "_Button", slot.gameObject.AddComponent<Button>());
 			var difficulty = (DifficultyWindow)Get(prefab, "_DifficultyWindow");
-			Set(difficulty, "_Difficulties", new[] { Child<Image>(difficulty.gameObject, "easy").gameObject, Child<Image>(difficulty.gameObject, "normal").gameObject, Child<Image>(difficulty.gameObject, "hard").gameObject });
+			Set(difficulty, "_Difficulties", new[] { new GameObject("easy"), new GameObject("normal"), new GameObject("hard") });
 			new GameObject("MainMenuCreator").AddComponent<MainMenuCreator>();
 			return UnityEngine.Object.FindObjectOfType<MainMenu>();
 		}
@@ -110,7 +76,7 @@ namespace Tests
 		[Fact]
 		public void MainMenu_OpensFromTheStartWithItsSlots()
 		{
-			string data = GameHost.Start();
+			GameHost.Start();
 			Assert.Equal(GlobalParams.mainMenuSceneName, SceneManager.GetActiveScene().name);
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			App.LoadMainMenu();
@@ -147,7 +113,7 @@ namespace Tests
 				var difficulty = (DifficultyWindow)Get(menu, "_DifficultyWindow");
 				var selectHero = (SelectHeroWindow)Get(menu, "_SelectHeroWindow");
 				var heroList = (RectTransform)Get(selectHero, "_HeroList");
-				Call(menu, "PlaySave_Couch", -1); // the couch list's "new game" slot
+				((RectTransform)Get(Get(menu, "_Couch"), "_GameSlots")).GetChild(1).GetComponent<GameSlot>().UI_OnButton(); // save 0, "new game"
 				((ListControl)Get(difficulty, "_SelectDifficulty")).UI_OnClickRight(); // Normal -> Hard
 				difficulty.UI_OnSelected();
 				EngineLoop.Run(3);
@@ -262,11 +228,13 @@ namespace Tests
 		public void NewGame_FromMainMenu()
 		{
 			GameHost.Start();
-			var menu = CreateMenu(out var difficulty, out var difficultyList, out var customisation);
+			var menu = OpenMainMenu();
+			var difficulty = (DifficultyWindow)Get(menu, "_DifficultyWindow");
+			var customisation = (CustomisationWindow)Get(menu, "_CustomisationWindow");
 
-			Call(menu, "PlaySave_Single", -1); // the "new game" slot
+			((RectTransform)Get(Get(menu, "_Single"), "_GameSlots")).GetChild(0).GetComponent<GameSlot>().UI_OnButton(); // "new game"
 			Assert.True(difficulty.open);
-			difficultyList.UI_OnClickRight();  // Normal -> Hard
+			((ListControl)Get(difficulty, "_SelectDifficulty")).UI_OnClickRight(); // Normal -> Hard
 			difficulty.UI_OnSelected();
 			Assert.False(difficulty.open);
 			Assert.True(customisation.open);
@@ -320,7 +288,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DeleteSave_FromDeleteWindow()
+		public void DeleteSave_FromMainMenu()
 		{
 			GameHost.Start();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
@@ -329,37 +297,16 @@ namespace Tests
 			App.LoadMainMenu();
 			EngineLoop.Step();
 
-			CreateEventSystem();
-			var root = new GameObject("MainMenu");
-			root.SetActive(false);
-			var menu = root.AddComponent<MainMenu>();
-			Set(menu, "_Canvas", root.AddComponent<Canvas>());
-			var singleSlots = Child<RectTransform>(root, "single");
-			Set(Get(menu, "_Single"), "_GameSlots", singleSlots);
-			Set(Get(menu, "_Couch"), "_GameSlots", Child<RectTransform>(root, "couch"));
-
-			var window = Child<DeleteGameSaveWindow>(root, "DeleteGameSave");
-			var list = Child<RectTransform>(window.gameObject, "list");
-			Set(window, "_SaveList", list);
-			Set(window, "_SavesScrollRect", Child<ScrollRect>(window.gameObject, "scroll"));
-			var confirm = Child<YesNoWindow>(window.gameObject, "confirm");
-			Set(window, "_ConfirmDeletionWindow", confirm);
-			var slotPrefab = Child<GameSlot>(root, "slot");
-			Set(slotPrefab, "_Text", Child<Text>(slotPrefab.gameObject, "text"));
-			Set(slotPrefab, "_Button", Child<Button>(slotPrefab.gameObject, "button"));
-			Set(slotPrefab, "_Icon", Child<Image>(slotPrefab.gameObject, "icon"));
-			Set(slotPrefab, "_GameSaveIcon", Child<Image>(slotPrefab.gameObject, "saved"));
-			root.SetActive(true);
-
-			var saves = new Saves();
-			window.Init(slotPrefab, saves);
-			window.onDeleteSave = (Action<int>)Delegate.CreateDelegate(typeof(Action<int>), menu, "DeleteSave"); // as MainMenu.Init sets it
-			window.OpenWindow();
+			var menu = OpenMainMenu();
+			var slots = (RectTransform)Get(Get(menu, "_Single"), "_GameSlots");
+			slots.GetChild(3).GetComponent<GameSlot>().UI_OnButton(); // the saves, "new game", "delete game"
+			var window = (DeleteGameSaveWindow)Get(menu, "_DeleteGameSaveWindow");
+			var list = (RectTransform)Get(window, "_SaveList");
 			Assert.Equal(2, list.childCount);
-
 			var slot = list.GetChild(0).GetComponent<GameSlot>(); // the latest save first
 			Assert.Equal(1, slot.saveIndex);
 			slot.UI_OnButton();
+			var confirm = (YesNoWindow)Get(window, "_ConfirmDeletionWindow");
 			Assert.True(confirm.open);
 			confirm.UI_Yes();
 			EngineLoop.Step();
@@ -367,25 +314,7 @@ namespace Tests
 			Assert.False(App.HasSave(1));
 			Assert.True(App.HasSave(0));
 			Assert.Equal(1, list.childCount);
-		}
-
-		// the menu's list of saves, read through App as MainMenu's does (its hero pictures need the editor's HeroRender)
-		class Saves : MainMenu.IGameSaves
-		{
-			class Save : MainMenu.IGameSave
-			{
-				public Hero hero { get; set; }
-				public App.IGameSaveInfo info { get; set; }
-				public bool hasGameSave { get; set; }
-				public string saveText { get; set; }
-				public Texture2D heroIcon { get; set; }
-			}
-
-			public MainMenu.IGameSave GetSave(int i)
-			{
-				if (!App.HasSave(i)) return null;
-				return new Save { info = App.GetSaveInfo(i), hasGameSave = App.HasGameSave(i), hero = App.LoadHeroFromSave(i), saveText = "save" + i };
-			}
+			Assert.Equal(0, slots.GetChild(0).GetComponent<GameSlot>().saveIndex); // gone from the menu too
 		}
 	}
 }
