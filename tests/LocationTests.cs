@@ -153,6 +153,41 @@ namespace Tests
 			Assert.Equal(hero.maxHealth, hero.health);
 		}
 
+		// the backpack's and chest's windows: what is dropped leaves the backpack and lies on the location; "to the chest" and
+		// "to the inventory" move an item between backpack and camp chest; an equipped hat dropped lies on the location too
+		[Fact]
+		public void Backpack_DropsAndMovesToChest()
+		{
+			var location = EnterLocation();
+			var hero = App.game.firstHero;
+			var pack = rpg.gameitem.Hero.BackpackType.Backpack;
+			var chest = rpg.gameitem.Hero.BackpackType.CampChest;
+			hero.PutToBackpack(pack, GameItemManager.CreateGameItem("item_wood"), 3);
+			QHEvents.SendS2S_DropFromBackpack(hero.instanceID, new QHEvents.DromFromBackpackParams { type = pack, slot = hero.backpack.GetSlotIndex("item_wood"), amount = 2 });
+			EngineLoop.Run(2);
+			Assert.Equal(1, hero.GetItemAmount("item_wood"));
+			var drop = Assert.Single(Drops(location));
+			Assert.Equal(("item_wood", 2), (drop.dropItem.itemID, drop.dropAmount));
+
+			int to = hero.GetBackpack(chest).GetEmptySlotIndex();
+			QHEvents.SendS2S_SwapBackpackSlots(hero.instanceID, new QHEvents.SwapBackpackSlotsParams { type1 = pack, slot1 = hero.backpack.GetSlotIndex("item_wood"), type2 = chest, slot2 = to });
+			EngineLoop.Run(2);
+			Assert.Equal(0, hero.GetItemAmount("item_wood"));
+			Assert.Equal(1, hero.GetBackpack(chest).GetAmount("item_wood"));
+			QHEvents.SendS2S_SwapBackpackSlots(hero.instanceID, new QHEvents.SwapBackpackSlotsParams { type1 = chest, slot1 = to, type2 = pack, slot2 = hero.backpack.GetEmptySlotIndex() });
+			EngineLoop.Run(2);
+			Assert.Equal(1, hero.GetItemAmount("item_wood"));
+			Assert.Equal(0, hero.GetBackpack(chest).GetAmount("item_wood"));
+
+			var hat = GameItemManager.CreateGameItem("hat_cap");
+			hero.PutToBackpack(pack, hat, 1);
+			hero.EquipHat(hero.backpack.GetSlotIndex(hat.instanceID));
+			QHEvents.SendS2S_DropEquipped(hero.instanceID, hat.instanceID);
+			EngineLoop.Run(2);
+			Assert.False(hero.hat);
+			Assert.Contains(Drops(location), d => d.dropItem == hat);
+		}
+
 		// what a hit does to an enemy: nothing in its first half second, nothing by freeze or stun, nothing by poison to the
 		// undead; its protection takes damage before its health
 		[Fact]

@@ -49,6 +49,27 @@ namespace rpg.location
 			case QHEventType.S2S_SwapBackpackSlots: {
 				var p = e.As<QHEvents.SwapBackpackSlotsParams>();
 				if(p.type1 == p.type2) hero.SwapBackpackSlots(p.type1, p.slot1, p.slot2);
+				else {
+					var s = hero.GetBackpack(p.type1).GetSlot(p.slot1);
+					if(s != null && !s.empty && hero.PutToBackpack(p.type2, s.item, s.amount, p.slot2)) hero.TakeFromBackpack(p.type1, s.item.instanceID, s.amount, p.slot1);
+				}
+				break;
+			}
+			case QHEventType.S2S_DropFromBackpack: {
+				var p = e.As<QHEvents.DromFromBackpackParams>();
+				var s = hero.GetBackpack(p.type).GetSlot(p.slot);
+				var gi = s != null ? s.item : null;
+				int amount = p.amount > 0 ? p.amount : s != null ? s.amount : 0;
+				if(gi && hero.TakeFromBackpack(p.type, gi.instanceID, amount, p.slot)) DropOnGround(gi, amount);
+				break;
+			}
+			case QHEventType.S2S_DropEquipped: {
+				var gi = hero.GetItem(e.asString);
+				if(!gi) break;
+				if(gi == hero.weapon) hero.DropWeapon();
+				else if(gi == hero.hat) hero.DropHat();
+				else if(gi == hero.shield) hero.DropShield();
+				if(!hero.GetItem(e.asString)) DropOnGround(gi, 1);
 				break;
 			}
 			case QHEventType.S2S_SortBackpackSlots: {
@@ -92,6 +113,15 @@ namespace rpg.location
 			case QHEventType.S2S_SellItem: Sell(e.As<QHEvents.SendSellItemParams>()); break;
 			case QHEventType.S2S_UpgradeItem: Upgrade(e.As<QHEvents.SendUpgradeItemParams>()); break;
 			}
+		}
+
+		// the dropped item lies where the hero stands; the level throws it off his feet
+		void DropOnGround(GameItem gi, int amount)
+		{
+			var lo = App.game.AddToLocation(GameItemManager.CreateGameItem("locobj_drop"), me.transform.asTransformation);
+			if(lo == null) return;
+			lo.behavior.asDrop.SetDrop(gi, amount);
+			QHEvents.SendS2S_ItemDropped(lo.loid, new QHEvents.DropItemParams() { position = me.transform.position, dropType = QHEvents.DropItemParams.DropType.HeroDrop, playSound = true, sendOther = true });
 		}
 
 		void Equip(GameItem gi, int slot)
