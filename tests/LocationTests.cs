@@ -188,6 +188,20 @@ namespace Tests
 			Assert.Contains(Drops(location), d => d.dropItem == hat);
 		}
 
+		// a story level's spawn points are filled as the game's default spawn curve says, with no curve of the level's own
+		[Fact]
+		public void StoryLevel_SpawnsByDefaultCurve()
+		{
+			EnterLocation();
+			App.LoadLevel("level_c1_forest");
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var spawn = App.game.location.GetBehavior<rpg.location.Spawn>("spawn_wolf_den");
+			Assert.True(spawn.spawned);
+			Assert.Equal("enemy_spider", App.game.location.GetObject(spawn.spawnedLOID).gameItem.itemID);
+		}
+
 		// what a hit does to an enemy: nothing in its first half second, nothing by freeze or stun, nothing by poison to the
 		// undead; its protection takes damage before its health
 		[Fact]

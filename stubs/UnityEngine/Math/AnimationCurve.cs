@@ -6,10 +6,10 @@ namespace UnityEngine
 	[Serializable]
 	public struct Keyframe
 	{
-		float m_Time;
-		float m_Value;
-		float m_InTangent;
-		float m_OutTangent;
+		[SerializeField] float m_Time;
+		[SerializeField] float m_Value;
+		[SerializeField] float m_InTangent;
+		[SerializeField] float m_OutTangent;
 
 		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
 		public Keyframe(float time, float value, float inTangent, float outTangent)
@@ -26,7 +26,7 @@ namespace UnityEngine
 	[Serializable]
 	public class AnimationCurve
 	{
-		Keyframe[] m_keys;
+		[SerializeField] Keyframe[] m_keys;
 
 		public AnimationCurve() { m_keys = new Keyframe[0]; }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
