@@ -202,6 +202,41 @@ namespace Tests
 			Assert.Equal("enemy_spider", App.game.location.GetObject(spawn.spawnedLOID).gameItem.itemID);
 		}
 
+		// a bomb used from the backpack goes into the hero's hands, one less in the backpack; placed from them, it lies where he puts it
+		[Fact]
+		public void Hand_TakesFromBackpackAndPlaces()
+		{
+			EnterLocation();
+			var hero = App.game.firstHero;
+			var pack = rpg.gameitem.Hero.BackpackType.Backpack;
+			hero.PutToBackpack(pack, GameItemManager.CreateGameItem("item_bomb"), 2);
+			var taken = Record(QHEventType.M2A_TakenToHand);
+			QHEvents.SendS2S_UseItem(hero.instanceID, new QHEvents.UseItemParams { backpack = pack, slot = hero.backpack.GetSlotIndex("item_bomb") });
+			EngineLoop.Run(3);
+			Assert.Equal("item_bomb", Assert.Single(taken).asString);
+			Assert.Equal(1, hero.GetItemAmount("item_bomb"));
+			QHEvents.SendA2M_PlaceFromHand(hero.instanceID, new QHEvents.PlaceFromHandParams { pos = new Position(new Vector3(2, 0, 1)), rot = Rotation.ZERO });
+			EngineLoop.Run(2);
+			var placed = Assert.Single(App.game.location.GetAllLocationObjects(), o => o.gameItem.itemID == "item_bomb");
+			Assert.Equal(new Vector3(2, 0, 1), placed.transform.position.asVector);
+		}
+
+		// a quest's interaction node makes its object interact, with no hero at it: the lever moves on
+		[Fact]
+		public void QuestInteraction_MovesLever()
+		{
+			var location = EnterLocation();
+			var lever = Place("inter_lever", new Vector3(5, 0, 0));
+			var quest = Serializer.Deserialize<rpg.questsystem.QuestSystem>("{\"m_nodes\":[{\"$type\":\"rpg.questsystem.StartNode, Assembly-CSharp\",\"nodeID\":\"start\",\"in\":[],\"out\":[\"use\"]},"
+				+ "{\"$type\":\"rpg.questsystem.InteractionNode, Assembly-CSharp\",\"nodeID\":\"use\",\"objectID\":\"" + lever.loid + "\",\"in\":[\"start\"],\"out\":[]}]}");
+			var callbacks = new rpg.questsystem.QuestSystem.Callbacks();
+			callbacks.SetDummy();
+			quest.Init(null, callbacks);
+			quest.Update(0); // as the game ticks it
+			EngineLoop.Run(3);
+			Assert.Equal(0, location.GetBehavior<Interactable_Switch>(lever.loid).switchPosition);
+		}
+
 		// what a hit does to an enemy: nothing in its first half second, nothing by freeze or stun, nothing by poison to the
 		// undead; its protection takes damage before its health
 		[Fact]

@@ -42,6 +42,7 @@ namespace rpg.game
 		private readonly List<Hero> m_heroes = new List<Hero>();
 		private readonly List<Hero> m_localHeroes = new List<Hero>();
 		private readonly Dictionary<string, string> m_lastAttackers = new Dictionary<string, string>();
+		private readonly Dictionary<string, string> m_inHand = new Dictionary<string, string>();
 		private IDataProvider m_locationStates;
 		private IDataProvider m_questStates;
 		private Location m_initialLocation;
@@ -129,6 +130,9 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2A_OpenLocation, this, (me, e) => me.gameVariables.OpenLevel(e.asString));
 			GameEvents.SubscribeForEvent(QHEventType.M2A_LocationCompleted, this, (me, e) => me.gameVariables.CompleteLevel(e.asString));
 			GameEvents.SubscribeForEvent(QHEventType.A2A_Freeze, this, (me, e) => me.OnFreeze(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2M_InteractQuest, this, (me, e) => me.OnInteract(e, true));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_TakeToHandFromBackpack, this, (me, e) => me.OnTakeToHandFromBackpack(e));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_PlaceFromHand, this, (me, e) => me.OnPlaceFromHand(e));
 		}
 
 		public void Destroy()
@@ -588,6 +592,31 @@ namespace rpg.game
 				return;
 			target.OnFreeze(p.duration);
 			QHEvents.S2S_SendFrozen(p.target, p.duration);
+		}
+
+		// the master's side of an item (a bomb, a torch) taken from the backpack into the hero's hands, then placed from them
+		void OnTakeToHandFromBackpack(IEvent e)
+		{
+			var p = e.As<QHEvents.TakeToHandFromBackpackParams>();
+			var hero = App.isMaster && p != null ? GetHero(e.receiver) : null;
+			var slot = hero ? hero.GetBackpack(p.type).GetSlot(p.entityID) : null;
+			if (slot == null || slot.empty)
+				return;
+			var itemID = slot.item.itemID;
+			if (!hero.TakeFromBackpack(p.type, p.entityID, 1))
+				return;
+			m_inHand[e.receiver] = itemID;
+			QHEvents.SendM2A_TakenToHand(e.receiver, itemID);
+		}
+
+		void OnPlaceFromHand(IEvent e)
+		{
+			var p = e.As<QHEvents.PlaceFromHandParams>();
+			string itemID;
+			if (p == null || !App.isMaster || !m_inHand.TryGetValue(e.receiver, out itemID))
+				return;
+			m_inHand.Remove(e.receiver);
+			AddToLocation(GameItemManager.CreateGameItem(itemID), new Transformation(p.pos, p.rot));
 		}
 
 		// an interaction's param is the health the actor lacks (what a healing point heals)
