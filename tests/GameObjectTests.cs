@@ -227,8 +227,8 @@ namespace Tests
 			Assert.Equal("open", App.game.location.GetBehavior<Interactable_Door>(door.loid).state);
 		}
 
-		// the action button at a bomb: the hero takes it in his hands; pressed again, he throws it ahead; it lands on the ground and
-		// explodes after its fuse, hurting him who stands too near
+		// the action button at a bomb: the hero takes it in his hands; pressed again, he throws it ahead, away from where he carried
+		// it; it lands on the ground and explodes after its fuse, hurting him who stands too near
 		[Fact]
 		public void Hero_CarriesAndThrowsABomb()
 		{
@@ -249,12 +249,16 @@ namespace Tests
 			Assert.Equal(HIO_CarriedItem.State.Taken, bomb.state);
 			Assert.True(bomb.transform.IsChildOf(hero.transform));
 
+			var carried = bomb.transform.position;
 			hero.OnAction(false, true);
 			hero.OnAction(true, true);
 			Play(hero, 60);
 			Assert.Equal(HIO_CarriedItem.State.Laying, bomb.state);
 			Assert.Null(bomb.transform.parent);
-			Assert.True(Vector3.Dot(bomb.transform.position - start, hero.transform.forward) > 0);
+			// thrown off his hands ahead: it flies at the throw's speed (8 m/s) until it is on the ground, a fixed step or two
+			var thrown = bomb.transform.position - carried;
+			Assert.InRange(Vector3.Dot(thrown, hero.transform.forward), 0.15f, 0.5f);
+			Assert.InRange(Vector3.Cross(thrown, hero.transform.forward).magnitude, 0, 0.01f);
 			Assert.Empty(exploded);
 			Play(hero, 150);
 			Assert.Equal(bomb.loid, Assert.Single(exploded).receiver);
