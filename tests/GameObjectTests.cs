@@ -265,6 +265,40 @@ namespace Tests
 			Assert.Equal(100 - 30, App.game.firstHero.health);
 		}
 
+		// the action button at a movable: the hero takes hold of it, and walking on he pushes it ahead of him at his push speed
+		[Fact]
+		public void Hero_PushesAMovable()
+		{
+			var hero = EnterCamp();
+			var ground = new GameObject("ground");
+			ground.layer = Layers.terrain;
+			ground.AddComponent<BoxCollider>().size = new Vector3(40, 0.1f, 40);
+			ground.transform.position = new Vector3(0, -0.05f, 0);
+			hero.GetComponent<CapsuleCollider>().center = new Vector3(0, 1, 0); // standing on the ground, as his prefab's
+			var forward = hero.transform.forward;
+			var box = Spawn<HIO_Movable>(LocationTests.Place("inter_movable", hero.transform.position + forward), 0.4f, go => {
+				go.layer = Layers.gameItem;
+				var movable = go.AddComponent<HIO_Movable>();
+				Set(movable, "_Rigidbody", go.GetComponent<Rigidbody>());
+				var body = go.AddComponent<BoxCollider>();
+				body.center = new Vector3(0, 0.5f, 0);
+				Set(movable, "_BoxCollider", body);
+				Set(movable, "_MoveEffect", Part(go, "effect"));
+				Set(movable, "_MoveParitcles", go.AddComponent<ParticleSystem>());
+			});
+			Play(hero, 5);
+			hero.OnAction(true, true);
+			Play(hero, 3);
+			hero.OnAction(false, true);
+			var from = box.transform.position;
+			for (int i = 0; i < 60; ++i)
+			{
+				hero.MoveTo(new Vector2(forward.x, forward.z));
+				Play(hero, 1);
+			}
+			Assert.InRange(Vector3.Dot(box.transform.position - from, forward), 0.9f, 1.1f); // 2 s at half his speed
+		}
+
 		// the hero walks over a drop: the master puts it in his backpack, takes it off the location, and the quest's condition on
 		// that object being picked is met
 		[Fact]

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Rigidbody, ForceMode, RigidbodyConstraints, CollisionDetectionMode and FixedJoint (UnityEngine): values held, forces change the velocity at once; a body
-// that isn't kinematic moves by its velocity each fixed step (no gravity, no collisions).
+// that isn't kinematic moves by its velocity each fixed step (no gravity, no collisions), and a joint's connected body keeps its place to it.
 using System;
 
 namespace UnityEngine
@@ -38,6 +38,8 @@ namespace UnityEngine
 		{
 			foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
 				if (!body.isKinematic && body.velocity != Vector3.zero) body.transform.position += body.velocity * dt;
+			foreach (Joint joint in Object.FindObjectsOfType<Joint>())
+				if (joint.connectedBody) joint.connectedBody.transform.position = joint.transform.position + joint.m_offset;
 		}
 
 		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
@@ -56,7 +58,18 @@ namespace UnityEngine
 
 	public class Joint : Component
 	{
-		public Rigidbody connectedBody { get; set; }
+		Rigidbody m_connectedBody;
+		internal Vector3 m_offset;
+
+		public Rigidbody connectedBody
+		{
+			get { return m_connectedBody; }
+			set
+			{
+				m_connectedBody = value;
+				if (value) m_offset = value.transform.position - transform.position;
+			}
+		}
 		public bool enableCollision { get; set; }
 		public bool enablePreprocessing { get; set; } = true;
 	}
