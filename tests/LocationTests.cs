@@ -153,6 +153,90 @@ namespace Tests
 			Assert.Equal(hero.maxHealth, hero.health);
 		}
 
+		// the backpack's and chest's windows: what is dropped leaves the backpack and lies on the location; "to the chest" and
+		// "to the inventory" move an item between backpack and camp chest; an equipped hat dropped lies on the location too
+		[Fact]
+		public void Backpack_DropsAndMovesToChest()
+		{
+			var location = EnterLocation();
+			var hero = App.game.firstHero;
+			var pack = rpg.gameitem.Hero.BackpackType.Backpack;
+			var chest = rpg.gameitem.Hero.BackpackType.CampChest;
+			hero.PutToBackpack(pack, GameItemManager.CreateGameItem("item_wood"), 3);
+			QHEvents.SendS2S_DropFromBackpack(hero.instanceID, new QHEvents.DromFromBackpackParams { type = pack, slot = hero.backpack.GetSlotIndex("item_wood"), amount = 2 });
+			EngineLoop.Run(2);
+			Assert.Equal(1, hero.GetItemAmount("item_wood"));
+			var drop = Assert.Single(Drops(location));
+			Assert.Equal(("item_wood", 2), (drop.dropItem.itemID, drop.dropAmount));
+
+			int to = hero.GetBackpack(chest).GetEmptySlotIndex();
+			QHEvents.SendS2S_SwapBackpackSlots(hero.instanceID, new QHEvents.SwapBackpackSlotsParams { type1 = pack, slot1 = hero.backpack.GetSlotIndex("item_wood"), type2 = chest, slot2 = to });
+			EngineLoop.Run(2);
+			Assert.Equal(0, hero.GetItemAmount("item_wood"));
+			Assert.Equal(1, hero.GetBackpack(chest).GetAmount("item_wood"));
+			QHEvents.SendS2S_SwapBackpackSlots(hero.instanceID, new QHEvents.SwapBackpackSlotsParams { type1 = chest, slot1 = to, type2 = pack, slot2 = hero.backpack.GetEmptySlotIndex() });
+			EngineLoop.Run(2);
+			Assert.Equal(1, hero.GetItemAmount("item_wood"));
+			Assert.Equal(0, hero.GetBackpack(chest).GetAmount("item_wood"));
+
+			var hat = GameItemManager.CreateGameItem("hat_cap");
+			hero.PutToBackpack(pack, hat, 1);
+			hero.EquipHat(hero.backpack.GetSlotIndex(hat.instanceID));
+			QHEvents.SendS2S_DropEquipped(hero.instanceID, hat.instanceID);
+			EngineLoop.Run(2);
+			Assert.False(hero.hat);
+			Assert.Contains(Drops(location), d => d.dropItem == hat);
+		}
+
+		// a story level's spawn points are filled as the game's default spawn curve says, with no curve of the level's own
+		[Fact]
+		public void StoryLevel_SpawnsByDefaultCurve()
+		{
+			EnterLocation();
+			App.LoadLevel("level_c1_forest");
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var spawn = App.game.location.GetBehavior<rpg.location.Spawn>("spawn_wolf_den");
+			Assert.True(spawn.spawned);
+			Assert.Equal("enemy_spider", App.game.location.GetObject(spawn.spawnedLOID).gameItem.itemID);
+		}
+
+		// a bomb used from the backpack goes into the hero's hands, one less in the backpack; placed from them, it lies where he puts it
+		[Fact]
+		public void Hand_TakesFromBackpackAndPlaces()
+		{
+			EnterLocation();
+			var hero = App.game.firstHero;
+			var pack = rpg.gameitem.Hero.BackpackType.Backpack;
+			hero.PutToBackpack(pack, GameItemManager.CreateGameItem("item_bomb"), 2);
+			var taken = Record(QHEventType.M2A_TakenToHand);
+			QHEvents.SendS2S_UseItem(hero.instanceID, new QHEvents.UseItemParams { backpack = pack, slot = hero.backpack.GetSlotIndex("item_bomb") });
+			EngineLoop.Run(3);
+			Assert.Equal("item_bomb", Assert.Single(taken).asString);
+			Assert.Equal(1, hero.GetItemAmount("item_bomb"));
+			QHEvents.SendA2M_PlaceFromHand(hero.instanceID, new QHEvents.PlaceFromHandParams { pos = new Position(new Vector3(2, 0, 1)), rot = Rotation.ZERO });
+			EngineLoop.Run(2);
+			var placed = Assert.Single(App.game.location.GetAllLocationObjects(), o => o.gameItem.itemID == "item_bomb");
+			Assert.Equal(new Vector3(2, 0, 1), placed.transform.position.asVector);
+		}
+
+		// a quest's interaction node makes its object interact, with no hero at it: the lever moves on
+		[Fact]
+		public void QuestInteraction_MovesLever()
+		{
+			var location = EnterLocation();
+			var lever = Place("inter_lever", new Vector3(5, 0, 0));
+			var quest = Serializer.Deserialize<rpg.questsystem.QuestSystem>("{\"m_nodes\":[{\"$type\":\"rpg.questsystem.StartNode, Assembly-CSharp\",\"nodeID\":\"start\",\"in\":[],\"out\":[\"use\"]},"
+				+ "{\"$type\":\"rpg.questsystem.InteractionNode, Assembly-CSharp\",\"nodeID\":\"use\",\"objectID\":\"" + lever.loid + "\",\"in\":[\"start\"],\"out\":[]}]}");
+			var callbacks = new rpg.questsystem.QuestSystem.Callbacks();
+			callbacks.SetDummy();
+			quest.Init(null, callbacks);
+			quest.Update(0); // as the game ticks it
+			EngineLoop.Run(3);
+			Assert.Equal(0, location.GetBehavior<Interactable_Switch>(lever.loid).switchPosition);
+		}
+
 		// what a hit does to an enemy: nothing in its first half second, nothing by freeze or stun, nothing by poison to the
 		// undead; its protection takes damage before its health
 		[Fact]
