@@ -144,6 +144,23 @@ namespace Tests
 			}
 		}
 
+		// a level without a quest file (the camp) has an empty quest system: the HUD's map opens, the HUD's exit saves the game
+		[Fact]
+		public void LevelsWithoutQuests_MapOpensAndGameSaves()
+		{
+			HudTests.EnterLevel();
+			App.LoadCamp();
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var hud = Object.FindObjectOfType<HUD>();
+			hud.UI_OpenMaplWindow();
+			EngineLoop.Run(2);
+			Assert.True(hud.GetComponentInChildren<UIMap>(true).open);
+			hud.Exit();
+			Assert.Contains(Enumerable.Range(0, App.MAX_SAVES), App.HasSave);
+		}
+
 		[Fact]
 		public void Dialogs()
 		{

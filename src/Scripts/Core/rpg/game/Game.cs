@@ -431,7 +431,7 @@ namespace rpg.game
 			Localization.ClearLocationTexts();
 			GameHelpers.LoadLocationTexts(locationID);
 
-			questSystem = App.LoadQuestSystem(locationID);
+			questSystem = App.LoadQuestSystem(locationID) ?? new QuestSystem();
 			if (questSystem != null)
 				questSystem.Init(m_questStates.Load<QuestSystemState>(locationID), CreateQuestCallbacks(), locationID);
 
