@@ -385,7 +385,7 @@ namespace rpg.ui {
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogEnd, this, (me, e) => me.OnDialogEvent(e));
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogSetGiveItem, this, (me, e) => me.OnDialogEvent(e));
             GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_NextDialog, this, (me, e) => me.OnDialogEvent(e));
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_NextDialog, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogNext, this, (me, e) => {
                 if (App.isCoop && me.m_dialogParams != null && me.m_dialogParams.data.heroID != App.game.firstHeroID) {
                     me.NextSpeech(e.receiver);
                 }
