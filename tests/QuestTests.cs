@@ -25,6 +25,7 @@ namespace Tests
 		{
 			if (!saved)
 			{
+				GameEvents.Clear(); // what an earlier test's start left subscribed (a process starts once)
 				GameHost.Start();
 				s_slot = Enumerable.Range(0, App.MAX_SAVES).First(i => !App.HasSave(i));
 			}
@@ -142,6 +143,49 @@ namespace Tests
 					m_shown++;
 				}
 			}
+		}
+
+		// a new game's hero in the village with its HUD (the HUD's prefab from HudTests) and the elder's scene object, joined
+		// before the quest tells it of its dialog
+		static HUD EnterVillageWithHUD()
+		{
+			GameEvents.Clear(); // as in EnterVillage
+			HudTests.EnterLevel();
+			App.LoadLevel(LOCATION);
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			GameObjectTests.Spawn<rpg.gameobject.HIO_NPC>(App.game.location.GetObject("npc_elder"));
+			EngineLoop.Run(6);
+			return Object.FindObjectOfType<HUD>();
+		}
+
+		// the dialog window that the HUD shows
+		static Dialog Shown(HUD hud)
+		{
+			var p = typeof(HUD).GetField("m_dialogParams", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud);
+			return p == null ? null : (Dialog)p.GetType().GetField("currentDialog").GetValue(p);
+		}
+
+		// the hero talks to the elder: the HUD shows the dialog, the player reads, answers and takes the elder's gift; the
+		// conversation goes to the journal
+		[Fact]
+		public void TalkingToTheElder()
+		{
+			var hud = EnterVillageWithHUD();
+			var game = App.game;
+			int potions = game.firstHero.GetItemAmount("item_potion_heal");
+			QHEvents.SendA2M_Interact(game.firstHeroID, "npc_elder");
+			EngineLoop.Run(10);
+			Shown(hud).Next();
+			EngineLoop.Run(10);
+			Shown(hud).Next(0); // "Of course."
+			EngineLoop.Run(10);
+			Assert.Equal(potions + 1, game.firstHero.GetItemAmount("item_potion_heal"));
+			Shown(hud).Next();
+			EngineLoop.Run(10);
+			Assert.Null(Shown(hud));
+			var npc = game.journal.GetLocation(LOCATION).GetNPC("npc_elder");
+			Assert.Equal(new[] { "elder_ask", "answer_help" }, npc.GetConversations().Single().GetSpeeches().Select(sp => sp.speech));
 		}
 
 		// a level without a quest file (the camp) has an empty quest system: the HUD's map opens, the HUD's exit saves the game

@@ -552,6 +552,7 @@ namespace rpg.ui {
 
         void OnDestroy() {
 
+            GameEvents.Unsubscribe(this);
             App.social.onAchievementUnlocked -= OnAchievementUnlocked;
 
             SetInput(null);
