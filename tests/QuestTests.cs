@@ -167,9 +167,9 @@ namespace Tests
 		}
 
 		// the hero talks to the elder: the HUD shows the dialog, the player reads, answers and takes the elder's gift; the
-		// conversation goes to the journal
+		// conversation goes to the journal; the quest it starts ends when the hero has the wood, with the elder's key
 		[Fact]
-		public void TalkingToTheElder()
+		public void TalkingToTheElder_StartsHisQuest()
 		{
 			var hud = EnterVillageWithHUD();
 			var game = App.game;
@@ -186,6 +186,11 @@ namespace Tests
 			Assert.Null(Shown(hud));
 			var npc = game.journal.GetLocation(LOCATION).GetNPC("npc_elder");
 			Assert.Equal(new[] { "elder_ask", "answer_help" }, npc.GetConversations().Single().GetSpeeches().Select(sp => sp.speech));
+
+			Assert.False(game.HasQuestItem("item_quest_key"));
+			game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);
+			EngineLoop.Run(3);
+			Assert.True(game.HasQuestItem("item_quest_key"));
 		}
 
 		// a level without a quest file (the camp) has an empty quest system: the HUD's map opens, the HUD's exit saves the game

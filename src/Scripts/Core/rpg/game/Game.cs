@@ -111,6 +111,8 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.M2M_QuestAddExperience, this, (me, e) => me.OnQuestAddExperience(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogGiveItem, this, (me, e) => me.OnDialogGiveItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_DialogTakeItem, this, (me, e) => me.OnDialogTakeItem(e));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_GiveQuestItem, this, (me, e) => me.AddQuestItem(e.asString));
+			GameEvents.SubscribeForEvent(QHEventType.M2A_TakeQuestItem, this, (me, e) => me.questItems.Remove(e.asString));
 			GameEvents.SubscribeForEvent(QHEventType.M2M_LoadScene, this, (me, e) => me.OnLoadScene(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2A_Hit, this, (me, e) => me.OnHit(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2A_Heal, this, (me, e) => me.OnHeal(e));
