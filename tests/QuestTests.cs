@@ -167,7 +167,8 @@ namespace Tests
 		}
 
 		// the hero talks to the elder: the HUD shows the dialog, the player reads, answers and takes the elder's gift; the
-		// conversation goes to the journal; the quest it starts ends when the hero has the wood, with the elder's key
+		// conversation goes to the journal, with the task of the quest it starts, under the elder; the quest ends when the hero
+		// has the wood, with the elder's key
 		[Fact]
 		public void TalkingToTheElder_StartsHisQuest()
 		{
@@ -186,6 +187,9 @@ namespace Tests
 			Assert.Null(Shown(hud));
 			var npc = game.journal.GetLocation(LOCATION).GetNPC("npc_elder");
 			Assert.Equal(new[] { "elder_ask", "answer_help" }, npc.GetConversations().Single().GetSpeeches().Select(sp => sp.speech));
+			var task = npc.GetTask("t_wood");
+			Assert.Equal("task_wood", task.descriptionID);
+			Assert.Equal(0, task.conversationIndex);
 
 			Assert.False(game.HasQuestItem("item_quest_key"));
 			game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);

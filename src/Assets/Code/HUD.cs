@@ -2115,6 +2115,10 @@ namespace rpg.ui {
             task.questNode = questNode;
 
             m_tasks.Add(task);
+            var npc = App.game.journal.GetCreateLocation(App.game.currentLocationID).GetCreateNPC(task.dealiasedNpcID);
+            if (npc != null) {
+                npc.AddTask(task.taskID, npc.conversationCount - 1, taskNode.taskDescriptionID);
+            }
 
             _Quests.tasks = m_tasks.ToArray();
         }
