@@ -197,6 +197,48 @@ namespace Tests
 			Assert.True(game.HasQuestItem("item_quest_key"));
 		}
 
+		// co-op: the master's HUD shows the dialog of the other player's hero (Bob, played by the test) and takes each speech
+		// to a new window when Bob goes on (the game sends every player M2A_DialogNext)
+		[Fact]
+		public void CoopDialog_OfAnotherPlayer_FollowsHisNext()
+		{
+			GameEvents.Clear(); // as in EnterVillage
+			HudTests.EnterLevel();
+			Set(Resources.Load<GameObject>("UI/HUD").GetComponent<HUD>(), "_CoopIndicators", new Sprite[4]); // the players' marks
+			// the main menu's co-op: a LAN game created as master; Bob joins and connects his hero
+			App.server.Disconnect(null);
+			EngineLoop.Run(2);
+			App.server.Connect(new PUNServer.ConnectionData { connectionType = PUNServer.ConnectionType.Lan });
+			EngineLoop.Run(3);
+			App.server.CreateGame("test", "pw", GameDifficulty.Normal, false, 1, false, () => App.StartCoop(-1, null, GameDifficulty.Normal));
+			EngineLoop.Run(4);
+			Assert.True(App.isCoop);
+			var bob = PhotonRemote.AddPlayer("Bob");
+			EngineLoop.Run(1);
+			var buf = new ByteStreamBuffer(64 * 1024);
+			buf.WriteByte((byte)Coop.Events.Connect);
+			buf.WriteObject(Serializer.Serialize(GameHelpers.CreateHero()));
+			PhotonRemote.RaiseEvent(bob, (byte)PUNServer.Events.EventArray, buf.CloneData(), new RaiseEventOptions { Receivers = ReceiverGroup.MasterClient });
+			EngineLoop.Run(3);
+			App.LoadLevel(LOCATION);
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var hud = Object.FindObjectOfType<HUD>();
+			string bobHero = App.game.heroes.Single(h => !App.game.IsLocalHero(h.instanceID)).instanceID;
+
+			QHEvents.SendM2M_StartDialog(new QHEvents.StartDialogParams { heroID = bobHero, npcID = "npc_elder", npcIcon = "UI/Icons/", senderID = "elder" });
+			EngineLoop.Run(4);
+			QHEvents.SendA2M_NextDialog("elder", bobHero); // Bob's HUD sends it, the master gets it
+			EngineLoop.Run(6);
+			var hello = Shown(hud);
+			Assert.NotNull(hello);
+			QHEvents.SendA2M_NextDialog("elder_hello", bobHero);
+			EngineLoop.Run(6);
+			Assert.NotSame(hello, Shown(hud));
+			Assert.False(hello.gameObject.activeSelf);
+		}
+
 		// a level without a quest file (the camp) has an empty quest system: the HUD's map opens, the HUD's exit saves the game
 		[Fact]
 		public void LevelsWithoutQuests_MapOpensAndGameSaves()
