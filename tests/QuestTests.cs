@@ -25,6 +25,7 @@ namespace Tests
 		{
 			if (!saved)
 			{
+				GameEvents.Clear(); // what an earlier test's start left subscribed (a process starts once)
 				GameHost.Start();
 				s_slot = Enumerable.Range(0, App.MAX_SAVES).First(i => !App.HasSave(i));
 			}
@@ -142,6 +143,117 @@ namespace Tests
 					m_shown++;
 				}
 			}
+		}
+
+		// a new game's hero in the village with its HUD (the HUD's prefab from HudTests) and the elder's scene object, joined
+		// before the quest tells it of its dialog
+		static HUD EnterVillageWithHUD()
+		{
+			GameEvents.Clear(); // as in EnterVillage
+			HudTests.EnterLevel();
+			App.LoadLevel(LOCATION);
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			GameObjectTests.Spawn<rpg.gameobject.HIO_NPC>(App.game.location.GetObject("npc_elder"));
+			EngineLoop.Run(6);
+			return Object.FindObjectOfType<HUD>();
+		}
+
+		// the dialog window that the HUD shows
+		static Dialog Shown(HUD hud)
+		{
+			var p = typeof(HUD).GetField("m_dialogParams", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud);
+			return p == null ? null : (Dialog)p.GetType().GetField("currentDialog").GetValue(p);
+		}
+
+		// the hero talks to the elder: the HUD shows the dialog, the player reads, answers and takes the elder's gift; the
+		// conversation goes to the journal, with the task of the quest it starts, under the elder; the quest ends when the hero
+		// has the wood, with the elder's key
+		[Fact]
+		public void TalkingToTheElder_StartsHisQuest()
+		{
+			var hud = EnterVillageWithHUD();
+			var game = App.game;
+			int potions = game.firstHero.GetItemAmount("item_potion_heal");
+			QHEvents.SendA2M_Interact(game.firstHeroID, "npc_elder");
+			EngineLoop.Run(10);
+			Shown(hud).Next();
+			EngineLoop.Run(10);
+			Shown(hud).Next(0); // "Of course."
+			EngineLoop.Run(10);
+			Assert.Equal(potions + 1, game.firstHero.GetItemAmount("item_potion_heal"));
+			Shown(hud).Next();
+			EngineLoop.Run(10);
+			Assert.Null(Shown(hud));
+			var npc = game.journal.GetLocation(LOCATION).GetNPC("npc_elder");
+			Assert.Equal(new[] { "elder_ask", "answer_help" }, npc.GetConversations().Single().GetSpeeches().Select(sp => sp.speech));
+			var task = npc.GetTask("t_wood");
+			Assert.Equal("task_wood", task.descriptionID);
+			Assert.Equal(0, task.conversationIndex);
+
+			Assert.False(game.HasQuestItem("item_quest_key"));
+			game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);
+			EngineLoop.Run(3);
+			Assert.True(game.HasQuestItem("item_quest_key"));
+		}
+
+		// co-op: the master's HUD shows the dialog of the other player's hero (Bob, played by the test) and takes each speech
+		// to a new window when Bob goes on (the game sends every player M2A_DialogNext)
+		[Fact]
+		public void CoopDialog_OfAnotherPlayer_FollowsHisNext()
+		{
+			GameEvents.Clear(); // as in EnterVillage
+			HudTests.EnterLevel();
+			Set(Resources.Load<GameObject>("UI/HUD").GetComponent<HUD>(), "_CoopIndicators", new Sprite[4]); // the players' marks
+			// the main menu's co-op: a LAN game created as master; Bob joins and connects his hero
+			App.server.Disconnect(null);
+			EngineLoop.Run(2);
+			App.server.Connect(new PUNServer.ConnectionData { connectionType = PUNServer.ConnectionType.Lan });
+			EngineLoop.Run(3);
+			App.server.CreateGame("test", "pw", GameDifficulty.Normal, false, 1, false, () => App.StartCoop(-1, null, GameDifficulty.Normal));
+			EngineLoop.Run(4);
+			Assert.True(App.isCoop);
+			var bob = PhotonRemote.AddPlayer("Bob");
+			EngineLoop.Run(1);
+			var buf = new ByteStreamBuffer(64 * 1024);
+			buf.WriteByte((byte)Coop.Events.Connect);
+			buf.WriteObject(Serializer.Serialize(GameHelpers.CreateHero()));
+			PhotonRemote.RaiseEvent(bob, (byte)PUNServer.Events.EventArray, buf.CloneData(), new RaiseEventOptions { Receivers = ReceiverGroup.MasterClient });
+			EngineLoop.Run(3);
+			App.LoadLevel(LOCATION);
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var hud = Object.FindObjectOfType<HUD>();
+			string bobHero = App.game.heroes.Single(h => !App.game.IsLocalHero(h.instanceID)).instanceID;
+
+			QHEvents.SendM2M_StartDialog(new QHEvents.StartDialogParams { heroID = bobHero, npcID = "npc_elder", npcIcon = "UI/Icons/", senderID = "elder" });
+			EngineLoop.Run(4);
+			QHEvents.SendA2M_NextDialog("elder", bobHero); // Bob's HUD sends it, the master gets it
+			EngineLoop.Run(6);
+			var hello = Shown(hud);
+			Assert.NotNull(hello);
+			QHEvents.SendA2M_NextDialog("elder_hello", bobHero);
+			EngineLoop.Run(6);
+			Assert.NotSame(hello, Shown(hud));
+			Assert.False(hello.gameObject.activeSelf);
+		}
+
+		// a level without a quest file (the camp) has an empty quest system: the HUD's map opens, the HUD's exit saves the game
+		[Fact]
+		public void LevelsWithoutQuests_MapOpensAndGameSaves()
+		{
+			HudTests.EnterLevel();
+			App.LoadCamp();
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var hud = Object.FindObjectOfType<HUD>();
+			hud.UI_OpenMaplWindow();
+			EngineLoop.Run(2);
+			Assert.True(hud.GetComponentInChildren<UIMap>(true).open);
+			hud.Exit();
+			Assert.Contains(Enumerable.Range(0, App.MAX_SAVES), App.HasSave);
 		}
 
 		[Fact]

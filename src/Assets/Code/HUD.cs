@@ -385,7 +385,7 @@ namespace rpg.ui {
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogEnd, this, (me, e) => me.OnDialogEvent(e));
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogSetGiveItem, this, (me, e) => me.OnDialogEvent(e));
             GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_NextDialog, this, (me, e) => me.OnDialogEvent(e));
-            GameEvents.SubscribeForEvent<HUD>(QHEventType.A2M_NextDialog, this, (me, e) => {
+            GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_DialogNext, this, (me, e) => {
                 if (App.isCoop && me.m_dialogParams != null && me.m_dialogParams.data.heroID != App.game.firstHeroID) {
                     me.NextSpeech(e.receiver);
                 }
@@ -552,6 +552,7 @@ namespace rpg.ui {
 
         void OnDestroy() {
 
+            GameEvents.Unsubscribe(this);
             App.social.onAchievementUnlocked -= OnAchievementUnlocked;
 
             SetInput(null);
@@ -2114,6 +2115,10 @@ namespace rpg.ui {
             task.questNode = questNode;
 
             m_tasks.Add(task);
+            var npc = App.game.journal.GetCreateLocation(App.game.currentLocationID).GetCreateNPC(task.dealiasedNpcID);
+            if (npc != null) {
+                npc.AddTask(task.taskID, npc.conversationCount - 1, taskNode.taskDescriptionID);
+            }
 
             _Quests.tasks = m_tasks.ToArray();
         }
