@@ -314,11 +314,6 @@ public static class PhotonNetwork
 		else Incoming(() => SendMonoMessage("OnPhotonPlayerPropertiesChanged", args));
 	}
 
-	internal static void OnOwnershipRequest(PhotonView view, PhotonPlayer requester)
-	{
-		Incoming(() => SendMonoMessage("OnOwnershipRequest", new object[] { view, requester }));
-	}
-
 	static void RoomListChanged()
 	{
 		if (s_lobby == null) return;

@@ -16,8 +16,6 @@ public class PhotonPlayer
 		CustomProperties = new Hashtable();
 	}
 
-	public bool IsMasterClient { get { return PhotonNetwork.room != null && PhotonNetwork.room.masterClientId == ID; } }
-
 	public void SetCustomProperties(Hashtable propertiesToSet)
 	{
 		if (propertiesToSet == null) return;

@@ -35,25 +35,12 @@ public static class PhotonRemote
 		if (room != null) PhotonNetwork.RemoveFromServerRoom(room, remote);
 	}
 
-	public static void SetProperties(PhotonPlayer remote, Hashtable properties)
-	{
-		if (RoomOf(remote) == null) throw new InvalidOperationException("PhotonRemote.SetProperties: player is in no room");
-		remote.SetCustomProperties(properties);
-	}
-
 	// A remote client raises an event (to the others of its room unless options say otherwise).
 	public static void RaiseEvent(PhotonPlayer from, byte eventCode, object content, RaiseEventOptions options = null)
 	{
 		var room = RoomOf(from);
 		if (room == null) throw new InvalidOperationException("PhotonRemote.RaiseEvent: player is in no room");
 		PhotonNetwork.SendEvent(room, from, eventCode, content, options ?? new RaiseEventOptions());
-	}
-
-	// A remote client asks the owner of a view for it.
-	public static void RequestOwnership(PhotonPlayer from, PhotonView view)
-	{
-		if (RoomOf(from) == null || RoomOf(from) != PhotonNetwork.room) throw new InvalidOperationException("PhotonRemote.RequestOwnership: player is not in the game's room");
-		PhotonNetwork.OnOwnershipRequest(view, from);
 	}
 
 	// Back to a fresh process: disconnected, no rooms on the server, a new local player.

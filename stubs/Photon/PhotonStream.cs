@@ -7,10 +7,7 @@ public interface IPunObservable
 	void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info);
 }
 
-public struct PhotonMessageInfo
-{
-	public PhotonPlayer sender;
-}
+public struct PhotonMessageInfo { }
 
 public class PhotonStream
 {

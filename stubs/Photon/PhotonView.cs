@@ -28,7 +28,6 @@ public class PhotonView : MonoBehaviour
 	}
 
 	public bool isMine { get { return PhotonNetwork.offlineMode || ownerId == PhotonNetwork.player.ID || (ownerId == 0 && PhotonNetwork.isMasterClient); } }
-	public PhotonPlayer owner { get { return PhotonPlayer.Find(ownerId); } }
 
 	public void RequestOwnership()
 	{

@@ -106,8 +106,6 @@ namespace Rewired
 			m_set[i] = m_elements[i].elementType == ControllerElementType.Button ? (value > ButtonThreshold ? 1f : 0f) : Mathf.Clamp(value, -1f, 1f);
 		}
 
-		internal void ReleaseAll() { Array.Clear(m_set, 0, m_set.Length); }
-
 		internal void Sync()
 		{
 			int frame = Time.frameCount;

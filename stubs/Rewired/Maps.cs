@@ -58,7 +58,6 @@ namespace Rewired
 		}
 
 		public ActionElementMap actionElementMap { get; private set; }
-		public ControllerMap controllerMap { get { return actionElementMap.controllerMap; } }
 		public Controller controller { get { return actionElementMap.controllerMap.controller; } }
 	}
 
@@ -129,7 +128,6 @@ namespace Rewired
 
 		public Controller controller { get; private set; }
 		public ControllerType controllerType { get { return controller.type; } }
-		public int controllerId { get { return controller.id; } }
 		public int categoryId { get; private set; }
 		public int layoutId { get; private set; }
 		public bool enabled { get; set; }

@@ -20,7 +20,6 @@ namespace Rewired
 		public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
-		public static bool isReady { get { Init(); return true; } }
 		public static PlayerHelper players { get { Init(); return PlayerHelper.s_instance; } }
 		public static ControllerHelper controllers { get { Init(); return ControllerHelper.s_instance; } }
 		public static MappingHelper mapping { get { Init(); return MappingHelper.s_instance; } }
@@ -79,11 +78,6 @@ namespace Rewired
 			ControllerDisconnectedEvent?.Invoke(args);
 		}
 
-		internal static void ReleaseAll()
-		{
-			foreach (Joystick j in s_joysticks) j.ReleaseAll();
-		}
-
 		public sealed class PlayerHelper
 		{
 			internal static readonly PlayerHelper s_instance = new PlayerHelper();
@@ -96,8 +90,6 @@ namespace Rewired
 		{
 			internal static readonly ControllerHelper s_instance = new ControllerHelper();
 
-			public Keyboard Keyboard { get { return s_keyboard; } }
-			public Mouse Mouse { get { return s_mouse; } }
 			public int joystickCount { get { return s_joysticks.Count; } }
 			public IList<Joystick> Joysticks { get { return s_joysticks.AsReadOnly(); } }
 			public IList<Controller> Controllers { get { return new List<Controller> { s_keyboard, s_mouse }.Concat(s_joysticks).ToList().AsReadOnly(); } }

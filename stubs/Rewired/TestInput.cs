@@ -13,9 +13,6 @@ namespace Rewired
 		public static void SetButton(Controller controller, string elementName, bool down) { controller.Set(ElementId(controller, elementName), down ? 1f : 0f); }
 		public static void SetAxis(Controller controller, string elementName, float value) { controller.Set(ElementId(controller, elementName), value); }
 
-		// Lets go of everything held on the gamepads.
-		public static void ReleaseAll() { ReInput.ReleaseAll(); }
-
 		static int ElementId(Controller controller, string elementName)
 		{
 			foreach (ControllerElementIdentifier e in controller.ElementIdentifiers)

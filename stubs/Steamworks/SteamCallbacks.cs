@@ -3,7 +3,6 @@ namespace Steamworks
 {
 	public struct GetAuthSessionTicketResponse_t
 	{
-		public HAuthTicket m_hAuthTicket;
 		public EResult m_eResult;
 	}
 
@@ -11,7 +10,6 @@ namespace Steamworks
 	{
 		public ulong m_nGameID;
 		public EResult m_eResult;
-		public CSteamID m_steamIDUser;
 	}
 
 	public struct UserStatsStored_t
@@ -43,15 +41,11 @@ namespace Steamworks
 
 	public struct LeaderboardScoreUploaded_t
 	{
-		public byte m_bSuccess;
 		public SteamLeaderboard_t m_hSteamLeaderboard;
-		public int m_nScore;
 	}
 
 	public struct LeaderboardEntry_t
 	{
-		public CSteamID m_steamIDUser;
-		public int m_nGlobalRank;
 		public int m_nScore;
 	}
 

@@ -61,8 +61,5 @@ namespace Steamworks
 		public ulong m_SteamLeaderboard;
 	}
 
-	public struct SteamLeaderboardEntries_t
-	{
-		public ulong m_SteamLeaderboardEntries;
-	}
+	public struct SteamLeaderboardEntries_t { }
 }

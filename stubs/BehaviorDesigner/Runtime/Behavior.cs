@@ -90,17 +90,6 @@ namespace BehaviorDesigner.Runtime {
 			return m_variables.Find(v => v.Name == name);
 		}
 
-		public void SetVariable(string name, SharedVariable item) {
-			var variable = GetVariable(name);
-			if (variable != null) {
-				variable.SetValue(item.GetValue());
-				return;
-			}
-			item.Name = name;
-			item.IsShared = true;
-			m_variables.Add(item);
-		}
-
 		public void SetVariableValue(string name, object value) {
 			var variable = GetVariable(name);
 			if (variable == null) {
@@ -112,12 +101,8 @@ namespace BehaviorDesigner.Runtime {
 
 		public void RegisterEvent(string name, System.Action handler) { AddHandler(name, handler); }
 		public void RegisterEvent<T>(string name, Action<T> handler) { AddHandler(name, handler); }
-		public void RegisterEvent<T, U>(string name, Action<T, U> handler) { AddHandler(name, handler); }
-		public void RegisterEvent<T, U, V>(string name, Action<T, U, V> handler) { AddHandler(name, handler); }
 		public void UnregisterEvent(string name, System.Action handler) { RemoveHandler(name, handler); }
 		public void UnregisterEvent<T>(string name, Action<T> handler) { RemoveHandler(name, handler); }
-		public void UnregisterEvent<T, U>(string name, Action<T, U> handler) { RemoveHandler(name, handler); }
-		public void UnregisterEvent<T, U, V>(string name, Action<T, U, V> handler) { RemoveHandler(name, handler); }
 
 		public void SendEvent(string name) {
 			foreach (var d in Handlers(name)) (d as System.Action)?.Invoke();
@@ -125,14 +110,6 @@ namespace BehaviorDesigner.Runtime {
 
 		public void SendEvent<T>(string name, T arg1) {
 			foreach (var d in Handlers(name)) (d as Action<T>)?.Invoke(arg1);
-		}
-
-		public void SendEvent<T, U>(string name, T arg1, U arg2) {
-			foreach (var d in Handlers(name)) (d as Action<T, U>)?.Invoke(arg1, arg2);
-		}
-
-		public void SendEvent<T, U, V>(string name, T arg1, U arg2, V arg3) {
-			foreach (var d in Handlers(name)) (d as Action<T, U, V>)?.Invoke(arg1, arg2, arg3);
 		}
 
 		private void AddHandler(string name, Delegate handler) {

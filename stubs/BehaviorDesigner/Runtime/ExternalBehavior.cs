@@ -10,10 +10,6 @@ namespace BehaviorDesigner.Runtime {
 
 		public Task RootTask { get; set; }
 
-		public SharedVariable GetVariable(string name) {
-			return variables.Find(v => v.Name == name);
-		}
-
 		public void SetVariable(string name, SharedVariable item) {
 			variables.RemoveAll(v => v.Name == name);
 			item.Name = name;

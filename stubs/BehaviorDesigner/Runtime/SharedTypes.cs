@@ -25,27 +25,17 @@ namespace BehaviorDesigner.Runtime {
 	}
 
 	[Serializable]
-	public class SharedVector3 : SharedVariable<Vector3> {
-		public static implicit operator SharedVector3(Vector3 value) { return new SharedVector3 { mValue = value }; }
-	}
+	public class SharedVector3 : SharedVariable<Vector3> { }
 
 	[Serializable]
-	public class SharedGameObject : SharedVariable<GameObject> {
-		public static implicit operator SharedGameObject(GameObject value) { return new SharedGameObject { mValue = value }; }
-	}
+	public class SharedGameObject : SharedVariable<GameObject> { }
 
 	[Serializable]
-	public class SharedGameObjectList : SharedVariable<List<GameObject>> {
-		public static implicit operator SharedGameObjectList(List<GameObject> value) { return new SharedGameObjectList { mValue = value }; }
-	}
+	public class SharedGameObjectList : SharedVariable<List<GameObject>> { }
 
 	[Serializable]
-	public class SharedTransform : SharedVariable<Transform> {
-		public static implicit operator SharedTransform(Transform value) { return new SharedTransform { mValue = value }; }
-	}
+	public class SharedTransform : SharedVariable<Transform> { }
 
 	[Serializable]
-	public class SharedObject : SharedVariable<UnityEngine.Object> {
-		public static implicit operator SharedObject(UnityEngine.Object value) { return new SharedObject { mValue = value }; }
-	}
+	public class SharedObject : SharedVariable<UnityEngine.Object> { }
 }

@@ -12,7 +12,6 @@ namespace BehaviorDesigner.Runtime.Tasks {
 
 		public List<Task> Children { get; set; } = new List<Task>();
 
-		public void AddChild(Task child) { Children.Add(child); }
 		public virtual int CurrentChildIndex() { return 0; }
 		public virtual bool CanExecute() { return true; }
 		public virtual void OnChildExecuted(TaskStatus childStatus) { }

@@ -5,7 +5,6 @@ using System.IO;
 namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 	public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18 }
 
 	public static class Application
@@ -28,24 +27,12 @@ namespace UnityEngine
 			}
 			set { s_persistentDataPath = value; }
 		}
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-		public static string temporaryCachePath { get { return Path.GetTempPath(); } }
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static bool isConsolePlatform { get { return false; } }
-		public static bool isFocused { get { return true; } }
 		public static string version { get; set; } = "1.0";
-		public static string unityVersion { get { return "2018.4.0f1"; } }
-		public static string identifier { get; set; } = "";
-		public static string cloudProjectId { get { return ""; } }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
 
 		public static void Quit() { quitting?.Invoke(); EngineLoop.quitRequested = true; }
-		public static void Quit(int exitCode) { Quit(); }
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)

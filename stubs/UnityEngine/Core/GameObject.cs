@@ -48,9 +48,7 @@ namespace UnityEngine
 		{
 			get { return Alive(this) && !m_asset && m_activeSelf && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); }
 		}
-		[Obsolete] public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
-		public bool CompareTag(string t) { return tag == t; }
 		internal void SetActiveSilently(bool value) { m_activeSelf = value; }
 
 		public void SetActive(bool value)
@@ -103,14 +101,7 @@ namespace UnityEngine
 			foreach (Component c in m_components) if (Alive(c) && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_components) if (Alive(c) && c.GetType().Name == type) return c;
-			return null;
-		}
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() { return m_components.Where(c => Alive(c) && c is T).Cast<T>().ToArray(); }
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 		public Component[] GetComponents(Type type) { return m_components.Where(c => Alive(c) && type.IsInstanceOfType(c)).ToArray(); }
 
 		internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
@@ -127,21 +118,16 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-		public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
 		}
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
 		{
 			return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
 		}
 		public T GetComponentInParent<T>() { return GetComponentsInParent<T>(false).FirstOrDefault(); }
-		public T GetComponentInParent<T>(bool includeInactive) { return GetComponentsInParent<T>(includeInactive).FirstOrDefault(); }
-		public Component GetComponentInParent(Type type) { return SelfAndAncestors().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents(type)).FirstOrDefault(); }
 		public T[] GetComponentsInParent<T>(bool includeInactive = false)
 		{
 			return SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
@@ -162,7 +148,6 @@ namespace UnityEngine
 			}
 			return s_all.FirstOrDefault(g => Alive(g) && g.activeInHierarchy && g.name == name);
 		}
-		public static GameObject FindGameObjectWithTag(string tag) { return s_all.FirstOrDefault(g => Alive(g) && g.activeInHierarchy && g.tag == tag); }
 
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{
@@ -189,15 +174,6 @@ namespace UnityEngine
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject g in SelfAndAncestors().ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject g in SelfAndDescendants(false).ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		internal override void DestroyNow()
 		{

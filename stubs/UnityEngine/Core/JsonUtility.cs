@@ -55,20 +55,6 @@ namespace UnityEngine
 			ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
 		};
 
-		public static string ToJson(object obj) { return ToJson(obj, false); }
-		public static string ToJson(object obj, bool prettyPrint)
-		{
-			return obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_settings);
-		}
-		public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
-		public static object FromJson(string json, Type type)
-		{
-			if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-			object obj = Activator.CreateInstance(type, true);
-			SerializedFields.Init(obj);
-			FromJsonOverwrite(json, obj);
-			return obj;
-		}
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
 		{
 			if (string.IsNullOrEmpty(json)) return;

@@ -14,11 +14,9 @@ namespace UnityEngine.SceneManagement
 		internal Scene(string name) { m_name = name; }
 		public string name { get { return m_name; } }
 		public string path { get { return "Assets/Scenes/" + m_name + ".unity"; } }
-		public int buildIndex { get { return SceneManager.BuildIndex(m_name); } }
 		public bool isLoaded { get { return m_name != null; } }
 		public bool IsValid() { return m_name != null; }
 		public int handle { get { return m_name == null ? 0 : m_name.GetHashCode(); } }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 		public GameObject[] GetRootGameObjects()
 		{
 			string n = m_name;
@@ -55,20 +53,9 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene() { return new Scene(s_active); }
 		public static Scene GetSceneAt(int index) { return GetActiveScene(); }
 		public static Scene GetSceneByName(string name) { return name == s_active ? GetActiveScene() : default(Scene); }
-		internal static int BuildIndex(string name) { return buildScenes.IndexOf(name); }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-		public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { s_pending = (sceneName, mode, new AsyncOperation()); }
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-		{
-			AsyncOperation op = new AsyncOperation();
-			s_pending = (sceneName, mode, op);
-			return op;
-		}
-		static string NameOf(int index) { return index >= 0 && index < buildScenes.Count ? buildScenes[index] : "Scene" + index; }
 
 		internal static void EndOfFrame()
 		{

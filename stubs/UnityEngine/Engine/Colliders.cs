@@ -26,8 +26,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3 ClosestPoint(Vector3 position) { return GetShape().Closest(position); }
-
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
 			Shape s = GetShape();

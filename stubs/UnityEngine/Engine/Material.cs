@@ -28,10 +28,8 @@ namespace UnityEngine
 
 		public static void EnableKeyword(string keyword) { s_keywords.Add(keyword); }
 		public static void DisableKeyword(string keyword) { s_keywords.Remove(keyword); }
-		public static bool IsKeywordEnabled(string keyword) { return s_keywords.Contains(keyword); }
 
 		public static void SetGlobalFloat(string name, float value) { s_globals.Set(PropertyToID(name), value); }
-		public static void SetGlobalFloat(int nameID, float value) { s_globals.Set(nameID, value); }
 		public static void SetGlobalColor(string name, Color value) { s_globals.Set(PropertyToID(name), value); }
 		public static void SetGlobalColor(int nameID, Color value) { s_globals.Set(nameID, value); }
 		public static void SetGlobalVector(string name, Vector4 value) { s_globals.Set(PropertyToID(name), value); }
@@ -67,28 +65,13 @@ namespace UnityEngine
 			m_keywords.UnionWith(source.m_keywords);
 		}
 
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public void SetFloat(string name, float value) { m_values.Set(Shader.PropertyToID(name), value); }
-		public void SetFloat(int nameID, float value) { m_values.Set(nameID, value); }
-		public float GetFloat(string name) { return m_values.Get(Shader.PropertyToID(name), 0f); }
-		public float GetFloat(int nameID) { return m_values.Get(nameID, 0f); }
-		public void SetColor(string name, Color value) { m_values.Set(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { m_values.Set(nameID, value); }
-		public Color GetColor(string name) { return m_values.Get(Shader.PropertyToID(name), new Color(0f, 0f, 0f, 0f)); }
-		public Color GetColor(int nameID) { return m_values.Get(nameID, new Color(0f, 0f, 0f, 0f)); }
-		public void SetVector(string name, Vector4 value) { m_values.Set(Shader.PropertyToID(name), value); }
-		public void SetVector(int nameID, Vector4 value) { m_values.Set(nameID, value); }
-		public Vector4 GetVector(string name) { return m_values.Get(Shader.PropertyToID(name), Vector4.zero); }
-		public Vector4 GetVector(int nameID) { return m_values.Get(nameID, Vector4.zero); }
 		public void SetTexture(string name, Texture value) { m_values.Set(Shader.PropertyToID(name), value); }
-		public void SetTexture(int nameID, Texture value) { m_values.Set(nameID, value); }
 		public Texture GetTexture(string name) { return m_values.Get<Texture>(Shader.PropertyToID(name), null); }
-		public Texture GetTexture(int nameID) { return m_values.Get<Texture>(nameID, null); }
 
-		public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
 		public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
 	}
 }

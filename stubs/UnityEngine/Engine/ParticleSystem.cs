@@ -17,7 +17,6 @@ namespace UnityEngine
 		}
 
 		public MainModule main { get { return new MainModule(this); } }
-		public bool isPlaying { get { return m_playing; } }
 
 		public void Play() { Play(true); }
 		public void Play(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.m_playing = true; }

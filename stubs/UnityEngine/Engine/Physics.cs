@@ -16,23 +16,16 @@ namespace UnityEngine
 		public float distance { get; set; }
 		public Vector2 textureCoord { get; internal set; }
 		public Collider collider { get { return m_Collider; } }
-		public Transform transform { get { return m_Collider ? m_Collider.transform : null; } }
-		public Rigidbody rigidbody { get { return m_Collider ? m_Collider.attachedRigidbody : null; } }
 	}
 
 	public class Collision
 	{
 		public Collider collider { get; internal set; }
 		public GameObject gameObject { get { return collider ? collider.gameObject : null; } }
-		public Transform transform { get { return collider ? collider.transform : null; } }
-		public Rigidbody rigidbody { get { return collider ? collider.attachedRigidbody : null; } }
 	}
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 1 << 2;
-		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-
 		public static bool queriesHitTriggers { get; set; } = true;
 
 		const float Epsilon = 1e-4f;

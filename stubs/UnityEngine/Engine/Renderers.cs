@@ -13,20 +13,7 @@ namespace UnityEngine
 
 	public sealed class MeshFilter : Component
 	{
-		Mesh m_instance;
-
 		public Mesh sharedMesh { get; set; }
-		public Mesh mesh
-		{
-			get
-			{
-				if (!sharedMesh || sharedMesh == m_instance) return sharedMesh;
-				m_instance = new Mesh { name = sharedMesh.name + " Instance", bounds = sharedMesh.bounds };
-				sharedMesh = m_instance;
-				return m_instance;
-			}
-			set { sharedMesh = m_instance = value; }
-		}
 	}
 
 	public class Renderer : Component
@@ -36,7 +23,6 @@ namespace UnityEngine
 		MaterialPropertyBlock m_block;
 
 		public bool enabled { get; set; } = true;
-		public bool isVisible { get { return false; } }
 
 		public Material[] sharedMaterials
 		{
@@ -74,22 +60,6 @@ namespace UnityEngine
 			m_materials[i] = new Material(m) { name = m.name + " (Instance)" };
 			m_instanced[i] = true;
 			return m_materials[i];
-		}
-
-		public Bounds bounds
-		{
-			get
-			{
-				MeshFilter f = GetComponent<MeshFilter>();
-				if (!f || !f.sharedMesh) return new Bounds(transform.position, Vector3.zero);
-				Bounds local = f.sharedMesh.bounds;
-				Matrix4x4 m = transform.localToWorldMatrix;
-				Bounds b = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
-				Vector3 e = local.extents;
-				for (int i = 0; i < 8; i++)
-					b.Encapsulate(m.MultiplyPoint3x4(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-				return b;
-			}
 		}
 
 		public void SetPropertyBlock(MaterialPropertyBlock properties) { m_block = properties; }

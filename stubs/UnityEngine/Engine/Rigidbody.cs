@@ -40,7 +40,6 @@ namespace UnityEngine
 				if (!body.isKinematic && body.velocity != Vector3.zero) body.transform.position += body.velocity * dt;
 		}
 
-		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
 			if (isKinematic) return;

@@ -39,20 +39,6 @@ namespace UnityEngine
 
 		static int BytesPerPixel(TextureFormat f) { return f == TextureFormat.Alpha8 ? 1 : f == TextureFormat.RGB24 ? 3 : 4; }
 
-		public Color GetPixel(int x, int y)
-		{
-			if (m_width == 0 || m_height == 0) return new Color(0f, 0f, 0f, 0f);
-			x = Mathf.Clamp(x, 0, m_width - 1); y = Mathf.Clamp(y, 0, m_height - 1);
-			int bpp = BytesPerPixel(format), i = (y * m_width + x) * bpp;
-			switch (format)
-			{
-				case TextureFormat.Alpha8: return new Color(1f, 1f, 1f, m_data[i] / 255f);
-				case TextureFormat.RGB24: return new Color(m_data[i] / 255f, m_data[i + 1] / 255f, m_data[i + 2] / 255f, 1f);
-				case TextureFormat.ARGB32: return new Color(m_data[i + 1] / 255f, m_data[i + 2] / 255f, m_data[i + 3] / 255f, m_data[i] / 255f);
-				default: return new Color(m_data[i] / 255f, m_data[i + 1] / 255f, m_data[i + 2] / 255f, m_data[i + 3] / 255f);
-			}
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
@@ -190,7 +176,6 @@ namespace UnityEngine
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
 		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get { return 100f; } }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{

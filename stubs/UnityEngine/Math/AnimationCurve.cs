@@ -40,8 +40,6 @@ namespace UnityEngine
 				Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
 			}
 		}
-		public int length { get { return m_keys.Length; } }
-		public Keyframe this[int index] { get { return m_keys[index]; } }
 
 		public float Evaluate(float time)
 		{

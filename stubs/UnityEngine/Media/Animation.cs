@@ -18,20 +18,10 @@ namespace UnityEngine
 
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
-		public bool isPlaying => m_playing != null && Time.time - m_start < m_playing.length;
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			m_clips[newName] = clip;
-		}
-
-		public bool Play()
-		{
-			if (!clip)
-				return false;
-			m_playing = clip;
-			m_start = Time.time;
-			return true;
 		}
 
 		public bool Play(string animation)
@@ -44,8 +34,6 @@ namespace UnityEngine
 		}
 
 		public void CrossFade(string animation, float fadeLength = 0.3f) => Play(animation);
-
-		public void Stop() => m_playing = null;
 
 		public void Sample() { }
 	}

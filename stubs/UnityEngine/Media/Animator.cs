@@ -32,8 +32,6 @@ namespace UnityEngine
 			m_normalizedTime = normalizedTime;
 		}
 
-		public int fullPathHash => m_fullPath;
-		public int shortNameHash => m_shortName;
 		public int tagHash => m_tag;
 		public float normalizedTime => m_normalizedTime;
 
@@ -42,8 +40,6 @@ namespace UnityEngine
 			int h = Animator.StringToHash(name);
 			return h == m_fullPath || h == m_shortName;
 		}
-
-		public bool IsTag(string tag) => Animator.StringToHash(tag) == m_tag;
 	}
 
 	public struct AnimatorTransitionInfo
@@ -120,10 +116,6 @@ namespace UnityEngine
 			return p;
 		}
 
-		float ParamFloat(int hash) => m_params.TryGetValue(hash, out var p) ? p.f : 0;
-		int ParamInt(int hash) => m_params.TryGetValue(hash, out var p) ? p.i : 0;
-		bool ParamBool(int hash) => m_params.TryGetValue(hash, out var p) && p.b;
-
 		public AnimatorControllerParameter[] parameters
 		{
 			get
@@ -140,22 +132,9 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
 		public void SetBool(int id, bool value) => GetParam(id, AnimatorControllerParameterType.Bool).b = value;
-		public bool GetBool(string name) => ParamBool(StringToHash(name));
-		public bool GetBool(int id) => ParamBool(id);
-
-		public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
-		public void SetFloat(int id, float value) => GetParam(id, AnimatorControllerParameterType.Float).f = value;
-		public float GetFloat(string name) => ParamFloat(StringToHash(name));
-		public float GetFloat(int id) => ParamFloat(id);
-
-		public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
-		public void SetInteger(int id, int value) => GetParam(id, AnimatorControllerParameterType.Int).i = value;
-		public int GetInteger(string name) => ParamInt(StringToHash(name));
-		public int GetInteger(int id) => ParamInt(id);
 
 		public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 		public void SetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger).b = true;
-		public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
 		public void ResetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger).b = false;
 
 		State GetState(int layer)
@@ -193,9 +172,6 @@ namespace UnityEngine
 			s.tag = s.shortName;
 			s.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
 		}
-
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateName, layer, normalizedTimeOffset);
-		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateHashName, layer, normalizedTimeOffset);
 
 		static string LayerName(int layer) => layer <= 0 ? "Base Layer" : "Layer " + layer;
 

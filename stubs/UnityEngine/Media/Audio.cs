@@ -10,9 +10,7 @@ namespace UnityEngine
 		public AudioClip() { }
 	}
 
-	public class AudioListener : Behaviour
-	{
-	}
+	public class AudioListener : Behaviour { }
 
 	public class AudioSource : Behaviour
 	{
@@ -69,15 +67,6 @@ namespace UnityEngine
 		{
 			m_playing = false;
 			m_paused = false;
-		}
-
-		public void Pause()
-		{
-			if (!isPlaying)
-				return;
-			m_pausedAt = Elapsed;
-			m_paused = true;
-			m_playing = false;
 		}
 
 		public void PlayOneShot(AudioClip clip) { }

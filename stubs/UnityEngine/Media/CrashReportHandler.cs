@@ -14,7 +14,5 @@ namespace UnityEngine.CrashReportHandler
 			else
 				s_metadata[key] = value;
 		}
-
-		public static string GetUserMetadata(string key) => s_metadata.TryGetValue(key, out var v) ? v : null;
 	}
 }

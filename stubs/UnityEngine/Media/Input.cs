@@ -46,23 +46,11 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key) => Held(key);
 		public static bool GetKeyDown(KeyCode key) => Changed(key, true);
-		public static bool GetKeyUp(KeyCode key) => Changed(key, false);
 
 		public static bool GetMouseButton(int button) => Held(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => Changed(KeyCode.Mouse0 + button, true);
 		public static bool GetMouseButtonUp(int button) => Changed(KeyCode.Mouse0 + button, false);
 
 		public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0;
-
-		public static bool anyKey
-		{
-			get
-			{
-				foreach (var k in s_keys.Values)
-					if (k.Now)
-						return true;
-				return false;
-			}
-		}
 	}
 }

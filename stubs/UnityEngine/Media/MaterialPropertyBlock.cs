@@ -9,8 +9,5 @@ namespace UnityEngine
 
 		public void SetVector(int nameID, Vector4 value) => m_values[nameID] = value;
 		public void SetMatrix(int nameID, Matrix4x4 value) => m_values[nameID] = value;
-
-		public Vector4 GetVector(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Vector4 x ? x : default;
-		public Matrix4x4 GetMatrix(int nameID) => m_values.TryGetValue(nameID, out var v) && v is Matrix4x4 x ? x : default;
 	}
 }

@@ -18,7 +18,6 @@ namespace UnityEngine.UI
 
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public bool isFocused { get { return m_focused; } }
 
 		public string text
 		{

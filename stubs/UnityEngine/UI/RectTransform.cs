@@ -41,7 +41,6 @@ namespace UnityEngine
 		public Vector2 sizeDelta { get { return m_sizeDelta; } set { m_sizeDelta = value; } }
 		public Vector2 anchorMin { get { return m_anchorMin; } set { var a = anchoredPosition; m_anchorMin = value; anchoredPosition = a; } }
 		public Vector2 anchorMax { get { return m_anchorMax; } set { var a = anchoredPosition; m_anchorMax = value; anchoredPosition = a; } }
-		public Vector2 pivot { get { return m_pivot; } set { var a = anchoredPosition; m_pivot = value; anchoredPosition = a; } }
 
 		public Vector2 offsetMin
 		{

@@ -27,11 +27,6 @@ namespace UnityEngine.UI
 			set { Set(value, true); }
 		}
 
-		public virtual void SetValueWithoutNotify(float input)
-		{
-			Set(input, false);
-		}
-
 		protected virtual void Set(float input, bool sendCallback)
 		{
 			float v = Mathf.Clamp(input, m_minValue, m_maxValue);

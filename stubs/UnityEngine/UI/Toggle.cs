@@ -17,8 +17,6 @@ namespace UnityEngine.UI
 
 		public bool isOn { get { return m_isOn; } set { Set(value, true); } }
 
-		public ToggleGroup group { get { return m_group; } set { SetToggleGroup(value, true); } }
-
 		public void SetIsOnWithoutNotify(bool value)
 		{
 			Set(value, false);

@@ -35,7 +35,6 @@ namespace Unity.Collections
 		}
 
 		public int Length => m_array.Length;
-		public bool IsCreated => m_array != null;
 
 		public T this[int index]
 		{
@@ -51,8 +50,6 @@ namespace Unity.Collections
 				throw new ArgumentException("source and destination length must be the same");
 			Array.Copy(array, m_array, m_array.Length);
 		}
-
-		public T[] ToArray() => (T[])m_array.Clone();
 
 		public void Dispose() => m_array = null;
 

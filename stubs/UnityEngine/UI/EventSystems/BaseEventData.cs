@@ -11,13 +11,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		public bool used { get; private set; }
-		public void Use() { used = true; }
 		public void Reset() { used = false; }
-
-		public GameObject selectedObject
-		{
-			get { return m_eventSystem != null ? m_eventSystem.currentSelectedGameObject : null; }
-			set { if (m_eventSystem != null) m_eventSystem.SetSelectedGameObject(value, this); }
-		}
 	}
 }
