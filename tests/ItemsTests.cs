@@ -125,9 +125,6 @@ namespace Tests
 			EngineLoop.Step();
 			Assert.Equal(1, hero.GetItemAmount("item_potion_heal"));
 			Assert.Equal(10, hero.GetItemAmount("item_sc"));
-			// the in-app level stays unbought
-			App.PurchaseStrangeWood();
-			Assert.False(App.isStrangeWoodBought);
 		}
 
 		[Fact]

@@ -70,7 +70,9 @@ namespace Tests
 			var level = AddLevel<Level>();
 			EngineLoop.Run(4);
 			Assert.True(level.ready);
-			Assert.True(NavMesh.SamplePosition(new Vector3(5, 3, 5), out NavMeshHit hit, 5, NavMesh.AllAreas));
+			// the navmesh the level built from its sources: the ground's walkable area under the hero's feet
+			Assert.True(NavMeshHelpers.GetMaskAtPoint(new Vector3(5, 0.5f, 5), out int mask));
+			Assert.Equal(NavMeshAreas.ToMask(NavMeshAreas.Area.Walkable), mask);
 
 			// something left in the level stays there when the hero comes back
 			var item = GameItemManager.CreateGameItem("item_stone");
@@ -281,6 +283,13 @@ namespace Tests
 		[Fact]
 		public void SurvivalScore()
 		{
+			// outside survival a kill scores nothing
+			StartSingle();
+			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("enemy_spider"), new Transformation(), null, "spider");
+			Kill("spider", App.game.firstHeroID);
+			EngineLoop.Run(2);
+			Assert.Equal(0, GameHelpers.CalculateSurvivalScore());
+
 			GameHost.Start(2);
 			App.server.ConnectOffline();
 			App.StartSurvival("level_survival_forest", null);
@@ -408,16 +417,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void KillsScoreOnlyInSurvival()
-		{
-			StartSingle();
-			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("enemy_spider"), new Transformation(), null, "spider");
-			Kill("spider", App.game.firstHeroID);
-			EngineLoop.Run(2);
-			Assert.Equal(0, GameHelpers.CalculateSurvivalScore());
-		}
-
-		[Fact]
 		public void WorldMapOpensStoryLevels()
 		{
 			StartSingle();
@@ -542,6 +541,32 @@ namespace Tests
 			forest.onClick.Invoke();
 			EngineLoop.Run(1);
 			Assert.Equal("level_c1_forest", SceneManager.GetActiveScene().name);
+		}
+
+		[Fact]
+		public void WorldMapRefusesStrangeWoodUntilBought()
+		{
+			StartSingle();
+			var window = new GameObject("buy_strange_wood");
+			window.AddComponent<rpg.ui.BuyStrangeWoodWindow>();
+			Resources.AddPrefab("UI/BuyStrangeWoodWindow", window);
+			QHEvents.SendM2A_OpenLocation("node_open_wood", "level_c1_strange_wood");
+			EngineLoop.Run(1);
+			App.LoadMap();
+			EngineLoop.Run(1);
+			var level = AddWorldMap("level_tutorial_v2", "level_c1_strange_wood");
+			// the map's HUD awake, with the place for its buy windows
+			var hud = level.mapHUD;
+			Set(hud, "_Canvas", hud.gameObject.AddComponent<Canvas>());
+			Set(hud, "_CanvasGroup", hud.gameObject.AddComponent<CanvasGroup>());
+			Set(hud, "_CoopObject", new GameObject("coop"));
+			Set(hud, "_BuyFullVersionParent", hud.transform);
+			hud.gameObject.SetActive(true);
+			EngineLoop.Run(3);
+			((UnityEngine.UI.Button)level.levels[1].selectable).onClick.Invoke();
+			EngineLoop.Run(30);
+			Assert.True(hud.GetComponentInChildren<rpg.ui.BuyStrangeWoodWindow>().open);
+			Assert.Equal(level.levels[0].transform.position, level.hero.transform.position);
 		}
 
 		[Fact]
