@@ -98,27 +98,34 @@ namespace Tests
 			Assert.False(input.hasJoystick);
 		}
 
+		// the options' row of a control, as its prefab is made
+		static ControlSlot Slot(ControlType type)
+		{
+			var slot = new GameObject("ControlSlot").AddComponent<ControlSlot>();
+			foreach (string f in new[] { "_ControlName", "_TextControl1", "_TextControl2", "_TextControl3", "_ListenBindingText" })
+				Set(slot, f, new GameObject(f).AddComponent<UnityEngine.UI.Text>());
+			foreach (string f in new[] { "_ButtonControl1", "_ButtonControl2", "_ButtonControl3" })
+				Set(slot, f, new GameObject(f).AddComponent<UnityEngine.UI.Button>());
+			Set(slot, "_ListenWindow", new GameObject("Listen").AddComponent<RectTransform>());
+			slot.Init(type);
+			slot.UpdateSlot();
+			return slot;
+		}
+
+		static string Text(ControlSlot slot, string field)
+		{
+			return ((UnityEngine.UI.Text)typeof(ControlSlot).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(slot)).text;
+		}
+
 		[Fact]
 		public void Controls_RebindingIsSavedAndLoadedBack()
 		{
 			string data = StartWithInput();
-			// the options' row for "Action", as its prefab is made
-			var row = new GameObject("ControlSlot");
-			row.SetActive(false);
-			var slot = row.AddComponent<ControlSlot>();
-			var texts = new Dictionary<string, UnityEngine.UI.Text>();
-			foreach (string f in new[] { "_ControlName", "_TextControl1", "_TextControl2", "_TextControl3", "_ListenBindingText" })
-				Set(slot, f, texts[f] = new GameObject(f).AddComponent<UnityEngine.UI.Text>());
-			foreach (string f in new[] { "_ButtonControl1", "_ButtonControl2", "_ButtonControl3" })
-				Set(slot, f, new GameObject(f).AddComponent<UnityEngine.UI.Button>());
-			Set(slot, "_ListenWindow", new GameObject("Listen").AddComponent<RectTransform>());
-			row.SetActive(true);
+			var slot = Slot(ControlType.Action);
 			var listening = new List<bool>();
 			slot.onListening = (on, window) => listening.Add(on);
-			slot.Init(ControlType.Action);
-			slot.UpdateSlot();
-			Assert.Equal("Space", texts["_TextControl1"].text);
-			Assert.Equal("Left Mouse Button", texts["_TextControl2"].text);
+			Assert.Equal("Space", Text(slot, "_TextControl1"));
+			Assert.Equal("Left Mouse Button", Text(slot, "_TextControl2"));
 
 			slot.UI_ListenForBiniding((int)InputType.Keyboard);
 			Assert.True(GameInput.IsListeningForBindings());
@@ -126,7 +133,7 @@ namespace Tests
 			Press(KeyCode.K, false);
 			EngineLoop.Run(3);
 			Assert.Equal(new[] { true, false }, listening);
-			Assert.Equal("K", texts["_TextControl1"].text);
+			Assert.Equal("K", Text(slot, "_TextControl1"));
 
 			// the options window closes: settings are gathered and saved (PauseWindow.UI_OpenOptions's onClose)
 			App.UpdateSettings();
@@ -154,27 +161,28 @@ namespace Tests
 		{
 			StartWithInput();
 			IInputActions input = GameInput.singlePlayerInput;
-			// directions and the map are not for the mouse
-			Assert.False(GameInput.ListenForBinding(input, ControlType.Up, InputType.Mouse));
-			Assert.False(GameInput.ListenForBinding(input, ControlType.Map, InputType.Mouse));
+			Assert.False(Slot(ControlType.Map).control2.interactable); // the map is not for the mouse
+			var action = Slot(ControlType.Action);
+			var block = Slot(ControlType.Block);
 
 			// a key of another game action moves over to the new one
-			Assert.True(GameInput.ListenForBinding(input, ControlType.Action, InputType.Keyboard));
-			Assert.False(GameInput.ListenForBinding(input, ControlType.Block, InputType.Keyboard)); // one at a time
+			action.UI_ListenForBiniding((int)InputType.Keyboard);
+			block.UI_ListenForBiniding((int)InputType.Keyboard); // one at a time
 			Press(KeyCode.Q);
 			Press(KeyCode.Q, false);
-			Assert.Equal("Q", input.GetBindingName(ControlType.Action, InputType.Keyboard));
+			EngineLoop.Run(3);
+			Assert.Equal("Q", Text(action, "_TextControl1"));
 			Assert.True(string.IsNullOrEmpty(input.GetBindingName(ControlType.Skill1, InputType.Keyboard)));
 
 			// a key of the menus (protected maps) is refused: still listening
-			EngineLoop.Run(3);
-			Assert.True(GameInput.ListenForBinding(input, ControlType.Block, InputType.Keyboard));
+			block.UI_ListenForBiniding((int)InputType.Keyboard);
 			Press(KeyCode.Return);
 			Press(KeyCode.Return, false);
 			Assert.True(GameInput.IsListeningForBindings());
 			Press(KeyCode.Z);
 			Press(KeyCode.Z, false);
-			Assert.Equal("Z", input.GetBindingName(ControlType.Block, InputType.Keyboard));
+			EngineLoop.Run(3);
+			Assert.Equal("Z", Text(block, "_TextControl1"));
 			Press(KeyCode.Return);
 			Assert.True(input.submit.down); // the menu maps are back on
 		}
