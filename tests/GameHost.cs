@@ -7,16 +7,27 @@ namespace Tests
 	// Starts the game as the host does, in a fresh data folder.
 	public static class GameHost
 	{
+		static string s_data;
+
+		static GameHost() { AppDomain.CurrentDomain.ProcessExit += (sender, e) => RemoveData(); }
+
 		// editorsPart: what a test serves before the start (e.g. prefabs with Resources.AddPrefab), as the editor's assets would be there
 		public static string Start(int frames = 1, Action editorsPart = null)
 		{
 			EngineLoop.Reset();
 			PhotonRemote.Reset();
+			RemoveData();
 			editorsPart?.Invoke();
-			string data = Path.Combine(Path.GetTempPath(), "qh-tests", Guid.NewGuid().ToString("N"));
-			host.Program.StartGame(data);
+			s_data = Path.Combine(Path.GetTempPath(), "qh-tests", Guid.NewGuid().ToString("N"));
+			host.Program.StartGame(s_data);
 			EngineLoop.Run(frames);
-			return data;
+			return s_data;
+		}
+
+		// the data folder of the previous start, once its test is over (at the next start or the end of the run)
+		static void RemoveData()
+		{
+			if (s_data != null && Directory.Exists(s_data)) Directory.Delete(s_data, true);
 		}
 	}
 }
