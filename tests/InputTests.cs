@@ -264,7 +264,7 @@ namespace Tests
 
 			Input.SetAxis("Mouse ScrollWheel", 0f);
 			gestures.ClearGestures();
-			Input.SetMousePosition(new Vector3(10, 10));
+			Input.SetMousePosition(new Vector3(10, 10, 0));
 			Input.SetMouseButton(0, true);
 			EngineLoop.Step();
 			mouse.ProcessTouches();

@@ -104,7 +104,7 @@ namespace Rewired
 			return true;
 		}
 
-		public void Stop()
+		internal void Stop()
 		{
 			if (status == Status.Idle) return;
 			status = Status.Idle;
@@ -113,7 +113,7 @@ namespace Rewired
 			StoppedEvent?.Invoke(new StoppedEventData(this));
 		}
 
-		public void Cancel()
+		internal void Cancel()
 		{
 			if (status == Status.Idle) return;
 			CanceledEvent?.Invoke(new CanceledEventData(this));

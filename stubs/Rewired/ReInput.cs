@@ -115,10 +115,10 @@ namespace Rewired
 			public int GetActionId(string actionName) { InputAction a = GetAction(actionName); return a == null ? -1 : a.id; }
 
 			public InputMapCategory GetMapCategory(int mapCategoryId) { return UserData.MapCategories.FirstOrDefault(c => c.id == mapCategoryId); }
-			public InputMapCategory GetMapCategory(string name) { return UserData.MapCategories.FirstOrDefault(c => c.name == name); }
+			internal InputMapCategory GetMapCategory(string name) { return UserData.MapCategories.FirstOrDefault(c => c.name == name); }
 
 			public InputLayout GetLayout(ControllerType controllerType, int layoutId) { return UserData.Layouts.FirstOrDefault(l => l.id == layoutId); }
-			public InputLayout GetLayout(ControllerType controllerType, string name) { return UserData.Layouts.FirstOrDefault(l => l.name == name); }
+			internal InputLayout GetLayout(ControllerType controllerType, string name) { return UserData.Layouts.FirstOrDefault(l => l.name == name); }
 		}
 	}
 

@@ -41,7 +41,7 @@ namespace Unity.Cloud.UserReporting.Client
 			});
 		}
 
-		public void Update()
+		internal void Update()
 		{
 			var pending = m_pending.ToArray();
 			m_pending.Clear();

@@ -14,7 +14,7 @@ namespace BansheeGz.BGSpline.Components
 			return Math.GetDistance();
 		}
 
-		public Vector3 CalcPositionByDistance(float distance)
+		internal Vector3 CalcPositionByDistance(float distance)
 		{
 			return Math.CalcPositionByDistance(distance);
 		}

@@ -28,7 +28,7 @@ namespace BansheeGz.BGSpline.Curve
 
 		public List<SectionInfo> SectionInfos { get { return m_sections; } }
 
-		public void Recalculate()
+		internal void Recalculate()
 		{
 			m_sections.Clear();
 			var points = m_curve.Points;
@@ -44,12 +44,12 @@ namespace BansheeGz.BGSpline.Curve
 			}
 		}
 
-		public float GetDistance()
+		internal float GetDistance()
 		{
 			return m_sections.Count == 0 ? 0 : m_sections[m_sections.Count - 1].DistanceFromEndToOrigin;
 		}
 
-		public Vector3 CalcPositionByDistance(float distance)
+		internal Vector3 CalcPositionByDistance(float distance)
 		{
 			if (m_sections.Count == 0)
 				return m_curve.PointsCount > 0 ? m_curve.Points[0].PositionWorld : m_curve.transform.position;

@@ -55,7 +55,7 @@ namespace BehaviorDesigner.Runtime {
 			}
 		}
 
-		public void DisableBehavior() { DisableBehavior(false); }
+		internal void DisableBehavior() { DisableBehavior(false); }
 
 		public void DisableBehavior(bool pause) {
 			if (!m_running) return;

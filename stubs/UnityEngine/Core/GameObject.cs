@@ -101,8 +101,8 @@ namespace UnityEngine
 			foreach (Component c in m_components) if (Alive(c) && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public T[] GetComponents<T>() { return m_components.Where(c => Alive(c) && c is T).Cast<T>().ToArray(); }
-		public Component[] GetComponents(Type type) { return m_components.Where(c => Alive(c) && type.IsInstanceOfType(c)).ToArray(); }
+		internal T[] GetComponents<T>() { return m_components.Where(c => Alive(c) && c is T).Cast<T>().ToArray(); }
+		internal Component[] GetComponents(Type type) { return m_components.Where(c => Alive(c) && type.IsInstanceOfType(c)).ToArray(); }
 
 		internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
 		{
@@ -117,7 +117,7 @@ namespace UnityEngine
 		}
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+		internal T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
@@ -128,7 +128,7 @@ namespace UnityEngine
 			return SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
 		}
 		public T GetComponentInParent<T>() { return GetComponentsInParent<T>(false).FirstOrDefault(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
+		internal T[] GetComponentsInParent<T>(bool includeInactive = false)
 		{
 			return SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
 		}
@@ -163,10 +163,10 @@ namespace UnityEngine
 			return go;
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		internal void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		internal void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+		internal void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool found = false;
 			foreach (Component c in m_components.ToArray())

@@ -55,7 +55,7 @@ namespace UnityEngine
 			ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
 		};
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
+		internal static void FromJsonOverwrite(string json, object objectToOverwrite)
 		{
 			if (string.IsNullOrEmpty(json)) return;
 			JsonConvert.PopulateObject(json, objectToOverwrite, s_settings);

@@ -15,7 +15,7 @@ namespace UnityEngine
 
 		public virtual string name { get { return m_name; } set { m_name = value ?? ""; } }
 
-		public int GetInstanceID() { return m_id; }
+		internal int GetInstanceID() { return m_id; }
 		public override int GetHashCode() { return m_id; }
 		public override bool Equals(object other) { return other is Object o ? this == o : (other == null && !this); }
 		public override string ToString() { return this ? name + " (" + GetType().FullName + ")" : "null"; }
@@ -37,7 +37,7 @@ namespace UnityEngine
 			Runtime.ScheduleDestroy(obj, t);
 		}
 		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+		internal static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
 		{
 			if (!Alive(obj)) return;
 			obj.DestroyNow();
@@ -52,7 +52,7 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+		internal static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
 		{
 			return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
 		}
@@ -60,10 +60,10 @@ namespace UnityEngine
 		{
 			return (T)Cloner.Clone(original, null, false, position, rotation);
 		}
-		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, null, null); }
+		internal static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, null, null); }
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object FindObjectOfType(Type type) { return FindAll(type).FirstOrDefault(); }
+		internal static Object FindObjectOfType(Type type) { return FindAll(type).FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindAll(typeof(T)).Cast<T>().ToArray(); }
 		public static Object[] FindObjectsOfType(Type type) { return FindAll(type).ToArray(); }
 

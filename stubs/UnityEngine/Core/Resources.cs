@@ -23,7 +23,7 @@ namespace UnityEngine
 	public class ScriptableObject : Object
 	{
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-		public static ScriptableObject CreateInstance(Type type)
+		internal static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
 			SerializedFields.Init(so);
@@ -77,7 +77,7 @@ namespace UnityEngine
 		}
 
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-		public static Object Load(string path, Type type)
+		internal static Object Load(string path, Type type)
 		{
 			if (s_cache.TryGetValue((path, type), out Object cached) && Object.Alive(cached)) return cached;
 			if (s_prefabs.TryGetValue(path, out GameObject prefab))
@@ -117,7 +117,7 @@ namespace UnityEngine
 		}
 
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] LoadAll(string path, Type type)
+		internal static Object[] LoadAll(string path, Type type)
 		{
 			string dir = Path.Combine(root, path);
 			if (!Directory.Exists(dir)) return new Object[0];

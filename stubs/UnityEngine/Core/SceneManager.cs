@@ -55,7 +55,7 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetSceneByName(string name) { return name == s_active ? GetActiveScene() : default(Scene); }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-		public static void LoadScene(string sceneName, LoadSceneMode mode) { s_pending = (sceneName, mode, new AsyncOperation()); }
+		internal static void LoadScene(string sceneName, LoadSceneMode mode) { s_pending = (sceneName, mode, new AsyncOperation()); }
 
 		internal static void EndOfFrame()
 		{

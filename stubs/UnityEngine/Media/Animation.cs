@@ -24,7 +24,7 @@ namespace UnityEngine
 			m_clips[newName] = clip;
 		}
 
-		public bool Play(string animation)
+		internal bool Play(string animation)
 		{
 			if (!m_clips.TryGetValue(animation, out var c) || !c)
 				return false;

@@ -34,7 +34,7 @@ namespace UnityEngine
 		public static void SetAxis(string axisName, float value) => s_axes[axisName] = value;
 
 		// Test API: everything released, axes at rest.
-		public static void ResetAll()
+		internal static void ResetAll()
 		{
 			s_keys.Clear();
 			s_axes.Clear();
@@ -44,7 +44,7 @@ namespace UnityEngine
 		static bool Held(KeyCode key) => s_keys.TryGetValue(key, out var k) && k.Now;
 		static bool Changed(KeyCode key, bool down) => s_keys.TryGetValue(key, out var k) && Time.frameCount == k.frame && k.down == down && k.before != down;
 
-		public static bool GetKey(KeyCode key) => Held(key);
+		internal static bool GetKey(KeyCode key) => Held(key);
 		public static bool GetKeyDown(KeyCode key) => Changed(key, true);
 
 		public static bool GetMouseButton(int button) => Held(KeyCode.Mouse0 + button);

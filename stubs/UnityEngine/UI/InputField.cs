@@ -35,14 +35,14 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(m_text);
 		}
 
-		public void ActivateInputField()
+		internal void ActivateInputField()
 		{
 			if (!IsActive() || !IsInteractable())
 				return;
 			m_focused = true;
 		}
 
-		public void DeactivateInputField()
+		internal void DeactivateInputField()
 		{
 			if (!m_focused)
 				return;

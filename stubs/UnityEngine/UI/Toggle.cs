@@ -17,7 +17,7 @@ namespace UnityEngine.UI
 
 		public bool isOn { get { return m_isOn; } set { Set(value, true); } }
 
-		public void SetIsOnWithoutNotify(bool value)
+		internal void SetIsOnWithoutNotify(bool value)
 		{
 			Set(value, false);
 		}

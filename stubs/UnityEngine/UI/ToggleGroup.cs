@@ -11,18 +11,18 @@ namespace UnityEngine.UI
 
 		public bool allowSwitchOff { get; set; }
 
-		public void RegisterToggle(Toggle toggle)
+		internal void RegisterToggle(Toggle toggle)
 		{
 			if (!m_toggles.Contains(toggle))
 				m_toggles.Add(toggle);
 		}
 
-		public void UnregisterToggle(Toggle toggle)
+		internal void UnregisterToggle(Toggle toggle)
 		{
 			m_toggles.Remove(toggle);
 		}
 
-		public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+		internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
 		{
 			foreach (var t in m_toggles.ToArray())
 			{
@@ -35,7 +35,7 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public bool AnyTogglesOn()
+		internal bool AnyTogglesOn()
 		{
 			return m_toggles.Any(t => t.isOn);
 		}

@@ -24,7 +24,7 @@ namespace UnityEngine.AI
 		public Vector3[] corners { get { return (Vector3[])m_corners.Clone(); } }
 		public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
 
-		public void ClearCorners() { m_corners = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
+		internal void ClearCorners() { m_corners = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
 	}
 
 	public struct NavMeshQueryFilter
@@ -122,7 +122,7 @@ namespace UnityEngine.AI
 			return new NavMeshDataInstance { m_data = navMeshData };
 		}
 
-		public static void RemoveNavMeshData(NavMeshDataInstance handle)
+		internal static void RemoveNavMeshData(NavMeshDataInstance handle)
 		{
 			if (handle.m_data != null && s_active.Remove(handle.m_data)) s_surfaces = null;
 		}

@@ -44,7 +44,7 @@ namespace Unity.Collections
 
 		public void CopyFrom(NativeArray<T> array) => CopyFrom(array.m_array);
 
-		public void CopyFrom(T[] array)
+		internal void CopyFrom(T[] array)
 		{
 			if (array.Length != m_array.Length)
 				throw new ArgumentException("source and destination length must be the same");

@@ -41,7 +41,7 @@ namespace UnityEngine.EventSystems
 			SetSelectedGameObject(selected, new BaseEventData(this));
 		}
 
-		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+		internal void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
 		{
 			if (m_selecting)
 			{
