@@ -55,7 +55,7 @@ namespace Rewired
 		public string hardwareIdentifier { get; private set; }
 		public Guid deviceInstanceGuid { get; internal set; }
 		public Guid hardwareTypeGuid { get; internal set; }
-		public bool isConnected { get; internal set; } = true;
+		internal bool isConnected { get; set; } = true;
 		public string mapTypeString { get { return type + "Map"; } }
 		public int buttonCount { get { return m_elements.Count(e => e.elementType == ControllerElementType.Button); } }
 		public int elementCount { get { return m_elements.Length; } }

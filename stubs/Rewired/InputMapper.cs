@@ -45,13 +45,13 @@ namespace Rewired
 		public class EventData
 		{
 			internal EventData(InputMapper inputMapper) { this.inputMapper = inputMapper; }
-			public InputMapper inputMapper { get; private set; }
+			internal InputMapper inputMapper { get; private set; }
 		}
 
 		public class InputMappedEventData : EventData
 		{
 			internal InputMappedEventData(InputMapper m, ActionElementMap aem) : base(m) { actionElementMap = aem; }
-			public ActionElementMap actionElementMap { get; private set; }
+			internal ActionElementMap actionElementMap { get; private set; }
 		}
 
 		public class ConflictFoundEventData : EventData
@@ -62,7 +62,7 @@ namespace Rewired
 				this.isProtected = isProtected;
 				responseCallback = callback;
 			}
-			public IList<ActionElementMap> conflicts { get; private set; }
+			internal IList<ActionElementMap> conflicts { get; private set; }
 			public bool isProtected { get; private set; }
 			public Action<ConflictResponse> responseCallback { get; private set; }
 		}
@@ -73,7 +73,7 @@ namespace Rewired
 		public class ErrorEventData : EventData
 		{
 			internal ErrorEventData(InputMapper m, string message) : base(m) { this.message = message; }
-			public string message { get; private set; }
+			internal string message { get; private set; }
 		}
 
 		public event Action<InputMappedEventData> InputMappedEvent;

@@ -20,7 +20,7 @@ namespace Rewired
 		public int id { get; private set; }
 		public string name { get; private set; }
 		public InputActionType type { get; private set; }
-		public string descriptiveName { get; private set; }
+		internal string descriptiveName { get; private set; }
 		public string positiveDescriptiveName { get; private set; }
 		public string negativeDescriptiveName { get; private set; }
 	}
@@ -29,7 +29,7 @@ namespace Rewired
 	{
 		internal InputCategory(int id, string name) { this.id = id; this.name = name; }
 
-		public int id { get; private set; }
+		internal int id { get; private set; }
 		public string name { get; private set; }
 	}
 
@@ -37,14 +37,14 @@ namespace Rewired
 	{
 		internal InputMapCategory(int id, string name, bool userAssignable) : base(id, name) { this.userAssignable = userAssignable; }
 
-		public bool userAssignable { get; private set; }
+		internal bool userAssignable { get; private set; }
 	}
 
 	public class InputLayout
 	{
 		internal InputLayout(int id, string name) { this.id = id; this.name = name; }
 
-		public int id { get; private set; }
+		internal int id { get; private set; }
 		public string name { get; private set; }
 	}
 
@@ -57,7 +57,7 @@ namespace Rewired
 			this.actionElementMap = actionElementMap;
 		}
 
-		public ActionElementMap actionElementMap { get; private set; }
+		internal ActionElementMap actionElementMap { get; private set; }
 		public Controller controller { get { return actionElementMap.controllerMap.controller; } }
 	}
 
@@ -73,9 +73,9 @@ namespace Rewired
 		}
 
 		public int actionId { get; private set; }
-		public ControllerElementType elementType { get; private set; }
+		internal ControllerElementType elementType { get; private set; }
 		public int elementIdentifierId { get; private set; }
-		public AxisRange axisRange { get; private set; }
+		internal AxisRange axisRange { get; private set; }
 		public Pole axisContribution { get; private set; }
 		public ControllerMap controllerMap { get; internal set; }
 		public string elementIdentifierName { get { return controllerMap?.controller.GetElement(elementIdentifierId)?.name ?? ""; } }
@@ -126,12 +126,12 @@ namespace Rewired
 			enabled = true;
 		}
 
-		public Controller controller { get; private set; }
-		public ControllerType controllerType { get { return controller.type; } }
-		public int categoryId { get; private set; }
-		public int layoutId { get; private set; }
-		public bool enabled { get; set; }
-		public IList<ActionElementMap> AllMaps { get { return m_maps.AsReadOnly(); } }
+		internal Controller controller { get; private set; }
+		internal ControllerType controllerType { get { return controller.type; } }
+		internal int categoryId { get; private set; }
+		internal int layoutId { get; private set; }
+		internal bool enabled { get; set; }
+		internal IList<ActionElementMap> AllMaps { get { return m_maps.AsReadOnly(); } }
 
 		internal void Add(ActionElementMap map) { map.controllerMap = this; m_maps.Add(map); }
 		internal bool Remove(ActionElementMap map) { return m_maps.Remove(map); }

@@ -13,9 +13,9 @@ namespace Unity.Cloud.UserReporting
 			DataBase64 = Convert.ToBase64String(data ?? new byte[0]);
 		}
 
-		public string Name { get; set; }
-		public string FileName { get; set; }
-		public string ContentType { get; set; }
-		public string DataBase64 { get; set; }
+		internal string Name { get; set; }
+		internal string FileName { get; set; }
+		internal string ContentType { get; set; }
+		internal string DataBase64 { get; set; }
 	}
 }

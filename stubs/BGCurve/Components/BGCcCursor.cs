@@ -7,7 +7,7 @@ namespace BansheeGz.BGSpline.Components
 	{
 		float m_distance;
 
-		public BGCcMath Math { get { return GetComponent<BGCcMath>(); } }
+		internal BGCcMath Math { get { return GetComponent<BGCcMath>(); } }
 
 		public float Distance
 		{

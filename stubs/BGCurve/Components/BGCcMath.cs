@@ -6,7 +6,7 @@ namespace BansheeGz.BGSpline.Components
 {
 	public class BGCcMath : MonoBehaviour
 	{
-		public BGCurve Curve { get { return GetComponent<BGCurve>(); } }
+		internal BGCurve Curve { get { return GetComponent<BGCurve>(); } }
 		public BGCurveBaseMath Math { get { return new BGCurveBaseMath(Curve); } }
 
 		public float GetDistance()

@@ -12,7 +12,7 @@ namespace BansheeGz.BGSpline.Curve
 		}
 
 		public BGCurve Curve { get; private set; }
-		public Vector3 PositionLocal { get; set; }
+		internal Vector3 PositionLocal { get; set; }
 		public Vector3 PositionWorld { get { return Curve.transform.TransformPoint(PositionLocal); } }
 
 		public T GetField<T>(string name)

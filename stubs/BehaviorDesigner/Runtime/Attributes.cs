@@ -5,19 +5,19 @@ namespace BehaviorDesigner.Runtime.Tasks {
 	[AttributeUsage(AttributeTargets.Class, Inherited = true)]
 	public class TaskCategoryAttribute : Attribute {
 		public TaskCategoryAttribute(string category) { Category = category; }
-		public string Category { get; }
+		internal string Category { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = true)]
 	public class TaskDescriptionAttribute : Attribute {
 		public TaskDescriptionAttribute(string description) { Description = description; }
-		public string Description { get; }
+		internal string Description { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
 	public class TooltipAttribute : Attribute {
 		public TooltipAttribute(string tooltip) { Tooltip = tooltip; }
-		public string Tooltip { get; }
+		internal string Tooltip { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

@@ -38,7 +38,7 @@ namespace UnityEngine
 	public class WaitForSecondsRealtime : CustomYieldInstruction
 	{
 		float m_until = -1f;
-		public float waitTime { get; set; }
+		internal float waitTime { get; set; }
 		public WaitForSecondsRealtime(float time) { waitTime = time; }
 		public override bool keepWaiting
 		{
@@ -69,8 +69,8 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_done;
-		public bool isDone { get { return m_done; } }
-		public bool allowSceneActivation { get; set; } = true;
+		internal bool isDone { get { return m_done; } }
+		internal bool allowSceneActivation { get; set; } = true;
 		public event Action<AsyncOperation> completed;
 		internal void Complete() { m_done = true; completed?.Invoke(this); }
 	}

@@ -39,9 +39,9 @@ namespace UnityEngine
 
 		public Transform transform { get { return m_transform; } }
 		public GameObject gameObject { get { return this; } }
-		public string tag { get; set; } = "Untagged";
+		internal string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
+		internal bool isStatic { get; set; }
 		public Scene scene { get { return new Scene(m_dontDestroy ? "DontDestroyOnLoad" : m_sceneName); } }
 		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy

@@ -45,7 +45,7 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<(string, Type), Object> s_cache = new Dictionary<(string, Type), Object>();
 
-		public static string root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+		internal static string root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		// The stand-in's test hook: the editor's part for a prefab, built in code by a test (inactive, so that nothing in it
 		// wakes) and served under its path; its copies are active.

@@ -13,10 +13,10 @@ namespace UnityEngine.SceneManagement
 		readonly string m_name;
 		internal Scene(string name) { m_name = name; }
 		public string name { get { return m_name; } }
-		public string path { get { return "Assets/Scenes/" + m_name + ".unity"; } }
+		internal string path { get { return "Assets/Scenes/" + m_name + ".unity"; } }
 		public bool isLoaded { get { return m_name != null; } }
 		public bool IsValid() { return m_name != null; }
-		public int handle { get { return m_name == null ? 0 : m_name.GetHashCode(); } }
+		internal int handle { get { return m_name == null ? 0 : m_name.GetHashCode(); } }
 		public GameObject[] GetRootGameObjects()
 		{
 			string n = m_name;

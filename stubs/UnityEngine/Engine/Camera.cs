@@ -28,7 +28,7 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
+		internal int refreshRate { get; set; }
 		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
@@ -51,7 +51,7 @@ namespace UnityEngine
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture { get; set; }
-		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+		internal Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public TransparencySortMode transparencySortMode { get; set; }
 		public Vector3 transparencySortAxis { get; set; } = new Vector3(0f, 0f, 1f);
 
@@ -69,8 +69,8 @@ namespace UnityEngine
 				return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
 			}
 		}
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
+		internal int pixelWidth { get { return (int)pixelRect.width; } }
+		internal int pixelHeight { get { return (int)pixelRect.height; } }
 
 		// World to camera space as Unity gives it: the camera looks down its -z.
 		public Matrix4x4 worldToCameraMatrix

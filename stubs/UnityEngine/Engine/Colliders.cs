@@ -12,7 +12,7 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
-		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+		internal Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
 		public Bounds bounds
 		{
@@ -118,7 +118,7 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
-		public int direction { get; set; } = 1;
+		internal int direction { get; set; } = 1;
 
 		internal override Shape GetShape()
 		{
@@ -135,7 +135,7 @@ namespace UnityEngine
 
 	public class MeshCollider : Collider
 	{
-		public Mesh sharedMesh { get; set; }
+		internal Mesh sharedMesh { get; set; }
 
 		// The mesh is answered as its bounds.
 		internal override Shape GetShape()

@@ -53,7 +53,7 @@ namespace UnityEngine
 		internal readonly PropertyValues m_values = new PropertyValues();
 		readonly HashSet<string> m_keywords = new HashSet<string>();
 
-		public Shader shader { get; set; }
+		internal Shader shader { get; set; }
 
 		Material() { }
 		public Material(Shader shader) { this.shader = shader; name = shader ? shader.name : ""; }

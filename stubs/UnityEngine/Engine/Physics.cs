@@ -20,13 +20,13 @@ namespace UnityEngine
 
 	public class Collision
 	{
-		public Collider collider { get; internal set; }
+		internal Collider collider { get; set; }
 		public GameObject gameObject { get { return collider ? collider.gameObject : null; } }
 	}
 
 	public static class Physics
 	{
-		public static bool queriesHitTriggers { get; set; } = true;
+		internal static bool queriesHitTriggers { get; set; } = true;
 
 		const float Epsilon = 1e-4f;
 

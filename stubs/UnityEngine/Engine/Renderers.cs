@@ -7,7 +7,7 @@ namespace UnityEngine
 	{
 		public Mesh() { }
 
-		public Bounds bounds { get; set; }
+		internal Bounds bounds { get; set; }
 		public bool isReadable { get { return true; } }
 	}
 

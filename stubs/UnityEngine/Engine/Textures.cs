@@ -137,8 +137,8 @@ namespace UnityEngine
 
 		public static RenderTexture active { get; set; }
 
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
+		internal int depth { get; set; }
+		internal RenderTextureFormat format { get; set; }
 
 		RenderTexture() { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
@@ -174,8 +174,8 @@ namespace UnityEngine
 		Sprite() { }
 
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
+		internal Rect rect { get; private set; }
+		internal Vector2 pivot { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{

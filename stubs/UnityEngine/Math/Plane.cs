@@ -24,8 +24,8 @@ namespace UnityEngine
 			m_Distance = -Vector3.Dot(m_Normal, a);
 		}
 
-		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-		public float distance { get { return m_Distance; } set { m_Distance = value; } }
+		internal Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+		internal float distance { get { return m_Distance; } set { m_Distance = value; } }
 
 		internal float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
 		public bool Raycast(Ray ray, out float enter)

@@ -5,7 +5,7 @@ namespace UnityEngine.Audio
 {
 	public class AudioMixerGroup : Object
 	{
-		public AudioMixer audioMixer { get; internal set; }
+		internal AudioMixer audioMixer { get; set; }
 		internal string path;
 	}
 

@@ -16,7 +16,7 @@ namespace UnityEngine.UI
 		string m_text = "";
 		bool m_focused;
 
-		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		internal OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 
 		public string text

@@ -12,7 +12,7 @@ namespace UnityEngine.UI
 		bool m_hasSelection;
 		bool m_isPointerDown;
 
-		public Graphic targetGraphic { get; set; }
+		internal Graphic targetGraphic { get; set; }
 		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 		public Navigation navigation { get { return m_navigation; } set { m_navigation = value; } }
 		public Animator animator { get { return GetComponent<Animator>(); } }

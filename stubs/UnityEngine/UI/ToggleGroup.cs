@@ -9,7 +9,7 @@ namespace UnityEngine.UI
 	{
 		readonly List<Toggle> m_toggles = new List<Toggle>();
 
-		public bool allowSwitchOff { get; set; }
+		internal bool allowSwitchOff { get; set; }
 
 		internal void RegisterToggle(Toggle toggle)
 		{

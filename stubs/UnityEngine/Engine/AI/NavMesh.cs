@@ -11,10 +11,10 @@ namespace UnityEngine.AI
 	public struct NavMeshHit
 	{
 		public Vector3 position { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
+		internal Vector3 normal { get; set; }
+		internal float distance { get; set; }
 		public int mask { get; set; }
-		public bool hit { get; set; }
+		internal bool hit { get; set; }
 	}
 
 	public sealed class NavMeshPath
@@ -52,11 +52,11 @@ namespace UnityEngine.AI
 
 	public struct NavMeshBuildSettings
 	{
-		public int agentTypeID { get; set; }
+		internal int agentTypeID { get; set; }
 		public float agentRadius { get; set; }
-		public float agentHeight { get; set; }
-		public float agentSlope { get; set; }
-		public float agentClimb { get; set; }
+		internal float agentHeight { get; set; }
+		internal float agentSlope { get; set; }
+		internal float agentClimb { get; set; }
 		public bool overrideTileSize { get; set; }
 		public int tileSize { get; set; }
 		public bool overrideVoxelSize { get; set; }

@@ -26,7 +26,7 @@ namespace UnityEngine.AI
 		public bool updatePosition { get; set; } = true;
 		public bool updateRotation { get; set; } = true;
 		public bool isStopped { get; set; }
-		public Vector3 velocity { get; set; }
+		internal Vector3 velocity { get; set; }
 
 		public bool pathPending { get { return false; } }
 		public bool hasPath { get { return m_corners.Length > 0; } }

@@ -10,7 +10,7 @@ namespace UnityEngine.EventSystems
 			m_eventSystem = eventSystem;
 		}
 
-		public bool used { get; private set; }
+		internal bool used { get; private set; }
 		public void Reset() { used = false; }
 	}
 }

@@ -22,7 +22,7 @@ namespace UnityEngine.EventSystems
 		}
 
 		public GameObject currentSelectedGameObject { get { return m_selected; } }
-		public bool alreadySelecting { get { return m_selecting; } }
+		internal bool alreadySelecting { get { return m_selecting; } }
 
 		protected override void OnEnable()
 		{

@@ -9,8 +9,8 @@ namespace UnityEngine.EventSystems
 
 		public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown((PointerEventData)e);
 		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
-		public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
-		public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
+		internal static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
+		internal static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
 
 		static List<T> GetHandlers<T>(GameObject target) where T : IEventSystemHandler
 		{

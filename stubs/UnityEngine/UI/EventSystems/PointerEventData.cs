@@ -14,7 +14,7 @@ namespace UnityEngine.EventSystems
 		public Vector2 position { get; set; }
 		public GameObject pointerDrag { get; set; }
 		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
+		internal RaycastResult pointerPressRaycast { get; set; }
 		public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
 	}
 }
