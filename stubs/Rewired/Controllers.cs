@@ -174,7 +174,7 @@ namespace Rewired
 		}
 	}
 
-	public sealed class Keyboard : Controller
+	internal sealed class Keyboard : Controller
 	{
 		internal Keyboard() : base(0, ControllerType.Keyboard, "Keyboard", Keys()) { }
 
@@ -197,7 +197,7 @@ namespace Rewired
 		}
 	}
 
-	public sealed class Mouse : ControllerWithAxes
+	internal sealed class Mouse : ControllerWithAxes
 	{
 		internal const int Horizontal = 0, Vertical = 1, Wheel = 2, LeftButton = 3, RightButton = 4, MiddleButton = 5;
 

@@ -8,7 +8,7 @@ namespace Rewired
 	public enum Pole { Positive = 0, Negative = 1 }
 	public enum InputActionType { Axis = 0, Button = 1 }
 
-	public enum KeyboardKeyCode
+	internal enum KeyboardKeyCode
 	{
 		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
 		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,

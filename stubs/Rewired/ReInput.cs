@@ -18,7 +18,7 @@ namespace Rewired
 
 		public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
-		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
+		internal static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
 		public static PlayerHelper players { get { Init(); return PlayerHelper.s_instance; } }
 		public static ControllerHelper controllers { get { Init(); return ControllerHelper.s_instance; } }

@@ -45,7 +45,7 @@ namespace BehaviorDesigner.Runtime.Tasks {
 		}
 	}
 
-	public class Inverter : Decorator {
+	internal class Inverter : Decorator {
 		public override TaskStatus OverrideStatus(TaskStatus status) {
 			if (status == TaskStatus.Success) return TaskStatus.Failure;
 			if (status == TaskStatus.Failure) return TaskStatus.Success;

@@ -9,13 +9,13 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+		internal delegate void LogCallback(string condition, string stackTrace, LogType type);
 
 		static string s_persistentDataPath;
 
-		public static event LogCallback logMessageReceived;
-		public static event LogCallback logMessageReceivedThreaded;
-		public static event Action quitting;
+		internal static event LogCallback logMessageReceived;
+		internal static event LogCallback logMessageReceivedThreaded;
+		internal static event Action quitting;
 
 		public static string persistentDataPath
 		{

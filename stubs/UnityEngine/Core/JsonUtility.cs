@@ -8,7 +8,7 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
-	public static class JsonUtility
+	internal static class JsonUtility
 	{
 		class FieldsResolver : DefaultContractResolver
 		{

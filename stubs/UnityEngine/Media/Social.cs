@@ -49,21 +49,21 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine.SocialPlatforms.Impl
 {
-	public class UserProfile : IUserProfile
+	internal class UserProfile : IUserProfile
 	{
 		public string userName { get; protected set; } = "";
 		public string id { get; protected set; } = "";
 		public Texture2D image { get; protected set; }
 	}
 
-	public class LocalUser : UserProfile, ILocalUser
+	internal class LocalUser : UserProfile, ILocalUser
 	{
 		public bool authenticated => false;
 
 		public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
 	}
 
-	public class Leaderboard : ILeaderboard
+	internal class Leaderboard : ILeaderboard
 	{
 		public string id { get; set; } = "";
 		public TimeScope timeScope { get; set; } = TimeScope.AllTime;

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class ToggleGroup : UIBehaviour
+	internal class ToggleGroup : UIBehaviour
 	{
 		readonly List<Toggle> m_toggles = new List<Toggle>();
 
