@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		byte[] m_bytes = new byte[0];
 		public TextAsset() { }
-		public TextAsset(string text) { m_bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { m_bytes = bytes; }
 		public string text { get { return Encoding.UTF8.GetString(m_bytes).TrimStart('\uFEFF'); } }
 		public byte[] bytes { get { return m_bytes; } }

@@ -12,10 +12,6 @@ namespace UnityEngine
 		float m_OutTangent;
 
 		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
-		}
 
 		internal float time { get { return m_Time; } set { m_Time = value; } }
 		internal float value { get { return m_Value; } set { m_Value = value; } }

@@ -18,11 +18,6 @@ namespace Unity.Collections
 	{
 		T[] m_array;
 
-		public NativeArray(int length, Allocator allocator)
-		{
-			m_array = new T[length];
-		}
-
 		public NativeArray(T[] array, Allocator allocator)
 		{
 			m_array = (T[])array.Clone();
