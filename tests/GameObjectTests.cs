@@ -258,7 +258,7 @@ namespace Tests
 			// thrown off his hands ahead: it flies at the throw's speed (8 m/s) until it is on the ground, a fixed step or two
 			var thrown = bomb.transform.position - carried;
 			Assert.InRange(Vector3.Dot(thrown, hero.transform.forward), 0.15f, 0.5f);
-			Assert.InRange(Vector3.Cross(thrown, hero.transform.forward).magnitude, 0, 0.01f);
+			Assert.InRange((thrown - hero.transform.forward * Vector3.Dot(thrown, hero.transform.forward)).magnitude, 0, 0.01f);
 			Assert.Empty(exploded);
 			Play(hero, 150);
 			Assert.Equal(bomb.loid, Assert.Single(exploded).receiver);

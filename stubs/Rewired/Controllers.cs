@@ -55,7 +55,7 @@ namespace Rewired
 		public string hardwareIdentifier { get; private set; }
 		public Guid deviceInstanceGuid { get; internal set; }
 		public Guid hardwareTypeGuid { get; internal set; }
-		public bool isConnected { get; internal set; } = true;
+		internal bool isConnected { get; set; } = true;
 		public string mapTypeString { get { return type + "Map"; } }
 		public int buttonCount { get { return m_elements.Count(e => e.elementType == ControllerElementType.Button); } }
 		public int elementCount { get { return m_elements.Length; } }
@@ -105,8 +105,6 @@ namespace Rewired
 			Sync();
 			m_set[i] = m_elements[i].elementType == ControllerElementType.Button ? (value > ButtonThreshold ? 1f : 0f) : Mathf.Clamp(value, -1f, 1f);
 		}
-
-		internal void ReleaseAll() { Array.Clear(m_set, 0, m_set.Length); }
 
 		internal void Sync()
 		{
@@ -176,7 +174,7 @@ namespace Rewired
 		}
 	}
 
-	public sealed class Keyboard : Controller
+	internal sealed class Keyboard : Controller
 	{
 		internal Keyboard() : base(0, ControllerType.Keyboard, "Keyboard", Keys()) { }
 
@@ -199,7 +197,7 @@ namespace Rewired
 		}
 	}
 
-	public sealed class Mouse : ControllerWithAxes
+	internal sealed class Mouse : ControllerWithAxes
 	{
 		internal const int Horizontal = 0, Vertical = 1, Wheel = 2, LeftButton = 3, RightButton = 4, MiddleButton = 5;
 

@@ -84,7 +84,7 @@ namespace Steamworks
 			var bytes = BitConverter.GetBytes(SteamAPI.user.m_SteamID).Concat(BitConverter.GetBytes(ticket.m_HAuthTicket)).ToArray();
 			pcbTicket = (uint)Math.Min(bytes.Length, cbMaxTicket);
 			System.Array.Copy(bytes, pTicket, pcbTicket);
-			SteamAPI.Post(new GetAuthSessionTicketResponse_t { m_hAuthTicket = ticket, m_eResult = EResult.k_EResultOK });
+			SteamAPI.Post(new GetAuthSessionTicketResponse_t { m_eResult = EResult.k_EResultOK });
 			return ticket;
 		}
 
@@ -128,7 +128,7 @@ namespace Steamworks
 
 		public static bool RequestCurrentStats()
 		{
-			SteamAPI.Post(new UserStatsReceived_t { m_nGameID = GameID, m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamAPI.user });
+			SteamAPI.Post(new UserStatsReceived_t { m_nGameID = GameID, m_eResult = EResult.k_EResultOK });
 			return true;
 		}
 
@@ -178,7 +178,7 @@ namespace Steamworks
 			var board = SteamAPI.scores[(int)hSteamLeaderboard.m_SteamLeaderboard - 1];
 			if (!board.TryGetValue(SteamAPI.user.m_SteamID, out int best) || nScore > best)
 				board[SteamAPI.user.m_SteamID] = nScore;
-			return SteamAPI.Call(new LeaderboardScoreUploaded_t { m_bSuccess = 1, m_hSteamLeaderboard = hSteamLeaderboard, m_nScore = nScore });
+			return SteamAPI.Call(new LeaderboardScoreUploaded_t { m_hSteamLeaderboard = hSteamLeaderboard });
 		}
 
 		public static SteamAPICall_t DownloadLeaderboardEntriesForUsers(SteamLeaderboard_t hSteamLeaderboard, CSteamID[] prgUsers, int cUsers)
@@ -186,9 +186,7 @@ namespace Steamworks
 			var board = SteamAPI.scores[(int)hSteamLeaderboard.m_SteamLeaderboard - 1];
 			var entries = prgUsers.Take(cUsers).Where(u => board.ContainsKey(u.m_SteamID)).Select(u => new LeaderboardEntry_t
 			{
-				m_steamIDUser = u,
 				m_nScore = board[u.m_SteamID],
-				m_nGlobalRank = 1 + board.Values.Count(s => s > board[u.m_SteamID]),
 			}).ToArray();
 			SteamAPI.downloads.Add(entries);
 			return SteamAPI.Call(new LeaderboardScoresDownloaded_t

@@ -63,6 +63,6 @@ namespace Steamworks
 
 	public struct SteamLeaderboardEntries_t
 	{
-		public ulong m_SteamLeaderboardEntries;
+		internal ulong m_SteamLeaderboardEntries;
 	}
 }

@@ -6,7 +6,7 @@ namespace BansheeGz.BGSpline.Components
 {
 	public class BGCcMath : MonoBehaviour
 	{
-		public BGCurve Curve { get { return GetComponent<BGCurve>(); } }
+		internal BGCurve Curve { get { return GetComponent<BGCurve>(); } }
 		public BGCurveBaseMath Math { get { return new BGCurveBaseMath(Curve); } }
 
 		public float GetDistance()
@@ -14,7 +14,7 @@ namespace BansheeGz.BGSpline.Components
 			return Math.GetDistance();
 		}
 
-		public Vector3 CalcPositionByDistance(float distance)
+		internal Vector3 CalcPositionByDistance(float distance)
 		{
 			return Math.CalcPositionByDistance(distance);
 		}

@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		byte[] m_bytes = new byte[0];
 		public TextAsset() { }
-		public TextAsset(string text) { m_bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes) { m_bytes = bytes; }
 		public string text { get { return Encoding.UTF8.GetString(m_bytes).TrimStart('\uFEFF'); } }
 		public byte[] bytes { get { return m_bytes; } }
@@ -23,7 +22,7 @@ namespace UnityEngine
 	public class ScriptableObject : Object
 	{
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-		public static ScriptableObject CreateInstance(Type type)
+		internal static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
 			SerializedFields.Init(so);
@@ -41,16 +40,11 @@ namespace UnityEngine
 		}
 	}
 
-	public class ResourceRequest : AsyncOperation
-	{
-		public Object asset { get; internal set; }
-	}
-
 	public static class Resources
 	{
 		static readonly Dictionary<(string, Type), Object> s_cache = new Dictionary<(string, Type), Object>();
 
-		public static string root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+		internal static string root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		// The stand-in's test hook: the editor's part for a prefab, built in code by a test (inactive, so that nothing in it
 		// wakes) and served under its path; its copies are active.
@@ -81,9 +75,8 @@ namespace UnityEngine
 				&& !typeof(Component).IsAssignableFrom(t) && !typeof(ScriptableObject).IsAssignableFrom(t) && t != typeof(TextAsset);
 		}
 
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-		public static Object Load(string path, Type type)
+		internal static Object Load(string path, Type type)
 		{
 			if (s_cache.TryGetValue((path, type), out Object cached) && Object.Alive(cached)) return cached;
 			if (s_prefabs.TryGetValue(path, out GameObject prefab))
@@ -123,22 +116,12 @@ namespace UnityEngine
 		}
 
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-		public static Object[] LoadAll(string path, Type type)
+		internal static Object[] LoadAll(string path, Type type)
 		{
 			string dir = Path.Combine(root, path);
 			if (!Directory.Exists(dir)) return new Object[0];
 			return Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal)
 				.Select(f => Load(Path.Combine(path, Path.GetFileNameWithoutExtension(f)), type)).Where(o => o != null).ToArray();
-		}
-
-		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-		public static ResourceRequest LoadAsync(string path, Type type)
-		{
-			ResourceRequest r = new ResourceRequest { asset = Load(path, type) };
-			r.Complete();
-			return r;
 		}
 
 		public static void UnloadAsset(Object asset) { }

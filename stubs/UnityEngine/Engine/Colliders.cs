@@ -12,7 +12,7 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
-		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+		internal Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
 		public Bounds bounds
 		{
@@ -25,8 +25,6 @@ namespace UnityEngine
 				return new Bounds(s.box ? s.a : (s.a + s.b) * 0.5f, half * 2f);
 			}
 		}
-
-		public Vector3 ClosestPoint(Vector3 position) { return GetShape().Closest(position); }
 
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
@@ -120,7 +118,7 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
-		public int direction { get; set; } = 1;
+		internal int direction { get; set; } = 1;
 
 		internal override Shape GetShape()
 		{
@@ -137,7 +135,7 @@ namespace UnityEngine
 
 	public class MeshCollider : Collider
 	{
-		public Mesh sharedMesh { get; set; }
+		internal Mesh sharedMesh { get; set; }
 
 		// The mesh is answered as its bounds.
 		internal override Shape GetShape()

@@ -12,15 +12,11 @@ namespace UnityEngine
 		[SerializeField] float m_OutTangent;
 
 		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
-		}
 
-		public float time { get { return m_Time; } set { m_Time = value; } }
-		public float value { get { return m_Value; } set { m_Value = value; } }
-		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
-		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+		internal float time { get { return m_Time; } set { m_Time = value; } }
+		internal float value { get { return m_Value; } set { m_Value = value; } }
+		internal float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
+		internal float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
 	}
 
 	[Serializable]
@@ -40,8 +36,6 @@ namespace UnityEngine
 				Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
 			}
 		}
-		public int length { get { return m_keys.Length; } }
-		public Keyframe this[int index] { get { return m_keys[index]; } }
 
 		public float Evaluate(float time)
 		{

@@ -34,7 +34,7 @@ namespace UnityEngine
 		public static void SetAxis(string axisName, float value) => s_axes[axisName] = value;
 
 		// Test API: everything released, axes at rest.
-		public static void ResetAll()
+		internal static void ResetAll()
 		{
 			s_keys.Clear();
 			s_axes.Clear();
@@ -44,25 +44,13 @@ namespace UnityEngine
 		static bool Held(KeyCode key) => s_keys.TryGetValue(key, out var k) && k.Now;
 		static bool Changed(KeyCode key, bool down) => s_keys.TryGetValue(key, out var k) && Time.frameCount == k.frame && k.down == down && k.before != down;
 
-		public static bool GetKey(KeyCode key) => Held(key);
+		internal static bool GetKey(KeyCode key) => Held(key);
 		public static bool GetKeyDown(KeyCode key) => Changed(key, true);
-		public static bool GetKeyUp(KeyCode key) => Changed(key, false);
 
 		public static bool GetMouseButton(int button) => Held(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => Changed(KeyCode.Mouse0 + button, true);
 		public static bool GetMouseButtonUp(int button) => Changed(KeyCode.Mouse0 + button, false);
 
 		public static float GetAxis(string axisName) => s_axes.TryGetValue(axisName, out var v) ? v : 0;
-
-		public static bool anyKey
-		{
-			get
-			{
-				foreach (var k in s_keys.Values)
-					if (k.Now)
-						return true;
-				return false;
-			}
-		}
 	}
 }

@@ -16,9 +16,8 @@ namespace UnityEngine.UI
 		string m_text = "";
 		bool m_focused;
 
-		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		internal OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-		public bool isFocused { get { return m_focused; } }
 
 		public string text
 		{
@@ -36,14 +35,14 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(m_text);
 		}
 
-		public void ActivateInputField()
+		internal void ActivateInputField()
 		{
 			if (!IsActive() || !IsInteractable())
 				return;
 			m_focused = true;
 		}
 
-		public void DeactivateInputField()
+		internal void DeactivateInputField()
 		{
 			if (!m_focused)
 				return;

@@ -18,11 +18,6 @@ namespace Unity.Collections
 	{
 		T[] m_array;
 
-		public NativeArray(int length, Allocator allocator)
-		{
-			m_array = new T[length];
-		}
-
 		public NativeArray(T[] array, Allocator allocator)
 		{
 			m_array = (T[])array.Clone();
@@ -35,7 +30,6 @@ namespace Unity.Collections
 		}
 
 		public int Length => m_array.Length;
-		public bool IsCreated => m_array != null;
 
 		public T this[int index]
 		{
@@ -45,14 +39,12 @@ namespace Unity.Collections
 
 		public void CopyFrom(NativeArray<T> array) => CopyFrom(array.m_array);
 
-		public void CopyFrom(T[] array)
+		internal void CopyFrom(T[] array)
 		{
 			if (array.Length != m_array.Length)
 				throw new ArgumentException("source and destination length must be the same");
 			Array.Copy(array, m_array, m_array.Length);
 		}
-
-		public T[] ToArray() => (T[])m_array.Clone();
 
 		public void Dispose() => m_array = null;
 

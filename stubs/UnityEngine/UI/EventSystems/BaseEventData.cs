@@ -10,14 +10,7 @@ namespace UnityEngine.EventSystems
 			m_eventSystem = eventSystem;
 		}
 
-		public bool used { get; private set; }
-		public void Use() { used = true; }
+		internal bool used { get; private set; }
 		public void Reset() { used = false; }
-
-		public GameObject selectedObject
-		{
-			get { return m_eventSystem != null ? m_eventSystem.currentSelectedGameObject : null; }
-			set { if (m_eventSystem != null) m_eventSystem.SetSelectedGameObject(value, this); }
-		}
 	}
 }

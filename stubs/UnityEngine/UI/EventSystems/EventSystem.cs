@@ -22,7 +22,7 @@ namespace UnityEngine.EventSystems
 		}
 
 		public GameObject currentSelectedGameObject { get { return m_selected; } }
-		public bool alreadySelecting { get { return m_selecting; } }
+		internal bool alreadySelecting { get { return m_selecting; } }
 
 		protected override void OnEnable()
 		{
@@ -41,7 +41,7 @@ namespace UnityEngine.EventSystems
 			SetSelectedGameObject(selected, new BaseEventData(this));
 		}
 
-		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+		internal void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
 		{
 			if (m_selecting)
 			{
