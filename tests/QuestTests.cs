@@ -19,7 +19,8 @@ namespace Tests
 		static List<IEvent> s_events;
 		static int s_slot;
 
-		// starts a single game and enters the quest location as the game does; the quests' events are recorded from there.
+		// starts a single game and enters the quest location as the game does (a scene with no level: its quests start once
+		// the scene is there); the quests' events are recorded from there.
 		// saved: the game saved in the slot of the last start is played on.
 		static Game EnterVillage(bool saved = false)
 		{
@@ -37,7 +38,7 @@ namespace Tests
 			App.StartSingle(s_slot, GameDifficulty.Normal, null); // a saved game goes back to where it was saved
 			if (!saved)
 				App.LoadLevel(LOCATION);
-			EngineLoop.Run(2);
+			EngineLoop.Run(4);
 			return App.game;
 		}
 

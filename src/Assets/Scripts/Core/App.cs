@@ -990,7 +990,7 @@ namespace rpg
     }
 
     // the scene's level (its object was the editor's) starts once the scene is there;
-    // a location's gameplay and HUD once its level is ready, the world map's map at once
+    // a location's quests, gameplay and HUD once its level is ready (its objects connected), the world map's at once
     static SceneEditorLoader m_level;
     static bool m_levelStarted;
     static Gameplay m_gameplay;
@@ -1002,6 +1002,8 @@ namespace rpg
     {
       m_level = Object.FindObjectOfType<SceneEditorLoader>();
       m_levelStarted = false;
+      if (!m_level && SceneManager.GetActiveScene().name == game.currentLocationID)
+        game.StartQuests(); // a scene without a level has no objects to wait for
       var level = m_level as LevelBase;
       if (level)
         level.Init();
@@ -1009,6 +1011,7 @@ namespace rpg
       if (mapLevel)
       {
         mapLevel.Init();
+        game.StartQuests();
         ObjectHelper.Destroy(m_loading);
         m_map = ObjectCreator.CreateMap();
         if (m_map)
@@ -1027,6 +1030,7 @@ namespace rpg
       if (level && level.ready && !m_levelStarted)
       {
         m_levelStarted = true;
+        game.StartQuests();
         ObjectHelper.Destroy(m_loading);
         if (coop != null)
           coop.OnLocationLoaded();

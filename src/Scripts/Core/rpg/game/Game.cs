@@ -439,10 +439,6 @@ namespace rpg.game
 			Localization.ClearLocationTexts();
 			GameHelpers.LoadLocationTexts(locationID);
 
-			questSystem = App.LoadQuestSystem(locationID) ?? new QuestSystem();
-			if (questSystem != null)
-				questSystem.Init(m_questStates.Load<QuestSystemState>(locationID), CreateQuestCallbacks(), locationID);
-
 			gameVariables.OpenLevel(locationID);
 
 			var startPoint = GetStartPosition(enterID);
@@ -450,8 +446,18 @@ namespace rpg.game
 				location.AddRuntimeObject(hero, startPoint, null, hero.instanceID);
 			RememberLootAtEnter();
 			currentLocationEntered = true;
-			QHEvents.SendM2A_OnLocationEnter();
 			return true;
+		}
+
+		// the location's quests start once its level has connected the location's objects to their scene objects,
+		// which hear from then on what the quests tell them (an NPC the node of its dialog)
+		public void StartQuests()
+		{
+			if (location == null || questSystem != null)
+				return;
+			questSystem = App.LoadQuestSystem(currentLocationID) ?? new QuestSystem();
+			questSystem.Init(m_questStates.Load<QuestSystemState>(currentLocationID), CreateQuestCallbacks(), currentLocationID);
+			QHEvents.SendM2A_OnLocationEnter();
 		}
 
 		public void LeaveLocation()
