@@ -146,16 +146,19 @@ namespace Tests
 			}
 		}
 
-		// a new game's hero in the village with its HUD (the HUD's prefab from HudTests) and the elder's scene object, joined
-		// before the quest tells it of its dialog
+		// a new game's hero in the village with its HUD (the HUD's prefab from HudTests); the elder's prefab is served, and the
+		// level makes his scene object as it makes each location object's
 		static HUD EnterVillageWithHUD()
 		{
 			GameEvents.Clear(); // as in EnterVillage
 			HudTests.EnterLevel();
+			var elder = new GameObject("inter_npc");
+			elder.SetActive(false);
+			elder.AddComponent<rpg.gameobject.HIO_NPC>();
+			Resources.AddPrefab("Interactables/inter_npc", elder);
 			App.LoadLevel(LOCATION);
 			EngineLoop.Run(1);
 			LevelTests.AddLevel<Level>();
-			GameObjectTests.Spawn<rpg.gameobject.HIO_NPC>(App.game.location.GetObject("npc_elder"));
 			EngineLoop.Run(6);
 			return Object.FindObjectOfType<HUD>();
 		}
