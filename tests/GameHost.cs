@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using rpg;
 
 namespace Tests
 {
@@ -10,6 +11,11 @@ namespace Tests
 		// editorsPart: what a test serves before the start (e.g. prefabs with Resources.AddPrefab), as the editor's assets would be there
 		public static string Start(int frames = 1, Action editorsPart = null)
 		{
+			// the process's last start ends as a player ends one: out of his game to the menu (the game leaves the event bus),
+			// then the program quits
+			if (App.game != null)
+				App.LoadMainMenu();
+			EngineLoop.Quit();
 			EngineLoop.Reset();
 			PhotonRemote.Reset();
 			editorsPart?.Invoke();

@@ -26,7 +26,6 @@ namespace Tests
 		{
 			if (!saved)
 			{
-				GameEvents.Clear(); // what an earlier test's start left subscribed (a process starts once)
 				GameHost.Start();
 				s_slot = Enumerable.Range(0, App.MAX_SAVES).First(i => !App.HasSave(i));
 			}
@@ -150,7 +149,6 @@ namespace Tests
 		// level makes his scene object as it makes each location object's
 		static HUD EnterVillageWithHUD()
 		{
-			GameEvents.Clear(); // as in EnterVillage
 			HudTests.EnterLevel();
 			var elder = new GameObject("inter_npc");
 			elder.SetActive(false);
@@ -206,7 +204,6 @@ namespace Tests
 		[Fact]
 		public void CoopDialog_OfAnotherPlayer_FollowsHisNext()
 		{
-			GameEvents.Clear(); // as in EnterVillage
 			HudTests.EnterLevel();
 			Set(Resources.Load<GameObject>("UI/HUD").GetComponent<HUD>(), "_CoopIndicators", new Sprite[4]); // the players' marks
 			// the main menu's co-op: a LAN game created as master; Bob joins and connects his hero
