@@ -19,13 +19,13 @@ namespace Tests
 		static List<IEvent> s_events;
 		static int s_slot;
 
-		// starts a single game and enters the quest location as the game does; the quests' events are recorded from there.
+		// starts a single game and enters the quest location as the game does (a scene with no level: its quests start once
+		// the scene is there); the quests' events are recorded from there.
 		// saved: the game saved in the slot of the last start is played on.
 		static Game EnterVillage(bool saved = false)
 		{
 			if (!saved)
 			{
-				GameEvents.Clear(); // what an earlier test's start left subscribed (a process starts once)
 				GameHost.Start();
 				s_slot = Enumerable.Range(0, App.MAX_SAVES).First(i => !App.HasSave(i));
 			}
@@ -37,7 +37,7 @@ namespace Tests
 			App.StartSingle(s_slot, GameDifficulty.Normal, null); // a saved game goes back to where it was saved
 			if (!saved)
 				App.LoadLevel(LOCATION);
-			EngineLoop.Run(2);
+			EngineLoop.Run(4);
 			return App.game;
 		}
 
@@ -145,16 +145,18 @@ namespace Tests
 			}
 		}
 
-		// a new game's hero in the village with its HUD (the HUD's prefab from HudTests) and the elder's scene object, joined
-		// before the quest tells it of its dialog
+		// a new game's hero in the village with its HUD (the HUD's prefab from HudTests); the elder's prefab is served, and the
+		// level makes his scene object as it makes each location object's
 		static HUD EnterVillageWithHUD()
 		{
-			GameEvents.Clear(); // as in EnterVillage
 			HudTests.EnterLevel();
+			var elder = new GameObject("inter_npc");
+			elder.SetActive(false);
+			elder.AddComponent<rpg.gameobject.HIO_NPC>();
+			Resources.AddPrefab("Interactables/inter_npc", elder);
 			App.LoadLevel(LOCATION);
 			EngineLoop.Run(1);
 			LevelTests.AddLevel<Level>();
-			GameObjectTests.Spawn<rpg.gameobject.HIO_NPC>(App.game.location.GetObject("npc_elder"));
 			EngineLoop.Run(6);
 			return Object.FindObjectOfType<HUD>();
 		}
@@ -202,7 +204,6 @@ namespace Tests
 		[Fact]
 		public void CoopDialog_OfAnotherPlayer_FollowsHisNext()
 		{
-			GameEvents.Clear(); // as in EnterVillage
 			HudTests.EnterLevel();
 			Set(Resources.Load<GameObject>("UI/HUD").GetComponent<HUD>(), "_CoopIndicators", new Sprite[4]); // the players' marks
 			// the main menu's co-op: a LAN game created as master; Bob joins and connects his hero
