@@ -75,7 +75,7 @@ namespace Tests
 			for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
 				{
-					if (f.GetCustomAttribute<SerializeField>() == null || !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) continue;
+					if (f.GetCustomAttribute<SerializeField>() == null || !typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(GameObject)) continue;
 					var child = new GameObject(f.Name);
 					child.transform.SetParent(go.transform);
 					f.SetValue(c, f.FieldType == typeof(GameObject) ? child : (object)child.AddComponent(f.FieldType));
@@ -176,6 +176,35 @@ namespace Tests
 			EngineLoop.Run(2);
 			Assert.Equal("Bob", ready.name);
 			Assert.True(App.coop.allPlayersReady);
+		}
+
+		// The main menu's Coop button, then its LAN switch: Steam gives the ticket, the server connects and lists the open game.
+		[Fact]
+		public void CoopFromMainMenu_ConnectsWithSteamTicket()
+		{
+			GameHost.Start(3);
+			OpenRoom();
+			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			var menu = Prefab<MainMenu>();
+			foreach (var mode in new[] { "_Single", "_Couch", "_Coop" })
+			{
+				var m = menu.GetType().GetField(mode, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+				var root = new GameObject(mode);
+				m.GetType().GetField("_Animator").SetValue(m, root.AddComponent<Animator>());
+				m.GetType().GetField("_GamesScrollRect").SetValue(m, root.AddComponent<ScrollRect>());
+				m.GetType().GetField("_GameSlots").SetValue(m, new GameObject("slots").AddComponent<RectTransform>());
+			}
+			var slot = Prefab<NetGameSlot>();
+			slot.gameObject.SetActive(false);
+			menu.GetType().GetField("_NetGameSlotPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, slot);
+			menu.UI_OnCoop();
+			EngineLoop.Run(3);
+			Assert.True(Field<GameObject>(menu, "_NoInternet").activeSelf); // online: Photon's cloud isn't there
+			menu.UI_OnCoopMode(1); // LAN
+			EngineLoop.Run(4);
+			Assert.True(App.server.connected);
+			Assert.True(Field<Button>(menu, "_ButtonCreateCoopGame").gameObject.activeSelf);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<NetGameSlot>(), s => s != slot);
 		}
 
 		[Fact]
