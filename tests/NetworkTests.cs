@@ -308,6 +308,22 @@ namespace Tests
 			Assert.True(App.coop.players.Single(p => p.name == "Bob").agreedToExit);
 		}
 
+		// a player who joins once the master is on the level gets its heroes on the level and the master's ready state
+		[Fact]
+		public void LateJoiner_GetsTheLevelsHeroesAndReadyStates()
+		{
+			GameHost.Start(3);
+			var got = Listen();
+			CreateGame();
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var bob = JoinPlayer();
+			var toBob = got.Where(e => e.to == bob).ToList();
+			Assert.Equal(App.coop.playerID, (int)toBob.Single(e => e.code == Coop.Events.ReadyToPlay).data);
+			var added = toBob.Where(e => e.code == Coop.Events.GameEvent && ((GameEvents.Event)e.data).eventType == QHEventType.M2A_GameItemAdded);
+			Assert.Equal(App.game.heroes.Select(h => h.instanceID).OrderBy(id => id), added.Select(e => ((GameEvents.Event)e.data).As<QHEvents.GameItemAddedParams>().loid).Distinct().OrderBy(id => id));
+		}
+
 		[Fact]
 		public void LeaveCoopGame()
 		{

@@ -283,6 +283,7 @@ namespace rpg
         return;
       m_initialized = true;
       game = null;
+      coop = null;
       m_save = null;
 
       new GameObject("@main").AddComponent<Main>();
