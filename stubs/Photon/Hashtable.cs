@@ -9,7 +9,7 @@ namespace ExitGames.Client.Photon
 		{
 		}
 
-		public Hashtable(int capacity) : base(capacity)
+		internal Hashtable(int capacity) : base(capacity)
 		{
 		}
 

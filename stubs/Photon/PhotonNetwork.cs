@@ -9,7 +9,7 @@ public static class PhotonNetwork
 {
 	public delegate void EventCallback(byte eventCode, object content, int senderId);
 
-	public const int MAX_VIEW_IDS = 1000;
+	internal const int MAX_VIEW_IDS = 1000;
 
 	public static EventCallback OnEventCall;
 	public static ServerSettings PhotonServerSettings;

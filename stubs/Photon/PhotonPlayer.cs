@@ -5,7 +5,7 @@ public class PhotonPlayer
 {
 	public int ID { get; internal set; }
 	public string NickName { get; set; }
-	public bool IsLocal { get; private set; }
+	internal bool IsLocal { get; private set; }
 	public Hashtable CustomProperties { get; private set; }
 
 	internal PhotonPlayer(bool isLocal, string nickName)

@@ -27,7 +27,7 @@ public class PhotonView : MonoBehaviour
 		}
 	}
 
-	public bool isMine { get { return PhotonNetwork.offlineMode || ownerId == PhotonNetwork.player.ID || (ownerId == 0 && PhotonNetwork.isMasterClient); } }
+	internal bool isMine { get { return PhotonNetwork.offlineMode || ownerId == PhotonNetwork.player.ID || (ownerId == 0 && PhotonNetwork.isMasterClient); } }
 
 	public void RequestOwnership()
 	{

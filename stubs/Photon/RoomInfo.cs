@@ -7,7 +7,7 @@ public class RoomInfo
 	public string Name { get; private set; }
 	public int PlayerCount { get; protected set; }
 	public int MaxPlayers { get; protected set; }
-	public bool IsVisible { get; protected set; }
+	internal bool IsVisible { get; set; }
 	public Hashtable CustomProperties { get; private set; }
 	public bool removedFromList { get; internal set; }
 

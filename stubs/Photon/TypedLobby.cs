@@ -9,10 +9,10 @@ public class TypedLobby
 {
 	public static readonly TypedLobby Default = new TypedLobby();
 
-	public string Name;
-	public LobbyType Type;
+	internal string Name;
+	internal LobbyType Type;
 
-	public TypedLobby()
+	internal TypedLobby()
 	{
 		Name = "";
 	}

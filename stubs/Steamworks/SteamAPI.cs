@@ -26,7 +26,7 @@ namespace Steamworks
 		static Queue<Action> s_pending;
 		static ulong s_lastCall;
 
-		public static bool Init()
+		internal static bool Init()
 		{
 			personaName = Environment.UserName;
 			user = new CSteamID((ulong)personaName.Aggregate(17L, (h, c) => h * 31 + c) & 0xFFFFFFFF);

@@ -15,23 +15,21 @@ namespace Steamworks
 	{
 		public ulong m_SteamID;
 
-		public CSteamID(ulong id) { m_SteamID = id; }
+		internal CSteamID(ulong id) { m_SteamID = id; }
 
-		public static readonly CSteamID Nil = new CSteamID();
+		internal static readonly CSteamID Nil = new CSteamID();
 	}
 
 	public struct AppId_t
 	{
-		public uint m_AppId;
+		internal uint m_AppId;
 
-		public AppId_t(uint value) { m_AppId = value; }
-
-		public static readonly AppId_t Invalid = new AppId_t(0);
+		internal AppId_t(uint value) { m_AppId = value; }
 	}
 
 	public struct CGameID
 	{
-		public ulong m_GameID;
+		internal ulong m_GameID;
 
 		public CGameID(AppId_t appId) { m_GameID = appId.m_AppId; }
 
@@ -40,20 +38,16 @@ namespace Steamworks
 
 	public struct HAuthTicket
 	{
-		public uint m_HAuthTicket;
+		internal uint m_HAuthTicket;
 
-		public HAuthTicket(uint value) { m_HAuthTicket = value; }
-
-		public static readonly HAuthTicket Invalid = new HAuthTicket(0);
+		internal HAuthTicket(uint value) { m_HAuthTicket = value; }
 	}
 
 	public struct SteamAPICall_t
 	{
-		public ulong m_SteamAPICall;
+		internal ulong m_SteamAPICall;
 
-		public SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
-
-		public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0);
+		internal SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
 	}
 
 	public struct SteamLeaderboard_t

@@ -20,7 +20,7 @@ namespace UnityEngine
 		public static void Log(object message) { Write(LogType.Log, message, null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
-		public static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
-		public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
+		internal static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
+		internal static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
 	}
 }

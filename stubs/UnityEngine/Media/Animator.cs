@@ -16,7 +16,7 @@ namespace UnityEngine
 
 	public class AnimatorControllerParameter
 	{
-		public string name { get; set; }
+		internal string name { get; set; }
 		public int nameHash { get; internal set; }
 		public AnimatorControllerParameterType type { get; set; }
 	}
@@ -147,7 +147,7 @@ namespace UnityEngine
 		}
 
 		public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-		public void SetBool(int id, bool value) => GetParam(id, AnimatorControllerParameterType.Bool).b = value;
+		internal void SetBool(int id, bool value) => GetParam(id, AnimatorControllerParameterType.Bool).b = value;
 
 		public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 		public void SetTrigger(int id)
@@ -173,7 +173,7 @@ namespace UnityEngine
 		// short name (the game's controllers tag each state with its own name).
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
 
-		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		internal void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			var s = GetState(layer);
 			string name = NameOf(stateNameHash);

@@ -7,13 +7,13 @@ namespace UnityEngine.Networking
 {
 	public class UnityWebRequestAsyncOperation : AsyncOperation
 	{
-		public UnityWebRequest webRequest { get; internal set; }
+		internal UnityWebRequest webRequest { get; set; }
 	}
 
 	public class DownloadHandler : IDisposable
 	{
 		public string text { get; internal set; }
-		public bool isDone { get; internal set; }
+		internal bool isDone { get; set; }
 
 		public void Dispose() { }
 	}
@@ -24,9 +24,9 @@ namespace UnityEngine.Networking
 
 	public class DownloadHandlerTexture : DownloadHandler
 	{
-		public DownloadHandlerTexture(bool readable) { }
+		internal DownloadHandlerTexture(bool readable) { }
 
-		public Texture2D texture => null;
+		internal Texture2D texture => null;
 
 		public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
 	}
@@ -42,19 +42,19 @@ namespace UnityEngine.Networking
 			DataProcessingError,
 		}
 
-		public const string kHttpVerbGET = "GET";
+		internal const string kHttpVerbGET = "GET";
 
-		public UnityWebRequest(string url, string method)
+		internal UnityWebRequest(string url, string method)
 		{
 			this.url = url;
 			this.method = method;
 		}
 
-		public string url { get; set; }
-		public string method { get; set; }
+		internal string url { get; set; }
+		internal string method { get; set; }
 		public DownloadHandler downloadHandler { get; set; }
 		public bool isDone { get; private set; }
-		public Result result { get; private set; } = Result.InProgress;
+		internal Result result { get; private set; } = Result.InProgress;
 		public string error { get; private set; }
 		public bool isNetworkError => result == Result.ConnectionError;
 		public bool isHttpError => result == Result.ProtocolError;
