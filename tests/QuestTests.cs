@@ -170,7 +170,7 @@ namespace Tests
 
 		// the hero talks to the elder: the HUD shows the dialog, the player reads, answers and takes the elder's gift; the
 		// conversation goes to the journal, with the task of the quest it starts, under the elder; the quest ends when the hero
-		// has the wood, with the elder's key
+		// has the wood, with the elder's key, and he takes the wood when the hero talks to him again
 		[Fact]
 		public void TalkingToTheElder_StartsHisQuest()
 		{
@@ -197,6 +197,15 @@ namespace Tests
 			game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);
 			EngineLoop.Run(3);
 			Assert.True(game.HasQuestItem("item_quest_key"));
+
+			// the hero talks to him again: the elder thanks him and takes the wood in the dialog
+			QHEvents.SendA2M_Interact(game.firstHeroID, "npc_elder");
+			EngineLoop.Run(10);
+			Assert.Equal(2, game.firstHero.GetItemAmount("item_wood"));
+			Shown(hud).Next();
+			EngineLoop.Run(10);
+			Assert.Equal(0, game.firstHero.GetItemAmount("item_wood"));
+			Assert.Null(Shown(hud));
 		}
 
 		// co-op: the master's HUD shows the dialog of the other player's hero (Bob, played by the test) and takes each speech
