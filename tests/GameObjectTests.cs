@@ -227,16 +227,22 @@ namespace Tests
 			Assert.Equal("open", App.game.location.GetBehavior<Interactable_Door>(door.loid).state);
 		}
 
+		// the scene's ground (the terrain's layer) under the camp
+		static void AddGround()
+		{
+			var ground = new GameObject("ground");
+			ground.layer = Layers.terrain;
+			ground.AddComponent<BoxCollider>().size = new Vector3(40, 0.1f, 40);
+			ground.transform.position = new Vector3(0, -0.05f, 0);
+		}
+
 		// the action button at a bomb: the hero takes it in his hands; pressed again, he throws it ahead, away from where he carried
 		// it; it lands on the ground and explodes after its fuse, hurting him who stands too near
 		[Fact]
 		public void Hero_CarriesAndThrowsABomb()
 		{
 			var hero = EnterCamp();
-			var ground = new GameObject("ground");
-			ground.layer = Layers.terrain;
-			ground.AddComponent<BoxCollider>().size = new Vector3(40, 0.1f, 40);
-			ground.transform.position = new Vector3(0, -0.05f, 0);
+			AddGround();
 			var start = hero.transform.position;
 			var bomb = Spawn<HIO_Bomb>(LocationTests.Place("inter_barrel_bomb", start + hero.transform.forward), 0.4f, go => {
 				go.layer = Layers.gameItem;
@@ -270,10 +276,7 @@ namespace Tests
 		public void Hero_PushesAMovable()
 		{
 			var hero = EnterCamp();
-			var ground = new GameObject("ground");
-			ground.layer = Layers.terrain;
-			ground.AddComponent<BoxCollider>().size = new Vector3(40, 0.1f, 40);
-			ground.transform.position = new Vector3(0, -0.05f, 0);
+			AddGround();
 			hero.GetComponent<CapsuleCollider>().center = new Vector3(0, 1, 0); // standing on the ground, as his prefab's
 			var forward = hero.transform.forward;
 			var box = Spawn<HIO_Movable>(LocationTests.Place("inter_movable", hero.transform.position + forward), 0.4f, go => {
