@@ -99,41 +99,6 @@ namespace Tests
 			Prefab<UIItem>("UI/SlotItem");
 		}
 
-		static void PlayPrefabs()
-		{
-			var hero = new GameObject("hero_incognito");
-			hero.SetActive(false);
-			hero.AddComponent<Rigidbody>();
-			hero.AddComponent<Animator>();
-			var heroObject = hero.AddComponent<rpg.gameobject.Hero>();
-			GameObjectTests.Set(heroObject, "_HeroRenderer", hero.AddComponent<MeshRenderer>());
-			Fill(heroObject, hero.transform, 0, typeof(Transform), typeof(GameObject), typeof(NavMeshAgent), typeof(CapsuleCollider),
-				typeof(SphereCollider), typeof(pellavel.unity.TriggerActions), typeof(SimpleLight), typeof(AutoDamageTrigger));
-			Resources.AddPrefab("Heroes/hero_incognito", hero);
-			var shovel = new GameObject("shovel");
-			shovel.SetActive(false);
-			Resources.AddPrefab("Weapons/weapon_shovel", shovel);
-			var camera = new GameObject("camera");
-			camera.SetActive(false);
-			var heroCamera = camera.AddComponent<HeroCamera>();
-			GameObjectTests.Set(heroCamera, "_Camera", camera.AddComponent<Camera>());
-			Fill(heroCamera, camera.transform, 0, typeof(HeroCameraDistanceParams), typeof(Animation),
-				typeof(UnityEngine.Rendering.PostProcessing.PostProcessVolume));
-			Resources.AddPrefab("Core/HeroCamera", camera);
-			var game = new GameObject("game");
-			game.SetActive(false);
-			GameObjectTests.Set(game.AddComponent<Gameplay>(), "_HeroCamera", heroCamera);
-			Resources.AddPrefab("Core/Game", game);
-			var canvas = new GameObject("world_canvas");
-			canvas.SetActive(false);
-			canvas.AddComponent<Canvas>();
-			Resources.AddPrefab("UI/WorldCanvas", canvas);
-			var bar = new GameObject("health_bar");
-			bar.SetActive(false);
-			bar.AddComponent<ProgressBar>();
-			Resources.AddPrefab("UI/Location/HealthBar", bar);
-		}
-
 		static void Start()
 		{
 			GameHost.Start(2, HudPrefabs);
@@ -150,7 +115,7 @@ namespace Tests
 			GameInput.ResetInput();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
-			PlayPrefabs();
+			LevelTests.AddPlayPrefabs();
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
 			return Object.FindObjectOfType<HUD>();
@@ -257,7 +222,7 @@ namespace Tests
 				System.Tuple.Create(-1, GameInput.counchPlayerInputs[0], (rpg.gameitem.Hero.Customisation?)null),
 			}, GameDifficulty.Normal);
 			EngineLoop.Run(1);
-			PlayPrefabs();
+			LevelTests.AddPlayPrefabs();
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
 			var hud = Object.FindObjectOfType<HUD>();

@@ -144,7 +144,7 @@ namespace Tests
 		}
 
 		// the prefabs a level's play loads: the hero (with its shovel), the gameplay with its camera, the world canvas, a health bar
-		static void AddPlayPrefabs()
+		internal static void AddPlayPrefabs()
 		{
 			var hero = new GameObject("hero_incognito");
 			hero.SetActive(false);
