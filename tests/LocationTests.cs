@@ -333,9 +333,7 @@ namespace Tests
 				var states = System.Array.CreateInstance(stateType, 1);
 				var open = System.Activator.CreateInstance(stateType);
 				GameObjectTests.Set(open, "_Name", "open");
-				var set = new UnityEvent();
-				set.AddListener(() => opened.Add("open"));
-				GameObjectTests.Set(open, "_Set", set);
+				GameObjectTests.Set(open, "_Set", Event(opened, "open"));
 				GameObjectTests.Set(open, "_Init", new UnityEvent());
 				states.SetValue(open, 0);
 				GameObjectTests.Set(sm, "_States", states);
