@@ -23,6 +23,12 @@ namespace Tests
 			EngineLoop.Reset();
 			PhotonRemote.Reset();
 			RemoveData();
+			// a process starts the game once: the music objects of the start before are gone with its scene
+			foreach (var name in new[] { "m_playingMusics", "m_musicPool" })
+			{
+				var list = typeof(MusicManager).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+				list.GetType().GetMethod("Clear").Invoke(list, null);
+			}
 			editorsPart?.Invoke();
 			s_data = Path.Combine(Path.GetTempPath(), "qh-tests", Guid.NewGuid().ToString("N"));
 			host.Program.StartGame(s_data);

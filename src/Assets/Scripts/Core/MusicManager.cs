@@ -55,8 +55,6 @@ namespace rpg
     public static void Init(AudioMixerGroup audioGroup)
     {
       m_audioGroup = audioGroup;
-      m_playingMusics.Clear(); // a new start: the music objects of a start before are gone
-      m_musicPool.Clear();
     }
 
 
