@@ -13,7 +13,8 @@ namespace Tests
 	public class ExitTests
 	{
 		// the hero steps into the level's exit: the HUD opens its exit window, whose button leaves to the map with the level
-		// completed; what was left in the level is there when the hero comes back
+		// completed; the game is kept on the map (out to the menu and continued, the hero has his bomb), and what was left in
+		// the level is there when the hero comes back
 		[Fact]
 		public void LeavingThroughTheExitGoesBackToTheMap()
 		{
@@ -32,6 +33,7 @@ namespace Tests
 			var button = (UnityEngine.UI.Button)typeof(LevelCompleteWindow).GetField("_ButtonExit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
 			button.onClick.AddListener(hud.ExitLevel_LevelComplete);
 			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("item_stone"), new Transformation(new Position(1, 0, 1), Rotation.ZERO), null, "dropped_stone");
+			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_bomb"), 1);
 
 			var hero = GameItemObject.GetByLOID(App.game.firstHeroID);
 			hero.gameObject.AddComponent<CapsuleCollider>(); // the hero prefab's body, on its root, and its item
@@ -46,6 +48,13 @@ namespace Tests
 			EngineLoop.Run(1);
 			Assert.Equal("level_map", SceneManager.GetActiveScene().name);
 			Assert.True(App.game.gameVariables.IsLevelCompleted("level_tutorial_v2"));
+			LevelTests.AddWorldMap("level_tutorial_v2", "level_c1_forest");
+			EngineLoop.Run(2);
+			App.LoadMainMenu();
+			EngineLoop.Run(2);
+			App.StartSingle(0, GameDifficulty.None, null); // the menu's continue
+			Assert.Equal("level_map", App.game.currentLocationID);
+			Assert.Equal(1, App.game.firstHero.backpack.GetAmount("item_bomb"));
 			App.LoadLevel("level_tutorial_v2");
 			EngineLoop.Run(1);
 			Assert.True(App.game.location.Exist("dropped_stone"));

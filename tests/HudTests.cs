@@ -83,7 +83,7 @@ namespace Tests
 
 		// the editor's assets: the HUD (its windows and panels as the prefab holds them), the map's fog-of-war marker, the quick
 		// panel's slots; and what a level's play loads (the hero, the gameplay with its camera, the world canvas)
-		static void HudPrefabs()
+		internal static void HudPrefabs()
 		{
 			var hud = Prefab<HUD>("UI/HUD", 2);
 			Grid(hud.GetComponentInChildren<UIInventory>(true), "_BackpackSlots");
@@ -106,7 +106,6 @@ namespace Tests
 			// test's load may hold none: it holds the served one, as its JSON says
 			GameObjectTests.Set(GlobalParams.map, "_FogOfWarPlayer", Resources.Load<GameObject>("Prefabs/FogOfWarPlayer"));
 			InputTests.EventSystemPrefab();
-			App.server.ConnectOffline();
 		}
 
 		internal static HUD EnterLevel()
@@ -210,6 +209,55 @@ namespace Tests
 			EngineLoop.Run(2);
 			Assert.False(notification.hidden);
 			Assert.Equal("Secret found!", notification.GetComponentInChildren<UnityEngine.UI.Text>(true).text);
+		}
+
+		// the fog the hero cleared in the camp comes back with the game after the pause window's exit and the menu's continue
+		[Fact]
+		public void FogOfWar_KeptAfterExitAndContinue()
+		{
+			EnterLevel();
+			App.LoadCamp();
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var hero = rpg.gameobject.GameItemObject.GetByLOID(App.game.firstHeroID);
+			hero.transform.position = new Vector3(-6, 0, -6); // a corner of the camp, far from where he comes in
+			EngineLoop.Run(2);
+			var at = new Position(-6, 0, -6);
+			Assert.True(App.game.fogOfWar.CheckPosition(at));
+			Object.FindObjectOfType<HUD>().Exit(); // the pause window's exit
+			EngineLoop.Run(2);
+			App.StartSingle(0, GameDifficulty.None, null); // the menu's continue
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			Assert.True(App.game.fogOfWar.CheckPosition(at));
+		}
+
+		// out of a level to the menu, from its play and before it is ready: nothing of the level ticks on without the game
+		[Fact]
+		public void LeavingALevelForTheMenu_NothingThrows()
+		{
+			EnterLevel();
+			var console = System.Console.Out;
+			var log = new System.IO.StringWriter();
+			System.Console.SetOut(log);
+			try
+			{
+				App.LoadMainMenu();
+				EngineLoop.Run(3);
+				App.StartSingle(0, GameDifficulty.None, null);
+				EngineLoop.Run(1);
+				LevelTests.AddLevel<Level>();
+				App.LoadMainMenu();
+				EngineLoop.Run(6);
+			}
+			finally
+			{
+				System.Console.SetOut(console);
+			}
+			Assert.DoesNotContain("Exception", log.ToString());
+			Assert.Equal(GlobalParams.mainMenuSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		}
 
 		[Fact]

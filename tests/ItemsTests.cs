@@ -20,7 +20,6 @@ namespace Tests
 		static Hero StartSingle()
 		{
 			GameHost.Start();
-			App.server.ConnectOffline();
 			EngineLoop.Run(1);
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(2);

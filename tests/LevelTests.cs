@@ -50,13 +50,12 @@ namespace Tests
 			return level;
 		}
 
-		// the main menu's single play: its input set to the first player, the server offline, then the game starts
+		// the main menu's single play: its input set to the first player, then the game starts
 		static void StartSingle()
 		{
 			GameHost.Start(2);
 			InputTests.EventSystemPrefab();
 			GameInput.ResetInput();
-			App.server.ConnectOffline();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
 		}
@@ -291,7 +290,6 @@ namespace Tests
 			Assert.Equal(0, GameHelpers.CalculateSurvivalScore());
 
 			GameHost.Start(2);
-			App.server.ConnectOffline();
 			App.StartSurvival("level_survival_forest", null);
 			EngineLoop.Run(1);
 			Assert.Equal("level_survival_forest", SceneManager.GetActiveScene().name);
@@ -321,7 +319,6 @@ namespace Tests
 			GameHost.Start(2);
 			InputTests.EventSystemPrefab();
 			GameInput.ResetInput();
-			App.server.ConnectOffline();
 			App.StartSurvival("level_survival_forest", null);
 			EngineLoop.Run(1);
 			AddPlayPrefabs();
@@ -435,7 +432,7 @@ namespace Tests
 		}
 
 		// the world map's scene: its level with a place for each level, and the map's prefab that the game loads
-		static Level_Map AddWorldMap(params string[] levelIDs)
+		internal static Level_Map AddWorldMap(params string[] levelIDs)
 		{
 			var mapPrefab = new GameObject("map");
 			mapPrefab.SetActive(false);

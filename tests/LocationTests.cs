@@ -17,7 +17,6 @@ namespace Tests
 		internal static Location EnterLocation()
 		{
 			GameHost.Start();
-			App.server.ConnectOffline();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(2);
 			return App.game.location;

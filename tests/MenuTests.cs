@@ -227,8 +227,9 @@ namespace Tests
 		[Fact]
 		public void NewGame_FromMainMenu()
 		{
-			GameHost.Start();
+			GameHost.Start(1, HudTests.HudPrefabs);
 			var menu = OpenMainMenu();
+			EngineLoop.Step(); // the player sees the menu
 			var difficulty = (DifficultyWindow)Get(menu, "_DifficultyWindow");
 			var customisation = (CustomisationWindow)Get(menu, "_CustomisationWindow");
 
@@ -250,6 +251,19 @@ namespace Tests
 			Assert.Equal(App.game.firstHeroID, App.LoadHeroFromSave(0).instanceID); // the new game has its save
 			EngineLoop.Step();
 			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
+
+			// the level's play: the hero, once up, walks by the move key (his moves go through the game's server)
+			LevelTests.AddPlayPrefabs();
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var hero = rpg.gameobject.GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
+			new GameObject("story").AddComponent<ActionHelper>().GetUpHero();
+			EngineLoop.Run(60);
+			var start = hero.transform.position;
+			Input.SetKey(KeyCode.W, true);
+			EngineLoop.Run(30);
+			Input.SetKey(KeyCode.W, false);
+			Assert.InRange(Vector3.Distance(hero.transform.position, start), 0.9f, 1.05f);
 		}
 
 		[Fact]

@@ -91,9 +91,9 @@ namespace Tests
 
 		static void ConnectLan()
 		{
-			bool connected = false;
-			Assert.True(App.server.Connect(new PUNServer.ConnectionData { connectionType = PUNServer.ConnectionType.Lan, onSuccess = () => connected = true }));
-			EngineLoop.Run(3);
+			bool connected = false; // as the menu's co-op does: out of the offline server first
+			App.server.Disconnect(() => App.server.Connect(new PUNServer.ConnectionData { connectionType = PUNServer.ConnectionType.Lan, onSuccess = () => connected = true }));
+			EngineLoop.Run(4);
 			Assert.True(connected);
 		}
 
@@ -334,7 +334,7 @@ namespace Tests
 			EngineLoop.Run(3);
 			Assert.Null(App.coop);
 			Assert.Null(App.game);
-			Assert.True(App.server.disconnected);
+			Assert.True(App.server.offlineMode); // out of the co-op room, offline as a single game needs it
 			Assert.False(PhotonNetwork.inRoom);
 		}
 
@@ -404,7 +404,6 @@ namespace Tests
 		{
 			GameHost.Start(3);
 			var got = Listen();
-			Assert.True(App.server.ConnectOffline());
 			Assert.True(App.server.offlineMode && App.server.connected && !App.server.isCoop);
 			Assert.True(App.server.CreateGameOffline());
 			Assert.True(PhotonNetwork.inRoom && App.server.isMaster);

@@ -29,7 +29,6 @@ namespace Tests
 				GameHost.Start();
 				s_slot = Enumerable.Range(0, App.MAX_SAVES).First(i => !App.HasSave(i));
 			}
-			App.server.ConnectOffline(); // as the main menu's Single button does
 			EngineLoop.Run(1);
 			s_events = Record(QHEventType.M2A_DialogAvailable, QHEventType.M2A_DialogNeedTalk, QHEventType.M2A_DialogStart,
 				QHEventType.M2A_DialogSetSpeech, QHEventType.M2A_DialogSetGiveItem, QHEventType.M2A_DialogEnd,
@@ -495,7 +494,6 @@ namespace Tests
 		public void Tasks_GotAndCompleted_ThenTheQuestGoesOn()
 		{
 			GameHost.Start();
-			App.server.ConnectOffline();
 			var events = Record(QHEventType.M2A_TaskGot, QHEventType.M2A_TaskComplete, QHEventType.M2M_SetQuestVariable);
 			var qs = Read(
 				N("StartNode", "start", "", "\"quest\""),
@@ -535,7 +533,6 @@ namespace Tests
 		public void Conditions_FromGameEvents_KeptInSaves()
 		{
 			GameHost.Start();
-			App.server.ConnectOffline();
 			var nodes = new[] {
 				N("ConditionNode_ObjectPicked", "picked", "", "", ",\"objectID\":\"key_1\""),
 				N("ConditionNode_Death", "dead", "", "", ",\"objectID\":\"wolf\""),

@@ -184,12 +184,15 @@ namespace Tests
 			WriteSave(data, 0, "1.0.10", entry, brave);
 			WriteSave(data, 1, "1.0.11", entry, brave);
 			WriteSave(data, 2, "0.9.9", "game", BALD_SKULL_OPEN); // 0.9.9 is older than 0.9.80
+			var written = new System.DateTime(2000, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
+			File.SetLastWriteTimeUtc(Path.Combine(data, "save1.zip"), written);
 
 			Assert.Equal(new GameVersion("1.0.11"), App.GetSaveInfo(0).gameVersion);
 			Assert.Contains("p62c-55btkKyW_Xw_uKU", ReadEntry(data, 0, entry)); // patched and written back
 			Assert.DoesNotContain("YhV0iU3QAUeWKbuO7FSs", ReadEntry(data, 0, entry));
 			Assert.Equal(new GameVersion("1.0.11"), App.GetSaveInfo(1).gameVersion);
-			Assert.Equal(brave, ReadEntry(data, 1, entry));                     // already up to date: untouched
+			Assert.Equal(brave, ReadEntry(data, 1, entry));                     // no later patch changes it: not written again
+			Assert.Equal(written, File.GetLastWriteTimeUtc(Path.Combine(data, "save1.zip")));
 			Assert.Equal(new GameVersion("0.9.80"), App.GetSaveInfo(2).gameVersion);
 			Assert.Contains("level_c2_big_gate", ReadEntry(data, 2, "game"));
 		}

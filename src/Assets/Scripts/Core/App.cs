@@ -628,9 +628,9 @@ namespace rpg
             LOG.Log("save ", index, " patched to ", v.fullVersion);
             save.info.gameVersion = v;
             save.data.Save("info", save.info);
+            WriteSave(save);
           }
         });
-        WriteSave(save);
       }
       return save;
     }
@@ -801,7 +801,7 @@ namespace rpg
       }
       var mode = players == null ? GameMode.Single : GameMode.Couch;
       var g = new Game(mode, GameDifficulty.Normal, true);
-      StartGame(g, mode, new Save(-1, null), heroes.ToArray(), heroes.Select(h => -1).ToArray());
+      StartGame(g, mode, CreateSave(-1), heroes.ToArray(), heroes.Select(h => -1).ToArray());
       LoadLevel(levelID);
     }
 
@@ -846,7 +846,7 @@ namespace rpg
       if (!m_heroSaves.TryGetValue(h.instanceID, out index))
         index = -1;
       // the master's game lives only while it is played: the client's save keeps its hero
-      StartGame(g, GameMode.Coop, new Save(-1, null), new Hero[0], new int[0]);
+      StartGame(g, GameMode.Coop, CreateSave(-1), new Hero[0], new int[0]);
       m_heroSaves[h.instanceID] = index;
       game.AddHero(h, true, transform);
       foreach (var oh in otherHeroes)
@@ -907,7 +907,8 @@ namespace rpg
         coop.Destroy();
         coop = null;
       }
-      server.Disconnect(null);
+      // the menu's co-op paths disconnect before they connect: a single game plays on the offline server
+      server.Disconnect(() => server.ConnectOffline());
     }
 
     //////////////////////////////////////////////////////////////////////////
@@ -964,13 +965,20 @@ namespace rpg
 
     public static void LoadMainMenu()
     {
+      // the level's objects, its HUD and gameplay are gone with its scene: none of them ticks on without the game
+      var level = m_level as LevelBase;
+      if (level)
+        level.runtimeObjectsRoot.gameObject.SetActive(false);
       if (game != null)
       {
         game.Destroy();
         game = null;
       }
-      if (coop != null)
-        ReinitServer();
+      m_level = null;
+      m_gameplay = null;
+      m_hud = null;
+      m_map = null;
+      ReinitServer();
       m_save = null;
       m_heroSaves.Clear();
       LoadScene(GlobalParams.mainMenuSceneName);
@@ -986,7 +994,6 @@ namespace rpg
       if (coop != null)
         coop.OnLoadScene(sceneName);
       if (game != null)
-        game.LeaveLocation();
       LoadScene(sceneName);
     }
 
@@ -1013,6 +1020,7 @@ namespace rpg
       {
         mapLevel.Init();
         game.StartQuests();
+        SaveGame();
         ObjectHelper.Destroy(m_loading);
         m_map = ObjectCreator.CreateMap();
         if (m_map)
@@ -1043,6 +1051,7 @@ namespace rpg
           m_hud.Init(m_gameplay, level);
         if (isMaster)
           level.Spawn();
+        SaveGame(); // the location entered is kept once its level has placed its objects (a new tutorial's hero lay down then)
         if (coop != null)
           coop.OnReadyToPlay();
       }

@@ -421,10 +421,10 @@ namespace rpg.game
 				previousLocationID = currentLocationID;
 				currentLocationSavePos = null;
 				currentLocationEntered = false;
+				fogOfWar = null;
 			}
 			currentLocationID = locationID;
 			currentEnterID = enterID;
-			fogOfWar = null;
 			heroesAtTorch.Clear();
 
 			var d = difficultyParams;
