@@ -215,7 +215,7 @@ namespace Tests
 			Play(hero, 40);
 			var notes = new List<string>();
 			ClientEvents.PopEvents("test", "notification", data => notes.Add((string)data));
-			Assert.Equal(Localization.GetUIText("notif_need") + " " + rpg.Shop.GetStoreGameItem("item_key").title, Assert.Single(notes));
+			Assert.Equal("You need Key", Assert.Single(notes));
 			Assert.Empty(interacted);
 			Assert.True(hero.stay);
 

@@ -62,6 +62,18 @@ namespace Tests
 			App.SetLanguage("en-US");
 		}
 
+		// a player whose system language is French, which the game maps but has no texts for: the English names
+		[Fact]
+		public void Localization_FrenchFallsBackToTheEnglishNames()
+		{
+			GameHost.Start(1, () => Application.systemLanguage = SystemLanguage.French);
+			Application.systemLanguage = SystemLanguage.English; // the start has read it
+			Assert.Equal("fr-FR", Localization.currentLanguage);
+			Assert.Equal("Hero", Localization.heroName);
+			Assert.Equal("Not enough Coins", Localization.GetUIText("shop_no_money"));
+			Assert.Equal("Healing potion", rpg.gameitem.GameItemManager.CreateGameItem("item_potion_heal").title);
+		}
+
 		[Fact]
 		public void Music_CrossFadesFromOneSongToTheNext()
 		{

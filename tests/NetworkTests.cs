@@ -59,6 +59,12 @@ namespace Tests
 			PhotonRemote.RaiseEvent(from, (byte)PUNServer.Events.EventArray, buf.CloneData(), new RaiseEventOptions { Receivers = to });
 		}
 
+		// The remote player sends a game event as PUNServer does, to the master.
+		static void SendGameEvent(PhotonPlayer from, QHEventType type, string receiver, object data)
+		{
+			PhotonRemote.RaiseEvent(from, (byte)PUNServer.Events.EventArray, Pack(b => { b.WriteByte((byte)PUNServer.Events.GameEvent); b.WriteByte((byte)type); b.WriteString(receiver); b.WriteObject(data); }), new RaiseEventOptions { Receivers = ReceiverGroup.MasterClient });
+		}
+
 		static byte[] Pack(Action<ByteStreamBuffer> write)
 		{
 			var buf = new ByteStreamBuffer(64 * 1024);
@@ -394,9 +400,34 @@ namespace Tests
 			// a remote player's game event reaches the master's game
 			here.Clear();
 			got.Clear();
-			PhotonRemote.RaiseEvent(bob, (byte)PUNServer.Events.EventArray, Pack(b => { b.WriteByte((byte)PUNServer.Events.GameEvent); b.WriteByte((byte)QHEventType.A2M_Interact); b.WriteString(bobHero); b.WriteObject("x"); }), new RaiseEventOptions { Receivers = ReceiverGroup.MasterClient });
+			SendGameEvent(bob, QHEventType.A2M_Interact, bobHero, "x");
 			EngineLoop.Run(2);
 			Assert.Equal(new[] { QHEventType.A2M_Interact }, here);
+		}
+
+		// Bob talks to the elder in the village and answers "Of course.": the elder's gift goes to Bob's hero
+		[Fact]
+		public void CoopDialog_GiftGoesToTheHeroWhoTalked()
+		{
+			GameHost.Start(3);
+			CreateGame();
+			var bob = JoinPlayer();
+			QuestTests.ServeElder();
+			App.LoadLevel("level_village");
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			var bobHero = App.game.heroes.Single(h => !App.game.IsLocalHero(h.instanceID));
+			int mine = App.game.firstHero.GetItemAmount("item_potion_heal"), his = bobHero.GetItemAmount("item_potion_heal");
+			SendGameEvent(bob, QHEventType.A2M_Interact, bobHero.instanceID, "npc_elder");
+			EngineLoop.Run(3);
+			foreach (var node in new[] { "elder", "elder_hello", "answer_help" }) // Bob's HUD goes on
+			{
+				SendGameEvent(bob, QHEventType.A2M_NextDialog, node, bobHero.instanceID);
+				EngineLoop.Run(6);
+			}
+			Assert.Equal(his + 1, bobHero.GetItemAmount("item_potion_heal"));
+			Assert.Equal(mine, App.game.firstHero.GetItemAmount("item_potion_heal"));
 		}
 
 		[Fact]

@@ -150,15 +150,21 @@ namespace Tests
 		static HUD EnterVillageWithHUD()
 		{
 			HudTests.EnterLevel();
-			var elder = new GameObject("inter_npc");
-			elder.SetActive(false);
-			elder.AddComponent<rpg.gameobject.HIO_NPC>();
-			Resources.AddPrefab("Interactables/inter_npc", elder);
+			ServeElder();
 			App.LoadLevel(LOCATION);
 			EngineLoop.Run(1);
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
 			return Object.FindObjectOfType<HUD>();
+		}
+
+		// the elder's prefab, served: a level makes his scene object from it
+		internal static void ServeElder()
+		{
+			var elder = new GameObject("inter_npc");
+			elder.SetActive(false);
+			elder.AddComponent<rpg.gameobject.HIO_NPC>();
+			Resources.AddPrefab("Interactables/inter_npc", elder);
 		}
 
 		// the dialog window that the HUD shows
@@ -177,15 +183,8 @@ namespace Tests
 			var hud = EnterVillageWithHUD();
 			var game = App.game;
 			int potions = game.firstHero.GetItemAmount("item_potion_heal");
-			QHEvents.SendA2M_Interact(game.firstHeroID, "npc_elder");
-			EngineLoop.Run(10);
-			Shown(hud).Next();
-			EngineLoop.Run(10);
-			Shown(hud).Next(0); // "Of course."
-			EngineLoop.Run(10);
+			TalkToTheElder(hud);
 			Assert.Equal(potions + 1, game.firstHero.GetItemAmount("item_potion_heal"));
-			Shown(hud).Next();
-			EngineLoop.Run(10);
 			Assert.Null(Shown(hud));
 			var npc = game.journal.GetLocation(LOCATION).GetNPC("npc_elder");
 			Assert.Equal(new[] { "elder_ask", "answer_help" }, npc.GetConversations().Single().GetSpeeches().Select(sp => sp.speech));
@@ -206,6 +205,36 @@ namespace Tests
 			EngineLoop.Run(10);
 			Assert.Equal(0, game.firstHero.GetItemAmount("item_wood"));
 			Assert.Null(Shown(hud));
+		}
+
+		// the hero talks to the elder through the HUD's dialog: he reads, answers "Of course." and takes the elder's gift
+		static void TalkToTheElder(HUD hud)
+		{
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, "npc_elder");
+			EngineLoop.Run(10);
+			Shown(hud).Next();
+			EngineLoop.Run(10);
+			Shown(hud).Next(0); // "Of course."
+			EngineLoop.Run(10);
+			Shown(hud).Next();
+			EngineLoop.Run(10);
+		}
+
+		// the journal's task of the elder's quest is complete when the hero has the wood, and closed when he talks to the
+		// elder again (the HUD drops it then)
+		[Fact]
+		public void JournalTask_OfTheEldersQuest_CompleteThenClosed()
+		{
+			var hud = EnterVillageWithHUD();
+			TalkToTheElder(hud);
+			var task = App.game.journal.GetLocation(LOCATION).GetNPC("npc_elder").GetTask("t_wood");
+			Assert.Equal(rpg.game.Journal.Task.TaskState.Active, task.taskState);
+			App.game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);
+			EngineLoop.Run(3);
+			Assert.Equal(rpg.game.Journal.Task.TaskState.Complete, task.taskState);
+			QHEvents.SendA2M_Interact(App.game.firstHeroID, "npc_elder");
+			EngineLoop.Run(10);
+			Assert.Equal(rpg.game.Journal.Task.TaskState.Closed, task.taskState);
 		}
 
 		// co-op: the master's HUD shows the dialog of the other player's hero (Bob, played by the test) and takes each speech

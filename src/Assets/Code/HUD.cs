@@ -512,6 +512,10 @@ namespace rpg.ui {
             GameEvents.SubscribeForEvent<HUD>(QHEventType.M2A_TaskComplete, this, (me, e) => {
                 me.AddNotification(new NotificationData(Localization.GetLocationText((string) e.data), NotificationData.IconType.Task));
                 var task = me.m_tasks.Find(t => t.taskID == e.receiver);
+                if (task != null) {
+                    App.game.journal.SetTaskState(App.game.currentLocationID, task.dealiasedNpcID, task.taskID,
+                        Journal.Task.TaskState.Complete);
+                }
                 if (task != null && string.IsNullOrEmpty(task.npcID)) {
                     me.m_tasks.Remove(task);
                     me._Quests.tasks = me.m_tasks.ToArray();
@@ -2115,7 +2119,7 @@ namespace rpg.ui {
             task.questNode = questNode;
 
             m_tasks.Add(task);
-            var npc = App.game.journal.GetCreateLocation(App.game.currentLocationID).GetCreateNPC(task.dealiasedNpcID);
+            var npc = questNode.notJournal ? null : App.game.journal.GetCreateLocation(App.game.currentLocationID).GetCreateNPC(task.dealiasedNpcID);
             if (npc != null) {
                 npc.AddTask(task.taskID, npc.conversationCount - 1, taskNode.taskDescriptionID);
             }
@@ -2382,7 +2386,11 @@ namespace rpg.ui {
         #endregion
 
         private void CloseAllCompletedTaskForNPC(string npcID) {
-            m_tasks.RemoveAll(t => t.questComplete && t.npcID == npcID);
+            foreach (var task in m_tasks.FindAll(t => t.questComplete && t.npcID == npcID)) {
+                m_tasks.Remove(task);
+                App.game.journal.SetTaskState(App.game.currentLocationID, task.dealiasedNpcID, task.taskID,
+                    Journal.Task.TaskState.Closed);
+            }
             _Quests.tasks = m_tasks.ToArray();
         }
 

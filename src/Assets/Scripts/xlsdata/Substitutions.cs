@@ -16,13 +16,6 @@ namespace xlsdata
 			public string en;
 			public string ru;
 			public string de;
-			public string fr;
-			public string es;
-			public string it;
-			public string pt;
-			public string ja;
-			public string ko;
-			public string zh;
 		}
 	}
 }

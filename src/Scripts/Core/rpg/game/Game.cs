@@ -48,6 +48,7 @@ namespace rpg.game
 		private Location m_initialLocation;
 		private DropManager m_drops;
 		private SpawnManager m_spawns;
+		private string m_dialogHeroID;
 
 		public List<Hero> heroes { get { return m_heroes; } }
 		public List<Hero> localHeroes { get { return m_localHeroes; } }
@@ -123,7 +124,7 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.A2M_TakeToHand, this, (me, e) => { if (App.isMaster) QHEvents.SendM2A_TakenToHand(e.receiver, e.asString); });
 			GameEvents.SubscribeForEvent(QHEventType.A2M_DropFromHand, this, (me, e) => { if (App.isMaster) QHEvents.SendM2A_DroppedFromHand(e.receiver, e.asString); });
 			GameEvents.SubscribeForEvent(QHEventType.M2M_StartDialog, this, (me, e) => QHEvents.SendM2A_DialogStart(e.As<QHEvents.StartDialogParams>()));
-			GameEvents.SubscribeForEvent(QHEventType.A2M_NextDialog, this, (me, e) => QHEvents.SendM2A_DialogNext(e.receiver));
+			GameEvents.SubscribeForEvent(QHEventType.A2M_NextDialog, this, (me, e) => { me.m_dialogHeroID = e.asString; QHEvents.SendM2A_DialogNext(e.receiver); });
 			m_drops = new DropManager();
 			m_drops.Init(GameParamManager.GetDropItems(), GameParamManager.GetDrops());
 			m_spawns = new SpawnManager(App.dataReader.Load<SpawnsData>(GlobalParams.SPAWNS_PATH));
@@ -700,8 +701,9 @@ namespace rpg.game
 				return;
 			}
 			var gi = GameItemManager.CreateGameItem(p.itemID);
-			if (gi && firstHero)
-				firstHero.PutToBackpack(Hero.BackpackType.Backpack, gi, p.amount);
+			var hero = GetHero(m_dialogHeroID);
+			if (gi && hero)
+				hero.PutToBackpack(Hero.BackpackType.Backpack, gi, p.amount);
 		}
 
 		void OnDialogTakeItem(IEvent e)
