@@ -1,4 +1,4 @@
-// The start: Unity's part for the first scene. Sets the data folder and the time step, creates the first scene's
+// The start: Unity's part for the first scene. Sets the data folder, the build's version and the time step, creates the first scene's
 // object carrying rpg.Startup, and runs the frame loop until Application.Quit or the number of frames given with --frames N.
 using System;
 using System.IO;
@@ -8,9 +8,13 @@ namespace host
 {
 	public static class Program
 	{
+		// the player build's version (its player settings): the newest save patch's
+		const string VERSION = "1.0.15";
+
 		public static GameObject StartGame(string dataPath, float step = 1f / 30f)
 		{
 			Application.persistentDataPath = dataPath;
+			Application.version = VERSION;
 			EngineLoop.deltaStep = step;
 			GameObject scene = new GameObject("Startup");
 			scene.AddComponent<rpg.Startup>();

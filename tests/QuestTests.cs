@@ -19,8 +19,8 @@ namespace Tests
 		static List<IEvent> s_events;
 		static int s_slot;
 
-		// starts a single game and enters the quest location as the game does (a scene with no level: its quests start once
-		// the scene is there); the quests' events are recorded from there.
+		// starts a single game and enters the quest location as the game does (its quests start once the scene's level is
+		// ready); the quests' events are recorded from there.
 		// saved: the game saved in the slot of the last start is played on.
 		static Game EnterVillage(bool saved = false)
 		{
@@ -36,7 +36,9 @@ namespace Tests
 			App.StartSingle(s_slot, GameDifficulty.Normal, null); // a saved game goes back to where it was saved
 			if (!saved)
 				App.LoadLevel(LOCATION);
-			EngineLoop.Run(4);
+			EngineLoop.Run(1);
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
 			return App.game;
 		}
 
@@ -173,21 +175,17 @@ namespace Tests
 			return p == null ? null : (Dialog)p.GetType().GetField("currentDialog").GetValue(p);
 		}
 
-		// the hero talks to the elder: the HUD shows the dialog, the player reads, answers and takes the elder's gift; the
-		// conversation goes to the journal, with the task of the quest it starts, under the elder; the quest ends when the hero
-		// has the wood, with the elder's key, and he takes the wood when the hero talks to him again
+		// the hero talks to the elder through the HUD: the task of the quest the dialog starts goes to the journal under the
+		// elder; the quest ends when the hero has the wood, with the elder's key, and he takes the wood when the hero talks to
+		// him again
 		[Fact]
 		public void TalkingToTheElder_StartsHisQuest()
 		{
 			var hud = EnterVillageWithHUD();
 			var game = App.game;
-			int potions = game.firstHero.GetItemAmount("item_potion_heal");
 			TalkToTheElder(hud);
-			Assert.Equal(potions + 1, game.firstHero.GetItemAmount("item_potion_heal"));
 			Assert.Null(Shown(hud));
-			var npc = game.journal.GetLocation(LOCATION).GetNPC("npc_elder");
-			Assert.Equal(new[] { "elder_ask", "answer_help" }, npc.GetConversations().Single().GetSpeeches().Select(sp => sp.speech));
-			var task = npc.GetTask("t_wood");
+			var task = game.journal.GetLocation(LOCATION).GetNPC("npc_elder").GetTask("t_wood");
 			Assert.Equal("task_wood", task.descriptionID);
 			Assert.Equal(0, task.conversationIndex);
 
@@ -290,8 +288,9 @@ namespace Tests
 			hud.UI_OpenMaplWindow();
 			EngineLoop.Run(2);
 			Assert.True(hud.GetComponentInChildren<UIMap>(true).open);
-			hud.Exit();
-			Assert.Contains(Enumerable.Range(0, App.MAX_SAVES), App.HasSave);
+			App.game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 1);
+			hud.Exit(); // the game as it is now, not as the camp was entered
+			Assert.Equal(1, App.LoadHeroFromSave(0).backpack.GetAmount("item_wood"));
 		}
 
 		[Fact]

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application: the data folder set by the host, platform facts of this machine, Quit ends the host's loop.
+// Stand-in for Unity's Application: the data folder and the player build's version set by the host, platform facts of this machine, Quit ends the host's loop.
 using System;
 using System.IO;
 
@@ -29,7 +29,7 @@ namespace UnityEngine
 		}
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static string version { get; set; } = "1.0.15";
+		public static string version { get; set; }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
 		public static void Quit() { quitting?.Invoke(); EngineLoop.quitRequested = true; }

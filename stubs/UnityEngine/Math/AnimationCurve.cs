@@ -6,17 +6,12 @@ namespace UnityEngine
 	[Serializable]
 	public struct Keyframe
 	{
-		[SerializeField] float m_Time;
-		[SerializeField] float m_Value;
-		[SerializeField] float m_InTangent;
-		[SerializeField] float m_OutTangent;
+		public float time;
+		public float value;
+		public float inTangent;
+		public float outTangent;
 
-		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
-
-		internal float time { get { return m_Time; } set { m_Time = value; } }
-		internal float value { get { return m_Value; } set { m_Value = value; } }
-		internal float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
-		internal float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
+		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
 	}
 
 	[Serializable]

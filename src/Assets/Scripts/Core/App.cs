@@ -283,7 +283,6 @@ namespace rpg
         return;
       m_initialized = true;
       game = null;
-      coop = null;
       m_save = null;
 
       new GameObject("@main").AddComponent<Main>();
@@ -342,7 +341,6 @@ namespace rpg
       social.InitEvents();
 
       SceneManager.sceneLoaded += (scene, mode) => QHLogger.SceneLoadingComplete(scene.name);
-      serverConfigData = null;
       m_serverConfigDownloader = new JsonObjectDownloader<ServerConfigData>(settings.serverConfigUrl);
 
       ApplyGraphicsSettings();
@@ -1010,8 +1008,6 @@ namespace rpg
     {
       m_level = Object.FindObjectOfType<SceneEditorLoader>();
       m_levelStarted = false;
-      if (!m_level && SceneManager.GetActiveScene().name == game.currentLocationID)
-        game.StartQuests(); // a scene without a level has no objects to wait for
       var level = m_level as LevelBase;
       if (level)
         level.Init();

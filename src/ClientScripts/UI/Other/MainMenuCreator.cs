@@ -7,9 +7,7 @@ namespace rpg.ui
     {
         private void Awake()
         {
-            var menu = ObjectCreator.CreateMainMenu();
-            if (menu)
-                menu.Init();
+            ObjectCreator.CreateMainMenu().Init();
         }
     }
 }
