@@ -29,13 +29,15 @@ namespace Tests
 			return new T { Name = name, IsShared = true };
 		}
 
-		// the editor's part for an enemy: its prefab's parts and the tree asset, given in code
+		// the editor's part for an enemy: its prefab's parts (the melee clip's blow, the death clip going on to the dead state)
+		// and the tree asset, given in code
 		internal static Enemy_BD Enemy(ILocationObject lo, Task root, float detectorRadius)
 		{
 			var enemy = Fighter<Enemy_BD>(lo, root);
 			var detector = new GameObject("detector");
 			detector.transform.SetParent(enemy.transform, false);
 			GameObjectTests.Set(enemy, "_TargetDetector", GameObjectTests.Detector(detector, detectorRadius));
+			GameObjectTests.Set(enemy, "_DeathEffectPoint", enemy.transform);
 			return enemy;
 		}
 
@@ -45,9 +47,12 @@ namespace Tests
 			tree.SetVariable("sceneTarget", new SharedSceneTarget());
 			tree.SetVariable("enemyState", new SharedEnemyState());
 			tree.SetVariable("targetDetector", new SharedGameObject());
+			tree.SetVariable("deadBody", new SharedGameObject());
 			tree.RootTask = root;
 			return GameObjectTests.Spawn<T>(lo, 0.3f, go => {
-				go.AddComponent<Animator>();
+				var animator = go.AddComponent<Animator>();
+				animator.AddClipEvent("melee", "OnAnimationDamage", "", 0.5f);
+				animator.SetNextState("die", "dead");
 				go.AddComponent<EnemySounds>();
 				go.AddComponent<NavMeshAgent>();
 				GameObjectTests.Set(go.AddComponent<AutoBehaviorTree>(), "_Behavior", tree);
@@ -147,8 +152,7 @@ namespace Tests
 			Assert.Equal(EnemyState.Melee, ((SharedEnemyState)enemy.behaviorTree.GetVariable("enemyState")).Value);
 			Assert.Empty(damaged);
 
-			enemy.SendMessage("OnAnimationDamage", "");
-			EngineLoop.Run(3);
+			EngineLoop.Run(60); // it faces the hero, then the melee clip's blow
 			Assert.Equal(enemy.loid, Assert.Single(damaged).As<QHEvents.DamageParams>().attacker);
 			Assert.Equal(92, App.game.firstHero.health);
 		}
@@ -168,10 +172,35 @@ namespace Tests
 			Assert.Same(hero, pet.petOwner);
 			pet.behaviorTree.SetVariableValue("sceneTarget", new SceneTargetWrapper(enemy.sceneTarget));
 			EngineLoop.Run(5);
+			Assert.Equal(20, ((ITarget)enemyLo.behavior).health);
 
-			pet.SendMessage("OnAnimationDamage", "");
-			EngineLoop.Run(3);
+			EngineLoop.Run(15);
 			Assert.Equal(15, ((ITarget)enemyLo.behavior).health);
+		}
+
+		// an enemy killed, with no dead-body prefab, hears of its death (the tree's onDie) and plays it: once the die clip has gone
+		// on to the dead state, its death is shown and it is removed
+		[Fact]
+		public void EnemyTree_DiesWithoutDeadBody()
+		{
+			LocationTests.EnterLocation();
+			Ground();
+			var death = new EnemyDeath();
+			GameObjectTests.Set(death, "_DeadBody", Shared<SharedGameObject>("deadBody"));
+			GameObjectTests.Set(death, "_DeadBodyDelay", new SharedFloat());
+			var dies = new Sequence { Children = { new HasReceivedEvent { eventName = "onDie" }, death } };
+			var enemy = Enemy(LocationTests.Place("enemy_spider", new Vector3(3, 0, 0)), new Repeater { repeatForever = true, Children = { dies } }, 1);
+			var shown = LocationTests.Record(QHEventType.S2S_DeathShown);
+			EngineLoop.Run(40);
+			LocationTests.Hit(App.game.firstHeroID, enemy.loid, 25);
+			Assert.True(enemy.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("die"));
+			EngineLoop.Run(25);
+			Assert.Empty(shown);
+			Assert.True(enemy);
+
+			EngineLoop.Run(10);
+			Assert.Equal(enemy.loid, Assert.Single(shown).receiver);
+			Assert.False(enemy);
 		}
 
 		// an enemy's move task takes it along the navmesh to its target, the hero

@@ -69,7 +69,7 @@ namespace Tests
 			go.SetActive(false);
 			go.layer = Layers.hero;
 			go.AddComponent<Rigidbody>();
-			go.AddComponent<Animator>();
+			go.AddComponent<Animator>().AddClipEvent("attack", "Animation_Damage", null, 0.4f); // the attack clip's blow
 			var hero = go.AddComponent<rpg.gameobject.Hero>();
 			Set(hero, "_Agent", go.AddComponent<UnityEngine.AI.NavMeshAgent>());
 			Set(hero, "_Collider", go.AddComponent<CapsuleCollider>());
@@ -140,21 +140,20 @@ namespace Tests
 			Assert.InRange(Vector3.Distance(hero.transform.position, start), 2.9f, 3.05f);
 		}
 
-		// the action button with an enemy in reach: the hero attacks it, and his blow (the attack animation's event) hits it with
+		// the action button with an enemy in reach: the hero attacks it, and his blow (the attack clip's event) hurts it with
 		// his own damage and his weapon's
 		[Fact]
 		public void Hero_AttacksAnEnemyInReach()
 		{
 			var hero = EnterCamp();
 			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("weapon_sword"), 1);
-			var enemy = Spawn<GameItemObject>(LocationTests.Place("enemy_skeleton", hero.transform.position + hero.transform.forward), 0.3f);
+			var enemy = Spawn<GameItemObject>(LocationTests.Place("enemy_spider", hero.transform.position + hero.transform.forward), 0.3f);
 			var damaged = LocationTests.Record(QHEventType.S2S_Damaged);
 			Play(hero, 40);
 			hero.OnAction(true, true);
-			Play(hero, 60);
-			Assert.Empty(damaged);
-			hero.SendMessage("Animation_Damage");
-			Play(hero, 2);
+			Play(hero, 6);
+			Assert.Empty(damaged); // the blow comes at its time in the clip
+			Play(hero, 16);
 			var p = Assert.Single(damaged).As<QHEvents.DamageParams>();
 			Assert.Equal(enemy.loid, damaged[0].receiver);
 			Assert.Equal(hero.loid, p.attacker);

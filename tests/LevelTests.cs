@@ -14,7 +14,7 @@ namespace Tests
 	public class LevelTests
 	{
 		// the editor's part: a serialized private field set as the prefab holds it
-		static void Set(object o, string field, object value)
+		internal static void Set(object o, string field, object value)
 		{
 			var t = o.GetType();
 			while (t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) == null)
@@ -149,7 +149,7 @@ namespace Tests
 			var hero = new GameObject("hero_incognito");
 			hero.SetActive(false);
 			hero.AddComponent<Rigidbody>();
-			hero.AddComponent<Animator>();
+			hero.AddComponent<Animator>().AddClipEvent("talk", "Animation_Action", null, 0.5f); // the talk clip's action
 			var heroObject = hero.AddComponent<rpg.gameobject.Hero>();
 			Set(heroObject, "_HeroRenderer", hero.AddComponent<MeshRenderer>());
 			FillParts(heroObject, typeof(Transform), typeof(GameObject), typeof(NavMeshAgent), typeof(CapsuleCollider),

@@ -355,8 +355,8 @@ namespace Tests
 			return e;
 		}
 
-		// the hero opens the camp chest: its open actions run, their animation's "open_ui" opens the storage window for him
-		// (the HUD's "open_storage"); the window's closing runs the chest's close actions
+		// the hero opens the camp chest: its open actions run (they play its open clip), and the clip's "open_ui" opens the storage
+		// window for him (the HUD's "open_storage"); the window's closing runs the chest's close actions
 		[Fact]
 		public void Storage_OpensForHero()
 		{
@@ -368,8 +368,10 @@ namespace Tests
 				var upgrades = System.Array.CreateInstance(upgradeType, 1);
 				var upgrade = System.Activator.CreateInstance(upgradeType);
 				GameObjectTests.Set(upgrade, "_Object", new GameObject("chest_model"));
+				var animator = go.AddComponent<Animator>();
+				animator.AddClipEvent("open", "OnAnimationEvent", "open_ui", 0.5f);
 				var open = Event(log, "open");
-				open.AddListener(() => go.SendMessage("OnAnimationEvent", "open_ui"));
+				open.AddListener(() => animator.Play("open"));
 				GameObjectTests.Set(upgrade, "_OpenActions", open);
 				GameObjectTests.Set(upgrade, "_CloseActions", Event(log, "close"));
 				upgrades.SetValue(upgrade, 0);
@@ -379,6 +381,9 @@ namespace Tests
 			QHEvents.SendA2M_Interact(App.game.firstHeroID, chest.loid);
 			EngineLoop.Run(3);
 			var opened = new List<object>();
+			ClientEvents.PopEvents("test", "open_storage", opened.Add);
+			Assert.Empty(opened);
+			EngineLoop.Run(15);
 			ClientEvents.PopEvents("test", "open_storage", opened.Add);
 			Assert.Equal(App.game.firstHeroID, Assert.Single(opened));
 			Assert.Equal(new[] { "open" }, log);

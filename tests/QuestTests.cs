@@ -152,13 +152,35 @@ namespace Tests
 			HudTests.EnterLevel();
 			var elder = new GameObject("inter_npc");
 			elder.SetActive(false);
-			elder.AddComponent<rpg.gameobject.HIO_NPC>();
+			elder.layer = Layers.gameItem;
+			var zone = elder.AddComponent<SphereCollider>(); // where the hero may talk to him
+			zone.isTrigger = true;
+			zone.radius = 1;
+			LevelTests.Set(elder.AddComponent<rpg.gameobject.HIO_NPC>(), "_UIType", rpg.gameobject.HeroInteractionObject.UIType.Talk);
 			Resources.AddPrefab("Interactables/inter_npc", elder);
 			App.LoadLevel(LOCATION);
 			EngineLoop.Run(1);
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
 			return Object.FindObjectOfType<HUD>();
+		}
+
+		// the player walks the hero up to the elder and presses the action key: the hero talks to him, and at the talk clip's
+		// action the elder's dialog starts, which the HUD shows
+		[Fact]
+		public void ActionKeyByTheElder_StartsHisDialog()
+		{
+			var hud = EnterVillageWithHUD();
+			Input.SetKey(KeyCode.W, true);
+			Input.SetKey(KeyCode.D, true);
+			EngineLoop.Run(60); // to his side
+			Input.SetKey(KeyCode.W, false);
+			Input.SetKey(KeyCode.D, false);
+			Input.SetKey(KeyCode.Space, true);
+			EngineLoop.Run(10);
+			Assert.Null(Shown(hud));
+			EngineLoop.Run(20);
+			Assert.Equal("Welcome to the village, traveller.", Shown(hud).GetComponentInChildren<Text>(true).text); // elder_hello
 		}
 
 		// the dialog window that the HUD shows

@@ -1,4 +1,4 @@
-// Stand-in for Behavior Designer's built-in composites and decorators (Sequence, Repeater), to build trees in code.
+// Stand-in for Behavior Designer's built-in composites, decorators and conditionals (Sequence, Repeater, HasReceivedEvent), to build trees in code.
 namespace BehaviorDesigner.Runtime.Tasks {
 	public class Sequence : Composite {
 		private int m_index;
@@ -20,5 +20,20 @@ namespace BehaviorDesigner.Runtime.Tasks {
 			return (repeatForever.Value || m_executions < count.Value) && !(endOnFailure.Value && m_last == TaskStatus.Failure);
 		}
 		public override void OnChildExecuted(TaskStatus childStatus) { m_executions++; }
+	}
+
+	// success when the tree was sent the event (with or without an argument) since the task last ran
+	public class HasReceivedEvent : Conditional {
+		public SharedString eventName = "";
+		private bool m_registered, m_received;
+
+		public override void OnStart() {
+			if (m_registered) return;
+			m_registered = true;
+			Owner.RegisterEvent(eventName.Value, () => m_received = true);
+			Owner.RegisterEvent<object>(eventName.Value, arg => m_received = true);
+		}
+		public override TaskStatus OnUpdate() { return m_received ? TaskStatus.Success : TaskStatus.Failure; }
+		public override void OnEnd() { m_received = false; }
 	}
 }

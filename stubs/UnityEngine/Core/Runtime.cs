@@ -256,6 +256,7 @@ namespace UnityEngine
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "Update", null); });
 			RunInvokes();
 			RunCoroutines(false);
+			Animator.Evaluate();
 			ForEachActive(mb => { if (mb.m_started) Send(mb, "LateUpdate", null); });
 			RunCoroutines(true);
 			RunDestroys();

@@ -1,6 +1,8 @@
 // Stand-in for Unity's Animator (UnityEngine): keeps parameters and the current state of each layer; no controller, no motion.
 // As the game's controllers do, a trigger leads to the state of its name. Clips are blank: a state played ends after one plain
-// length and the layer goes back to its default state (the first one it entered), which goes on.
+// length and the layer goes on to the state that its clip names (if a prefab's animator was given one), else back to its
+// default state (the first one it entered), which goes on. A clip's events are sent to the object's behaviours, as Unity sends
+// animation events, in the frame that the playing state's time passes them.
 using System.Collections.Generic;
 using System.Text;
 
@@ -62,9 +64,19 @@ namespace UnityEngine
 		class State
 		{
 			public int shortName, fullPath, tag;
-			public float normalizedTime, at;
+			public float normalizedTime, at, sent;
 			public int endFrame;
 		}
+
+		class Clip
+		{
+			public readonly List<(float time, string function, object parameter)> events = new List<(float, string, object)>();
+			public string next;
+		}
+
+		// the controller's clips by state: a type of the stand-in's own, which Instantiate copies by reference, so the copies of a
+		// prefab share them as they share its controller
+		class Clips : Dictionary<int, Clip> { }
 
 		const float CLIP_LENGTH = 1;
 
@@ -75,6 +87,7 @@ namespace UnityEngine
 		readonly List<int> m_paramOrder = new List<int>();
 		readonly Dictionary<int, State> m_states = new Dictionary<int, State>();
 		readonly Dictionary<int, State> m_defaults = new Dictionary<int, State>();
+		Clips m_clips;
 		float m_speed = 1;
 
 		public float speed
@@ -157,6 +170,24 @@ namespace UnityEngine
 		}
 		public void ResetTrigger(int id) => GetParam(id, AnimatorControllerParameterType.Trigger).b = false;
 
+		Clip GetClip(string state)
+		{
+			if (m_clips == null)
+				m_clips = new Clips();
+			int h = StringToHash(state);
+			if (!m_clips.TryGetValue(h, out var c))
+			{
+				c = new Clip();
+				m_clips[h] = c;
+			}
+			return c;
+		}
+
+		// The editor's part, for a prefab built in code: an event of a state's clip (a function of the object's behaviours, its
+		// parameter or null, the time in the clip), and the state that the controller goes on to when the clip ends.
+		public void AddClipEvent(string state, string function, object parameter, float time) => GetClip(state).events.Add((time, function, parameter));
+		public void SetNextState(string state, string next) => GetClip(state).next = next;
+
 		State GetState(int layer)
 		{
 			if (layer < 0)
@@ -191,31 +222,59 @@ namespace UnityEngine
 			}
 			s.tag = s.shortName;
 			s.normalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime;
+			s.sent = s.normalizedTime;
 			s.at = Time.time;
 			s.endFrame = 0;
 			if (!m_defaults.ContainsKey(Mathf.Max(layer, 0)))
 				m_defaults[Mathf.Max(layer, 0)] = new State { shortName = s.shortName, fullPath = s.fullPath, tag = s.tag };
 		}
 
-		// the layer's state at this time: a played state that ran out its length a frame before is back in the default one
+		// the layer's state at this time: a played state that ran out its length a frame before is in the state that its clip
+		// names, else back in the default one
 		State Current(int layer)
 		{
 			var s = GetState(layer);
 			s.normalizedTime += (Time.time - s.at) * m_speed / CLIP_LENGTH;
 			s.at = Time.time;
-			if (s.normalizedTime < 1 || !m_defaults.TryGetValue(Mathf.Max(layer, 0), out var d) || d.shortName == s.shortName)
+			Clip c = null;
+			State d = null;
+			m_clips?.TryGetValue(s.shortName, out c);
+			if (s.normalizedTime < 1 || c?.next == null && (!m_defaults.TryGetValue(Mathf.Max(layer, 0), out d) || d.shortName == s.shortName))
 				return s;
 			if (s.endFrame == 0)
 				s.endFrame = Time.frameCount;
+			else if (Time.frameCount > s.endFrame && c?.next != null)
+				Play(c.next, layer, 0);
 			else if (Time.frameCount > s.endFrame)
 			{
 				s.shortName = d.shortName;
 				s.fullPath = d.fullPath;
 				s.tag = d.tag;
 				s.normalizedTime = 0;
+				s.sent = 0;
 				s.endFrame = 0;
 			}
 			return s;
+		}
+
+		// each frame, after the behaviours' Update: the events of each playing clip that its time has passed
+		internal static void Evaluate()
+		{
+			foreach (Animator a in FindObjectsOfType<Animator>())
+			{
+				if (a.m_clips == null)
+					continue;
+				foreach (int layer in new List<int>(a.m_states.Keys))
+				{
+					var s = a.Current(layer);
+					if (!a.m_clips.TryGetValue(s.shortName, out var c))
+						continue;
+					var due = c.events.FindAll(e => e.time / CLIP_LENGTH >= s.sent && e.time / CLIP_LENGTH < s.normalizedTime);
+					s.sent = s.normalizedTime;
+					foreach (var e in due)
+						a.gameObject.SendMessage(e.function, e.parameter);
+				}
+			}
 		}
 
 		static string LayerName(int layer) => layer <= 0 ? "Base Layer" : "Layer " + layer;
