@@ -125,21 +125,6 @@ namespace Tests
 			Assert.InRange(Vector3.Distance(App.game.location.GetObject(hero.loid).transform.position.asVector, point), 0, 0.1f);
 		}
 
-		// the move key held in a level entered from a new game: once up, the hero walks at his speed (the plain prefab's, 1 m/s)
-		[Fact]
-		public void Hero_WalksAtHisSpeedByKeys()
-		{
-			HudTests.EnterLevel();
-			var hero = GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
-			new GameObject("story").AddComponent<ActionHelper>().GetUpHero();
-			EngineLoop.Run(60);
-			var start = hero.transform.position;
-			Input.SetKey(KeyCode.W, true);
-			EngineLoop.Run(90);
-			Input.SetKey(KeyCode.W, false);
-			Assert.InRange(Vector3.Distance(hero.transform.position, start), 2.9f, 3.05f);
-		}
-
 		// the action button with an enemy in reach: the hero attacks it, and his blow (the attack clip's event) hurts it with
 		// his own damage and his weapon's
 		[Fact]

@@ -252,7 +252,8 @@ namespace Tests
 			EngineLoop.Step();
 			Assert.Equal("level_tutorial_v2", SceneManager.GetActiveScene().name);
 
-			// the level's play: the hero, once up, walks by the move key (his moves go through the game's server)
+			// the level's play: the hero, once up, walks by the move key at his speed (the plain prefab's, 1 m/s); his moves go
+			// through the game's server
 			LevelTests.AddPlayPrefabs();
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
@@ -261,9 +262,9 @@ namespace Tests
 			EngineLoop.Run(60);
 			var start = hero.transform.position;
 			Input.SetKey(KeyCode.W, true);
-			EngineLoop.Run(30);
+			EngineLoop.Run(90);
 			Input.SetKey(KeyCode.W, false);
-			Assert.InRange(Vector3.Distance(hero.transform.position, start), 0.9f, 1.05f);
+			Assert.InRange(Vector3.Distance(hero.transform.position, start), 2.9f, 3.05f);
 		}
 
 		[Fact]
