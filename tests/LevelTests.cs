@@ -371,9 +371,8 @@ namespace Tests
 			Assert.Equal(0, App.social.GetLeaderboard("Graveyard").value);
 			EngineLoop.Run(30 * 8);
 			Assert.Equal(1, level.completedWaveCount);
-			// the best score is kept and sent to Steam
+			// the best score goes to the leaderboard (ServicesTests: which sends it to Steam)
 			Assert.Equal(1, App.social.GetLeaderboard("Graveyard").value);
-			Assert.True(App.social.social.GetLeaderboard("Graveyard").uploaded);
 		}
 
 		static int Count(string itemID)
