@@ -83,7 +83,7 @@ namespace Tests
 
 		// the editor's assets: the HUD (its windows and panels as the prefab holds them), the map's fog-of-war marker, the quick
 		// panel's slots; and what a level's play loads (the hero, the gameplay with its camera, the world canvas)
-		internal static void HudPrefabs()
+		static void HudPrefabs()
 		{
 			var hud = Prefab<HUD>("UI/HUD", 2);
 			Grid(hud.GetComponentInChildren<UIInventory>(true), "_BackpackSlots");
@@ -99,12 +99,18 @@ namespace Tests
 			Prefab<UIItem>("UI/SlotItem");
 		}
 
-		static void Start()
+		// the game started with the HUD's assets served
+		internal static void StartWithHudAssets(int frames = 2)
 		{
-			GameHost.Start(2, HudPrefabs);
+			GameHost.Start(frames, HudPrefabs);
 			// GlobalParams.json names the fog prefab; GlobalParams is loaded once a process (its instance is kept), so an earlier
 			// test's load may hold none: it holds the served one, as its JSON says
 			GameObjectTests.Set(GlobalParams.map, "_FogOfWarPlayer", Resources.Load<GameObject>("Prefabs/FogOfWarPlayer"));
+		}
+
+		static void Start()
+		{
+			StartWithHudAssets();
 			InputTests.EventSystemPrefab();
 		}
 

@@ -227,7 +227,7 @@ namespace Tests
 		[Fact]
 		public void NewGame_FromMainMenu()
 		{
-			GameHost.Start(1, HudTests.HudPrefabs);
+			HudTests.StartWithHudAssets(1);
 			var menu = OpenMainMenu();
 			EngineLoop.Step(); // the player sees the menu
 			var difficulty = (DifficultyWindow)Get(menu, "_DifficultyWindow");
