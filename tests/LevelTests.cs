@@ -195,9 +195,13 @@ namespace Tests
 			Assert.Equal(5f, gameplay.heroCamera.position.x, 1);
 		}
 
-		// a dungeon of three tiles: the first with the start point, the second with a place for a key, the third with a door
-		static Level_DunGen AddDungeon(string keyName, string doorKey)
+		// a new game entering the random dungeon, whose scene holds a dungeon of three tiles: the first with the start point,
+		// the second with a place for a key, the third with a door
+		static Level_DunGen EnterDungeon(string keyName, string doorKey)
 		{
+			StartSingle();
+			App.LoadLevel("level_c1_dungeon_random");
+			EngineLoop.Run(1);
 			var doorPrefab = new GameObject("door_locked");
 			Set(doorPrefab.AddComponent<GameItemObject>(), "_ItemID", "inter_door_locked");
 
@@ -236,18 +240,15 @@ namespace Tests
 			}
 			var level = new GameObject("level").AddComponent<Level_DunGen>();
 			Set(level, "_DungeonFlow", flow);
+			EngineLoop.Run(6);
+			Assert.True(level.ready);
 			return level;
 		}
 
 		[Fact]
 		public void DungeonWithKeyAndDoor()
 		{
-			StartSingle();
-			App.LoadLevel("level_c1_dungeon_random");
-			EngineLoop.Run(1);
-			var level = AddDungeon("gold", "gold");
-			EngineLoop.Run(6);
-			Assert.True(level.ready);
+			var level = EnterDungeon("gold", "gold");
 			Assert.Equal(3, level.allTiles.Count);
 			Assert.Equal("place", level.dunGenStartPoints[0].name);
 
@@ -263,12 +264,7 @@ namespace Tests
 		[Fact]
 		public void DungeonKeyAndDoorMatchByKeyName()
 		{
-			StartSingle();
-			App.LoadLevel("level_c1_dungeon_random");
-			EngineLoop.Run(1);
-			var level = AddDungeon("silver", "gold");
-			EngineLoop.Run(6);
-			Assert.True(level.ready);
+			var level = EnterDungeon("silver", "gold");
 			Assert.Null(App.game.location.GetObject(level.allTiles[1].id + ":key"));
 			Assert.Null(App.game.location.GetObject(level.allTiles[2].id + ":door"));
 		}

@@ -123,7 +123,11 @@ namespace rpg.game
 			GameEvents.SubscribeForEvent(QHEventType.A2M_PickItem, this, (me, e) => me.OnPickItem(e));
 			GameEvents.SubscribeForEvent(QHEventType.A2M_TakeToHand, this, (me, e) => { if (App.isMaster) QHEvents.SendM2A_TakenToHand(e.receiver, e.asString); });
 			GameEvents.SubscribeForEvent(QHEventType.A2M_DropFromHand, this, (me, e) => { if (App.isMaster) QHEvents.SendM2A_DroppedFromHand(e.receiver, e.asString); });
-			GameEvents.SubscribeForEvent(QHEventType.M2M_StartDialog, this, (me, e) => { me.m_dialogHeroID = e.As<QHEvents.StartDialogParams>().heroID; QHEvents.SendM2A_DialogStart(e.As<QHEvents.StartDialogParams>()); });
+			GameEvents.SubscribeForEvent(QHEventType.M2M_StartDialog, this, (me, e) => {
+				var p = e.As<QHEvents.StartDialogParams>();
+				me.m_dialogHeroID = p.heroID;
+				QHEvents.SendM2A_DialogStart(p);
+			});
 			GameEvents.SubscribeForEvent(QHEventType.A2M_NextDialog, this, (me, e) => QHEvents.SendM2A_DialogNext(e.receiver));
 			m_drops = new DropManager();
 			m_drops.Init(GameParamManager.GetDropItems(), GameParamManager.GetDrops());
