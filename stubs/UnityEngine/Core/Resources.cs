@@ -56,7 +56,7 @@ namespace UnityEngine
 			foreach (Transform t in prefab.GetComponentsInChildren<Transform>(true)) { t.gameObject.m_asset = true; GameObject.s_all.Remove(t.gameObject); }
 			s_prefabs[path] = prefab;
 		}
-		static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
+		static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase); // as files are
 		internal static void ClearPrefabs() { s_prefabs.Clear(); s_cache.Clear(); }
 
 		static string FindFile(string path)

@@ -839,7 +839,6 @@ namespace rpg
         LOG.Error("Coop_LoadGame: bad game data");
         return;
       }
-      if (heroSkills != null) h.InitHero(heroSkills);
       int index;
       if (!m_heroSaves.TryGetValue(h.instanceID, out index))
         index = -1;
@@ -851,7 +850,6 @@ namespace rpg
       {
         var other = Serializer.Deserialize<Hero>(oh);
         if (!other) continue;
-        if (heroSkills != null) other.InitHero(heroSkills);
         game.AddHero(other, false);
       }
       STAT.OnJoinedCoopGame(game.heroCount);
@@ -963,10 +961,13 @@ namespace rpg
 
     public static void LoadMainMenu()
     {
-      // the level's objects, its HUD and gameplay are gone with its scene: none of them ticks on without the game
+      // the level, its objects, its HUD and gameplay are gone with its scene: none of them ticks on without the game
       var level = m_level as LevelBase;
       if (level)
+      {
+        level.enabled = false;
         level.runtimeObjectsRoot.gameObject.SetActive(false);
+      }
       if (game != null)
       {
         game.Destroy();
@@ -992,6 +993,7 @@ namespace rpg
       if (coop != null)
         coop.OnLoadScene(sceneName);
       if (game != null)
+        game.LeaveLocation();
       LoadScene(sceneName);
     }
 
@@ -1067,6 +1069,7 @@ namespace rpg
         ObjectHelper.Destroy(m_loading);
       else if (!m_loading)
         m_loading = ObjectCreator.CreateLoading("");
+      Time.timeScale = 1; // the paused game is gone with its scene
       SceneManager.LoadScene(sceneName);
     }
   }

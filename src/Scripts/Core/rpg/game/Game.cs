@@ -162,6 +162,8 @@ namespace rpg.game
 		{
 			if (!hero || GetHero(hero.instanceID))
 				return;
+			if (App.heroSkills != null)
+				hero.InitHero(App.heroSkills);
 			m_heroes.Add(hero);
 			if (local)
 				m_localHeroes.Add(hero);
@@ -217,7 +219,8 @@ namespace rpg.game
 		public bool OnFallDeath(string heroID)
 		{
 			// falling in a survival level does not kill: the hero comes back at the spawn point
-			if (!currentLocationSurvival || !IsLocalHero(heroID))
+			var heroObject = rpg.gameobject.GameItemObject.GetByLOID<rpg.gameobject.Hero>(heroID);
+			if (!currentLocationSurvival || !IsLocalHero(heroID) || !heroObject || !heroObject.fall)
 				return false;
 			var point = GameHelpers.FindAddHeroPoint();
 			location.SetObjectState_Transform(heroID, point, true);
