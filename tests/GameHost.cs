@@ -10,10 +10,15 @@ namespace Tests
 	{
 		static string s_data;
 
-		static GameHost() { AppDomain.CurrentDomain.ProcessExit += (sender, e) => RemoveData(); }
+		static GameHost()
+		{
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => RemoveData();
+			// the editor's part of the menu scene: what a player's menu is made of
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == GlobalParams.mainMenuSceneName) MenuTests.MenuScene(); };
+		}
 
 		// editorsPart: what a test serves before the start (e.g. prefabs with Resources.AddPrefab), as the editor's assets would be there
-		public static string Start(int frames = 1, Action editorsPart = null)
+		public static string Start(int frames = 2, Action editorsPart = null)
 		{
 			// the process's last start ends as a player ends one: out of his game to the menu (the game leaves the event bus),
 			// then the program quits
@@ -31,9 +36,20 @@ namespace Tests
 			}
 			editorsPart?.Invoke();
 			s_data = Path.Combine(Path.GetTempPath(), "qh-tests", Guid.NewGuid().ToString("N"));
-			host.Program.StartGame(s_data);
+			StartProgram(s_data);
 			EngineLoop.Run(frames);
 			return s_data;
+		}
+
+		// the host's start with the editor's event system prefab; GameInput is initialised once a process, so a later start's
+		// event system is made as the first start's was
+		internal static void StartProgram(string data)
+		{
+			InputTests.EventSystemPrefab();
+			host.Program.StartGame(data);
+			var inputModule = typeof(GameInput).GetField("m_inputModule", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			if (!(UnityEngine.Object)inputModule.GetValue(null))
+				inputModule.SetValue(null, pellavel.unity.ResourceHelper.Create<InputModule_Rewired>("Core/RewiredEventSystem"));
 		}
 
 		// the data folder of the previous start, once its test is over (at the next start or the end of the run)

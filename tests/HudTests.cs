@@ -108,15 +108,9 @@ namespace Tests
 			GameObjectTests.Set(GlobalParams.map, "_FogOfWarPlayer", Resources.Load<GameObject>("Prefabs/FogOfWarPlayer"));
 		}
 
-		static void Start()
-		{
-			StartWithHudAssets();
-			InputTests.EventSystemPrefab();
-		}
-
 		internal static HUD EnterLevel()
 		{
-			Start();
+			StartWithHudAssets();
 			GameInput.ResetInput();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
@@ -269,7 +263,7 @@ namespace Tests
 		[Fact]
 		public void CouchHeroesHaveTheirOwnHUDParts()
 		{
-			Start();
+			StartWithHudAssets();
 			App.StartCouch(-1, new[]
 			{
 				System.Tuple.Create(-1, GameInput.counchPlayerKNMInput, (rpg.gameitem.Hero.Customisation?)null),

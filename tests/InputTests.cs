@@ -15,16 +15,14 @@ namespace Tests
 	public class InputTests
 	{
 		// The editor's part: the prefab "Core/RewiredEventSystem" (EventSystem + Rewired's input module + InputModule_Rewired),
-		// which GameInput.Init instantiates; it holds no data, so the test puts the instance where Init would.
-		internal static InputModule_Rewired EventSystemPrefab()
+		// which GameInput.Init instantiates; GameHost serves it before each start
+		internal static void EventSystemPrefab()
 		{
 			var go = new GameObject("RewiredEventSystem");
+			go.SetActive(false);
 			go.AddComponent<EventSystem>();
-			var rim = go.AddComponent<RewiredStandaloneInputModule>();
-			var module = go.AddComponent<InputModule_Rewired>();
-			typeof(InputModule_Rewired).GetField("_InputModule", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(module, rim);
-			typeof(GameInput).GetField("m_inputModule", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, module);
-			return module;
+			Set(go.AddComponent<InputModule_Rewired>(), "_InputModule", go.AddComponent<RewiredStandaloneInputModule>());
+			Resources.AddPrefab("Core/RewiredEventSystem", go);
 		}
 
 		static void Set(object target, string field, object value)
@@ -35,7 +33,6 @@ namespace Tests
 		static string StartWithInput()
 		{
 			string data = GameHost.Start();
-			EventSystemPrefab();
 			GameInput.ResetInput(); // as a single game starts (App.StartGame)
 			GameInput.SetInputToFirstAssigned();
 			return data;
@@ -140,9 +137,8 @@ namespace Tests
 			App.SaveSettings();
 
 			EngineLoop.Reset();
-			host.Program.StartGame(data);
+			GameHost.StartProgram(data);
 			EngineLoop.Step();
-			EventSystemPrefab();
 			GameInput.ResetInput();
 			Press(KeyCode.K);
 			Assert.True(GameInput.singlePlayerInput.action.down);

@@ -54,7 +54,6 @@ namespace Tests
 		static void StartSingle()
 		{
 			GameHost.Start(2);
-			InputTests.EventSystemPrefab();
 			GameInput.ResetInput();
 			App.StartSingle(-1, GameDifficulty.Normal, null);
 			EngineLoop.Run(1);
@@ -313,7 +312,6 @@ namespace Tests
 		static Level_Halloween StartSurvivalWaves()
 		{
 			GameHost.Start(2);
-			InputTests.EventSystemPrefab();
 			GameInput.ResetInput();
 			App.StartSurvival("level_survival_forest", null);
 			EngineLoop.Run(1);

@@ -66,7 +66,7 @@ namespace Tests
 		[Fact]
 		public void Localization_FrenchFallsBackToTheEnglishNames()
 		{
-			GameHost.Start(1, () => Application.systemLanguage = SystemLanguage.French);
+			GameHost.Start(editorsPart: () => Application.systemLanguage = SystemLanguage.French);
 			Application.systemLanguage = SystemLanguage.English; // the start has read it
 			Assert.Equal("fr-FR", Localization.currentLanguage);
 			Assert.Equal("Hero", Localization.heroName);

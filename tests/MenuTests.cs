@@ -45,32 +45,34 @@ namespace Tests
 		}
 
 		// the editor's part: what Core/RewiredEventSystem gives GameInput (the event system the windows select in)
-		static void CreateEventSystem()
-		{
-			var go = new GameObject("RewiredEventSystem");
-			go.SetActive(false);
-			go.AddComponent<EventSystem>();
-			var module = go.AddComponent<InputModule_Rewired>();
-			Set(module, "_InputModule", go.AddComponent<RewiredStandaloneInputModule>());
-			go.SetActive(true);
-			typeof(GameInput).GetField("m_inputModule", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, module);
-		}
-
-		// the editor's part: the main menu's prefab with the ones it creates, and the main-menu scene's creator
+		// the menu that the menu scene's creator made
 		static MainMenu OpenMainMenu()
 		{
-			CreateEventSystem();
-			var prefab = HudTests.Prefab<MainMenu>("UI/MainMenu", 2);
-			HudTests.Prefab<AchievementsWindow>("UI/Achievements");
-			HudTests.Prefab<ChangelogWindow>("UI/Changelog");
-			HudTests.Prefab<HeroRender>("Core/HeroRender");
-			HudTests.Prefab<HeroCustomisationRender>("Core/HeroCustomisationRender");
-			var slot = (GameSlot)Get(prefab, "_GameSlotPrefab");
-			Set(slot, "_Button", slot.gameObject.AddComponent<Button>());
-			var difficulty = (DifficultyWindow)Get(prefab, "_DifficultyWindow");
-			Set(difficulty, "_Difficulties", new[] { new GameObject("easy"), new GameObject("normal"), new GameObject("hard") });
-			new GameObject("MainMenuCreator").AddComponent<MainMenuCreator>();
 			return UnityEngine.Object.FindObjectOfType<MainMenu>();
+		}
+
+		// the editor's part of the menu scene (GameHost's at its load): the menu's prefabs (served once a start) and its creator
+		internal static void MenuScene()
+		{
+			if (!Resources.Load<MainMenu>("UI/MainMenu"))
+			{
+				var prefab = HudTests.Prefab<MainMenu>("UI/MainMenu", 2);
+				HudTests.Prefab<AchievementsWindow>("UI/Achievements");
+				HudTests.Prefab<ChangelogWindow>("UI/Changelog");
+				HudTests.Prefab<HeroRender>("Core/HeroRender");
+				HudTests.Prefab<HeroCustomisationRender>("Core/HeroCustomisationRender");
+				var slot = (GameSlot)Get(prefab, "_GameSlotPrefab");
+				Set(slot, "_Button", slot.gameObject.AddComponent<Button>());
+				var difficulty = (DifficultyWindow)Get(prefab, "_DifficultyWindow");
+				Set(difficulty, "_Difficulties", new[] { new GameObject("easy"), new GameObject("normal"), new GameObject("hard") });
+				foreach (var scroll in prefab.GetComponentsInChildren<ScrollRect>(true)) // each scroll view with its viewport and content
+				{
+					scroll.viewport = (RectTransform)scroll.transform;
+					scroll.content = new GameObject("content").AddComponent<RectTransform>();
+					scroll.content.SetParent(scroll.transform, false);
+				}
+			}
+			new GameObject("MainMenuCreator").AddComponent<MainMenuCreator>();
 		}
 
 		[Fact]
@@ -162,7 +164,7 @@ namespace Tests
 
 			EngineLoop.Reset();
 			UnityEngine.Object.DestroyImmediate(GlobalParams.instance); // a new process loads it and its mixer anew
-			host.Program.StartGame(data);
+			GameHost.StartProgram(data);
 			Assert.Equal(0.3f, Sound.soundVolume, 3);
 			Assert.Equal(0.6f, Sound.musicVolume, 3);
 			Assert.False(App.settings.game.autoAttack);

@@ -95,19 +95,20 @@ namespace Tests
 			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 		}
 
+		// the main menu's co-op on the LAN: its mode switch, then its Coop button
 		static void ConnectLan()
 		{
-			bool connected = false; // as the menu's co-op does: out of the offline server first
-			App.server.Disconnect(() => App.server.Connect(new PUNServer.ConnectionData { connectionType = PUNServer.ConnectionType.Lan, onSuccess = () => connected = true }));
+			var menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
+			menu.UI_OnCoopMode(1);
+			menu.UI_OnCoop();
 			EngineLoop.Run(4);
-			Assert.True(connected);
+			Assert.True(App.server.connected);
 		}
 
 		// The game creates "test" with password "pw" through the create window, as the main menu hands it on, and starts it as master.
 		static void CreateGame(string name = "test", string password = "pw")
 		{
 			ConnectLan();
-			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // the menu scene's
 			var window = Prefab<CreateCoopWindow>();
 			window.createGame = (gameName, pw) => App.server.CreateGame(gameName, pw, GameDifficulty.Normal, false, 1, false,
 				() => Assert.True(App.StartCoop(-1, null, GameDifficulty.Normal)));
@@ -184,33 +185,21 @@ namespace Tests
 			Assert.True(App.coop.allPlayersReady);
 		}
 
-		// The main menu's Coop button, then its LAN switch: Steam gives the ticket, the server connects and lists the open game.
+		// The main menu's co-op: online, Photon's cloud isn't there and the menu goes back to single play, disconnected; on the LAN
+		// Steam gives the ticket, the server connects and lists the open game.
 		[Fact]
 		public void CoopFromMainMenu_ConnectsWithSteamTicket()
 		{
 			GameHost.Start(3);
 			OpenRoom();
-			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-			var menu = Prefab<MainMenu>();
-			foreach (var mode in new[] { "_Single", "_Couch", "_Coop" })
-			{
-				var m = menu.GetType().GetField(mode, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
-				var root = new GameObject(mode);
-				m.GetType().GetField("_Animator").SetValue(m, root.AddComponent<Animator>());
-				m.GetType().GetField("_GamesScrollRect").SetValue(m, root.AddComponent<ScrollRect>());
-				m.GetType().GetField("_GameSlots").SetValue(m, new GameObject("slots").AddComponent<RectTransform>());
-			}
-			var slot = Prefab<NetGameSlot>();
-			slot.gameObject.SetActive(false);
-			menu.GetType().GetField("_NetGameSlotPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, slot);
+			var menu = UnityEngine.Object.FindObjectOfType<MainMenu>();
 			menu.UI_OnCoop();
-			EngineLoop.Run(3);
-			Assert.True(Field<GameObject>(menu, "_NoInternet").activeSelf); // online: Photon's cloud isn't there
-			menu.UI_OnCoopMode(1); // LAN
-			EngineLoop.Run(4);
-			Assert.True(App.server.connected);
+			EngineLoop.Run(5);
+			Assert.True(Field<Window>(menu, "_DisconnectedWindow").open);
+			ConnectLan();
 			Assert.True(Field<Button>(menu, "_ButtonCreateCoopGame").gameObject.activeSelf);
-			Assert.Single(UnityEngine.Object.FindObjectsOfType<NetGameSlot>(), s => s != slot);
+			var coop = menu.GetType().GetField("_Coop", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+			Assert.Equal(1, ((Transform)coop.GetType().GetField("_GameSlots").GetValue(coop)).childCount);
 		}
 
 		[Fact]

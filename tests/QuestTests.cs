@@ -55,7 +55,6 @@ namespace Tests
 		// the dialog window with three answers, as its prefab has it
 		static Dialog CreateDialogWindow()
 		{
-			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>(); // the HUD scene's
 			var go = new GameObject("dialog");
 			var dialog = go.AddComponent<Dialog>();
 			Set(dialog, "_Back", new GameObject("back"));

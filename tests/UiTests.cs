@@ -115,7 +115,6 @@ namespace Tests
 		public void Pause_StopsGameTimeAndResumes()
 		{
 			string data = GameHost.Start();
-			InputTests.EventSystemPrefab();
 			App.StartSingle(-1, rpg.game.GameDifficulty.Normal, null);
 			EngineLoop.Run(3);
 

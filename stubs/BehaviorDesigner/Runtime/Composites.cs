@@ -22,7 +22,7 @@ namespace BehaviorDesigner.Runtime.Tasks {
 		public override void OnChildExecuted(TaskStatus childStatus) { m_executions++; }
 	}
 
-	// success when the tree was sent the event (with or without an argument) since the task last ran
+	// success when the tree was sent the event (with its argument) since the task last ran
 	public class HasReceivedEvent : Conditional {
 		public SharedString eventName = "";
 		private bool m_registered, m_received;
@@ -30,7 +30,6 @@ namespace BehaviorDesigner.Runtime.Tasks {
 		public override void OnStart() {
 			if (m_registered) return;
 			m_registered = true;
-			Owner.RegisterEvent(eventName.Value, () => m_received = true);
 			Owner.RegisterEvent<object>(eventName.Value, arg => m_received = true);
 		}
 		public override TaskStatus OnUpdate() { return m_received ? TaskStatus.Success : TaskStatus.Failure; }

@@ -282,8 +282,6 @@ namespace rpg
       if (m_initialized && Main.loaded)
         return;
       m_initialized = true;
-      game = null;
-      m_save = null;
 
       new GameObject("@main").AddComponent<Main>();
 
@@ -977,7 +975,8 @@ namespace rpg
       m_gameplay = null;
       m_hud = null;
       m_map = null;
-      ReinitServer();
+      if (coop != null)
+        ReinitServer();
       m_save = null;
       m_heroSaves.Clear();
       LoadScene(GlobalParams.mainMenuSceneName);
