@@ -52,6 +52,23 @@ namespace Tests
 				inputModule.SetValue(null, pellavel.unity.ResourceHelper.Create<InputModule_Rewired>("Core/RewiredEventSystem"));
 		}
 
+		// what the program logs while the player plays
+		internal static string Logged(Action play)
+		{
+			var console = Console.Out;
+			var log = new StringWriter();
+			Console.SetOut(log);
+			try
+			{
+				play();
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return log.ToString();
+		}
+
 		// the data folder of the previous start, once its test is over (at the next start or the end of the run)
 		static void RemoveData()
 		{

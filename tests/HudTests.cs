@@ -77,6 +77,12 @@ namespace Tests
 			go.AddComponent<RectTransform>(); // the UI's
 			var c = go.AddComponent<T>();
 			Fill(c, go.transform, depth);
+			foreach (var scroll in go.GetComponentsInChildren<UnityEngine.UI.ScrollRect>(true)) // each scroll view with its viewport and content
+			{
+				scroll.viewport = (RectTransform)scroll.transform;
+				scroll.content = new GameObject("content").AddComponent<RectTransform>();
+				scroll.content.SetParent(scroll.transform, false);
+			}
 			Resources.AddPrefab(path, go);
 			return c;
 		}
@@ -234,29 +240,24 @@ namespace Tests
 			Assert.True(App.game.fogOfWar.CheckPosition(at));
 		}
 
-		// out of a level to the menu, from its play and before it is ready: nothing of the level ticks on without the game
+		// out of a level to the menu, from its play and before it is ready: nothing of the level ticks on without the game; the
+		// level entered was kept once it was ready
 		[Fact]
 		public void LeavingALevelForTheMenu_NothingThrows()
 		{
 			EnterLevel();
-			var console = System.Console.Out;
-			var log = new System.IO.StringWriter();
-			System.Console.SetOut(log);
-			try
+			var log = GameHost.Logged(() =>
 			{
 				App.LoadMainMenu();
 				EngineLoop.Run(3);
 				App.StartSingle(0, GameDifficulty.None, null);
+				Assert.True(App.game.hasCurrentLocationSave);
 				EngineLoop.Run(1);
 				LevelTests.AddLevel<Level>();
 				App.LoadMainMenu();
 				EngineLoop.Run(6);
-			}
-			finally
-			{
-				System.Console.SetOut(console);
-			}
-			Assert.DoesNotContain("Exception", log.ToString());
+			});
+			Assert.DoesNotContain("Exception", log);
 			Assert.Equal(GlobalParams.mainMenuSceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		}
 

@@ -308,12 +308,12 @@ namespace Tests
 			Assert.Equal(2, GameHelpers.CalculateSurvivalScore());
 		}
 
-		// a survival level of two waves of three seconds, with its lever that starts a wave
+		// a survival level of two waves of three seconds, with its lever that starts a wave, played from the menu with a new hero
 		static Level_Halloween StartSurvivalWaves()
 		{
 			GameHost.Start(2);
-			GameInput.ResetInput();
-			App.StartSurvival("level_survival_forest", null);
+			Object.FindObjectOfType<rpg.ui.MainMenu>().UI_PlaySurvival("level_survival_forest");
+			Object.FindObjectOfType<rpg.ui.CustomisationWindow>().UI_FinishCustomisation();
 			EngineLoop.Run(1);
 			AddPlayPrefabs();
 			var level = AddLevel<Level_Halloween>();
@@ -330,6 +330,19 @@ namespace Tests
 			lever.SetActive(true);
 			EngineLoop.Run(6);
 			return level;
+		}
+
+		// the survival game is kept in memory only: nothing is logged when its level is ready; its hero walks by the move key
+		[Fact]
+		public void SurvivalFromTheMenu_HeroWalksByKeys()
+		{
+			Assert.DoesNotContain("Exception", GameHost.Logged(() => StartSurvivalWaves()));
+			var hero = GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
+			var start = hero.transform.position;
+			Input.SetKey(KeyCode.W, true);
+			EngineLoop.Run(30);
+			Input.SetKey(KeyCode.W, false);
+			Assert.InRange(Vector3.Distance(hero.transform.position, start), 0.9f, 1.05f);
 		}
 
 		[Fact]

@@ -65,12 +65,6 @@ namespace Tests
 				Set(slot, "_Button", slot.gameObject.AddComponent<Button>());
 				var difficulty = (DifficultyWindow)Get(prefab, "_DifficultyWindow");
 				Set(difficulty, "_Difficulties", new[] { new GameObject("easy"), new GameObject("normal"), new GameObject("hard") });
-				foreach (var scroll in prefab.GetComponentsInChildren<ScrollRect>(true)) // each scroll view with its viewport and content
-				{
-					scroll.viewport = (RectTransform)scroll.transform;
-					scroll.content = new GameObject("content").AddComponent<RectTransform>();
-					scroll.content.SetParent(scroll.transform, false);
-				}
 			}
 			new GameObject("MainMenuCreator").AddComponent<MainMenuCreator>();
 		}

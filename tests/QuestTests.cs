@@ -177,16 +177,30 @@ namespace Tests
 		public void ActionKeyByTheElder_StartsHisDialog()
 		{
 			var hud = EnterVillageWithHUD();
-			Input.SetKey(KeyCode.W, true);
-			Input.SetKey(KeyCode.D, true);
-			EngineLoop.Run(60); // to his side
-			Input.SetKey(KeyCode.W, false);
-			Input.SetKey(KeyCode.D, false);
+			WalkToTheElder();
 			Input.SetKey(KeyCode.Space, true);
 			EngineLoop.Run(10);
 			Assert.Null(Shown(hud));
 			EngineLoop.Run(20);
 			Assert.Equal("Welcome to the village, traveller.", Shown(hud).GetComponentInChildren<Text>(true).text); // elder_hello
+		}
+
+		static void WalkToTheElder()
+		{
+			Input.SetKey(KeyCode.W, true);
+			Input.SetKey(KeyCode.D, true);
+			EngineLoop.Run(60); // to his side
+			Input.SetKey(KeyCode.W, false);
+			Input.SetKey(KeyCode.D, false);
+		}
+
+		// the player presses the action key by the elder: the hero talks to him
+		static void PressAction()
+		{
+			Input.SetKey(KeyCode.Space, true);
+			EngineLoop.Run(2);
+			Input.SetKey(KeyCode.Space, false);
+			EngineLoop.Run(30);
 		}
 
 		// the dialog window that the HUD shows
@@ -197,8 +211,8 @@ namespace Tests
 		}
 
 		// the hero talks to the elder through the HUD: the task of the quest the dialog starts goes to the journal under the
-		// elder; the quest ends when the hero has the wood, with the elder's key, and he takes the wood when the hero talks to
-		// him again
+		// elder; the quest ends when the hero has the wood, with the elder's key (the task complete), and he takes the wood when
+		// the hero talks to him again (the HUD closes the task then)
 		[Fact]
 		public void TalkingToTheElder_StartsHisQuest()
 		{
@@ -209,50 +223,43 @@ namespace Tests
 			var task = game.journal.GetLocation(LOCATION).GetNPC("npc_elder").GetTask("t_wood");
 			Assert.Equal("task_wood", task.descriptionID);
 			Assert.Equal(0, task.conversationIndex);
+			Assert.Equal(rpg.game.Journal.Task.TaskState.Active, task.taskState);
+			Assert.Null(game.journal.GetLocation(LOCATION).GetNPC("npc_elder").GetTask("t_rest")); // its quest is not for the journal
 
 			Assert.False(game.HasQuestItem("item_quest_key"));
 			game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);
 			EngineLoop.Run(3);
 			Assert.True(game.HasQuestItem("item_quest_key"));
+			Assert.Equal(rpg.game.Journal.Task.TaskState.Complete, task.taskState);
 
-			// the hero talks to him again: the elder thanks him and takes the wood in the dialog
-			QHEvents.SendA2M_Interact(game.firstHeroID, "npc_elder");
-			EngineLoop.Run(10);
+			// the hero steps back and comes to him again: the elder thanks him and takes the wood in the dialog
+			Input.SetKey(KeyCode.S, true);
+			EngineLoop.Run(30);
+			Input.SetKey(KeyCode.S, false);
+			Input.SetKey(KeyCode.W, true);
+			EngineLoop.Run(30);
+			Input.SetKey(KeyCode.W, false);
+			PressAction();
 			Assert.Equal(2, game.firstHero.GetItemAmount("item_wood"));
+			Assert.Equal(rpg.game.Journal.Task.TaskState.Closed, task.taskState);
 			Shown(hud).Next();
 			EngineLoop.Run(10);
 			Assert.Equal(0, game.firstHero.GetItemAmount("item_wood"));
 			Assert.Null(Shown(hud));
 		}
 
-		// the hero talks to the elder through the HUD's dialog: he reads, answers "Of course." and takes the elder's gift
+		// the hero walks to the elder and talks to him through the HUD's dialog: he reads, answers "Of course." and takes the
+		// elder's gift
 		static void TalkToTheElder(HUD hud)
 		{
-			QHEvents.SendA2M_Interact(App.game.firstHeroID, "npc_elder");
-			EngineLoop.Run(10);
+			WalkToTheElder();
+			PressAction();
 			Shown(hud).Next();
 			EngineLoop.Run(10);
 			Shown(hud).Next(0); // "Of course."
 			EngineLoop.Run(10);
 			Shown(hud).Next();
 			EngineLoop.Run(10);
-		}
-
-		// the journal's task of the elder's quest is complete when the hero has the wood, and closed when he talks to the
-		// elder again (the HUD drops it then)
-		[Fact]
-		public void JournalTask_OfTheEldersQuest_CompleteThenClosed()
-		{
-			var hud = EnterVillageWithHUD();
-			TalkToTheElder(hud);
-			var task = App.game.journal.GetLocation(LOCATION).GetNPC("npc_elder").GetTask("t_wood");
-			Assert.Equal(rpg.game.Journal.Task.TaskState.Active, task.taskState);
-			App.game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);
-			EngineLoop.Run(3);
-			Assert.Equal(rpg.game.Journal.Task.TaskState.Complete, task.taskState);
-			QHEvents.SendA2M_Interact(App.game.firstHeroID, "npc_elder");
-			EngineLoop.Run(10);
-			Assert.Equal(rpg.game.Journal.Task.TaskState.Closed, task.taskState);
 		}
 
 		// co-op: the master's HUD shows the dialog of the other player's hero (Bob, played by the test) and takes each speech
