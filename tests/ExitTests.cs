@@ -14,7 +14,7 @@ namespace Tests
 	{
 		// the hero steps into the level's exit: the HUD opens its exit window, whose button leaves to the map with the level
 		// completed; the game is kept on the map (out to the menu and continued, the hero has his bomb), and what was left in
-		// the level is there when the hero comes back
+		// the level is there when the hero comes back, and he walks
 		[Fact]
 		public void LeavingThroughTheExitGoesBackToTheMap()
 		{
@@ -58,6 +58,15 @@ namespace Tests
 			App.LoadLevel("level_tutorial_v2");
 			EngineLoop.Run(1);
 			Assert.True(App.game.location.Exist("dropped_stone"));
+			// the paused game (its window was open) went with its scene: the hero walks by the move key
+			LevelTests.AddLevel<Level>();
+			EngineLoop.Run(6);
+			hero = GameItemObject.GetByLOID(App.game.firstHeroID);
+			var start = hero.transform.position;
+			Input.SetKey(KeyCode.W, true);
+			EngineLoop.Run(30);
+			Input.SetKey(KeyCode.W, false);
+			Assert.InRange(Vector3.Distance(hero.transform.position, start), 0.9f, 1.05f);
 		}
 	}
 }

@@ -258,6 +258,14 @@ namespace Tests
 			var door = location.GetObject(level.allTiles[2].id + ":door");
 			Assert.Equal("inter_door_locked", door.gameItem.itemID);
 			Assert.Equal("item_key", door.gameItem.asInteractable.neededItem);
+
+			// out of the dungeon to the menu: the level stops with its objects (the menu's slots show the hero)
+			AddPlayPrefabs();
+			Assert.DoesNotContain("Exception", GameHost.Logged(() =>
+			{
+				App.LoadMainMenu();
+				EngineLoop.Run(3);
+			}));
 		}
 
 		[Fact]

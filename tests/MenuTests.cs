@@ -72,11 +72,14 @@ namespace Tests
 		[Fact]
 		public void MainMenu_OpensFromTheStartWithItsSlots()
 		{
-			GameHost.Start();
+			GameHost.Start(editorsPart: LevelTests.AddPlayPrefabs); // the hero's prefab, which a slot shows
 			Assert.Equal(GlobalParams.mainMenuSceneName, SceneManager.GetActiveScene().name);
 			App.StartSingle(-1, GameDifficulty.Normal, null);
-			App.LoadMainMenu();
-			EngineLoop.Step();
+			Assert.DoesNotContain("Exception", GameHost.Logged(() =>
+			{
+				App.LoadMainMenu();
+				EngineLoop.Step();
+			}));
 
 			var menu = OpenMainMenu();
 			Assert.True(((Canvas)Get(menu, "_Canvas")).enabled);
@@ -84,6 +87,16 @@ namespace Tests
 			Assert.Equal(3, slots.childCount); // the save, a new game, delete
 			Assert.Equal(0, slots.GetChild(0).GetComponent<GameSlot>().saveIndex);
 			Assert.Equal("New game", ((Text)Get(slots.GetChild(1).GetComponent<GameSlot>(), "_Text")).text);
+		}
+
+		// the menu's change-user button loads its scene (no game to leave)
+		[Fact]
+		public void ChangeUser_LoadsItsScene()
+		{
+			GameHost.Start();
+			OpenMainMenu().UI_XboxChangeUser();
+			EngineLoop.Step();
+			Assert.Equal(GlobalParams.chooseUserSceneName, SceneManager.GetActiveScene().name);
 		}
 
 		static void Press(KeyCode key, Rewired.Joystick pad = null)

@@ -394,7 +394,8 @@ namespace Tests
 			Assert.Equal(new[] { QHEventType.A2M_Interact }, here);
 		}
 
-		// Bob talks to the elder in the village and answers "Of course.": the elder's gift goes to Bob's hero
+		// Bob talks to the elder in the village and answers "Of course.": the elder's gift goes to Bob's hero, which the
+		// master's game tells
 		[Fact]
 		public void CoopDialog_GiftGoesToTheHeroWhoTalked()
 		{
@@ -408,14 +409,19 @@ namespace Tests
 			EngineLoop.Run(6);
 			var bobHero = App.game.heroes.Single(h => !App.game.IsLocalHero(h.instanceID));
 			int mine = App.game.firstHero.GetItemAmount("item_potion_heal"), his = bobHero.GetItemAmount("item_potion_heal");
-			SendGameEvent(bob, QHEventType.A2M_Interact, bobHero.instanceID, "npc_elder");
-			EngineLoop.Run(3);
-			foreach (var node in new[] { "elder", "elder_hello", "answer_help" }) // Bob's HUD goes on
+			var put = QuestTests.Record(QHEventType.S2S_OnPutToBackpack);
+			Assert.DoesNotContain("Exception", GameHost.Logged(() =>
 			{
-				SendGameEvent(bob, QHEventType.A2M_NextDialog, node, bobHero.instanceID);
-				EngineLoop.Run(6);
-			}
+				SendGameEvent(bob, QHEventType.A2M_Interact, bobHero.instanceID, "npc_elder");
+				EngineLoop.Run(3);
+				foreach (var node in new[] { "elder", "elder_hello", "answer_help" }) // Bob's HUD goes on
+				{
+					SendGameEvent(bob, QHEventType.A2M_NextDialog, node, bobHero.instanceID);
+					EngineLoop.Run(6);
+				}
+			}));
 			Assert.Equal(his + 1, bobHero.GetItemAmount("item_potion_heal"));
+			Assert.Equal(bobHero.instanceID, Assert.Single(put).receiver); // his hero, with his skills data, took it in
 			Assert.Equal(mine, App.game.firstHero.GetItemAmount("item_potion_heal"));
 		}
 

@@ -70,7 +70,7 @@ namespace Tests
 			return dialog;
 		}
 
-		static List<IEvent> Record(params QHEventType[] types)
+		internal static List<IEvent> Record(params QHEventType[] types)
 		{
 			var got = new List<IEvent>();
 			GameEvents.SubscribeForEvent(types, got, (me, e) => me.Add(e));
