@@ -61,12 +61,7 @@ namespace Tests
 			// the paused game (its window was open) went with its scene: the hero walks by the move key
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
-			hero = GameItemObject.GetByLOID(App.game.firstHeroID);
-			var start = hero.transform.position;
-			Input.SetKey(KeyCode.W, true);
-			EngineLoop.Run(30);
-			Input.SetKey(KeyCode.W, false);
-			Assert.InRange(Vector3.Distance(hero.transform.position, start), 0.9f, 1.05f);
+			Assert.InRange(LevelTests.WalkByTheMoveKey(30), 0.9f, 1.05f);
 		}
 	}
 }

@@ -345,12 +345,18 @@ namespace Tests
 		public void SurvivalFromTheMenu_HeroWalksByKeys()
 		{
 			Assert.DoesNotContain("Exception", GameHost.Logged(() => StartSurvivalWaves()));
-			var hero = GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
+			Assert.InRange(WalkByTheMoveKey(30), 0.9f, 1.05f);
+		}
+
+		// the player holds the move key for some frames: how far the first hero walked (the plain prefab's speed is 1 m/s)
+		internal static float WalkByTheMoveKey(int frames)
+		{
+			var hero = GameItemObject.GetByLOID(App.game.firstHeroID);
 			var start = hero.transform.position;
 			Input.SetKey(KeyCode.W, true);
-			EngineLoop.Run(30);
+			EngineLoop.Run(frames);
 			Input.SetKey(KeyCode.W, false);
-			Assert.InRange(Vector3.Distance(hero.transform.position, start), 0.9f, 1.05f);
+			return Vector3.Distance(hero.transform.position, start);
 		}
 
 		[Fact]

@@ -266,14 +266,9 @@ namespace Tests
 			LevelTests.AddPlayPrefabs();
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
-			var hero = rpg.gameobject.GameItemObject.GetByLOID<rpg.gameobject.Hero>(App.game.firstHeroID);
 			new GameObject("story").AddComponent<ActionHelper>().GetUpHero();
 			EngineLoop.Run(60);
-			var start = hero.transform.position;
-			Input.SetKey(KeyCode.W, true);
-			EngineLoop.Run(90);
-			Input.SetKey(KeyCode.W, false);
-			Assert.InRange(Vector3.Distance(hero.transform.position, start), 2.9f, 3.05f);
+			Assert.InRange(LevelTests.WalkByTheMoveKey(90), 2.9f, 3.05f);
 		}
 
 		[Fact]
