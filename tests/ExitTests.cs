@@ -63,5 +63,21 @@ namespace Tests
 			EngineLoop.Run(6);
 			Assert.InRange(LevelTests.WalkByTheMoveKey(30), 0.9f, 1.05f);
 		}
+
+		// the story's end (a quest's load-scene node) from a played level: the game leaves its location, and nothing of the
+		// level ticks on without it
+		[Fact]
+		public void StoryEndSceneFromALevel_NothingThrows()
+		{
+			HudTests.EnterLevel();
+			var log = GameHost.Logged(() =>
+			{
+				QHEvents.SendM2M_LoadScene("loadSceneNode", "final1"); // as the quest's node sends it
+				EngineLoop.Run(3);
+			});
+			Assert.DoesNotContain("Exception", log);
+			Assert.Equal("final1", SceneManager.GetActiveScene().name);
+			Assert.False(App.game.onLocation);
+		}
 	}
 }

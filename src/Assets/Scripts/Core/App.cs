@@ -959,22 +959,12 @@ namespace rpg
 
     public static void LoadMainMenu()
     {
-      // the level, its objects, its HUD and gameplay are gone with its scene: none of them ticks on without the game
-      var level = m_level as LevelBase;
-      if (level)
-      {
-        level.enabled = false;
-        level.runtimeObjectsRoot.gameObject.SetActive(false);
-      }
+      StopLevel();
       if (game != null)
       {
         game.Destroy();
         game = null;
       }
-      m_level = null;
-      m_gameplay = null;
-      m_hud = null;
-      m_map = null;
       if (coop != null)
         ReinitServer();
       m_save = null;
@@ -993,7 +983,23 @@ namespace rpg
         coop.OnLoadScene(sceneName);
       if (game != null)
         game.LeaveLocation();
+      StopLevel();
       LoadScene(sceneName);
+    }
+
+    // the level, its objects, its HUD and gameplay are gone with its scene: none of them ticks on without the game
+    static void StopLevel()
+    {
+      var level = m_level as LevelBase;
+      if (level)
+      {
+        level.enabled = false;
+        level.runtimeObjectsRoot.gameObject.SetActive(false);
+      }
+      m_level = null;
+      m_gameplay = null;
+      m_hud = null;
+      m_map = null;
     }
 
     // the scene's level (its object was the editor's) starts once the scene is there;
