@@ -224,7 +224,6 @@ namespace Tests
 			Assert.Equal("task_wood", task.descriptionID);
 			Assert.Equal(0, task.conversationIndex);
 			Assert.Equal(rpg.game.Journal.Task.TaskState.Active, task.taskState);
-			Assert.Null(game.journal.GetLocation(LOCATION).GetNPC("npc_elder").GetTask("t_rest")); // its quest is not for the journal
 
 			Assert.False(game.HasQuestItem("item_quest_key"));
 			game.firstHero.PutToBackpack(Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_wood"), 2);
@@ -246,6 +245,18 @@ namespace Tests
 			EngineLoop.Run(10);
 			Assert.Equal(0, game.firstHero.GetItemAmount("item_wood"));
 			Assert.Null(Shown(hud));
+		}
+
+		// a quest that is not for the journal (so marked in the editor's data): the HUD holds its task, the journal does not
+		[Fact]
+		public void NotJournalQuest_TaskOnTheHUDOnly()
+		{
+			var hud = EnterVillageWithHUD();
+			((QuestNode)App.game.questSystem.GetNodeInChildren("quest_wood")).notJournal = true;
+			TalkToTheElder(hud);
+			var tasks = (List<HUD.Task>)typeof(HUD).GetField("m_tasks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud);
+			Assert.Contains(tasks, t => t.taskID == "t_wood");
+			Assert.Null(App.game.journal.GetLocation(LOCATION)?.GetNPC("npc_elder")?.GetTask("t_wood"));
 		}
 
 		// the hero walks to the elder and talks to him through the HUD's dialog: he reads, answers "Of course." and takes the
