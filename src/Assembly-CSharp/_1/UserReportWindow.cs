@@ -239,6 +239,7 @@ namespace rpg.ui
                 _ScreenshotIcon.color = new Color(0, 0, 0, 0);
 
                 UnityUserReporting.CurrentClient.ClearScreenshots();
+                m_report.Screenshots?.Clear();
 
                 return;
             }
