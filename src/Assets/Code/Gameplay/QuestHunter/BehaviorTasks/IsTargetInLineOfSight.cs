@@ -67,7 +67,9 @@ public class IsTargetInLineOfSight: Conditional {
 
 		int mask = -1;
 		mask &= ~Layers.decorationPhysicsMask;
-		foreach (RaycastHit hit in Physics.SphereCastAll(pos, 0.2f, dir, dist, mask, QueryTriggerInteraction.Ignore)) {
+		RaycastHit[] hits = Physics.SphereCastAll(pos, 0.2f, dir, dist, mask, QueryTriggerInteraction.Ignore);
+		System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+		foreach (RaycastHit hit in hits) {
 			GameItemObject gio = hit.collider.GetComponentInParent<GameItemObject>();
 			if (!gio)
 				return false;
