@@ -28,7 +28,7 @@ public class UntilEnemyInAnimationState: Conditional_OperatedObject {
 			LOG.Warning("Animator is null");
 			return TaskStatus.Failure;
 		}
-		if (AnimatorState.GetStateHash(m_animator) == m_state)
+		if (AnimatorState.GetStateHash(m_animator) != m_state)
 			return TaskStatus.Running;
 		return TaskStatus.Success;
 	}
