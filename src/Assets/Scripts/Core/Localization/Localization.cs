@@ -294,7 +294,7 @@ namespace rpg
                     var w = text.Substring(start + 1, len);
                     // get the substitution
                     string subst;
-                    if (!m_substitutions.TryGetValue(w, out subst))
+                    if (!m_substitutions.TryGetValue(w, out subst) && !m_defaultSubstitutions.TryGetValue(w, out subst))
                     {
                         Error("Substitute", "unable to find substitution for '" + w + "'");
                     }
