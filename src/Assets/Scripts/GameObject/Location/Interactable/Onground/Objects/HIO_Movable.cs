@@ -66,11 +66,11 @@ namespace rpg.gameobject
             {
                 case MoveType.X:
                     _Rigidbody.constraints &= ~RigidbodyConstraints.FreezePositionX;
-                    _Rigidbody.constraints |= RigidbodyConstraints.FreezePositionY;
+                    _Rigidbody.constraints |= RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ;
                     break;
                 case MoveType.Z:
                     _Rigidbody.constraints &= ~RigidbodyConstraints.FreezePositionZ;
-                    _Rigidbody.constraints |= RigidbodyConstraints.FreezePositionY;
+                    _Rigidbody.constraints |= RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionX;
                     break;
                 case MoveType.XZ:
                     _Rigidbody.constraints &= ~(RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ);
