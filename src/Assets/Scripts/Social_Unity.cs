@@ -43,7 +43,7 @@ namespace pellavel.social
 
             public double currentValue
             {
-                get { return percentCompleted * value; }
+                get { return percentCompleted * value / 100.0; }
             }
 
             public double value
@@ -291,12 +291,13 @@ namespace pellavel.social
                             if (score.userID == localUserId)
                             {
                                 leaderboard = new Leaderboard(score.userID, score.value, para);
+                                (profile as UserProfile)?.SetScore(id, score.value);
                                 break;
                             }
                         }
                     }
                     
-                    handler.Invoke(leaderboard, leaderboard == null ? "no score" : "");
+                    handler.Invoke(leaderboard, leaderboard == null ? "no score" : null);
                 });
             });
         }
