@@ -56,6 +56,7 @@ namespace rpg.ui {
         private Hero m_hero;
 
         private List<UIItemPrice> m_prices = new List<UIItemPrice>();
+        private List<string> m_priceIDs = new List<string>();
 
         public GameItem gameItem { get; private set; }
         public int amount { get; private set; }
@@ -132,6 +133,7 @@ namespace rpg.ui {
             this.price = price as IStorePrice;
 
             m_prices.ForEach(p => p.gameObject.SetActive(false));
+            m_priceIDs.Clear();
 
             if(this.price == null)
                 return;
@@ -149,6 +151,7 @@ namespace rpg.ui {
 
                 itemPrice.Init(m_hero, item, p.amount, sell);
                 itemPrice.gameObject.SetActive(true);
+                m_priceIDs.Add(p.itemID);
 
                 index++;
             }
@@ -212,17 +215,9 @@ namespace rpg.ui {
         }
 
         public Vector3 GetCurrencyPos(string currencyID) {
-            int index;
+            int index = m_priceIDs.IndexOf(currencyID);
 
-            switch(currencyID) {
-                case "item_sc":    index = 0; break;
-                case "item_hc":    index = 1; break;
-                case "item_wood":  index = 2; break;
-                case "item_stone": index = 3; break;
-                default:           return Vector3.zero;
-            }
-
-            if(index >= m_prices.Count)
+            if(index < 0 || index >= m_prices.Count)
                 return Vector3.zero;
 
             return m_prices[index].currencyPos;
