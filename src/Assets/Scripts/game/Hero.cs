@@ -1448,11 +1448,11 @@ namespace rpg.gameobject
 				if (m_carriedItem.locObj && !m_carriedItem.locObj.CanPlaceHere()) return;
 				QHEvents.SendA2M_PlaceFromHand(loid, new QHEvents.PlaceFromHandParams()
 				{
-					pos = new Position(m_carriedItem.locObj.placePos),
-					rot = new Rotation(m_carriedItem.locObj.placeRot)
+					pos = new Position(m_carriedItem.locObj ? m_carriedItem.locObj.placePos : m_transform.position),
+					rot = new Rotation(m_carriedItem.locObj ? m_carriedItem.locObj.placeRot : m_transform.rotation)
 				});
 				m_carriedItem.OnDrop();
-				if (!string.IsNullOrEmpty(m_carriedItem.locObj.placeEffect)) NetObject.Create<MonoBehaviour>(
+				if (m_carriedItem.locObj && !string.IsNullOrEmpty(m_carriedItem.locObj.placeEffect)) NetObject.Create<MonoBehaviour>(
 					m_carriedItem.locObj.placeEffect, m_carriedItem.locObj.placePos, m_carriedItem.locObj.placeRot);
 				m_carriedItem = null;
 				ShowWeapon(true);
