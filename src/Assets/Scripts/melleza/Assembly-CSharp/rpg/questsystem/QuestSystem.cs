@@ -32,6 +32,7 @@ namespace rpg.questsystem
 				loadQuestCallback = d => null;
 				getVariable = d => null;
 				getItemAmount = d => 0;
+				isItemEquipped = d => false;
 				getSMState = d => null;
 				inTrigger = (string d, string d2) => false;
 				inTriggerRegex = (string d, Regex d2) => false;
