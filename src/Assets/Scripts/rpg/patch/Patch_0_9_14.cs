@@ -52,7 +52,7 @@ namespace rpg.patch {
 				qs.Init(qstate, callbacks, null);
 
 				// imitation of execution q.s.
-				var dlgNodeBeg = qs.nodes.First(n => n.nodeType == "startNode");
+				var dlgNodeBeg = qs.nodes.FirstOrDefault(n => n.nodeType == "startNode");
 
 				if(dlgNodeBeg == null)
 					continue;
@@ -98,7 +98,7 @@ namespace rpg.patch {
 
 			var sqn = node as SubquestNode;
 			if(sqn != null) {
-				var node2 = sqn.questSystem.nodes.First(n => n.nodeType == "startNode");
+				var node2 = sqn.questSystem.nodes.FirstOrDefault(n => n.nodeType == "startNode");
 				ProcessNode(node2, context);
 				return;
 			}
