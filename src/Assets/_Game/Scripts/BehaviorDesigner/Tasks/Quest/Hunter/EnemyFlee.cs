@@ -63,7 +63,7 @@ namespace rpg.bd {
             m_inLight = l;
           }
 
-          if(m_agent.remainingDistance < 0.1f) {
+          if(!m_agent.pathPending && m_agent.remainingDistance < 0.1f) {
             return TaskStatus.Success;
           }
           break;
