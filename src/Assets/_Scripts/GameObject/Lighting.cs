@@ -140,7 +140,7 @@ namespace rpg.gameobject
 			float height				= 0.5f;
 			foreach (Collider c in go.GetComponents<Collider>()) {
 				if (!c.isTrigger) {
-					height				= c.bounds.max.y;
+					height				= c.bounds.max.y - go.sceneTarget.GetPosition().y;
 					break;
 				}
 			}
