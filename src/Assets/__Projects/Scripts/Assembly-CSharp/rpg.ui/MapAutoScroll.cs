@@ -48,7 +48,7 @@ namespace rpg.ui
         public void Init(ScrollRect scrollRect)
         {
             m_scrollRect = scrollRect;
-            yScrollShift = 1;
+            yScrollShift = 0;
         }
 
         public void ClearScrollPoints()
