@@ -95,7 +95,7 @@ namespace pellavel.math {
 
 		public void Update(float dt) {
 			m_time += dt;
-			float t = Mathf.Clamp01(m_time * m_duration1);
+			float t = m_duration1 > 0f ? Mathf.Clamp01(m_time * m_duration1) : 1f;
 			m_value = Vector3.Lerp(m_from, m_to, t);
 		}
 		
