@@ -49,7 +49,7 @@ namespace pellavel.unity
 			var result = new List<GameObject>(64);
 			for (int i = 0; i < UnityEngine.SceneManagement.SceneManager.sceneCount; ++i)
 			{
-				UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects(result);
+				result.AddRange(UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects());
 			}
 			return result;
 		}
@@ -82,16 +82,16 @@ namespace pellavel.unity
 				m_queue.Clear();
 				m_queueEmpty = true;
 			}
-			try
+			foreach (Action action in queue)
 			{
-				foreach (Action action in queue)
+				try
 				{
 					action();
 				}
-			}
-			catch (Exception ex)
-			{
-				LOG.Exception("ThreadHelper.Run:", ex);
+				catch (Exception ex)
+				{
+					LOG.Exception("ThreadHelper.Run:", ex);
+				}
 			}
 		}
 	}
