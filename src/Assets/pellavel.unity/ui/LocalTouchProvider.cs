@@ -16,11 +16,11 @@ namespace pellavel.ui
         {
             if (!IsActive())
                 return;
-            Process(eventData, Touch.Phase.Begin);
+            Process(eventData, Touch.Phase.Move);
         }
         public void OnEndDrag(PointerEventData eventData)
         {
-            Process(eventData, Touch.Phase.End);
+            // End is sent from OnPointerUp
         }
         public void OnDrag(PointerEventData eventData)
         {
