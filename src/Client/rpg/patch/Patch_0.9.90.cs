@@ -57,11 +57,16 @@ namespace rpg.patch
                 return false; // already patched
             }
 
-            vars.Add("level_c3_swamp_lord", new JObject());
             var f = vars["level_c3_swamp_lord"] as JObject;
-            f.Add("$type", "rpg.game.Variables, Assembly-CSharp");
-            f.Add("v", new JObject());
-            (f["v"] as JObject).Add("sys_open", true);
+            if (f == null)
+            {
+                vars["level_c3_swamp_lord"] = new JObject();
+                f = vars["level_c3_swamp_lord"] as JObject;
+                f.Add("$type", "rpg.game.Variables, Assembly-CSharp");
+            }
+            if (!(f["v"] is JObject))
+                f["v"] = new JObject();
+            (f["v"] as JObject)["sys_open"] = true;
             
             string saveStr = gameJson.ToString();
             param.saveProvider.Save("game", saveStr);
