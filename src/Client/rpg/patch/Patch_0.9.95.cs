@@ -99,7 +99,7 @@ namespace rpg.patch
             if (val != null && val.Type == JTokenType.String && (string)val == "true")
                 return false;
             
-            vars.Add("tavern_thief_quest1", "true");
+            vars["tavern_thief_quest1"] = "true";
             var saveStr = json.ToString();
             param.saveProvider.Save("game", saveStr);
 
