@@ -70,7 +70,7 @@ namespace rpg.patch
                 varSwampLordV = varSwampLord["v"] as JObject;
             }
             
-            varSwampLordV.Add("sys_open", true);
+            varSwampLordV["sys_open"] = true;
 
             string saveStr = gameJson.ToString();
             param.saveProvider.Save("game", saveStr);
