@@ -88,6 +88,8 @@ namespace pellavel.social
                     }
                 }
 
+                m_initialized = true;
+
                 if (state != null)
                 {
                     if (m_state.achievements != null)
@@ -120,8 +122,6 @@ namespace pellavel.social
                         }
                     }
                 }
-
-                m_initialized = true;
             }
             catch (Exception ex)
             {
@@ -365,7 +365,7 @@ namespace pellavel.social
                 {
                     if (il != null && il.gameID == board.gameID && il.userID == m_provider.profile.id && String.IsNullOrEmpty(error))
                     {
-                        board.SetServerValue(board.value);
+                        board.SetServerValue(il.value);
 
                         board.platformSpecificID = il.platformSpecificID;
 
