@@ -63,7 +63,7 @@ namespace rpg.location
                 return this;
 
             bool transformChanged = !initialState.transform.IsSamePositionXZ(ref t, SAME_POSITION_DELTA) || !initialState.transform.IsSamePositionY(ref t, SAME_HEIGHT_DELTA);
-            if (transformChanged == false && gameItem.changed == false && behavior.changed == false && initialState.active == active)
+            if (transformChanged == false && (gameItem == null || gameItem.changed == false) && (behavior == null || behavior.changed == false) && initialState.active == active)
                 return null;
 
             LocationObject lo = new LocationObject();
@@ -73,9 +73,9 @@ namespace rpg.location
 
             if (transformChanged)
                 lo.transform = transform;
-            if (gameItem.changed)
+            if (gameItem != null && gameItem.changed)
                 lo.gameItem = gameItem;
-            if (behavior.changed)
+            if (behavior != null && behavior.changed)
                 lo.behavior = behavior;
 
             return lo;
