@@ -98,7 +98,7 @@ namespace rpg
       return Write(Type.String, value, buffer, offset, length);
     }
 
-    public static int WriteStringArray(string value, byte[] buffer, int offset, int length)
+    public static int WriteStringArray(string[] value, byte[] buffer, int offset, int length)
     {
       return Write(Type.StringArray, value, buffer, offset, length);
     }
