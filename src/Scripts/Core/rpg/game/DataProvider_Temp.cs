@@ -72,6 +72,15 @@ namespace rpg.game
 		public void DeleteFolder(string path)
 		{
 			Delete(path);
+			string folder = GetPath(path).TrimEnd('/');
+			string prefix = (folder.Length == 0) ? "" : folder + "/";
+			foreach (string key in new List<string>(m_data.Keys))
+			{
+				if (key.StartsWith(prefix, StringComparison.Ordinal))
+				{
+					m_data.Remove(key);
+				}
+			}
 		}
 
 		public IDataProviderExt GetSubprovider(string path, Func<string, string> pathModifier = null)
