@@ -159,7 +159,7 @@ namespace rpg.game
 				return;
 			}
 
-			m_zip.zip.RemoveSelectedEntries(path + "/*");
+			m_zip.zip.RemoveSelectedEntries(GetPath(path) + "/*");
 		}
 
 		public IDataProviderExt GetSubprovider(string path, System.Func<string, string> pathModifier = null)
