@@ -298,7 +298,7 @@ namespace rpg.game
 				return Math.Min(amount, HasQuestItem(itemID) ? 0 : 1);
 			while (amount > 0 && !hero.backpack.CanPut(gi, Math.Min(amount, 1000)))
 				amount = amount > 1000 ? 1000 : amount - 1;
-			return amount;
+			return Math.Min(amount, 1000);
 		}
 
 		public ILocationObject AddToLocation(GameItem gameItem, Transformation transform, string loid = null)
