@@ -440,6 +440,8 @@ namespace rpg
                     case Events.Connect:
                         if (!onGame)
                             return;
+                        try
+                        {
                         if (m_players.Count < 4)
                         {
                             var h = Serializer.Deserialize<Hero>((string)e.obj);
@@ -521,6 +523,11 @@ namespace rpg
                                     SendSetNetViewIDs(m_ownedViewIDs, e.senderID);
                                 }
                             }
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            LOG.ExceptionF(ex, "Coop.UpdateMaster: event={0}", code);
                         }
                         break;
                     default:
