@@ -127,7 +127,7 @@ namespace rpg
             Data md = new Data();
             md.buildSource.area  = areaIndex;
             md.buildSource.shape = NavMeshBuildSourceShape.Sphere;
-            md.buildSource.size  = new Vector3(sphere.radius, 0, 0);
+            md.buildSource.size  = new Vector3(sphere.radius * 2, 0, 0);
 
             md.localCenter          = sphere.center;
             md.localScale           = Vector3.one;
