@@ -1229,16 +1229,16 @@ namespace rpg
                                 // nop
                                 break;
                             case ReceiverGroup.All:
-                                OnEvent(evt.eventType, evt.eventContent, 0);
+                                OnLocalEvent(evt);
                                 evt.options.Receivers = global::ReceiverGroup.Others;
                                 break;
                             case ReceiverGroup.Self:
-                                OnEvent(evt.eventType, evt.eventContent, 0);
+                                OnLocalEvent(evt);
                                 continue;
                             case ReceiverGroup.MasterClient:
                                 if (isMaster)
                                 {
-                                    OnEvent(evt.eventType, evt.eventContent, 0);
+                                    OnLocalEvent(evt);
                                     continue;
                                 }
                                 break;
@@ -1342,6 +1342,16 @@ namespace rpg
                 }
             }
             PhotonNetwork.RaiseEvent((byte)prototype.eventType, prototype.eventContent, prototype.sendReliable, prototype.options);
+        }
+
+        private void OnLocalEvent(ServerEvent evt)
+        {
+            if (evt.eventType == Events.CustomEvent)
+            {
+                m_receivedEvents.Enqueue(new Event(evt.gameEventCode, evt.eventContent, 0));
+                return;
+            }
+            OnEvent(evt.eventType, evt.eventContent, 0);
         }
 
         private void OnEvent(Events eventType, object content, int senderid)
