@@ -39,7 +39,7 @@ namespace rpg.bd.tasks
         {
             var searchDist = FLEE_POINT_SEARCH_DISTANCE;
 
-            if(SamplePoint(fromPos, searchDist, ref fleePoint, false))
+            if(SamplePoint(fromPos, fromPos, searchDist, ref fleePoint, false))
                 return true;
 
             var baseFleeDir = pellavel.unity.RandomExtension.NextDir3(pellavel.math.Random.Default);
@@ -50,15 +50,15 @@ namespace rpg.bd.tasks
             for(int t = 0; t < FLEE_POINT_SEEK_TRY; t++)
             {
                 var dir = Quaternion.AngleAxis(rotationPerTry * t, Vector3.up) * (baseFleeDir * searchDist);
-                if(SamplePoint(fromPos + dir, searchDist, ref fleePoint, false))
+                if(SamplePoint(fromPos, fromPos + dir, searchDist, ref fleePoint, false))
                     return true;
             }
             
             // в самом крайнем случае ($найдем любую точку, но не обязательно с хоршим (полным) путем
-            return SamplePoint(fromPos, FLEE_POINT_FAIL_SEARCH_DISTANCE, ref fleePoint, true);
+            return SamplePoint(fromPos, fromPos, FLEE_POINT_FAIL_SEARCH_DISTANCE, ref fleePoint, true);
         }
 
-        static bool SamplePoint(UnityEngine.Vector3 pos, float searchDist, ref Vector3 point, bool allowIncomplete = false)
+        static bool SamplePoint(UnityEngine.Vector3 fromPos, UnityEngine.Vector3 pos, float searchDist, ref Vector3 point, bool allowIncomplete = false)
         {
             // candidate point must be on navmesh
             if(!UnityEngine.AI.NavMesh.SamplePosition(pos, out NavMeshHit navHit, searchDist, NavMeshHelpers.enemyWalkQueryFilter))
@@ -68,7 +68,7 @@ namespace rpg.bd.tasks
 
             // validate path
             NavMeshPath path = new NavMeshPath();
-            if(!UnityEngine.AI.NavMesh.CalculatePath(pos, navHit.position, NavMeshHelpers.enemyFleeQueryFilter, path))
+            if(!UnityEngine.AI.NavMesh.CalculatePath(fromPos, navHit.position, NavMeshHelpers.enemyFleeQueryFilter, path))
             {
                 return false;
             }
