@@ -94,6 +94,7 @@ namespace rpg.ui
             }
             else
             {
+                _Secrets.SetActive(true);
                 GameHelpers.CreateSecretIcons(secretsCount, foundSecretsCount, _SecretsPanel);
             }
 
