@@ -45,11 +45,12 @@ namespace rpg
 				Func<ControllerType, State.RWData.ControllerMap[], State.RWData.ControllerMap[]> savec = 
 					(controllerType, current) =>
 				{
-					if (RW_GetController(controllerType, player) == null)
+					Controller	controller	= RW_GetController(controllerType, player);
+					if (controller == null)
 					{
 						return current;
 					}
-					ControllerMapSaveData[]	cmsds = player.controllers.maps.GetMapSaveData(controllerType, 0, true);
+					ControllerMapSaveData[]	cmsds = player.controllers.maps.GetMapSaveData(controllerType, controller.id, true);
 					if (cmsds == null || cmsds.Length == 0)
 					{
 						return current;
@@ -66,7 +67,7 @@ namespace rpg
 				m_currentState.rwData.mouseMaps		= savec(ControllerType.Mouse, m_currentState?.rwData?.mouseMaps);
 				m_currentState.rwData.joystickMaps	= savec(ControllerType.Joystick, m_currentState?.rwData?.joystickMaps);
 			}
-			if (m_overrideDeadZone)
+			if (m_overrideDeadZone || m_currentState != null)
 			{
 				if (m_currentState == null)
 				{
@@ -157,6 +158,10 @@ namespace rpg
 				ReInput.players.AllPlayers.ForEach(RW_LoadMaps);
 				m_overrideDeadZone			= state.overrideDeadZone;
 				m_lowerDeadZone				= state.lowerDeadZone;
+				if (m_overrideDeadZone)
+				{
+					UpdateDeadZone();
+				}
 			}
 		}
 
