@@ -39,6 +39,7 @@ namespace rpg.bd
             var targetWrapper = _SceneTarget.Value;
             if (targetWrapper == null || targetWrapper.target == null)
             {
+                m_target = null;
                 return;
             }
 
