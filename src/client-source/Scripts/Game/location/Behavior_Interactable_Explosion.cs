@@ -37,6 +37,7 @@ namespace rpg.location
 			var wasAlive = alive;
 			health -= damage;
 			if(wasAlive && !alive) {
+				exploded = true;
 				AvailableForInteractionChanged();
 				QHEvents.SendM2M_Explode(me.loid, null);
 			}
