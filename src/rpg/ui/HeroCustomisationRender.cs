@@ -185,6 +185,8 @@ public static class HeroCustomisationTextures
 
 	private static void			Free(Data d)
 	{
+		if (d.full) ObjectHelper.Destroy(d.full.texture);
+		if (d.portrait) ObjectHelper.Destroy(d.portrait.texture);
 		ObjectHelper.Destroy(d.full);
 		ObjectHelper.Destroy(d.portrait);
 		d.full = null;
