@@ -48,6 +48,8 @@ namespace rpg.ui
 
 		List<Transform> m_currentSpeeches = new List<Transform>();
 
+		int m_rebuildIndex;
+
 		public void Init(Journal journal)
 		{
 			m_journal = journal;
@@ -97,6 +99,8 @@ namespace rpg.ui
         {
 			Clear();
 
+			int rebuildIndex = ++m_rebuildIndex;
+
 			Selectable prevSelectable = null;
 
 			foreach (var locationKv in m_journal.locations.Reverse())
@@ -130,6 +134,7 @@ namespace rpg.ui
 
 					dialog.onSelect += d =>
 					{
+						if (rebuildIndex != m_rebuildIndex) return;
 						FillDialog(npcID, npc, locationID);
                     };
 
@@ -152,6 +157,7 @@ namespace rpg.ui
 
 						taskObj.onSelect += jt =>
 						{
+							if (rebuildIndex != m_rebuildIndex) return;
 							FillDialog(npcID, npc, locationID, task.conversationIndex);
 						};
 
