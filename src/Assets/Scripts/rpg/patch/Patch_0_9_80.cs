@@ -41,11 +41,14 @@ namespace rpg.patch {
                 return false;
 
             // add new
-            data.Add("level_c2_big_gate", new JObject());
+            if(data["level_c2_big_gate"] == null)
+                data.Add("level_c2_big_gate", new JObject());
             var level_c2_big_gate = data["level_c2_big_gate"] as JObject;
-            level_c2_big_gate.Add("$type", "rpg.game.Variables, Assembly-CSharp");
-            level_c2_big_gate.Add("v", new JObject());
-            (level_c2_big_gate["v"] as JObject).Add("sys_open", true);
+            if (level_c2_big_gate["$type"] == null)
+                level_c2_big_gate.Add("$type", "rpg.game.Variables, Assembly-CSharp");
+            if(level_c2_big_gate["v"] == null)
+                level_c2_big_gate.Add("v", new JObject());
+            (level_c2_big_gate["v"] as JObject)["sys_open"] = true;
 
             var json = game.ToString();
             param.saveProvider.Save("game", json);
