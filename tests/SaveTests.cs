@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using rpg;
 using rpg.game;
 using rpg.gameitem;
@@ -173,6 +175,19 @@ namespace Tests
 			Assert.Contains("\"graveyard_column2\":{\"ia\":false}", App.LoadLocationState("level_camp")); // 0.9.11
 			Assert.False(App.game.HasLocationSave("level_c2_random_dungeon01"));     // 0.9.86
 			Assert.Equal(GameDifficulty.Easy, App.game.difficulty);
+
+			// a level the patches open already has its variables, sys_open false: the patches set it and keep the others
+			const string swampLordClosed = "{\"gameVariables\":{\"m_variables\":{\"v\":{\"level_c3_swamp_lord\":{" + VARS + ",\"v\":{\"sys_open\":false,\"sys_completed\":true}}}}}}";
+			const string playedFirstWarrior = "{\"playedRobbery\":[\"level_c2_road_encounter_first_warrior\"]}";
+			WriteSave(data, 1, "0.9.10", "game", swampLordClosed, "world_map", playedFirstWarrior);
+			WriteSave(data, 2, "1.0.14", "game", swampLordClosed, "world_map", playedFirstWarrior);
+			Assert.Equal(new GameVersion("0.9.90"), App.GetSaveInfo(1).gameVersion);
+			Assert.Equal(new GameVersion("1.0.15"), App.GetSaveInfo(2).gameVersion);
+			foreach (var index in new[] { 1, 2 })
+				Assert.Equal("{\"sys_open\":true,\"sys_completed\":true}", JObject.Parse(ReadEntry(data, index, "game")).SelectToken("gameVariables.m_variables.v.level_c3_swamp_lord.v").ToString(Formatting.None));
+			WriteSave(data, 3, "0.9.10", "game", BALD_SKULL_OPEN.Replace("true}}", "true}},\"level_c2_big_gate\":{" + VARS + ",\"v\":{\"sys_open\":false}}"));
+			Assert.Equal(new GameVersion("0.9.80"), App.GetSaveInfo(3).gameVersion);
+			Assert.True((bool)JObject.Parse(ReadEntry(data, 3, "game")).SelectToken("gameVariables.m_variables.v.level_c2_big_gate.v.sys_open"));
 		}
 
 		[Fact]
