@@ -194,6 +194,33 @@ namespace Tests
 			Assert.Equal(5f, gameplay.heroCamera.position.x, 1);
 		}
 
+		// a bomb used from the backpack (as the inventory's use does) goes into the hero's hands: the action key puts it down
+		// where he stands
+		[Fact]
+		public void BombInHand_PutDownByTheActionKey()
+		{
+			StartSingle();
+			AddPlayPrefabs();
+			var inHand = new GameObject("inhand_item_bomb");
+			inHand.SetActive(false);
+			inHand.AddComponent<rpg.gameobject.InHandItem>();
+			Resources.AddPrefab("InHandItems/inhand_item_bomb", inHand);
+			AddLevel<Level>();
+			EngineLoop.Run(6);
+			var hero = App.game.firstHero;
+			var pack = rpg.gameitem.Hero.BackpackType.Backpack;
+			hero.PutToBackpack(pack, GameItemManager.CreateGameItem("item_bomb"), 1);
+			QHEvents.SendS2S_UseItem(hero.instanceID, new QHEvents.UseItemParams { backpack = pack, slot = hero.backpack.GetSlotIndex("item_bomb") });
+			EngineLoop.Run(3);
+			Input.SetKey(KeyCode.Space, true);
+			EngineLoop.Run(2);
+			Input.SetKey(KeyCode.Space, false);
+			EngineLoop.Run(3);
+			Assert.Equal(0, hero.GetItemAmount("item_bomb"));
+			var placed = Assert.Single(App.game.location.GetAllLocationObjects(), o => o.gameItem && o.gameItem.itemID == "item_bomb");
+			Assert.Equal(GameItemObject.GetByLOID(App.game.firstHeroID).transform.position, placed.transform.position.asVector);
+		}
+
 		// a new game entering the random dungeon, whose scene holds a dungeon of three tiles: the first with the start point,
 		// the second with a place for a key, the third with a door
 		static Level_DunGen EnterDungeon(string keyName, string doorKey)
