@@ -249,8 +249,8 @@ namespace pellavel.social
                 leadBoard.onLeaderboardFindResultCallResult = CallResult<LeaderboardFindResult_t>.Create(OnLeaderboardFindResult);
                 leadBoard.onLeaderboardScoresDownloadedCallResult = CallResult<LeaderboardScoresDownloaded_t>.Create(OnLeaderboardScoresDownloaded);
                 leadBoard.onLeaderboardScoreUploadedCallResult = CallResult<LeaderboardScoreUploaded_t>.Create(OnLeaderboardScoreUploaded);
-                var _ = SteamUserStats.FindLeaderboard(leadBoard.platformID); 
-                leadBoard.onLeaderboardFindResultCallResult.Set(_);
+                var apiCall = SteamUserStats.FindLeaderboard(leadBoard.platformID); 
+                leadBoard.onLeaderboardFindResultCallResult.Set(apiCall);
 
                 m_leaderboards.Add(par.gameID, leadBoard);
             }
@@ -421,8 +421,8 @@ namespace pellavel.social
 
                 leaderboard.uploadHandlers.Add(handler);
                 
-                var _ = SteamUserStats.UploadLeaderboardScore(leaderboard.steamLeaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, (int)value, null, 0);
-                leaderboard.onLeaderboardScoreUploadedCallResult.Set(_);
+                var apiCall = SteamUserStats.UploadLeaderboardScore(leaderboard.steamLeaderboard, ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest, (int)value, null, 0);
+                leaderboard.onLeaderboardScoreUploadedCallResult.Set(apiCall);
             };
 
             if(leaderboard.ready)
@@ -621,8 +621,8 @@ namespace pellavel.social
             
             ld.steamLeaderboard = pCallback.m_hSteamLeaderboard;
 
-            var _ = SteamUserStats.DownloadLeaderboardEntriesForUsers(ld.steamLeaderboard, new CSteamID[] { SteamUser.GetSteamID() }, 1);
-            ld.onLeaderboardScoresDownloadedCallResult.Set(_);
+            var apiCall = SteamUserStats.DownloadLeaderboardEntriesForUsers(ld.steamLeaderboard, new CSteamID[] { SteamUser.GetSteamID() }, 1);
+            ld.onLeaderboardScoresDownloadedCallResult.Set(apiCall);
         }
 
         private void OnLeaderboardScoresDownloaded(LeaderboardScoresDownloaded_t pCallback, bool bIOFailure)

@@ -203,7 +203,7 @@ namespace rpg
 			[SerializeField] float _DamageHighlightDuration = 0.2f;
 			[SerializeField] Color _UIDisabledColor;
 			[SerializeField] float _SkillLightingMaxDistance = 5.0f;
-			[SerializeField] GameDifficulty[] _Difficulties = new GameDifficulty[ 3 ];
+			[SerializeField] GameDifficulty[] _Difficulties = new GameDifficulty[ DIFFICULTY_COUNT ];
 			[SerializeField] AnimationCurve _DefaultSpawnCurve;
 
 			[Header( "Terrain" )]

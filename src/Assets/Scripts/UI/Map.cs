@@ -954,12 +954,12 @@ namespace rpg.ui
 				return;
 			}
 
-			var valledCrossroad = m_currentPath.onRoad.currentDestination;
+			var reachedCrossroad = m_currentPath.onRoad.currentDestination;
 
 			if (m_currentPath.path.Count == 0 ||
-				(valledCrossroad.level.completeToPassOn && !App.game.gameVariables.IsLevelCompleted(valledCrossroad.levelID)))
+				(reachedCrossroad.level.completeToPassOn && !App.game.gameVariables.IsLevelCompleted(reachedCrossroad.levelID)))
 			{
-				m_currentCrossroad = valledCrossroad;
+				m_currentCrossroad = reachedCrossroad;
 				m_currentPath = null;
 				m_autoscroll.StopFollowing();
 				return;
@@ -968,9 +968,9 @@ namespace rpg.ui
 			m_currentPath.onRoad = m_currentPath.path[0];
 			m_currentPath.path.RemoveAt(0);
 
-			m_currentPath.onRoad.Reset(valledCrossroad);
+			m_currentPath.onRoad.Reset(reachedCrossroad);
 
-			SetHeroRot(valledCrossroad, m_currentPath.onRoad.currentDestination);
+			SetHeroRot(reachedCrossroad, m_currentPath.onRoad.currentDestination);
 		}
 
 		private void MoveToCrossroad(Crossroad target)
@@ -1247,9 +1247,9 @@ namespace rpg.ui
 							return !Game.IsRoadEncounter(sceneName);
 						});
 
-						var playedAllFlag = locations.Any(s => !played.Contains(s));
+						var hasUnplayed = locations.Any(s => !played.Contains(s));
 
-						if (playedAllFlag)
+						if (hasUnplayed)
 						{
 							locations.RemoveAll((s) =>
 							{
@@ -1703,7 +1703,7 @@ namespace rpg.ui
 
 			// copy hole textures to mask
 			var copyAll = false;
-			var darkground = new Dictionary<Texture2D, NativeArray<byte>>();
+			var holePixels = new Dictionary<Texture2D, NativeArray<byte>>();
 			foreach (var mapLevel in m_level.levels)
 			{
 				if (App.game.gameVariables.IsLevelOpen(mapLevel.levelID) || copyAll)
@@ -1728,10 +1728,10 @@ namespace rpg.ui
 							int posY = (int)((MASK_SIZE - 1) * hit.textureCoord.y) - hole.height / 2;
 
 							NativeArray<byte> ha;
-							if (!darkground.TryGetValue(hole, out ha))
+							if (!holePixels.TryGetValue(hole, out ha))
 							{
 								ha = hole.GetRawTextureData<byte>();
-								darkground.Add(hole, ha);
+								holePixels.Add(hole, ha);
 							}
 
 							CopyPixels32(ma, MASK_SIZE, new Rect(posX, posY, hole.width, hole.height), ha);
@@ -1739,8 +1739,8 @@ namespace rpg.ui
 					}
 				}
 			}
-			darkground.ForEach(x => Dispose(x.Value));
-			darkground.Clear();
+			holePixels.ForEach(x => Dispose(x.Value));
+			holePixels.Clear();
 			
 			// apply to dark material
 			m_level.darkness.sprite = Sprite.Create(mask, new Rect(0, 0, MASK_SIZE, MASK_SIZE), Vector2.zero);
@@ -1822,7 +1822,7 @@ namespace rpg.ui
 				float uvalpha = (float)(255 - mask[ia]) / 255f;
 				var g = (byte)((float)source[ig] * uvalpha);
 				dest[i] -= g;
-				dest[i + 1] = g;
+				dest[i + G_BYTE] = g;
 				ia += 4;
 				ig += 4;
 			}

@@ -499,7 +499,7 @@ namespace rpg.gameobject
 		public void FinishInit()
 		{
 			if (!initialized) return;
-			(m_agent as UnityEngine.Behaviour).enabled = true;
+			m_agent.enabled = true;
 		}
 
 		protected override void Init()
@@ -1154,7 +1154,7 @@ namespace rpg.gameobject
 			Vector3 heroForward = m_transform.forward;
 			Vector3 heroPos = m_transform.position;
 			Interaction o = null;
-			float minDOT = 360;
+			float minAngle = 360;
 			for (int i = m_interactionObjects.Count - 1; i >= 0; i--)
 			{
 				var io = m_interactionObjects[i];
@@ -1165,14 +1165,14 @@ namespace rpg.gameobject
 				}
 				if (!io.selectable) continue;
 				float f = Vector3.Angle(io.transform.position - heroPos, heroForward);
-				if (f >= minDOT) continue;
+				if (f >= minAngle) continue;
 				if (io.movable)
 				{
 					var delta = io.transform.position - heroPos;
 					if (Mathf.Abs(delta.x) > io.movable.deltaHeroPos && Mathf.Abs(delta.z) > io.movable.deltaHeroPos) continue;
 				}
 				o = io;
-				minDOT = f;
+				minAngle = f;
 			}
 			return o;
 		}
@@ -1542,16 +1542,16 @@ namespace rpg.gameobject
 			switch (m_stateMachine.state)
 			{
 			case State.Attack:
-				AttackParams a = m_stateMachine.GetCurrentStateParam<AttackParams>(State.Attack);
-				if (a != null) a.doDamage = true;
+				AttackParams attackParams = m_stateMachine.GetCurrentStateParam<AttackParams>(State.Attack);
+				if (attackParams != null) attackParams.doDamage = true;
 				break;
 			case State.Action:
-				ActionParams b = m_stateMachine.GetCurrentStateParam<ActionParams>(State.Action);
-				if (b != null) b.doAction = true;
+				ActionParams actionParams = m_stateMachine.GetCurrentStateParam<ActionParams>(State.Action);
+				if (actionParams != null) actionParams.doAction = true;
 				break;
 			case State.Kick:
-				KickParams c = m_stateMachine.GetCurrentStateParam<KickParams>(State.Kick);
-				if (c != null) c.kick = true;
+				KickParams kickParams = m_stateMachine.GetCurrentStateParam<KickParams>(State.Kick);
+				if (kickParams != null) kickParams.kick = true;
 				break;
 			}
 		}
@@ -2368,7 +2368,7 @@ namespace rpg.gameobject
 			m_rigidbody.detectCollisions = true;
 			PhysicsHelper.SetKinematic(false, m_notKinematicCDMode, m_rigidbody);
 			m_rigidbody.constraints = p.constraints;
-			(m_agent as UnityEngine.Behaviour).enabled = true;
+			m_agent.enabled = true;
 			Debug.Log("Leave");
 		}
 		#endregion
@@ -2932,8 +2932,7 @@ namespace rpg.gameobject
 		
 		void AttackSkill_Leave(AttackSkillParams p)
 		{
-			rpg.gameitem.Hero.SkillType skill = p.skill;
-			if (skill == rpg.gameitem.Hero.SkillType.RoundAttack) _SpecialMeleeTrigger.gameObject.SetActive(false);
+			if (p.skill == rpg.gameitem.Hero.SkillType.RoundAttack) _SpecialMeleeTrigger.gameObject.SetActive(false);
 			SetOnAttackWeapon(false);
 		}
 		#endregion
@@ -3053,9 +3052,9 @@ namespace rpg.gameobject
 			if (p.kick)
 			{
 				p.kick = false;
-				Vector3 pos = m_transform.forward;
-				int angle = (int)Vector3.Angle(Vector3.forward, pos);
-				if (pos.x < 0) angle = 360 - angle;
+				Vector3 forward = m_transform.forward;
+				int angle = (int)Vector3.Angle(Vector3.forward, forward);
+				if (forward.x < 0) angle = 360 - angle;
 				QHEvents.SendA2A_Social(p.obj.loid, new QHEvents.SocialParam() {kicked = angle + 1, kicker = loid});
 			}
 			if (AnimatorState.GetStateHash(m_animator) != m_animHashes[(int)AnimationType.kick]) Idle();
@@ -3223,15 +3222,15 @@ namespace rpg.gameobject
 				}
 				break;
 			case rpg.gameitem.Hero.SkillType.LightingAttack:
-				float minDist = GlobalParams.game.skillLightingMaxDistance;
+				float maxDist = GlobalParams.game.skillLightingMaxDistance;
 				SceneTarget lightingTarget = null;
-				if (m_target && (m_target.GetPosition() - m_transform.position).magnitude <= minDist) lightingTarget = m_target;
+				if (m_target && (m_target.GetPosition() - m_transform.position).magnitude <= maxDist) lightingTarget = m_target;
 				if (!lightingTarget)
 				{
-					var list = GameHelpers.FindSceneTargets(m_transform.position, minDist, Layers.ToMask(Layers.enemy, Layers.hp));
+					var list = GameHelpers.FindSceneTargets(m_transform.position, maxDist, Layers.ToMask(Layers.enemy, Layers.hp));
 					if (list.Count > 0) lightingTarget = GetTarget(list.Select(sc => new Target(sc)).ToList(), false);
 				}
-				Vector3 p = lightingTarget ? lightingTarget.GetPosition() : m_transform.position + m_transform.forward * minDist;
+				Vector3 p = lightingTarget ? lightingTarget.GetPosition() : m_transform.position + m_transform.forward * maxDist;
 				o.transform.position = p;
 				m_toDestroyOnDie.Add(o);
 				var lo = o.GetComponent<Lighting>();
@@ -3343,19 +3342,19 @@ namespace rpg.gameobject
 			{
 				if (m_currentTerrainType == TerrainAreas.TerrainType.Swamp)
 				{
-					var drawPercent = m_currentTerrainTime * GlobalParams.game.drownSpeed;
+					var drownDepth = m_currentTerrainTime * GlobalParams.game.drownSpeed;
 					var pos = _Collider.transform.localPosition;
-					pos.y = drawPercent;
+					pos.y = drownDepth;
 					_Collider.transform.localPosition = pos;
 					m_agent.transform.localPosition = pos;
 					if (_SwampWalkEffect) _SwampWalkEffect.transform.localPosition = pos;
-					if (alive && drawPercent >= GlobalParams.game.drownDamageDepthPercent * _Collider.height)
+					if (alive && drownDepth >= GlobalParams.game.drownDamageDepthPercent * _Collider.height)
 					{
 						m_drownTime += dt;
 						if (m_drownTime >= GlobalParams.game.drownDamageInterval)
 						{
 							m_drownTime -= GlobalParams.game.drownDamageInterval;
-							if (drawPercent >= GlobalParams.game.drownDieDepthPercent * _Collider.height)
+							if (drownDepth >= GlobalParams.game.drownDieDepthPercent * _Collider.height)
 							{
 								QHEvents.SendA2A_Hit(null, new QHEvents.HitParams()
 									{target = loid, damageType = DamageType.Drown, damage = 100000000});

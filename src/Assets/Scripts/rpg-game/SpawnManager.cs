@@ -37,11 +37,11 @@ namespace rpg.game {
 			List<SpawnLevel> spawnLevelsTmp = new List<SpawnLevel>();
 			foreach(var kv1 in data.spawns) {
 				spawnLevelsTmp.Clear();
-				foreach(var kv2 in kv1.Value.spawnLevels) {
+				foreach(var levelData in kv1.Value.spawnLevels) {
 					var sl = new SpawnLevel();
-					sl.heroLevel = kv2.heroLevel;
-					foreach(var kv3 in kv2.items)
-						sl.spawns.Add(kv3);
+					sl.heroLevel = levelData.heroLevel;
+					foreach(var item in levelData.items)
+						sl.spawns.Add(item);
 					sl.spawns.Recalculate();
 					spawnLevelsTmp.Add(sl);
 				}

@@ -145,15 +145,15 @@ namespace rpg
         {
             if (m_currentLanguageShort == "zh")
             {
-                string[] sigmn =        { "！", "！ ",      "？", "？ ",        "。", "。 ",        "，", "， " };
+                string[] punctuationPairs =        { "！", "！ ",      "？", "？ ",        "。", "。 ",        "，", "， " };
 
                 const int FULL_SYMBOLS = 2; // we check pairs [А!, B!, С?, D?,...] where A,B,C,D are different symbols and
                 // after each of such chars there has to be a ' ' char, after that. At the pair inedex '0' here is a string "A!", at pair
                 // with index '1' in multiline statement it is actually two strings joinned by new line. It is just a clue
 
-                for (int pairIndex = 0; pairIndex < sigmn.Length; pairIndex+=FULL_SYMBOLS)
+                for (int pairIndex = 0; pairIndex < punctuationPairs.Length; pairIndex+=FULL_SYMBOLS)
                 {
-                    text = text.Replace(sigmn[pairIndex], sigmn[pairIndex + 1]);
+                    text = text.Replace(punctuationPairs[pairIndex], punctuationPairs[pairIndex + 1]);
                 }
                 return text;
             }
@@ -340,9 +340,9 @@ namespace rpg
             }
         }
 
-        void AddSubstitutions(xlsdata.Substitutions substOsn, FieldInfo textField, Dictionary<string, string> substitutions)
+        void AddSubstitutions(xlsdata.Substitutions substitutionTable, FieldInfo textField, Dictionary<string, string> substitutions)
         {
-            foreach (var item in substOsn.data)
+            foreach (var item in substitutionTable.data)
             {
                 if (!string.IsNullOrEmpty(item.text_id) && !substitutions.ContainsKey(item.text_id))
                 {

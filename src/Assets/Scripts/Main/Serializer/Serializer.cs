@@ -54,8 +54,7 @@ namespace rpg
 			if (obj == null) return ""; // Сам по себе null это не JSON!
 			try
 			{
-				Formatting formatting = Formatting.None;
-				return JsonConvert.SerializeObject(obj, formatting, settings);
+				return JsonConvert.SerializeObject(obj, Formatting.None, settings);
 			}
 			catch(Exception e)
 			{

@@ -329,20 +329,20 @@ namespace rpg.ui
 
             m_currentBackpackSortingIndex = -1;
 
-            int equiopmentCount = _BackpackSlots.GetComponent<GridLayoutGroup>().constraintCount;
+            int slotsInRow = _BackpackSlots.GetComponent<GridLayoutGroup>().constraintCount;
             Button navButtons = m_inventorySlots[0].button;
             NavigationBuilder.SetLeft(navButtons, _HatSlot.button);
             NavigationBuilder.SetRight(_HatSlot.button, navButtons);
 
-            navButtons = m_inventorySlots[equiopmentCount].button;
+            navButtons = m_inventorySlots[slotsInRow].button;
             NavigationBuilder.SetLeft(navButtons, _ShieldSlot.button);
             NavigationBuilder.SetRight(_ShieldSlot.button, navButtons);
 
-            navButtons = m_inventorySlots[equiopmentCount*2].button;
+            navButtons = m_inventorySlots[slotsInRow*2].button;
             NavigationBuilder.SetLeft(navButtons, _WeaponSlot.button);
             NavigationBuilder.SetRight(_WeaponSlot.button, navButtons);
 
-            navButtons = m_inventorySlots[equiopmentCount*3].button;
+            navButtons = m_inventorySlots[slotsInRow*3].button;
             NavigationBuilder.SetLeft(navButtons, _WeaponSlot.button);
         }
 
@@ -356,8 +356,7 @@ namespace rpg.ui
         {
             if (m_inventoryItemWindow.open)
             {
-                bool canceled = m_inventoryItemWindow.OnCancel();
-                if (canceled) return canceled;
+                if (m_inventoryItemWindow.OnCancel()) return true;
                 HideInventoryItemWindow();
                 return true;
             }

@@ -520,9 +520,9 @@ namespace rpg.gameobject {
 						if (string.IsNullOrEmpty(_InstantRangeAttackPrefab)) {
 							return;
 						}
-						var dt = AutoDamageTrigger.Create(_InstantRangeAttackPrefab, m_instantRangedAttackPos, Quaternion.identity);
-						if (dt) {
-							dt.Init(this.loid, m_enemy.damage, DamageType.Hit, m_enemy.pushBack);
+						var damageTrigger = AutoDamageTrigger.Create(_InstantRangeAttackPrefab, m_instantRangedAttackPos, Quaternion.identity);
+						if (damageTrigger) {
+							damageTrigger.Init(this.loid, m_enemy.damage, DamageType.Hit, m_enemy.pushBack);
 						}
 					}
 					break;

@@ -83,8 +83,8 @@ namespace rpg.patch {
                 return false;
 
             // level_random_dungeon04 checking
-            var level_c2_big_gate_check = data.SelectToken("level_random_dungeon04.v.sys_open");
-            if (level_c2_big_gate_check == null || level_c2_big_gate_check.Type != JTokenType.Boolean || !(bool)level_c2_big_gate_check)
+            var level_random_dungeon04_open = data.SelectToken("level_random_dungeon04.v.sys_open");
+            if (level_random_dungeon04_open == null || level_random_dungeon04_open.Type != JTokenType.Boolean || !(bool)level_random_dungeon04_open)
                 return false;
 
             // creation
