@@ -25,7 +25,7 @@ namespace pellavel.behaviordesigner.tasks.unity {
 		}
 		
 		public override void OnStart() {
-			if (m_shared && operatedObject != (GameObject)_GameObject.Value) {
+			if (m_shared && operatedObject != _GameObject.Value) {
 				operatedObject = _GameObject.Value;
 				if (onOperatedObjectUpdated != null) onOperatedObjectUpdated();
 			}

@@ -248,15 +248,15 @@ namespace rpg.ui {
             // Story complete trophy
             App.  StoryCompleteData     storyComplete       = App.GetStoryCompleteData();
             bool                        survivalComplete    = App.social.IsAchievementComplete("survivalGraveyard");
-            bool                        halloweenComplete   = storyComplete != null;
+            bool                        storyTrophyComplete = storyComplete != null;
             bool                        halloweenEventComplete = App.gameData.IsGameEventPassed("halloween");
-            _TrophiesObject.SetActive(survivalComplete || halloweenEventComplete || halloweenComplete);
+            _TrophiesObject.SetActive(survivalComplete || halloweenEventComplete || storyTrophyComplete);
 
-            _TrophyStory._Object.SetActive(halloweenComplete);
+            _TrophyStory._Object.SetActive(storyTrophyComplete);
             _TrophySurvival._Object.SetActive(survivalComplete);
             _TrophyHalloween._Object.SetActive(halloweenEventComplete);
 
-            Complete(ref halloweenComplete, ref m_menuData.storyComplete, _TrophyStory);
+            Complete(ref storyTrophyComplete, ref m_menuData.storyComplete, _TrophyStory);
             Complete(ref survivalComplete, ref m_menuData.survivalComplete, _TrophySurvival);
             Complete(ref halloweenEventComplete, ref m_menuData.halloweenComplete, _TrophyHalloween);
 
@@ -506,7 +506,7 @@ namespace rpg.ui {
                 var cd = new PUNServer.ConnectionData {
                     connectionType = m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Cloud : PUNServer.ConnectionType.Lan,
                     token = token,
-                    region = _DropdownCoopRegions.value < m_coopRegions.Length ? (CloudRegionCode)m_coopRegions[_DropdownCoopRegions.value] : CloudRegionCode.none,
+                    region = _DropdownCoopRegions.value < m_coopRegions.Length ? m_coopRegions[_DropdownCoopRegions.value] : CloudRegionCode.none,
                     onSuccess = () => {
                         SteamHelper.CancelAuthSessionTicket();
                         RebuildCoopGameList();
@@ -700,7 +700,7 @@ namespace rpg.ui {
                     var saveInfo    = App.GetSaveInfo(saveIndex);
                     var level       = saveInfo != null ? saveInfo.heroLevel : 1;
 
-                    var createGameCallback = App.server.CreateGame(gameName, password, difficulty, blockCrossplay, level, App.settings.game.friendlyKick,
+                    var createStarted = App.server.CreateGame(gameName, password, difficulty, blockCrossplay, level, App.settings.game.friendlyKick,
                     () => {
                         if (!App.StartCoop(saveIndex, customisation, difficulty)) {
                             _ConnectingWindow.onCancel();
@@ -715,7 +715,7 @@ namespace rpg.ui {
                         ShowError(error, errorStr, errorCode);
                     });
 
-                    if (createGameCallback) {
+                    if (createStarted) {
                         _ConnectingWindow.OpenWindow();
                     }
                 });
@@ -750,7 +750,7 @@ namespace rpg.ui {
                     };
 
                     var joinGame = new Action(() => {
-                        var joinGameCallback = App.server.JoinGame(gameID, password,
+                        var joinStarted = App.server.JoinGame(gameID, password,
                           () => {
                               if (!App.StartCoop(saveIndex, customisation, GameDifficulty.None)) {
                                   App.ReinitServer();
@@ -763,7 +763,7 @@ namespace rpg.ui {
                               ShowError(error, errorStr, errorCode);
                           });
 
-                        if (joinGameCallback) {
+                        if (joinStarted) {
                             _ConnectingWindow.OpenWindow();
                         }
                     });

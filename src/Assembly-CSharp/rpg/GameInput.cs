@@ -300,8 +300,8 @@ namespace rpg
 				{
 					return false;
 				}
-				string		cm			= RW_GetCategory(controlType);
-				if (string.IsNullOrEmpty(cm))
+				string		category	= RW_GetCategory(controlType);
+				if (string.IsNullOrEmpty(category))
 				{
 					return false;
 				}
@@ -312,7 +312,7 @@ namespace rpg
 					return false;
 				}
 				ControllerMap
-							controllerMap = ad.player.controllers.maps.GetMap(cc, cm, "Default");
+							controllerMap = ad.player.controllers.maps.GetMap(cc, category, "Default");
 				if (controllerMap == null)
 				{
 					return false;
@@ -579,8 +579,7 @@ namespace rpg
 		{
 			IList<InputActionSourceData>
 									iasd	= player.GetCurrentInputSources(actionID);
-			IController[]			aics	= iasd?.Select(s => RWController.Create(s.controller)).ToArray();
-			return aics;
+			return iasd?.Select(s => RWController.Create(s.controller)).ToArray();
 		}
 		
 		private static void			RW_SetDeadZoneForSticks(Rewired.Joystick joystick, float deadZone)	{ RW_EnumSticks(joystick, ac => ac.deadZone = deadZone); }
@@ -720,12 +719,12 @@ namespace rpg
 			AxisRange				axisRange	= AxisRange.Full;
 			if (!string.IsNullOrEmpty(action.positiveDescriptiveName) || !string.IsNullOrEmpty(action.negativeDescriptiveName))
 			{
-				string				crions		= GetActionName(controlType);
-				if (action.positiveDescriptiveName == crions)
+				string				actionName	= GetActionName(controlType);
+				if (action.positiveDescriptiveName == actionName)
 				{
 					axisRange						= AxisRange.Positive;
 				}
-				else if (action.negativeDescriptiveName == crions)
+				else if (action.negativeDescriptiveName == actionName)
 				{
 					axisRange						= AxisRange.Negative;
 				}

@@ -932,10 +932,10 @@ namespace rpg.ui {
             var heroID = App.game.firstHeroID;
             OpenWindow(menu, heroID);
             var pos = GameItemObject.GetByLOID(heroID).transform.position;
-            var delta = (Vector2) m_game.heroCamera.camera.WorldToScreenPoint(pos);
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(_Canvas.GetComponent<RectTransform>(), delta,
-                _Canvas.worldCamera, out delta);
-            menu.transform.localPosition = delta;
+            var menuPos = (Vector2) m_game.heroCamera.camera.WorldToScreenPoint(pos);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(_Canvas.GetComponent<RectTransform>(), menuPos,
+                _Canvas.worldCamera, out menuPos);
+            menu.transform.localPosition = menuPos;
         }
 
         public void CloseCurrentWindow() {
@@ -1553,8 +1553,7 @@ namespace rpg.ui {
         private class DefaultParams {}
 
         private void Default() {
-            var p = new DefaultParams();
-            m_stateMachine.SetState(State.Default, p);
+            m_stateMachine.SetState(State.Default, new DefaultParams());
         }
 
         private void Default_Enter(DefaultParams p) {}
@@ -1769,7 +1768,7 @@ namespace rpg.ui {
                         heroPos /= App.game.localHeroCount;
                     }
 
-                    var cameraTr = m_game.heroCamera.camera;
+                    var heroCamera = m_game.heroCamera.camera;
                     var uiCamera = _Canvas.worldCamera;
 
                     const float offsetY = 1;
@@ -1778,16 +1777,16 @@ namespace rpg.ui {
 
                     #region calculate position on canvas
 
-                    var taskWorldPos = (Vector2) cameraTr.WorldToScreenPoint(taskPos + offset);
-                    var heroWorldPos = (Vector2) cameraTr.WorldToScreenPoint(heroPos + offset);
+                    var taskWorldPos = (Vector2) heroCamera.WorldToScreenPoint(taskPos + offset);
+                    var heroWorldPos = (Vector2) heroCamera.WorldToScreenPoint(heroPos + offset);
 
                     var parent = _TaskPointerParams._Pointer.parent as RectTransform;
 
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, taskWorldPos, uiCamera, out taskWorldPos);
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, heroWorldPos, uiCamera, out heroWorldPos);
                     float distance;
-                    var taskWorldLocalPos = (Vector2) cameraTr.worldToCameraMatrix.MultiplyPoint(taskPos);
-                    var heroWorldLocalPos = (Vector2) cameraTr.worldToCameraMatrix.MultiplyPoint(heroPos);
+                    var taskWorldLocalPos = (Vector2) heroCamera.worldToCameraMatrix.MultiplyPoint(taskPos);
+                    var heroWorldLocalPos = (Vector2) heroCamera.worldToCameraMatrix.MultiplyPoint(heroPos);
 
                     Vector2 dir = Helpers.GetDir2(heroWorldLocalPos, taskWorldLocalPos, out distance);
                     var angle = Vector2.Angle(dir, Vector2.right);
@@ -1820,19 +1819,19 @@ namespace rpg.ui {
             #endregion
 
             if (m_hudVisible && !GameInput.IsListeningForBindings()) {
-                var shown = false;
+                var windowClosed = false;
                 
                 if (UI.input != null && UI.input.cancel.down) {
                     var w = m_openWindows.LastOrDefault();
                     if (w && w != _DeathWindow && w != _SurvivalDeathWindow && w != _DisconnectedWindow) {
                         if (!w.OnCancel()) {
                             CloseCurrentWindow();
-                            shown = true;
+                            windowClosed = true;
                         }
                     }
                 }
                 
-                if (!shown) {
+                if (!windowClosed) {
                     for (var heroIndex = 0; heroIndex < App.game.localHeroCount; heroIndex++) {
                         var input = GameInput.GetPlayerInput(heroIndex);
                         var hero = App.game.GetLocalHero(heroIndex);
@@ -1855,10 +1854,10 @@ namespace rpg.ui {
                         if (m_openWindows.Count == 0 || _SocialMenu.open) {
                             if (ControlWindow(input.socialMenu, _SocialMenu, null, input, hero)) {
                                 var pos = GameItemObject.GetByLOID(hero.instanceID).transform.position;
-                                var delta = (Vector2) m_game.heroCamera.camera.WorldToScreenPoint(pos);
+                                var menuPos = (Vector2) m_game.heroCamera.camera.WorldToScreenPoint(pos);
                                 RectTransformUtility.ScreenPointToLocalPointInRectangle(
-                                    _Canvas.GetComponent<RectTransform>(), delta, _Canvas.worldCamera, out delta);
-                                _SocialMenu.transform.localPosition = delta;
+                                    _Canvas.GetComponent<RectTransform>(), menuPos, _Canvas.worldCamera, out menuPos);
+                                _SocialMenu.transform.localPosition = menuPos;
                                 break;
                             }
                         }
@@ -1866,10 +1865,10 @@ namespace rpg.ui {
                         if (m_openWindows.Count == 0 || _SocialMenu2.open) {
                             if (ControlWindow(input.socialMenu2, _SocialMenu2, null, input, hero)) {
                                 var pos = GameItemObject.GetByLOID(hero.instanceID).transform.position;
-                                var delta = (Vector2) m_game.heroCamera.camera.WorldToScreenPoint(pos);
+                                var menuPos = (Vector2) m_game.heroCamera.camera.WorldToScreenPoint(pos);
                                 RectTransformUtility.ScreenPointToLocalPointInRectangle(
-                                    _Canvas.GetComponent<RectTransform>(), delta, _Canvas.worldCamera, out delta);
-                                _SocialMenu2.transform.localPosition = delta;
+                                    _Canvas.GetComponent<RectTransform>(), menuPos, _Canvas.worldCamera, out menuPos);
+                                _SocialMenu2.transform.localPosition = menuPos;
                                 break;
                             }
                         }
@@ -1959,7 +1958,7 @@ namespace rpg.ui {
             for (int i = m_itemAnims.Count - 1; i >= 0; i--) {
                 var ra = m_itemAnims[i];
 
-                bool wasV = ra.t <= 0;
+                bool wasHidden = ra.t <= 0;
 
                 ra.timePhase += dt * _ResourceAnimParams._TimePhaseScale;
                 ra.t += dt * (_ResourceAnimParams._TimePhase + Mathf.Abs(Mathf.Sin(ra.timePhase)) * (1 - _ResourceAnimParams._TimePhase));
@@ -1975,7 +1974,7 @@ namespace rpg.ui {
                     continue;
                 }
 
-                if (wasV) {
+                if (wasHidden) {
                     ra.obj.gameObject.SetActive(true);
                 }
                 
@@ -2009,7 +2008,7 @@ namespace rpg.ui {
                 return;
             }
 
-            var cameraTr = m_game.heroCamera.camera;
+            var heroCamera = m_game.heroCamera.camera;
             var uiCamera = _Canvas.worldCamera;
 
             const float offsetY = 1;
@@ -2018,7 +2017,7 @@ namespace rpg.ui {
 
             #region calculate position on canvas
 
-            var fromPos = (Vector2) cameraTr.WorldToScreenPoint(locObj.transform.position.asVector + offset);
+            var fromPos = (Vector2) heroCamera.WorldToScreenPoint(locObj.transform.position.asVector + offset);
             var toPos = (Vector2) uiCamera.WorldToScreenPoint(p._ItemFlyPoint.transform.position);
 
             var parent = _Canvas.transform as RectTransform;

@@ -25,8 +25,8 @@ public class IsTargetAtAttackDistance: Conditional {
 		m_ranged = _Ranged.Value;
 		GameObject self = GetDefaultGameObject(null);
 		m_animator = self.GetComponent<Animator>();
-		float otherParam = 0;
-		EnemyAttack.GetAttackerParams(gameObject, m_ranged, ref m_radius, ref m_minDistance, ref m_maxDistance, ref otherParam);
+		float attackInterval = 0;
+		EnemyAttack.GetAttackerParams(gameObject, m_ranged, ref m_radius, ref m_minDistance, ref m_maxDistance, ref attackInterval);
 		m_maxDistance *= _DistanceMultiplier.Value;
 		m_minDistance *= _DistanceMultiplier.Value;
 		m_initialized = true;

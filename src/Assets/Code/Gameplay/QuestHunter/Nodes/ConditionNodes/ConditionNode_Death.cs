@@ -33,8 +33,7 @@ public class ConditionNode_Death: ConditionNode {
 		if (m_dead || String.IsNullOrEmpty(objectID))
 			return;
 		GameEvents.SubscribeForReceiver(objectID, this, (me, e) =>  {
-			QHEventType ev = (QHEventType)e.eventType;
-			switch (ev) {
+			switch (e.eventType) {
 				case QHEventType.S2S_Dead:
 					me.m_dead = true;
 					me.PassNode();

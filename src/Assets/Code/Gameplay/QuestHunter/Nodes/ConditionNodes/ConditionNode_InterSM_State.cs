@@ -22,8 +22,7 @@ public class ConditionNode_InterSM_State: ConditionNode {
 			m_currentState = callbacks.getSMState(objectID);
 		}
 		GameEvents.SubscribeForReceiver(objectID, this, (me, e) => {
-			QHEventType ev = (QHEventType)e.eventType;
-			switch (ev) {
+			switch (e.eventType) {
 				case QHEventType.M2A_SMStateSet:
 					me.m_currentState = e.asString;
 					break;
