@@ -40,16 +40,16 @@ namespace rpg
       {
         if (!String.IsNullOrEmpty(eventName) && !subEvents.ContainsKey(eventName))
         {
-          var events2 = new List<Event>(4);
-          subEvents.Add(eventName, events2);
+          var subscriberQueue = new List<Event>(4);
+          subEvents.Add(eventName, subscriberQueue);
 
-          List<List<Event>> events3;
-          if (!m_events.TryGetValue(eventName, out events3))
+          List<List<Event>> eventQueues;
+          if (!m_events.TryGetValue(eventName, out eventQueues))
           {
-            events3 = new List<List<Event>>(4);
-            m_events.Add(eventName, events3);
+            eventQueues = new List<List<Event>>(4);
+            m_events.Add(eventName, eventQueues);
           }
-          events3.Add(events2);
+          eventQueues.Add(subscriberQueue);
         }
       }
     }
@@ -58,13 +58,13 @@ namespace rpg
     {
       if (String.IsNullOrEmpty(eventName)) return;
 
-      List<object> data2;
-      if (!m_newEvents.TryGetValue(eventName, out data2))
+      List<object> pendingData;
+      if (!m_newEvents.TryGetValue(eventName, out pendingData))
       {
-        data2 = new List<object>(4);
-        m_newEvents.Add(eventName, data2);
+        pendingData = new List<object>(4);
+        m_newEvents.Add(eventName, pendingData);
       }
-      data2.Add(data);
+      pendingData.Add(data);
     }
 
     public static void PopEvents(string subscriber, string eventName, EventHandler handler)

@@ -84,7 +84,7 @@ namespace rpg.gameobject
 				}
             }
 			if (isCoop) {
-				string[] loids	= m_damagedTargets.Select(delegate(Target dt) { return dt.target.loid; }).ToArray();
+				string[] loids	= m_damagedTargets.Select(delegate(Target t) { return t.target.loid; }).ToArray();
 				SendNetMessage("targets", loids);
 			}
 			m_initialized		= true;

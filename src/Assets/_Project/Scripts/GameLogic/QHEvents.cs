@@ -187,9 +187,9 @@ namespace rpg.game
 
         public static void SerializeParameter(int serializationToken, object data, ByteStreamBuffer buf)
         {
-            var tmp = m_serializable[serializationToken];
+            var sd = m_serializable[serializationToken];
             buf.WriteByte((byte)serializationToken);
-            foreach (var action in tmp.serializationActions)
+            foreach (var action in sd.serializationActions)
                 action(data, buf);
         }
 
@@ -203,10 +203,10 @@ namespace rpg.game
                 return null;
             }
 
-            var tmp = m_serializable[token];
+            var sd = m_serializable[token];
 
-            var data = Activator.CreateInstance(tmp.type);
-            foreach (var action in tmp.deserializationActions)
+            var data = Activator.CreateInstance(sd.type);
+            foreach (var action in sd.deserializationActions)
                 action(data, buf);
 
             return data;

@@ -268,17 +268,17 @@ namespace rpg.gameobject
                         m_impulses.RemoveAt(i);
                 }
 
-                Vector3 offshoot = shift;
-                offshoot.y = 0f;
+                Vector3 horizontalShift = shift;
+                horizontalShift.y = 0f;
                 if (isMaster)
                 {
                     if (agent && agent.enabled)
-                        agent.Move(offshoot);
+                        agent.Move(horizontalShift);
                     else
-                        m_transform.position += offshoot;
+                        m_transform.position += horizontalShift;
                 }
                 else if (m_transformView)
-                    m_transformView.localShift = offshoot;
+                    m_transformView.localShift = horizontalShift;
             }
             else if (m_transformView)
                 m_transformView.localShift = Vector3.zero;

@@ -236,8 +236,7 @@ namespace rpg
                 if (m_pricesArray == null)
                     m_pricesArray = m_prices.ToArray();
 
-                var res = m_pricesArray;
-                return res;
+                return m_pricesArray;
             }
         }
 

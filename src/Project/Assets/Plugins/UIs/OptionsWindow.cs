@@ -88,10 +88,9 @@ namespace rpg.ui
 
 		public void Init(bool gameMode)
 		{
-			var s_controls = _Controls;
 			var toggles = new List<Toggle>(new Toggle[] { _ToggleControls, _ToggleGraphics, _ToggleAudio, _ToggleGame, _ToggleLanguage });
 
-			m_controlSlots.Capacity = s_controls.Length;
+			m_controlSlots.Capacity = _Controls.Length;
 
 			// Control
 			_ToggleControls.gameObject.SetActive(!App.isTouchMode || GameInput.isGamepadPresent); // hide Controls tab if touch mode
@@ -176,7 +175,7 @@ namespace rpg.ui
 			});
 
 			var prevControl = (ControlSlot)null;
-			foreach (var controlType in s_controls)
+			foreach (var controlType in _Controls)
 			{
 				var controlSlot = ObjectCreator.CreateControlSlot();
 				controlSlot.Init(controlType);

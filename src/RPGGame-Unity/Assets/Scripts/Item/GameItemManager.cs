@@ -68,7 +68,7 @@ namespace rpg.gameitem
 
         public static GameItem[] GetAllGameItems()
         {
-            Func<string> G = m_generateInstanceID;
+            Func<string> savedGenerateInstanceID = m_generateInstanceID;
             m_generateInstanceID = () => ""; // no instanceID for gameitems
 
             List<GameItem> items = new List<GameItem>();
@@ -78,10 +78,9 @@ namespace rpg.gameitem
             AddGameItem(items, GameParamManager.GetShields());
             AddGameItem(items, GameParamManager.GetHeroes());
 
-            XLSDataParam[] ipar = GameParamManager.GetItems();
-            AddGameItem(items, ipar);
+            AddGameItem(items, GameParamManager.GetItems());
 
-            m_generateInstanceID = G;
+            m_generateInstanceID = savedGenerateInstanceID;
             return items.ToArray();
         }
 

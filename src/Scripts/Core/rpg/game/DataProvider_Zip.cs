@@ -74,8 +74,7 @@ namespace rpg.game
 		private Ionic.Zip.ZipEntry Get(string id)
 		{
 			string path = GetPath(id);
-			Ionic.Zip.ZipEntry entry = m_zip.zip[path];
-			return entry;
+			return m_zip.zip[path];
 		}
 
 		public bool Exist(string id)

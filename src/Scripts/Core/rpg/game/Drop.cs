@@ -113,13 +113,13 @@ namespace rpg.game
 			int count = pellavel.math.Random.Default.Next(i.count, i.count2 + 1);
 			if (i.item.StartsWith("item_crystal_") && crystalDropMultiplier != 1.0f)
 			{
-				double count2 = count * crystalDropMultiplier;
-				double count3 = Math.Floor(count2);
-				if (count2 - count3 >= pellavel.math.Random.Default.nextFloat)
+				double scaledCount = count * crystalDropMultiplier;
+				double wholeCount = Math.Floor(scaledCount);
+				if (scaledCount - wholeCount >= pellavel.math.Random.Default.nextFloat)
 				{
-					count3 += 1.0;
+					wholeCount += 1.0;
 				}
-				count = (int)Math.Round(count3);
+				count = (int)Math.Round(wholeCount);
 			}
 			return count;
 		}

@@ -643,7 +643,7 @@ namespace rpg.game
 				return;
 			var hero = GetHero(e.receiver);
 			if (start)
-				interactable.Interact(e.receiver, hero ? (float)(hero.maxHealth - hero.health) : 0f);
+				interactable.Interact(e.receiver, hero ? hero.maxHealth - hero.health : 0f);
 			else
 				interactable.StopInteraction(e.receiver);
 		}

@@ -234,10 +234,10 @@ namespace rpg.ui
             Vector2 viewSizeContent = To2(maxCornersContent - minCornersContent);
 
             Vector2 point = To2(element.position) - To2(minCornersContent);
-            Vector2 rocket = viewSizeContent - viewSize;
+            Vector2 scrollRange = viewSizeContent - viewSize;
 
             point = point - new Vector2(viewSize.x * 0.5f, viewSize.y * 0.5f);
-            point = new Vector2(Mathf.Clamp01(point.x / rocket.x), Mathf.Clamp01(point.y / rocket.y + yScrollShift));
+            point = new Vector2(Mathf.Clamp01(point.x / scrollRange.x), Mathf.Clamp01(point.y / scrollRange.y + yScrollShift));
             return point;
         }
 

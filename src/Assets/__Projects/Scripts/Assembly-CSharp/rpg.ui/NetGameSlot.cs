@@ -76,9 +76,9 @@ namespace rpg.ui
 
         public void UpdateSlot()
         {
-            GameDifficulty difficulty = (GameDifficulty)(m_game.difficulty == 0
+            GameDifficulty difficulty = m_game.difficulty == 0
                 ? GameDifficulty.Normal
-                : m_game.difficulty);
+                : m_game.difficulty;
 
             _Players.text = $"{m_game.playerCount}/{m_game.maxPlayerCount}";
             _Ping.text = m_game.ping <= 0 ? "-" : $"{m_game.ping}";

@@ -394,7 +394,7 @@ namespace rpg.ui
 
     private Marker CreateMarker(RectTransform prefab, ILocationObject lo)
     {
-      var marker = GameObject.Instantiate(prefab) as RectTransform;
+      var marker = GameObject.Instantiate(prefab);
       marker.gameObject.SetActive(true);
       marker.SetParent(prefab.parent, false);
       marker.localScale = new Vector3(m_markerScale, m_markerScale, m_markerScale);
@@ -408,9 +408,9 @@ namespace rpg.ui
       if (!m_dungenLevel)
         return null;
 
-      var doorBound = new Bounds(lo.transform.position.asVector, Vector3.one);
+      var objectBounds = new Bounds(lo.transform.position.asVector, Vector3.one);
       return m_dungenLevel.allTiles
-                .Where(t => t.bounds.Intersects(doorBound))
+                .Where(t => t.bounds.Intersects(objectBounds))
                 .ToArray();
     }
 

@@ -30,8 +30,7 @@ namespace pellavel.social
         {
             get
             {
-                IUserProfile[] friends = m_savedFriends.ToArray();
-                return friends;
+                return m_savedFriends.ToArray();
             }
         }
 
@@ -61,17 +60,17 @@ namespace pellavel.social
                 }
 
                 // register achivements
-                foreach (IAchievementParams param1 in achievements)
+                foreach (IAchievementParams achievementParams in achievements)
                 {
-                    if (!string.IsNullOrEmpty(param1.gameID) && !string.IsNullOrEmpty(param1.platformID) && !m_achievements.ContainsKey(param1.gameID))
+                    if (!string.IsNullOrEmpty(achievementParams.gameID) && !string.IsNullOrEmpty(achievementParams.platformID) && !m_achievements.ContainsKey(achievementParams.gameID))
                     {
                         Achievement ach = new Achievement();
-                        ach.gameID = param1.gameID;
-                        ach.platformID = param1.platformID;
+                        ach.gameID = achievementParams.gameID;
+                        ach.platformID = achievementParams.platformID;
                         ach.percentCompleted = 0.0;
-                        ach.value = param1.value;
-                        ach.statType = param1.statType;
-                        ach.statID = param1.statID;
+                        ach.value = achievementParams.value;
+                        ach.statType = achievementParams.statType;
+                        ach.statID = achievementParams.statID;
 
                         m_achievements.Add(ach.gameID, ach);
                         Submit(ach);
@@ -79,12 +78,12 @@ namespace pellavel.social
                 }
 
                 // register leaderboards
-                foreach (ILeaderboardParams param2 in leaderboards)
+                foreach (ILeaderboardParams leaderboardParams in leaderboards)
                 {
-                    if (!string.IsNullOrEmpty(param2.gameID) && !string.IsNullOrEmpty(param2.platformID) && !m_leaderboards.ContainsKey(param2.gameID))
+                    if (!string.IsNullOrEmpty(leaderboardParams.gameID) && !string.IsNullOrEmpty(leaderboardParams.platformID) && !m_leaderboards.ContainsKey(leaderboardParams.gameID))
                     {
-                        Leaderboard ld = new Leaderboard(param2);
-                        m_leaderboards.Add(param2.gameID, ld);
+                        Leaderboard ld = new Leaderboard(leaderboardParams);
+                        m_leaderboards.Add(leaderboardParams.gameID, ld);
                     }
                 }
 

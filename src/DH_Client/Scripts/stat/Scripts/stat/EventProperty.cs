@@ -15,30 +15,30 @@ namespace pellavel.stat
             Int,
             Bool
         }
-        public EventProperty(string eventName, string value)
+        public EventProperty(string propertyName, string value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_stringValue = value;
             m_valueType = ValueType.String;
         }
 
-        public EventProperty(string eventName, float value)
+        public EventProperty(string propertyName, float value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_floatValue = value;
             m_valueType = ValueType.Float;
         }
 
-        public EventProperty(string eventName, Int32 value)
+        public EventProperty(string propertyName, Int32 value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_intValue = value;
             m_valueType = ValueType.Int;
         }
 
-        public EventProperty(string eventName, bool value)
+        public EventProperty(string propertyName, bool value)
         {
-            m_name = eventName;
+            m_name = propertyName;
             m_boolValue = value;
             m_valueType = ValueType.Bool;
         }

@@ -186,8 +186,7 @@ namespace rpg
 				m_hero = GameItemObject.GetByLOID(App.game.firstHeroID);
 			if (m_hero)
 			{
-				var pos = m_hero.transform.position;
-				UpdateCurrentTile(pos);
+				UpdateCurrentTile(m_hero.transform.position);
 			}
 		}
 

@@ -106,8 +106,7 @@ namespace rpg.location
         }
         public ILocationObject[] GetRuntimeObjects()
         {
-            ILocationObject[] ret = objects.Values.Where(lo => lo.runtime).ToArray();
-            return ret;
+            return objects.Values.Where(lo => lo.runtime).ToArray();
         }
         public bool IsDeleted(string loid)
         {
@@ -188,8 +187,7 @@ namespace rpg.location
         }
         public ILocationObject[] GetAllLocationObjects()
         {
-            ILocationObject[] ret = objects.Values.ToArray();
-            return ret;
+            return objects.Values.ToArray();
         }
         public void ForEach(Action<ILocationObject> a)
         {

@@ -179,8 +179,7 @@ namespace rpg.location
                 break;
 
             case gameitem.GameItem.Type.Interactable:
-                string itemType = gameItem.asInteractable.interactableType;
-                switch(itemType)
+                switch(gameItem.asInteractable.interactableType)
                 {
                 case "onetime":
                     behavior = new Interactable_OneTime();
