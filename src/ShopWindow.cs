@@ -539,9 +539,9 @@ public class ShopWindow : Window {
 					var index = m_toggles.IndexOf(m_toggles.First(t => t.isOn));
 					for (var i = 0; i < m_toggles.Count; ++i) {
 						index = (index + tab).Repeat(m_toggles.Count);
-						var go = m_toggles[index];
-						if (go.gameObject.activeSelf) {
-							go.isOn = true;
+						var toggle = m_toggles[index];
+						if (toggle.gameObject.activeSelf) {
+							toggle.isOn = true;
 							break;
 						}
 					}

@@ -593,8 +593,7 @@ namespace rpg
 
         public IGame[] GetGameList()
         {
-            var res = m_currentGames.ToArray();
-            return res;
+            return m_currentGames.ToArray();
         }
 
         public void UpdateCurrentGames(string[] friendList)

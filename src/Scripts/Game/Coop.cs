@@ -264,8 +264,7 @@ namespace rpg
         {
             get
             {
-                var ips = m_players.Values.ToArray();
-                return ips;
+                return m_players.Values.ToArray();
             }
         }
 
@@ -447,18 +446,18 @@ namespace rpg
                             var h = Serializer.Deserialize<Hero>((string)e.obj);
                             if (h)
                             {
-                                var count = 0;
+                                var freeCoopID = 0;
                                 for (var i = 1; i < 4; ++i) // coopID cannot be 0 - reserved for master
                                 {
                                     if (!m_players.Any(kv => kv.Value.coopID == i))
                                     {
-                                        count = i; // free coopID index found
+                                        freeCoopID = i; // free coopID index found
                                         break;
                                     }
                                 }
-                                if (count != 0)
+                                if (freeCoopID != 0)
                                 {
-                                    var ip = new Player(PhotonPlayer.Find(e.senderID), h, count);
+                                    var ip = new Player(PhotonPlayer.Find(e.senderID), h, freeCoopID);
                                     m_players[e.senderID] = ip;
                                     m_heroToPlayer[h.instanceID] = ip;
                                     var p = GameHelpers.FindAddHeroPoint(true);
@@ -474,7 +473,7 @@ namespace rpg
                                         m_streamBuffer.Reset();
                                         m_streamBuffer.WriteString(Serializer.Serialize(h));
                                         m_streamBuffer.WriteInt(e.senderID); // photon player id
-                                        m_streamBuffer.WriteInt(count); // coop id
+                                        m_streamBuffer.WriteInt(freeCoopID); // coop id
                                         m_streamBuffer.WriteTransformation(p); //  starting transform
                                         SendAddHero(m_streamBuffer.CloneData(), pid);
                                     }

@@ -56,9 +56,9 @@ namespace rpg
 
         byte ReadAreaByte(int x, int y, out int index, out int byteShift)
         {
-            int shift = (areasMapWidth * y + x);
-            index   = shift >> 2;
-            byteShift = (shift - (index * 4));
+            int cellIndex = (areasMapWidth * y + x);
+            index   = cellIndex >> SHIFT;
+            byteShift = (cellIndex - (index * 4));
             return areasMap[index];           
         }
 
@@ -74,7 +74,7 @@ namespace rpg
             if (terrainBounds.Contains(pos) == false)
                 return TerrainType.Default;
 
-            if (areasMap == null || areasMap.Length < (areasMapWidth * areasMapHeight) >> 2)
+            if (areasMap == null || areasMap.Length < (areasMapWidth * areasMapHeight) >> SHIFT)
                 return TerrainType.Default;
 
             int x   = Mathf.FloorToInt(((pos.x - terrainBounds.min.x) / terrainBounds.size.x) * areasMapWidth);

@@ -66,10 +66,10 @@ namespace rpg.ui
         float x = UI.input.uiNavigation.axes.x;
         if ((double) Mathf.Abs(x) < 0.100000001490116)
           return;
-        int num;
+        int amountStep;
         if (this.m_step == 0)
         {
-          num = 1;
+          amountStep = 1;
           ++this.m_step;
         }
         else
@@ -77,25 +77,25 @@ namespace rpg.ui
           this.m_onChangeAmountTime += dt;
           if (this.m_step == 1)
           {
-            if ((double) this.m_onChangeAmountTime < 0.5)
+            if (this.m_onChangeAmountTime < FIRST_REPEAT_INTERVAL)
               return;
             ++this.m_step;
-            this.m_onChangeAmountTime = 0.15f;
+            this.m_onChangeAmountTime = REPEAT_INTERVAL;
           }
-          int b = Mathf.FloorToInt(this.m_onChangeAmountTime / 0.15f);
-          this.m_repeatCount += b;
-          this.m_onChangeAmountTime -= (float) b * 0.15f;
+          int repeats = Mathf.FloorToInt(this.m_onChangeAmountTime / REPEAT_INTERVAL);
+          this.m_repeatCount += repeats;
+          this.m_onChangeAmountTime -= (float) repeats * REPEAT_INTERVAL;
           if (this.m_repeatCount > 5)
           {
             ++this.m_step;
             this.m_repeatCount = 0;
           }
-          num = b * (this.m_step != 2 ? (this.m_step != 3 ? (this.m_step != 4 ? 100 : 25) : 5) : 1);
+          amountStep = repeats * (this.m_step != 2 ? (this.m_step != 3 ? (this.m_step != 4 ? 100 : 25) : 5) : 1);
         }
         if ((double) x < 0.0)
-          this._AmountSlider.value -= (float) num;
+          this._AmountSlider.value -= (float) amountStep;
         else
-          this._AmountSlider.value += (float) num;
+          this._AmountSlider.value += (float) amountStep;
       }
     }
 
@@ -104,8 +104,7 @@ namespace rpg.ui
       Action<int> drop = this.drop;
       if (drop == null)
         return;
-      Slider amountSlider = this._AmountSlider;
-      drop((int) amountSlider.value);
+      drop((int) this._AmountSlider.value);
     }
   }
 }

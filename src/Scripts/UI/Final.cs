@@ -40,43 +40,43 @@ namespace rpg.ui
       Localization.LocalizeUI(this.gameObject);
       MusicManager.PlayMusic(this._Music, 0.0f, 0.0f, true);
       Shaders.SetAmbientColor(this._Ambient);
-      if ((bool)(Object) this._SkipButton)
+      if (this._SkipButton)
         this._SkipButton.gameObject.SetActive(!console);
-      if ((bool)(Object) this._SkipButtonXbox)
+      if (this._SkipButtonXbox)
         this._SkipButtonXbox.gameObject.SetActive(console);
-      UI.Select((Selectable) (!console ? (Object) this._SkipButton : (Object) this._SkipButtonXbox));
-      bool flag;
-      int num;
+      UI.Select(!console ? this._SkipButton : this._SkipButtonXbox);
+      bool princessSaved;
+      int heroCount;
       if (Final.overrideStoryData != null)
       {
-        flag = Final.overrideStoryData.princessSaved;
-        num = Final.overrideStoryData.heroes.Length;
-        for (int index = 0; index < num && index < this._HeroAvatars.Length; ++index)
+        princessSaved = Final.overrideStoryData.princessSaved;
+        heroCount = Final.overrideStoryData.heroes.Length;
+        for (int index = 0; index < heroCount && index < this._HeroAvatars.Length; ++index)
         {
           App.StoryCompleteData.Hero hero = Final.overrideStoryData.heroes[index];
           this._HeroAvatars[index].Setup(hero.hat, hero.weapon, hero.shield, hero.customisation, hero.backpackUpgradeIndex);
         }
-        Final.overrideStoryData = (App.StoryCompleteData) null;
+        Final.overrideStoryData = null;
       }
       else
       {
         Game game = App.game;
-        flag = game.gameVariables.GetGlobalQuestVariable_Bool("princess_protected");
+        princessSaved = game.gameVariables.GetGlobalQuestVariable_Bool("princess_protected");
         IList<Hero> heroes = game.heroes;
-        num = heroes.Count;
-        for (int index = 0; index < num && index < this._HeroAvatars.Length; ++index)
+        heroCount = heroes.Count;
+        for (int index = 0; index < heroCount && index < this._HeroAvatars.Length; ++index)
         {
           Hero hero = heroes[index];
           this._HeroAvatars[index].Setup(hero);
         }
       }
-      for (int index = num; index < this._HeroAvatars.Length; ++index)
+      for (int index = heroCount; index < this._HeroAvatars.Length; ++index)
         this._HeroAvatars[index].gameObject.SetActive(false);
-      this._Princess.SetActive(flag);
-      this._Ship.SetActive(!flag);
+      this._Princess.SetActive(princessSaved);
+      this._Ship.SetActive(!princessSaved);
       this.m_lightManager = new SimpleLightManager();
       this.m_lightManager.Reinit();
-      Object.FindObjectsOfType<SimpleLight>().ForEach((System.Action<SimpleLight>) (sl => this.m_lightManager.AddLight(sl)));
+      Object.FindObjectsOfType<SimpleLight>().ForEach(sl => this.m_lightManager.AddLight(sl));
       GameInput.SetInputToFirstAssigned();
     }
 

@@ -7,7 +7,7 @@ namespace rpg.ui
 {
   public class FogOfWarRender
   {
-    private List<Transform> m_zoneObjects = new List<Transform>(32);
+    private List<Transform> m_zoneObjects = new List<Transform>(ZONE_OBJ_COUNT);
     private Camera m_camera;
     private Texture2D m_texture;
     private int m_curPoint;

@@ -37,9 +37,9 @@ public class DunGenDoor : DungeonGameItemUID, DunGen.IKeyLock
         if (location.IsDeleted(locid))
             return;
 
-        var oldDoorObj = location.GetObject(locid);
+        var doorObj = location.GetObject(locid);
 
-        if (oldDoorObj == null)
+        if (doorObj == null)
         {
             foreach (var d in pellavel.utils.Array.GetNonNull(_Doors))
             {
@@ -49,10 +49,10 @@ public class DunGenDoor : DungeonGameItemUID, DunGen.IKeyLock
 
                     if (gpobj)
                     {
-                        var go = GameItemManager.CreateGameItem(gpobj.itemID);
-                        if (go)
+                        var doorItem = GameItemManager.CreateGameItem(gpobj.itemID);
+                        if (doorItem)
                         {
-                            oldDoorObj = location.AddRuntimeObject(go, new Transformation(transform), null, locid);
+                            doorObj = location.AddRuntimeObject(doorItem, new Transformation(transform), null, locid);
                             break;
                         }
                     }
@@ -60,13 +60,13 @@ public class DunGenDoor : DungeonGameItemUID, DunGen.IKeyLock
             }
         }
 
-        if (oldDoorObj != null)
+        if (doorObj != null)
         {
-            var gameItem = oldDoorObj.gameItem;
+            var gameItem = doorObj.gameItem;
             if (!gameItem)
                 return;
 
-            var go = gameItem.InstantiateGIObject(locid, oldDoorObj.transform, false);
+            var go = gameItem.InstantiateGIObject(locid, doorObj.transform, false);
             
             if (go)
             {

@@ -98,10 +98,10 @@ public class GameItemObject : MonoBehaviour
             me.OnGameEvent(e);
         });
 
-        NavMeshAgent mca = GetComponent<NavMeshAgent>();
+        NavMeshAgent agent = GetComponent<NavMeshAgent>();
         Vector3 p = lo.transform.position.asVector;
-        if (mca && mca.enabled && gameObject.activeInHierarchy)
-            mca.Warp(p);
+        if (agent && agent.enabled && gameObject.activeInHierarchy)
+            agent.Warp(p);
         else
             transform.position = p;
         transform.rotation = lo.transform.rotation.asQuaternion;

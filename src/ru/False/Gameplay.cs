@@ -393,10 +393,10 @@ public class Gameplay : MonoBehaviour
         return;
       if (GameItemObject.GetByLOID(p.loid))
         return;
-      var loLoadCallback = App.game.location.GetObject(p.loid);
-      if (loLoadCallback == null)
+      var locationObject = App.game.location.GetObject(p.loid);
+      if (locationObject == null)
         return;
-      var gi = loLoadCallback.gameItem;
+      var gi = locationObject.gameItem;
 
       var gio = gi.InstantiateGIObject(p.loid, new Transformation(p.position, Rotation.ZERO), true);
       if (!gio) return;
@@ -874,14 +874,14 @@ public class Gameplay : MonoBehaviour
 
     go.gameObject.SetActive(true);
 
-    var dum = Drop(go, param.position.asVector, dropDir, param.dropType, distanceMultiplier, param.downPos.asVector);
+    var bonus = Drop(go, param.position.asVector, dropDir, param.dropType, distanceMultiplier, param.downPos.asVector);
     
-    if (dum == null)
+    if (bonus == null)
       return;
 
-    dum.startDelay = param.dropSequenceIndex * BONUS_DROP_SEQUENCE_DELAY + startDelay;
+    bonus.startDelay = param.dropSequenceIndex * BONUS_DROP_SEQUENCE_DELAY + startDelay;
     if (param.playSound)
-      dum.dropSound = GlobalParams.game.dropSound;
+      bonus.dropSound = GlobalParams.game.dropSound;
 
     // Send to other players
     if (param.sendOther && App.isMultiplayer)
@@ -889,7 +889,7 @@ public class Gameplay : MonoBehaviour
       var drop = go.behavior.asDrop;
       var p = new QHEvents.ItemDroppedParams();
       p.position = param.position;
-      p.downPos = new Position(dum.downPos);
+      p.downPos = new Position(bonus.downPos);
       p.amount = drop.dropAmount;
       p.dropSequenceIndex = param.dropSequenceIndex;
       if (drop.dropItem.needSave)
@@ -945,7 +945,7 @@ public class Gameplay : MonoBehaviour
     public bool hasPath;
   }
 
-  private DropTry[] m_dropTries = new DropTry[8];
+  private DropTry[] m_dropTries = new DropTry[BONUS_DROP_SEEK_TRY];
 
   private BonusDrop Drop(GameItemObject item, Vector3 dropPos, Vector3 dropDir, QHEvents.DropItemParams.DropType dropType, float distanceMultiplier = 1, Vector3 downPos = default(Vector3))
   {
@@ -970,7 +970,7 @@ public class Gameplay : MonoBehaviour
       bool needFindPath = dropType == QHEvents.DropItemParams.DropType.Chest;
       if (!needFindPath) {
         foreach (var hd in m_localHeroes)
-          if (hd && NavMeshHelpers.IsPathExist(hd.hero.transform.position, dropPos, NavMeshAreas.heroWalkableMask, 5)) {
+          if (hd && NavMeshHelpers.IsPathExist(hd.hero.transform.position, dropPos, NavMeshAreas.heroWalkableMask, BONUS_DROP_MAX_PATH_LENGTH)) {
             needFindPath = true;
             break;
           }
@@ -979,7 +979,7 @@ public class Gameplay : MonoBehaviour
       dropDir.y = 0;
       dropDir.Normalize();
       bool validDownPosFound = false;
-      int maxTry = 8;
+      int maxTry = BONUS_DROP_SEEK_TRY;
       float dTheta = 45;
       float randAngle = dropDir == Vector3.zero ? Random.Default.NextSym(30) : Random.Default.NextSym(15);
       for (int tryIndex = 0; tryIndex < maxTry; tryIndex++) {
@@ -988,7 +988,7 @@ public class Gameplay : MonoBehaviour
           sign = -sign;
         Vector3 hopDir = Quaternion.AngleAxis(dTheta * sign + randAngle, Vector3.up) * dropDir;
         float hopLength = Random.Default.Next(BONUS_DROP_MIN_DISTANCE, BONUS_DROP_MAX_DISTANCE) * distanceMultiplier;
-        var area = 2;
+        var area = BONUS_DROP_SEEK_AREA;
         if (!NavMesh.SamplePosition(dropPos + hopDir * hopLength, out var hit, area, NavMeshAreas.heroWalkableMask)) {
           m_dropTries[tryIndex].actual = false;
         }
@@ -1010,11 +1010,11 @@ public class Gameplay : MonoBehaviour
           
 
           if (!needFindPath)
-            m_dropTries[tryIndex].hasPath = NavMeshHelpers.IsPathExist(dropPos, downPos, NavMeshAreas.heroWalkableMask, 5);
+            m_dropTries[tryIndex].hasPath = NavMeshHelpers.IsPathExist(dropPos, downPos, NavMeshAreas.heroWalkableMask, BONUS_DROP_MAX_PATH_LENGTH);
           else {
             foreach (var hd in m_localHeroes)
               if (hd)
-                if (NavMeshHelpers.IsPathExist(hd.transform.position, downPos, NavMeshAreas.heroWalkableMask, needFindPath ? 5 : 0)) {
+                if (NavMeshHelpers.IsPathExist(hd.transform.position, downPos, NavMeshAreas.heroWalkableMask, needFindPath ? BONUS_DROP_MAX_PATH_LENGTH : 0)) {
                   m_dropTries[tryIndex].hasPath = true;
                   break;
                 }
@@ -1045,7 +1045,7 @@ public class Gameplay : MonoBehaviour
         }
       }
 
-      downPos += new Vector3(Random.Default.NextSym(0.1f), 0, Random.Default.NextSym(0.1f));
+      downPos += new Vector3(Random.Default.NextSym(BONUS_DROP_POS_RANDOM), 0, Random.Default.NextSym(BONUS_DROP_POS_RANDOM));
     }
 
     var g = -2 * BONUS_DROP_DROP_FLY_HEIGHT / (BONUS_DROP_HALF_FLY_TIME * BONUS_DROP_HALF_FLY_TIME);
@@ -1056,78 +1056,78 @@ public class Gameplay : MonoBehaviour
     var startVelocity = (downPos - dropPos) / duration;
     startVelocity.y = vy;
 
-    var dum = new BonusDrop();
-    dum.item = item;
-    dum.drop = drop;
-    dum.hio = item.GetComponent<HeroInteractionObject>();
-    dum.gameObject = item.gameObject;
-    dum.transform = item.transform;
-    dum.startPos = dropPos;
-    dum.downPos = downPos;
-    dum.startVelocity = startVelocity;
-    dum.g = g;
-    dum.t = duration;
+    var bonus = new BonusDrop();
+    bonus.item = item;
+    bonus.drop = drop;
+    bonus.hio = item.GetComponent<HeroInteractionObject>();
+    bonus.gameObject = item.gameObject;
+    bonus.transform = item.transform;
+    bonus.startPos = dropPos;
+    bonus.downPos = downPos;
+    bonus.startVelocity = startVelocity;
+    bonus.g = g;
+    bonus.t = duration;
 
-    dum.transform.position = dropPos;
-    dum.SetPickable(false);
-    dum.gameObject.SetActive(false);
+    bonus.transform.position = dropPos;
+    bonus.SetPickable(false);
+    bonus.gameObject.SetActive(false);
 
-    m_bonuses.Add(dum);
+    m_bonuses.Add(bonus);
 
-    return dum;
+    return bonus;
   }
 
   private void ProcessBonuses(float dt)
   {
     for (var i = m_bonuses.Count - 1; i >= 0; --i)
     {
-      var dum = m_bonuses[i];
-      if (!dum.gameObject)
+      var bonus = m_bonuses[i];
+      if (!bonus.gameObject)
       {
         m_bonuses.RemoveAt(i);
         continue;
       }
 
-      if (dum.startDelay > 0)
+      if (bonus.startDelay > 0)
       {
-        dum.startDelay -= dt;
-        if (dum.startDelay > 0)
+        bonus.startDelay -= dt;
+        if (bonus.startDelay > 0)
           continue;
       }
 
-      if (!dum.onDrop)
+      if (!bonus.onDrop)
       {
-        dum.onDrop = true;
-        dum.gameObject.SetActive(true);
+        bonus.onDrop = true;
+        bonus.gameObject.SetActive(true);
 
-        if (dum.dropSound)
-          Sound.PlaySoundAtPoint(dum.dropSound, dum.startPos, 0, false, Sound3DRange.Default);
+        if (bonus.dropSound)
+          Sound.PlaySoundAtPoint(bonus.dropSound, bonus.startPos, 0, false, Sound3DRange.Default);
       }
 
-      if (dum.transform)
+      if (bonus.transform)
       {
-        dum.time += dt;
+        bonus.time += dt;
         var end = false;
-        if (dum.time >= dum.t)
+        if (bonus.time >= bonus.t)
         {
-          dum.time = dum.t;
+          bonus.time = bonus.t;
           end = true;
 
-          dum.transform.position = dum.downPos;
+          bonus.transform.position = bonus.downPos;
         }
         else
         {
-          float t = dum.time;
-          Vector3 pos = Vector3.Lerp(dum.startPos, dum.downPos, t / dum.t);
-          pos.y = dum.startPos.y + dum.startVelocity.y * t + dum.g * (t * t * 0.5f);
-          dum.transform.position = pos;
+          float t = bonus.time;
+          Vector3 pos = Vector3.Lerp(bonus.startPos, bonus.downPos, t / bonus.t);
+          pos.y = bonus.startPos.y + bonus.startVelocity.y * t + bonus.g * (t * t * 0.5f);
+          bonus.transform.position = pos;
         }
 
         if (!end)
           continue;
 
-        dum.item.UpdatePosition(false);
-        dum.SetPickable(true);
+        bonus.item.UpdatePosition(false);
+        bonus.SetPickable(true);
       }
 
       m_bonuses.RemoveAt(i);

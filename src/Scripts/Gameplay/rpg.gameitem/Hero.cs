@@ -934,7 +934,7 @@ namespace rpg.gameitem
 			if (slot == null)
 				return false;
 			GameItem gi = slot.item;
-			if (((GameItem)gi) && gi.type != type)
+			if (gi && gi.type != type)
 				return false;
 
 			m_backpack.ClearSlot(backpackSlot);
@@ -1061,8 +1061,7 @@ namespace rpg.gameitem
 
 		public ISkill[] GetSkills()
 		{
-			ISkill[] res = this.skills.Values.ToArray();
-			return res;
+			return this.skills.Values.ToArray();
 		}
 
 		public const string UPGRADE_PARAMETER_NAME = "heroLevel";

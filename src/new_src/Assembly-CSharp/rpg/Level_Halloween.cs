@@ -405,17 +405,17 @@ namespace rpg
 
 			var dataReader = new DataReader<string>(new AssetDataReader(), new DataSerializer_Json());
 
-			foreach(var af in _SpawnPoints)
+			foreach(var survivalSpawn in _SpawnPoints)
 			{
-				var sp = dataReader.Load<SpawnPoint>("Survivals/" + af.spawn);
+				var sp = dataReader.Load<SpawnPoint>("Survivals/" + survivalSpawn.spawn);
 				if(sp != null)
 				{
 					if(!sp.IsValid())
 					{
-						LOG.ErrorF("Level_Halloween.Init: invalid spawn point {0}", af.spawn);
+						LOG.ErrorF("Level_Halloween.Init: invalid spawn point {0}", survivalSpawn.spawn);
 						continue;
 					}
-					sp.position = new Transformation(af.transform);
+					sp.position = new Transformation(survivalSpawn.transform);
 					m_points.Add(sp);
 				}
 			}

@@ -58,13 +58,13 @@ namespace rpg
 		{
 			Localization.LocalizeUI(t.gameObject);
 			
-			int uiLayerMask = Layers.ui;
+			int uiLayer = Layers.ui;
 			
 			for (int i = t.childCount - 1; i >= 0; --i)
 			{
 				Transform child = t.GetChild(i);
 				GameObject childGO = child.gameObject;
-				if (childGO.layer != uiLayerMask)
+				if (childGO.layer != uiLayer)
 				{
 					ProcessUI(child);
 					continue;

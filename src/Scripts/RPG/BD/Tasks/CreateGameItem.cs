@@ -19,9 +19,7 @@ namespace rpg.bd.tasks
 
         public override BehaviorDesigner.Runtime.Tasks.TaskStatus OnUpdate()
         {
-            var giid = _GameItemID.Value;
-
-            _GameItem.Value = gameitem.GameItemManager.CreateGameItem(giid);
+            _GameItem.Value = gameitem.GameItemManager.CreateGameItem(_GameItemID.Value);
 
             return BehaviorDesigner.Runtime.Tasks.TaskStatus.Success;
         }

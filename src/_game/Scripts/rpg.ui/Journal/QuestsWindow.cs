@@ -56,12 +56,12 @@ namespace rpg.ui
         {
             m_locationsPool = new ObjectsPool<JournalLocation>("JournalLocations", 32, () =>
             {
-                return Instantiate(_LocationPrefab) as JournalLocation;
+                return Instantiate(_LocationPrefab);
             });
 
             m_tasksPool = new ObjectsPool<JournalTask>("JournalTasks", 64, () =>
             {
-                return Instantiate(_TaskPrefab) as JournalTask;
+                return Instantiate(_TaskPrefab);
             });
 
             m_questItems = new ObjectsPool<UIItem>("QuestItems", QUEST_SLOT_COUNT, ObjectCreator.CreateSlotItem);
@@ -142,18 +142,18 @@ namespace rpg.ui
                 }
             }
 
-            string[] towerSaleGameItemIDs = App.game.questGameItems;
+            string[] questItemIDs = App.game.questGameItems;
 
             for (int i = 0; i < m_questItemSlots.Count; ++i)
             {
                 UISlot questItemSlot = m_questItemSlots[i];
-                if (i < towerSaleGameItemIDs.Length)
+                if (i < questItemIDs.Length)
                 {
-                    string towerSaleGameItemID = towerSaleGameItemIDs[i];
+                    string questItemID = questItemIDs[i];
 
-                    if (questItemSlot.empty || questItemSlot.item.gameItem.itemID != towerSaleGameItemID)
+                    if (questItemSlot.empty || questItemSlot.item.gameItem.itemID != questItemID)
                     {
-                        UIItem questItem = CreateItem(GameItemManager.CreateGameItem(towerSaleGameItemID));
+                        UIItem questItem = CreateItem(GameItemManager.CreateGameItem(questItemID));
                         questItemSlot.SetItem(questItem);
                         questItem.gameObject.SetActive(true);
                     }

@@ -87,16 +87,16 @@ namespace rpg.bd
                     var time = GameTime.gameTime;
                     if (time - m_lastSummonedTime < _SummonIntervalMin.Value)
                         return TaskStatus.Failure;
-                    bool targetInSight = false;
+                    bool targetHidden = false;
                     var targetWrapper = _SceneTarget.Value;
                     if (targetWrapper != null)
                     {
                         var target = targetWrapper.target;
                         if (target && target.alive)
-                            targetInSight = !IsTargetInLineOfSight.IsInLineOfSight(target, transform.position + m_lineOfShighUpShift);
+                            targetHidden = !IsTargetInLineOfSight.IsInLineOfSight(target, transform.position + m_lineOfShighUpShift);
                     }
 
-                    if (!targetInSight)
+                    if (!targetHidden)
                     {
                         if (time - m_lastSummonedTime < _SummonIntervalMax.Value)
                             return TaskStatus.Failure;
@@ -124,10 +124,10 @@ namespace rpg.bd
                             var summonPointIndex = pellavel.math.Random.Default.Next(summonPoints.Count);
                             var summonPoint = summonPoints[summonPointIndex];
                             summonPoints.RemoveAt(summonPointIndex);
-                            var gio = GameItemManager.CreateGameItem<rpg.gameitem.Enemy>(_SummonEnemyID.Value);
-                            if (!gio)
+                            var enemyItem = GameItemManager.CreateGameItem<rpg.gameitem.Enemy>(_SummonEnemyID.Value);
+                            if (!enemyItem)
                                 break;
-                            var lo = App.game.GetCurrentLocation().AddRuntimeObject(gio, new Transformation(summonPoint.transform));
+                            var lo = App.game.GetCurrentLocation().AddRuntimeObject(enemyItem, new Transformation(summonPoint.transform));
                             if(lo != null)
                             {
                                 var enemy = lo.behavior.asEnemy;
@@ -135,7 +135,7 @@ namespace rpg.bd
                                 QHEvents.SendM2A_GameItemAdded(new QHEvents.GameItemAddedParams
                                 {
                                     loid = lo.loid,
-                                    itemID = gio.itemID,
+                                    itemID = enemyItem.itemID,
                                     position = lo.transform.position
                                 });
                                 m_summonedEnemies.Add(enemy);
