@@ -19,25 +19,13 @@ namespace Tests
 		public void LeavingThroughTheExitGoesBackToTheMap()
 		{
 			var hud = HudTests.EnterLevel();
-			// the scene's exit (the location's exit_map) and the exit window's button, as the editor joins them
-			var exit = new GameObject("exit_map");
-			exit.SetActive(false);
-			GameObjectTests.Set(exit.AddComponent<SceneUID>(), "m_sceneUID", "exit_map");
-			var trigger = exit.AddComponent<BoxCollider>();
-			trigger.isTrigger = true;
-			trigger.size = new Vector3(2, 2, 2);
-			exit.AddComponent<HIO_Trigger>();
-			exit.transform.position = new Vector3(8, 0, 8);
-			exit.SetActive(true);
-			var window = hud.GetComponentInChildren<LevelCompleteWindow>(true);
-			var button = (UnityEngine.UI.Button)typeof(LevelCompleteWindow).GetField("_ButtonExit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+			var window = AddExit(hud);
+			var button = Button(window, "_ButtonExit");
 			button.onClick.AddListener(hud.ExitLevel_LevelComplete);
 			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("item_stone"), new Transformation(new Position(1, 0, 1), Rotation.ZERO), null, "dropped_stone");
 			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_bomb"), 1);
 
 			var hero = GameItemObject.GetByLOID(App.game.firstHeroID);
-			hero.gameObject.AddComponent<CapsuleCollider>(); // the hero prefab's body, on its root, and its item
-			typeof(GameItemObject).GetField("_ItemID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hero, "hero_incognito");
 			EngineLoop.Run(100); // the HUD takes an exit 1.5 s after the last one (none yet)
 			Assert.False(window.open);
 			hero.transform.position = new Vector3(8, 0, 8);
@@ -62,6 +50,54 @@ namespace Tests
 			LevelTests.AddLevel<Level>();
 			EngineLoop.Run(6);
 			Assert.InRange(LevelTests.WalkByTheMoveKey(30), 0.9f, 1.05f);
+		}
+
+		// the scene's exit (the location's exit_map) and the hero prefab's body, on its root, and its item, as the editor joins them
+		static LevelCompleteWindow AddExit(HUD hud)
+		{
+			var exit = new GameObject("exit_map");
+			exit.SetActive(false);
+			GameObjectTests.Set(exit.AddComponent<SceneUID>(), "m_sceneUID", "exit_map");
+			var trigger = exit.AddComponent<BoxCollider>();
+			trigger.isTrigger = true;
+			trigger.size = new Vector3(2, 2, 2);
+			exit.AddComponent<HIO_Trigger>();
+			exit.transform.position = new Vector3(8, 0, 8);
+			exit.SetActive(true);
+			var hero = GameItemObject.GetByLOID(App.game.firstHeroID);
+			hero.gameObject.AddComponent<CapsuleCollider>();
+			typeof(GameItemObject).GetField("_ItemID", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hero, "hero_incognito");
+			return hud.GetComponentInChildren<LevelCompleteWindow>(true);
+		}
+
+		static UnityEngine.UI.Button Button(LevelCompleteWindow window, string name)
+		{
+			return (UnityEngine.UI.Button)typeof(LevelCompleteWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+		}
+
+		// on a console, the controller's cancel on the exit window presses its close button (the editor's: it closes the window),
+		// also on the first level, whose HUD stays hidden until the hero has his weapon
+		[Fact]
+		public void OnAConsole_CancelClosesTheExitWindow()
+		{
+			var hud = HudTests.EnterLevel();
+			var window = AddExit(hud);
+			Button(window, "_ButtonClose").onClick.AddListener(window.CloseWindow);
+			Application.platform = RuntimePlatform.PS4;
+			try
+			{
+				EngineLoop.Run(100);
+				GameItemObject.GetByLOID(App.game.firstHeroID).transform.position = new Vector3(8, 0, 8);
+				EngineLoop.Run(2);
+				Assert.True(window.open);
+				Input.SetKey(KeyCode.Escape, true);
+				EngineLoop.Run(2);
+				Assert.False(window.open);
+			}
+			finally
+			{
+				Application.platform = RuntimePlatform.LinuxPlayer;
+			}
 		}
 
 		// the story's end (a quest's load-scene node) from a played level: the game leaves its location, and nothing of the

@@ -123,7 +123,7 @@ namespace rpg.ui
                 {
                     _ButtonExit.onClick.Invoke();
                 }
-                else if (UI.input.submit.down)
+                else if (UI.input.cancel.down)
                 {
                     _ButtonClose.onClick.Invoke();
                 }
