@@ -435,6 +435,18 @@ namespace Tests
 			Assert.Equal(11, barrel.behavior.asHP.health);
 		}
 
+		// a scene's damage event (the ActionHelper that the editor puts on the object) takes the amount it names, and no more
+		[Fact]
+		public void SceneDamageEvent_HurtsByItsAmount()
+		{
+			LocationTests.EnterLocation();
+			var barrel = Spawn<HPObject>(LocationTests.Place("hp_barrel", new Vector3(3, 0, 0)));
+			EngineLoop.Run(2);
+			barrel.gameObject.AddComponent<ActionHelper>().SendGameEvent_Damage(4);
+			EngineLoop.Run(2);
+			Assert.Equal(11, barrel.behavior.asHP.health);
+		}
+
 		// the hero's freeze skill: its effect's trigger (the prefab's) freezes a living enemy that comes in, once, for the skill's time
 		[Fact]
 		public void FreezeSkill_FreezesEnemy()

@@ -139,7 +139,7 @@ namespace rpg
 		{
 			GameItemObject target = GetComponent< GameItemObject >();
 			if (target)
-				QHEvents.SendA2A_Die(target.loid, DamageType.Hit);
+				QHEvents.SendA2A_Hit(null, new QHEvents.HitParams() { target = target.loid, damage = damage, damageType = DamageType.Hit });
 		}
 
 		public void SelectControl(UnityEngine.UI.Selectable s)
