@@ -169,6 +169,37 @@ namespace Tests
 			Assert.Equal(hero.loid, Assert.Single(shown).receiver);
 		}
 
+		// a blow that the hero's shield blocks lights the shield for a moment; a weapon taken up meanwhile leaves it unlit
+		[Fact]
+		public void Hero_BlockLightOnTheShieldGoesOut()
+		{
+			var hero = EnterCamp();
+			foreach (var item in new[] { ("Shields/shield_wood", typeof(ShieldObject)), ("Weapons/weapon_sword", typeof(WeaponObject)) })
+			{
+				var prefab = new GameObject(item.Item1, item.Item2);
+				prefab.SetActive(false);
+				prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+				Resources.AddPrefab(item.Item1, prefab);
+			}
+			var shield = GameItemManager.CreateGameItem("shield_wood");
+			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, shield, 1);
+			QHEvents.SendS2S_EquipItem(App.game.firstHeroID, shield.instanceID);
+			var enemy = Spawn<GameItemObject>(LocationTests.Place("enemy_skeleton", hero.transform.position + hero.transform.forward * 1.2f), 0.3f);
+			Play(hero, 10);
+			hero.Block(true, true);
+			Play(hero, 2);
+			GameHelpers.Damage(hero.sceneTarget, 30, DamageType.Hit, 0, enemy.transform.position, 0.35f, enemy.loid);
+			Play(hero, 2);
+			var sword = GameItemManager.CreateGameItem("weapon_sword");
+			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, sword, 1);
+			QHEvents.SendS2S_EquipItem(App.game.firstHeroID, sword.instanceID);
+			Play(hero, 30);
+			var material = hero.GetComponentInChildren<ShieldObject>().GetComponent<MeshRenderer>().material;
+			var values = typeof(Material).GetField("m_values", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(material);
+			var color = (Color)values.GetType().GetMethod("Get").MakeGenericMethod(typeof(Color)).Invoke(values, new object[] { Shaders.highlightColor, Color.white });
+			Assert.Equal(Color.black, color);
+		}
+
 		// on the first level of a new game the hero lies; the story's call gets him up, and once up he stands
 		[Fact]
 		public void Hero_GetsUpOnTheFirstLevel()

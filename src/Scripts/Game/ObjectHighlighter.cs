@@ -26,9 +26,9 @@ namespace rpg
 
         public void Clear()
         {
+            SetColor(m_defaultColor);
             m_renderers.Clear();
             m_timer = null;
-            SetColor(m_defaultColor);
         }
 
         public void AddHighglight(Renderer[] renderers)
