@@ -20,7 +20,7 @@ namespace Tests
 		{
 			var hud = HudTests.EnterLevel();
 			var window = AddExit(hud);
-			var button = Button(window, "_ButtonExit");
+			var button = Button(window, "_ButtonExit"); // the exit window's button, as the editor joins it
 			button.onClick.AddListener(hud.ExitLevel_LevelComplete);
 			App.game.location.AddRuntimeObject(GameItemManager.CreateGameItem("item_stone"), new Transformation(new Position(1, 0, 1), Rotation.ZERO), null, "dropped_stone");
 			App.game.firstHero.PutToBackpack(rpg.gameitem.Hero.BackpackType.Backpack, GameItemManager.CreateGameItem("item_bomb"), 1);
